@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no behaviour.
+/// </summary>
+public class CharacterTouchUiGroup : MonoBehaviour
+{
+    public CharacterTouchUiGroup()
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// 強制移動.
+/// </summary>
+public class ExternalForceChannel : ForceChannel
+{
+
+}
