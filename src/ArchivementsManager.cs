@@ -67,7 +67,7 @@ public class ArchivementsManager : QuestSchema
 
 	public void OnQuest_BattleEnd(GameInfo.GameId gameId, GameStage.GAME_END_TYPE battleResult)
 	{
-		if (battleResult == GameStage.GAME_END_TYPE.Win)
+		if (battleResult == GameStage.GAME_END_TYPE.battle_end_clear)
 		{
 			OnQuest_StageClear(gameId);
 		}

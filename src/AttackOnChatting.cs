@@ -106,7 +106,7 @@ public class AttackOnChatting : MonoBehaviour
 	{
 		if (Ws != null)
 		{
-			Ws.Dispose();		
+			((System.IDisposable)Ws).Dispose();		
 		}
 	}
 

@@ -460,7 +460,7 @@ public class AttackOnFriends : MonoBehaviour
         jsonResult.AddField("user_id", myUserData.DbUserInfo.user_id);
         httpPacket.SendJsonPacket("/friends/represent/get",
             jsonResult,
-            this.post_friends_represent_get,
+            post_friends_represent_get,
             this.gameObject);
     }
     

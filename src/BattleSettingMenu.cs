@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LevelDesign;
+using static LevelDesign;
 
 public class BattleSettingMenu : MainMenuBase
 {

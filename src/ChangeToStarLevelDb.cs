@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameServerPacket;
 
 public class ChangeToStarLevelDb : MonoBehaviour {
     /// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Facebook.MiniJSON;
-using GameDataEditor;
 
 public class Character : MonoBehaviour
 {

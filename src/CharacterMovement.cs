@@ -164,7 +164,7 @@ public class CharacterMovement
         this.SetFlip(movementParams);
     }
 
-    public void Command_MoveToAxisPosition(Vector3 towardUnitDir, Vector3 targetLocation, float speed, float doneOnArrivedRadius, float doneOnTimeAfter, bool ignoreYDistance, FLIP_COMMAND_TYPE flipType)
+    public void Command_MoveToAxisPosition(Vector3 towardUnitDir, Vector3 targetLocation, float speed, float doneOnArrivedRadius, float doneOnTimeAfter = UNLIMITED_TIME, bool ignoreYDistance = false, FLIP_COMMAND_TYPE flipType = FLIP_COMMAND_TYPE.FLIP_UNKNWON)
     {
         MovementType = MOVEMENT_TYPE.MoveToAxisPosition;
 

@@ -123,7 +123,7 @@ public class CharacterSpellManager
     }
 
     //spell object의 storage에서 이름으로 특정 spell을 spell valid time에 상관 없이 remove시킨다.
-    public void RemoveSpellObject(CHARACTER_SPELL_TYPE spellType, string spellName, ulong spellSenderCharacterId)
+    public void RemoveSpellObject(CHARACTER_SPELL_TYPE spellType, string spellName, ulong spellSenderCharacterId = 0)
     {
         CharacterSpellObject spellObject = FindSpellObject(spellType, spellName, spellSenderCharacterId);
         if (spellObject == null)
@@ -295,7 +295,7 @@ public class CharacterSpellManager
         return (T)CreateCharacterSpellObject(spellType);
     }
 
-    public void AddSpell(CharacterSpellObject spellObject, AttackExtender.SpellEffect spellEffect)
+    public void AddSpell(CharacterSpellObject spellObject, AttackExtender.SpellEffect spellEffect = null)
     {
         if (spellEffect != null && spellEffect.EffectPrefab != null)
         {

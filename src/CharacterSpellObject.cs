@@ -1,8 +1,4 @@
 using UnityEngine;
-using Neptune.GameLogic;
-using Neptune.CrewClash;
-using Neptune.CrewClash.FSM;
-using FSM;
 
 // 스펠 관리 class
 public class CharacterSpellObject

@@ -28,7 +28,7 @@ public class CharacterStateDeath : CharacterStateIdle
             base.ImportFromJsonObject(ownerCharacter, jsonData);
 
             // A missing field gives 0 as the attacker id.
-            jsonData.GetField(out AttackerCharacterId, "AttackerCharacterId", 0UL);
+            jsonData.GetField(ref AttackerCharacterId, "AttackerCharacterId", 0UL);
         }
     } // CharacterStateDeathParams
 
@@ -178,7 +178,7 @@ public class CharacterStateDeath : CharacterStateIdle
         // IMMEDIATE removes the character from its troop and destroys the object. Otherwise the
         // object is only deactivated and repainted white. Only this second path sets
         // DeathIsProcessed.
-        if(ownerTroop.GetCharacterDestroyType() == Troop.CHARACTER_DESTROY_TYPE.IMMEDIATE)
+        if(ownerTroop.GetCharacterDestroyType() == CHARACTER_DESTORY_TYPE.IMMEDIATE)
         {
             ownerTroop.RemoveCharacter(StateManager.OwnerCharacter);
             UnityEngine.Object.Destroy(StateManager.OwnerCharacter.gameObject);

@@ -42,9 +42,9 @@ public class CharacterStateGrabbed : CharacterStateIdle
 
             GrabberCharacterLocation = Vector3FromJSONObject(jsonData.GetField("GrabberCharacterLocation"));
 
-            jsonData.GetField(out GrabReleaseTime, "GrabReleaseTime", 0.0f);
+            jsonData.GetField(ref GrabReleaseTime, "GrabReleaseTime", 0.0f);
 
-            jsonData.GetField(out GrabbedSkillName, "GrabbedSkillName", string.Empty);
+            jsonData.GetField(ref GrabbedSkillName, "GrabbedSkillName", string.Empty);
         }
     } // CharacterStateGrabbedParams
 

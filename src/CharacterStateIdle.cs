@@ -26,7 +26,7 @@ public class CharacterStateIdle : CharacterState
             base.ImportFromJsonObject(ownerCharacter, jsonData);
 
             // A missing field gives 0, meaning no wait.
-            jsonData.GetField(out WaitTime, "WaitTime", 0.0f);
+            jsonData.GetField(ref WaitTime, "WaitTime", 0.0f);
         }
     } // CharacterStateIdleParams
 

@@ -29,9 +29,9 @@ public class CharacterStateMoveForAttack : CharacterState
         public override void ImportFromJsonObject(Character ownerCharacter, JSONObject jsonData)
         {
             base.ImportFromJsonObject(ownerCharacter, jsonData);
-            OwnedSkillToAttack = CharacterStateMoveForAttack.CharacterOwnedSkillFromJSONObject(ownerCharacter, jsonData.GetField("OwnedSkillToAttack"));
-            TargetActor = CharacterStateMoveForAttack.ActorFromJSONObject(jsonData.GetField("TargetActor"));
-            TargetLocation = CharacterStateMoveForAttack.Vector3FromJSONObject(jsonData.GetField("TargetLocation"));
+            OwnedSkillToAttack = CharacterOwnedSkillFromJSONObject(ownerCharacter, jsonData.GetField("OwnedSkillToAttack"));
+            TargetActor = ActorFromJSONObject(jsonData.GetField("TargetActor"));
+            TargetLocation = Vector3FromJSONObject(jsonData.GetField("TargetLocation"));
         }
     }
 

@@ -33,9 +33,9 @@ public class CharacterStateMoveSkillDirecting : CharacterState
         {
             JSONObject retObj = base.ExportToJsonObject(ownerCharacter);
 
-            retObj.AddField("MovePoint", CharacterStateMoveSkillDirecting.Vector3ToJSONObject(MovePoint));
+            retObj.AddField("MovePoint", Vector3ToJSONObject(MovePoint));
             retObj.AddField("OwnedSkillToAttack", CharacterOwnedSkillToJSONObject(OwnedSkillToAttack));
-            retObj.AddField("SkillTargetPoint", CharacterStateMoveSkillDirecting.Vector3ToJSONObject(SkillTargetPoint));
+            retObj.AddField("SkillTargetPoint", Vector3ToJSONObject(SkillTargetPoint));
             retObj.AddField("SkillDir", SkillDir);
 
             return retObj;
@@ -45,9 +45,9 @@ public class CharacterStateMoveSkillDirecting : CharacterState
         {
             base.ImportFromJsonObject(ownerCharacter, jsonData);
 
-            MovePoint = CharacterStateMoveForAttack.Vector3FromJSONObject(jsonData.GetField("MovePoint"));
-            OwnedSkillToAttack = CharacterStateMoveForAttack.CharacterOwnedSkillFromJSONObject(ownerCharacter, jsonData.GetField("OwnedSkillToAttack"));
-            SkillTargetPoint = CharacterStateMoveForAttack.Vector3FromJSONObject(jsonData.GetField("SkillTargetPoint"));
+            MovePoint = Vector3FromJSONObject(jsonData.GetField("MovePoint"));
+            OwnedSkillToAttack = CharacterOwnedSkillFromJSONObject(ownerCharacter, jsonData.GetField("OwnedSkillToAttack"));
+            SkillTargetPoint = Vector3FromJSONObject(jsonData.GetField("SkillTargetPoint"));
             // SkillDir falls back to 0 when absent, which leaves the owner's facing unchanged at
             // cast time.
             jsonData.GetField(ref SkillDir, "SkillDir", 0);

@@ -219,7 +219,7 @@ public class CharacterStateMoveTo : CharacterState
         return CharacterStateMoveTo.MakeStateParams(moveParam, false, aiOnMovementIsDoen);
     }
 
-    public static CharacterStateMoveToParams MakeStateParams_MoveToTargetCharacterFormation(Character targetCharacter, Character ownerCharacter, float speed, float doneOnArrivedRadius,float doneOnTimeAfter, bool ignoreYDistance, CharacterMovement.FLIP_COMMAND_TYPE flipType, AI_ON_MOVEMENT_IS_DONE aiOnMovementIsDoen)
+    public static CharacterStateMoveToParams MakeStateParams_MoveToTargetCharacterFormation(Character targetCharacter, Character ownerCharacter, float speed, float doneOnArrivedRadius,float doneOnTimeAfter, bool ignoreYDistance, CharacterMovement.FLIP_COMMAND_TYPE flipType = CharacterMovement.FLIP_COMMAND_TYPE.FLIP_UNKNWON, AI_ON_MOVEMENT_IS_DONE aiOnMovementIsDoen = AI_ON_MOVEMENT_IS_DONE.AI_IDLE)
     {
         InternalMovement.MoveToTargetCharacterFormationParams moveParam = InternalMovement.MoveToTargetCharacterFormationParams.MakeParams(targetCharacter, ownerCharacter, speed, doneOnArrivedRadius,  doneOnTimeAfter, ignoreYDistance, flipType);
         return CharacterStateMoveTo.MakeStateParams(moveParam, false, aiOnMovementIsDoen);

@@ -108,7 +108,7 @@ public class ChattingMenu : MainMenuBase
 		// Auto scrolling if buttom.
 		if (this.TouchScroller_Chatting != null) {
 			// Get self touch state.
-			if (this.TouchScroller_Chatting.GetTouchState() == TouchScroller.TOUCH_STATE.NONE) {
+			if (this.TouchScroller_Chatting.GetTouchState() == TouchScroller.TOUCH_STATE.UNTOUCH) {
 				// Check scroll is out of bounds.
 				if (this.TouchScroller_Chatting.IsOutOfScrollerBounds() == false) {
 					// Auto scroll resumes only once the touch is released and the scroll has

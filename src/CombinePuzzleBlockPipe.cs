@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using GameDataEnum;
 
 /// <summary>
 /// Row of coloured blocks for the team. The list index of a container is its slot; slot 0 is the
@@ -10,7 +9,7 @@ using GameDataEnum;
 /// </summary>
 public class CombinePuzzleBlockPipe : MonoBehaviour
 {
-    public CombinePuzzleBlockContainer.BLOCK_CONTAINER_TYPE BlockContainerType = CombinePuzzleBlockContainer.BLOCK_CONTAINER_TYPE.NORMAL;
+    public CombinePuzzleBlockContainer.BLOCK_CONTAINER_TYPE BlockContainerType = CombinePuzzleBlockContainer.BLOCK_CONTAINER_TYPE.BLOCK_CONTAINER_COUNT;
     public GameObject PuzzleBlockContainerPrefab;
     public GameObject DefaultNormalPuzzleBlockPrefab;
     public GameObject DefaultNormalPuzzleBlockDimmedPrefab;

@@ -122,14 +122,14 @@ public class DamageNumberText : MonoBehaviour
     }
 
     /// <summary>
-    /// W replaces the whole colour; RGB keeps each sprite's alpha; A changes only alpha, which
+    /// RGBA replaces the whole colour; RGB keeps each sprite's alpha; A changes only alpha, which
     /// suits fades.
     /// </summary>
     public void SetLettersColor(ColorCopyer.COPY_COLOR_TYPE CopyColorType, Color c)
     {
         foreach (var spriteRenderer in SpriteRenderers)
         {
-            if (CopyColorType == ColorCopyer.COPY_COLOR_TYPE.W)
+            if (CopyColorType == ColorCopyer.COPY_COLOR_TYPE.RGBA)
             {
                 spriteRenderer.color = c;
             }

@@ -115,7 +115,7 @@ public class DialogBase : MonoBehaviour
 	/// </summary>
 	static public DialogBase SpawnDialog( GameObject dialogPrefab, 
 		                                  DialogButtonDelegate dialogButtonDelegate, 
-		                                  GameObject caller )
+		                                  GameObject caller = null )
 	{
 		if( dialogPrefab == null )
 		{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SpiritSphereCommon;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameServerPacket;
-using SimpleJSON;
 
 public class ExtendedDb : MonoBehaviour {
     /// <summary>

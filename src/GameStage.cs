@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using LevelDesign;
+using static LevelDesign;
 
 public class GameStage : MonoBehaviour
 {

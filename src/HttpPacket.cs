@@ -75,7 +75,7 @@ public class HttpPacket : MonoBehaviour {
         return this.SendPacket(sendingData, recvDelegate, ownerObject, paramObject);
     }
 
-    public HttpPacket SendJsonPacket(string url, JSONObject toSendData, HttpPacketDelegate recvDelegate, GameObject ownerObject, object paramObject)
+    public HttpPacket SendJsonPacket(string url, JSONObject toSendData, HttpPacketDelegate recvDelegate = null, GameObject ownerObject = null, object paramObject = null)
     {
         string fullUrl = BaseUrl + url;
         HttpSendingData sendingData = new HttpSendingData();
@@ -126,7 +126,7 @@ public class HttpPacket : MonoBehaviour {
         return makePacket;
     }
 
-    public HttpPacket SendDelegatePacket(HttpPacketDelegate recvDelegate, GameObject ownerObject, object paramObject)
+    public HttpPacket SendDelegatePacket(HttpPacketDelegate recvDelegate, GameObject ownerObject = null, object paramObject = null)
     {
         HttpPacket makePacket = CreateHttpPacket();
         makePacket.BaseUrl = this.BaseUrl;

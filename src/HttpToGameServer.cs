@@ -36,7 +36,7 @@ public class HttpToGameServer : MonoBehaviour
 	}
 
 	public static HttpPacket SendJsonPacketFromRoot(string url, JSONObject jsonObject, HttpPacketDelegate recvDelegate,
-	                                                GameObject ownerObject, object paramObject)
+	                                                GameObject ownerObject = null, object paramObject = null)
 	{
 		HttpPacket rootPacket = GetRootHttpPacket();
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using norsarelEditor;
 
 /// <summary>
 /// Language picker dialog. Selecting a language applies it at once to the user data, the game info

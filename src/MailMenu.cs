@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using norsarelEditor;
 
 /// <summary>
 /// Mailbox menu. It lists a deep copy of the polled mails, accepts one or all of them through

@@ -26,7 +26,7 @@ public class MaintenanceServer : MonoBehaviour
 
 		// Live targets, or an explicit skip flag, bypass the maintenance check and let the user
 		// play at once.
-		if ((GameServerUrl.GetServerTargetType() == GameServerUrl.SERVER_TARGET_TYPE.LIVE) || gameServerUrl.SkipMaintenanceServer == true)
+		if ((GameServerUrl.GetServerTargetType() == GameServerUrl.SERVER_TARGET_TYPE.REAL_SERVER) || gameServerUrl.SkipMaintenanceServer == true)
 		{
 			ResultType = CHECKING_RESULT_TYPE.RESULT_PLAYING_GAME;
 			AttackOnServerBreak attackOnServerBreak = AttackOnServerBreak.GetAttackOnServerBreak();

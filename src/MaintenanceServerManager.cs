@@ -129,7 +129,7 @@ public class MaintenanceServerManager : MonoBehaviour
 	{
 		// Against a local server no root packet is created, so every maintenance-server send is
 		// skipped.
-		if( GameServerUrl.GetServerTargetType() == GameServerUrl.ServerTargetType.LocalServerTargetType ) {
+		if( GameServerUrl.GetServerTargetType() == GameServerUrl.SERVER_TARGET_TYPE.LOCAL_SERVER ) {
 			return;
 		}
 

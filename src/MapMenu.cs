@@ -728,7 +728,7 @@ public class MapMenu : MainMenuBase {
 		List<LevelDesign.STAGE_REWARD_TYPE> rewardList = new List<LevelDesign.STAGE_REWARD_TYPE>();
 
 		switch(battleData.RewardUiType) {
-		case LevelDesign.REWARD_UI_TYPE.DROP_SLOT:
+		case LevelDesign.REWARD_UI_TYPE.DROP_ITEM:
 		{
 			foreach(LevelDesign.DropItemSlot dropItemSlot in stageData.DropItemSlots) {
 				foreach(LevelDesign.STAGE_REWARD_TYPE stageRewardType in dropItemSlot.OneOfItems) {
@@ -784,7 +784,7 @@ public class MapMenu : MainMenuBase {
 		List<LevelDesign.STAGE_REWARD_TYPE> rewardItemList = new List<LevelDesign.STAGE_REWARD_TYPE>();
 		
 		switch(battleData.RewardUiType) {
-		case LevelDesign.REWARD_UI_TYPE.DROP_SLOT:
+		case LevelDesign.REWARD_UI_TYPE.DROP_ITEM:
 		{
 			int difficultyList = (int)gameId.Difficulty;
 			// Drop-slot stages hold one star range per difficulty, indexed by the enum value.

@@ -806,7 +806,7 @@ public class MultiplayGame : MonoBehaviour
 			
 			character.StateManager.ChangeStateByRemoteUser(stateParams);
 			
-			if(changeCharacterState.ai_pattern == (int)CHARACTER_AI_PATTERN.DEATH)
+			if(changeCharacterState.ai_pattern == (int)CHARACTER_AI_PATTERN.AI_DEATH)
 			{
 				// This cast holds only while CreateStateParams returns death params for the DEATH
 				// pattern; otherwise it throws.

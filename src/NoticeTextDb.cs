@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameServerPacket;
 
 public class NoticeTextDb : MultiMessage {
     public void ChangeLanguageText(string languageCode) {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameServerPacket;
-using SimpleJSON;
 
 public class QuestConverterDb : MonoBehaviour {
     public void ConvertAllDbQuests(string dbUserId, string dbUserPassword) {

@@ -110,7 +110,7 @@ public class QuestManager : QuestSchema
 		// 협력 스테이지는 별도 처리.
 		if(gameId.BattleId == "troop_battle")
 		{
-			if(battleResult == GameStage.GAME_END_TYPE.battle_end_win)
+			if(battleResult == GameStage.GAME_END_TYPE.battle_end_clear)
 			{
 				OnQuest_TroopBattle(true);
 			}
@@ -122,7 +122,7 @@ public class QuestManager : QuestSchema
 			return;
 		}
 
-		if (battleResult != GameStage.GAME_END_TYPE.battle_end_win)
+		if (battleResult != GameStage.GAME_END_TYPE.battle_end_clear)
 		{
 			return;
 		}

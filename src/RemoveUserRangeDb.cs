@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameServerPacket;
 
 public class RemoveUserRangeDb : MonoBehaviour {
     public int RemovingUserRangeBase = 0;

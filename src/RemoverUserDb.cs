@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameServerPacket;
 using System.Collections.Generic;
 
 public class RemoverUserDb : MonoBehaviour {

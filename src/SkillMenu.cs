@@ -90,7 +90,7 @@ public class SkillMenu : MainMenuBase
 		{
 			UserData UserData = GameInfo.GetMyUserData();
 			DbCharacterInfo DbCharacterInfo = UserData.FindCharacter(InitialCharacterId);
-			PrefabCharacterInfo PrefabCharacterInfo = DbCharacterInfo.PrefabCharacterInfo;
+			CharacterInfo PrefabCharacterInfo = DbCharacterInfo.PrefabCharacterInfo;
 			SetFocusingTab(PrefabCharacterInfo.ClassType.ToString(), DbCharacterInfo, true);
 		}
 		else

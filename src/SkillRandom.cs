@@ -13,7 +13,7 @@ public class SkillRandom
         ATTACK_EXTENDER
     }
 
-    public void SetRandomSeed(uint randomSeed, int weaponDepth)
+    public void SetRandomSeed(uint randomSeed, int weaponDepth = 0)
     {
         MyRandomSeed = randomSeed;
         ChildRandomSeed = randomSeed;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using LevelDesign;
+using static LevelDesign;
 
 /// <summary>
 /// Puts an aggro spell carrying AggroValue on the target. The attacker is recorded as the sender.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using LevelDesign;
+using static LevelDesign;
 
 /// <summary>
 /// Applied at once and never reverted, with no spell object and no expiry.

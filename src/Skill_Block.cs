@@ -115,7 +115,7 @@ public class Skill_Block : AttackExtender
 	/// </summary>
 	void GenerateDirectPuzzleBlock(Player targetPlayer, ulong characterId, int blockCount)
 	{
-		AutoUserPuzzleExecutor auto_user_puzzle_exe = targetPlayer.AutoUserPuzzle;
+		CombinePuzzleAutoGen auto_user_puzzle_exe = targetPlayer.AutoUserPuzzle;
 		if (auto_user_puzzle_exe != null)
 		{
 			auto_user_puzzle_exe.GenerateDirectPuzzleBlock(characterId, blockCount);

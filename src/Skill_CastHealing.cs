@@ -1,5 +1,5 @@
 using UnityEngine;
-using LevelDesign;
+using static LevelDesign;
 
 /// <summary>
 /// The cycle context comes from the serialized field, so healing can tick several times.

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using FSM;
-using Neptune.CrewClash;
 
 /// <summary>
 /// A grab lasts SpellTime. The direction is measured in the attacker's model space.

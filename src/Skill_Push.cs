@@ -23,7 +23,7 @@ public class Skill_Push : AttackExtender
 	// 밀려나는 힘
 	public float RetainVelocity = 0f;
 	/// <summary>
-	/// Takes effect only when SpellTarget is TO_ATTACKER. It shortens the lingering force so the
+	/// Takes effect only when SpellTarget is ToMe. It shortens the lingering force so the
 	/// drift stops near the first enemy found ahead.
 	/// </summary>
 	public bool AutoMoveToTarget = false;
@@ -92,7 +92,7 @@ public class Skill_Push : AttackExtender
 		// skill spell 할당
 		float spell_time = SpellTime;
 		// 자동 위치 이동 방식 검사
-		if (AutoMoveToTarget && SpellTarget == CHARACTER_SPELL_TARGET.TO_ATTACKER)
+		if (AutoMoveToTarget && SpellTarget == SPELL_TARGET.ToMe)
 		{
 			ComputeAutoTarget(attackCharacter, ref spell_time);
 		}
@@ -112,7 +112,7 @@ public class Skill_Push : AttackExtender
 
 			if (false == is_safe_invoke_velocity)
 			{
-				if (SpellTarget == CHARACTER_SPELL_TARGET.TO_ATTACKER)
+				if (SpellTarget == SPELL_TARGET.ToMe)
 				{
 					targetCharacter.SetPushedVelocity(push_velocity, SpellTarget);
 				}

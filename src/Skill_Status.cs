@@ -4,7 +4,7 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using LevelDesign;
+using static LevelDesign;
 
 public class Skill_Status : AttackExtender
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Each method spawns the prefab event of the same name through EventCommander and returns the

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MultiLanguage;
+using static MultiLanguage;
 
 public class StageGameInfoUi : MonoBehaviour {
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MultiLanguage;
+using static MultiLanguage;
 
 /// <summary>
 /// Shows the enemy that currently matters most, ranked by base stats, how recently it was hit and

@@ -437,7 +437,7 @@ public class StartSceneAnimation : AnimationControlNotifier
 					//	high chance, in this section.
 				}
 				else
-				if (GameLogInComponent.LogInState == GameLogIn.LOGIN_STATE.NONE)
+				if (GameLogInComponent.LogInState == GameLogIn.LOGIN_STATE.LOGIN_NONE)
 				{
 					// With no login started, a tap opens the manual login menu, and this scene
 					// object is destroyed.

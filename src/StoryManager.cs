@@ -348,7 +348,7 @@ public class StoryManager : ServerKeyStorageManager
 	/// <param name="battleResult">Battle result.</param>
 	public string OnEndBattle(GameInfo.GameId gameId, GameStage.GAME_END_TYPE battleResult)
 	{
-		if (battleResult != GameStage.GAME_END_TYPE.VICTORY)
+		if (battleResult != GameStage.GAME_END_TYPE.battle_end_clear)
 		{
 			return string.Empty;
 		}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using LitJson;
 
 /// <summary>
 /// Lifts a spawned fighter upward each frame until its base passes SummonBasePosition, then

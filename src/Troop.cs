@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using LitJson;
 
 /// <summary>
 /// A squad of fighters owned by one player, with per-tick cached centre, sight range and front

@@ -27,9 +27,9 @@ public class TutorialSchema : MonoBehaviour
         {
             CinemaPrefabInfo cinemaPrefabInfo = prefabInfo.Prefab.GetComponent<CinemaPrefabInfo>();
             if (cinemaPrefabInfo == null) continue;
-            // Only prefabs whose storage type is Normal count as playable tutorials; others are
+            // Only prefabs whose storage type is TUTORIAL count as playable tutorials; others are
             // skipped.
-            if (cinemaPrefabInfo.StorageType != StorageType.Normal) continue;
+            if (cinemaPrefabInfo.StorageType != CinemaPrefabInfo.STORAGE_TYPE.TUTORIAL) continue;
 
             TutorialList.Add(cinemaPrefabInfo.gameObject.name);
         }

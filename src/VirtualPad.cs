@@ -22,6 +22,7 @@ public class VirtualPad : UserController
 		PAD_DISPLAY_DIR,		// 方向のグラフィックを表示
 		PAD_DISPLAY_CURSOR,		// カーソルのグラフィックを表示
 		PAD_DISPLAY_DIR_CURSOR,	// 方向、カーソルのグラフィックを表示
+		PAD_DISPLAY_NONE,		// グラフィックを表示しない
 	}	
 	
 	// パッド方向
@@ -456,7 +457,7 @@ public class VirtualPad : UserController
 		Character.CharacterOwnedSkill ownedSkill = OwnerCharacter.GetPlayingOwnedSkill();
 		if(ownedSkill != null) {
 			// 攻撃スキルだったら切り替える
-			if(ownedSkill.SkillTreeDataPrefab.SkillAttachedType == Skill.SKILL_ATTACHED_TYPE.ATTACK) {
+			if(ownedSkill.SkillTreeDataPrefab.SkillAttachedType == SKILL_ATTACHED_TYPE.SKILL_ATTACHED_BASIC) {
 				OwnerCharacter.AiGoUserControl();
 				return;
 			}

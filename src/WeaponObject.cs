@@ -79,11 +79,11 @@ public class WeaponObject : MonoBehaviour
 			AssistStatus victimCurrentStatus = victim.GetCurrentCharacterStatus();
 			// Each roll is keyed by the victim's character id and a category, so the same weapon
 			// rolls separately per victim and per kind of chance.
-			WeaponRandomResult.IsDodge = WeaponRandom.IsStateRandomChoosed(victim.CharacterGameData.character_id, SkillRandom.RANDOM_CATEGORY.SHOOT_TO_DODGE, victimCurrentStatus.Dodge);
-			WeaponRandomResult.IsCri = WeaponRandom.IsStateRandomChoosed(victim.CharacterGameData.character_id, SkillRandom.RANDOM_CATEGORY.SHOOT_TO_CRI, (float)AttackerCri);
+			WeaponRandomResult.IsDodge = WeaponRandom.IsStateRandomChoosed(victim.CharacterGameData.character_id, (int)SkillRandom.STATE_TYPE.DODGE, victimCurrentStatus.Dodge);
+			WeaponRandomResult.IsCri = WeaponRandom.IsStateRandomChoosed(victim.CharacterGameData.character_id, (int)SkillRandom.STATE_TYPE.CRI, (float)AttackerCri);
 			// The add-on chance comes from the skill-tree override when one is set, else from the
 			// weapon's own value.
-			WeaponRandomResult.IsAttackExtenders = WeaponRandom.IsStateRandomChoosed(victim.CharacterGameData.character_id, SkillRandom.RANDOM_CATEGORY.WEAPON_TO_ATTACK_EXTENDERS, weaponObject.GetPlayingAttackExtendersProbability());
+			WeaponRandomResult.IsAttackExtenders = WeaponRandom.IsStateRandomChoosed(victim.CharacterGameData.character_id, (int)SkillRandom.STATE_TYPE.ATTACK_EXTENDER, weaponObject.GetPlayingAttackExtendersProbability());
 		}
 	}
 
@@ -250,7 +250,7 @@ public class WeaponObject : MonoBehaviour
 
 	virtual public Bounds		GetInstantCollisonBounds()
 	{
-		Bounds	nothingBounds;
+		Bounds	nothingBounds = new Bounds();
 		nothingBounds.center = Vector3.zero;
 		nothingBounds.extents = Vector3.zero;
 
@@ -312,7 +312,7 @@ public class WeaponObject : MonoBehaviour
 				{
 					isVictimEnemy = victimCharacter.IsEnemy(WeaponParamData.AttackerTeamId);
 				}
-				if (AttackExtender.SPELL_TARGET_TYPE.SPELL_FRIEND != attackExtender.SpellTarget &&
+				if (AttackExtender.SPELL_TARGET.ToMe != attackExtender.SpellTarget &&
 				    (isVictimEnemy || isVictimGod))
 				{
 					continue;

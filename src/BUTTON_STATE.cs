@@ -1,0 +1,9 @@
+/// <summary>
+/// State of a GuiButton: usable, held down, or greyed out and unusable.
+/// </summary>
+public enum BUTTON_STATE
+{
+    NORMAL,
+    PRESSED,
+    DIMMED,
+}

@@ -1,0 +1,36 @@
+using UnityEngine;
+
+/// <summary>
+/// Animation clips of the skills, by animation name (Resources folder "SkillAnimation"). Each
+/// clip is a prefab whose AnimationClipObject holds it.
+/// </summary>
+public class SkillAnimationFactory : ResourceFactory
+{
+    private static SkillAnimationFactory FactoryInstance = null;
+
+    private SkillAnimationFactory() : base("SkillAnimation")
+    {
+    }
+
+    public static SkillAnimationFactory GetFactory()
+    {
+        if (FactoryInstance == null)
+        {
+            FactoryInstance = new SkillAnimationFactory();
+        }
+        return FactoryInstance;
+    }
+
+    /// <summary>
+    /// Null when the folder holds no clip of that name.
+    /// </summary>
+    public AnimationClip FindAnimationClip(string animationName)
+    {
+        AnimationClipObject clipObject = FindPrefabComponent<AnimationClipObject>(animationName);
+        if (clipObject == null)
+        {
+            return null;
+        }
+        return clipObject.AnimationClip;
+    }
+}

@@ -1,0 +1,519 @@
+// Stand-in for the game's servers, written for this project: the one in-memory store of users
+// that every request reads and changes. Callers hold Sync while they use it.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public sealed class FriendshipRequest
+    {
+        public ulong FriendshipId;
+        public ulong FromId;
+        public ulong ToId;
+    }
+
+    /// <summary>
+    /// A login event set by /events/set: each user logging in while it runs gets its reward once, by mail.
+    /// </summary>
+    public sealed class GameEvent
+    {
+        public string EventFullId = string.Empty;
+        public long StartMs;
+        public long EndMs;
+        public string RewardItemId = string.Empty;
+        public int RewardItemCount;
+        public string RewardProductId = string.Empty;
+        public int RewardProductCount;
+        public string MailMessage = string.Empty;
+    }
+
+    /// <summary>
+    /// A push message handed to /gcm/*/send; kept, since there is no push service to deliver it.
+    /// </summary>
+    public sealed class PushMessage
+    {
+        public List<ulong> UserIds = new List<ulong>();
+        public string GcmToken = string.Empty;
+        public string Text = string.Empty;
+    }
+
+    public sealed class UserStore
+    {
+        public readonly object Sync = new object();
+        public readonly ServerSettings Settings;
+        public readonly Dictionary<ulong, StoredUser> Users = new Dictionary<ulong, StoredUser>();
+        public readonly List<FriendshipRequest> FriendshipRequests = new List<FriendshipRequest>();
+        public readonly List<GameEvent> Events = new List<GameEvent>();
+        public readonly List<PushMessage> PushMessages = new List<PushMessage>();
+        public readonly HashSet<ulong> HackUserIds = new HashSet<ulong>();
+        /// <summary>Payload ids handed out by /google/receipts/receipt/gen_payload, by user.</summary>
+        public readonly Dictionary<string, ulong> IssuedPayloads = new Dictionary<string, ulong>();
+        /// <summary>Notices set by /rules/notices/set, handed back in every login reply.</summary>
+        public JsonNode Notices;
+        /// <summary>The quest schema set by /rules/quests/set: category → type → array of quests.</summary>
+        public JsonObject QuestSchema;
+        public string QuestSchemaVersion = string.Empty;
+
+        readonly Random random = new Random();
+        ulong nextUserId = 1000;
+        ulong nextRowId = 1;
+        ulong nextMailId = 1;
+        ulong nextFriendshipId = 1;
+        int nextLoginId = 1;
+
+        public UserStore(ServerSettings settings)
+        {
+            Settings = settings;
+        }
+
+        public static long NowMs()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        }
+
+        public Random Random
+        {
+            get { return random; }
+        }
+
+        public ulong NewRowId()
+        {
+            return nextRowId++;
+        }
+
+        public int NewLoginId()
+        {
+            return nextLoginId++;
+        }
+
+        // ---- server time -------------------------------------------------------------------
+
+        /// <summary>Start of the current day (UTC), and its revision "yyyyMM_d" (the month revision
+        /// and the date, as the client joins them for the monthly attendance).</summary>
+        public static long DayStartMs(out string revision)
+        {
+            DateTime now = DateTime.UtcNow;
+            revision = MonthRevision(now) + "_" + now.Day.ToString(CultureInfo.InvariantCulture);
+            return new DateTimeOffset(now.Date, TimeSpan.Zero).ToUnixTimeMilliseconds();
+        }
+
+        public static long WeekStartMs(out string revision)
+        {
+            DateTime now = DateTime.UtcNow;
+            int sinceMonday = ((int)now.DayOfWeek + 6) % 7;
+            DateTime monday = now.Date.AddDays(-sinceMonday);
+            revision = monday.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            return new DateTimeOffset(monday, TimeSpan.Zero).ToUnixTimeMilliseconds();
+        }
+
+        public static string MonthRevision(DateTime time)
+        {
+            return time.ToString("yyyyMM", CultureInfo.InvariantCulture);
+        }
+
+        public static string DailyVersion()
+        {
+            string revision;
+            DayStartMs(out revision);
+            return revision;
+        }
+
+        /// <summary>{now, event_timers{day, week}} as /server_times/get and the login reply carry it.</summary>
+        public static JsonObject ServerTimes()
+        {
+            string dayRevision;
+            string weekRevision;
+            long dayMs = DayStartMs(out dayRevision);
+            long weekMs = WeekStartMs(out weekRevision);
+            return new JsonObject
+            {
+                ["now"] = NowMs(),
+                ["event_timers"] = new JsonObject
+                {
+                    ["day"] = new JsonObject { ["event_ms"] = dayMs, ["revision"] = dayRevision },
+                    ["week"] = new JsonObject { ["event_ms"] = weekMs, ["revision"] = weekRevision },
+                },
+            };
+        }
+
+        // ---- users -------------------------------------------------------------------------
+
+        public StoredUser Find(ulong userId)
+        {
+            StoredUser user;
+            return Users.TryGetValue(userId, out user) ? user : null;
+        }
+
+        public StoredUser FindAccount(string kind, string key)
+        {
+            foreach (StoredUser user in Users.Values)
+            {
+                if (user.AccountKind == kind && user.AccountKey == key)
+                {
+                    return user;
+                }
+            }
+            return null;
+        }
+
+        public bool UserNameIsTaken(string userName, ulong exceptUserId)
+        {
+            foreach (StoredUser user in Users.Values)
+            {
+                if (user.UserId != exceptUserId && user.UserName == userName)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A new account with the starting characters, items, regen tickets and battle lineups.
+        /// </summary>
+        public StoredUser CreateUser(string kind, string key, string password, string userName)
+        {
+            StoredUser user = new StoredUser();
+            user.UserId = nextUserId++;
+            user.AccountKind = kind;
+            user.AccountKey = key;
+            user.Password = password ?? string.Empty;
+            // A name somebody already has is left empty, so the client asks for a nickname.
+            user.UserName = (string.IsNullOrEmpty(userName) || UserNameIsTaken(userName, 0)) ? string.Empty : userName;
+            user.UserNameEditableCount = Settings.UserNameEditableCount;
+            user.UserLevel = Settings.StartUserLevel;
+            user.MaxCharacters = Settings.StartMaxCharacters;
+            user.MaxWeapons = Settings.StartMaxWeapons;
+            user.MaxSoulstones = Settings.StartMaxSoulstones;
+            user.TroopBattleRevision = WeekRevision();
+
+            foreach (KeyValuePair<string, int> item in Settings.StartItems)
+            {
+                user.Items[item.Key] = item.Value;
+            }
+            foreach (string itemNameId in Settings.EquipmentItems)
+            {
+                user.Equipments[itemNameId] = 0;
+            }
+            foreach (string itemNameId in Settings.LifetimeItems)
+            {
+                user.LifetimeItems[itemNameId] = 0;
+            }
+            long now = NowMs();
+            foreach (RegenRule rule in Settings.RegenItems)
+            {
+                if (!user.Items.ContainsKey(rule.ItemNameId))
+                {
+                    user.Items[rule.ItemNameId] = rule.MaxCount;
+                }
+                user.RegenIds[rule.ItemNameId] = NewRowId();
+                user.RegenTimes[rule.ItemNameId] = now;
+            }
+            foreach (int characterInfoId in Settings.StartCharacterInfoIds)
+            {
+                user.Characters.Add(NewCharacter(characterInfoId, 1));
+            }
+            StoredCharacter creature = null;
+            if (Settings.StartCreatureInfoId != 0)
+            {
+                creature = NewCharacter(Settings.StartCreatureInfoId, 1);
+                user.Characters.Add(creature);
+            }
+            if (user.Characters.Count > 0)
+            {
+                user.UserCharacterId = user.Characters[0].CharacterId;
+            }
+            foreach (string battleId in Settings.BattleIds)
+            {
+                BattleLineup lineup = new BattleLineup();
+                for (int i = 0; i < 3 && i < Settings.StartCharacterInfoIds.Count; ++i)
+                {
+                    lineup.Characters[i] = user.Characters[i].CharacterId;
+                }
+                lineup.Creature = creature == null ? 0 : creature.CharacterId;
+                user.Lineups[battleId] = lineup;
+            }
+            user.Quests = InitialQuests();
+
+            Users[user.UserId] = user;
+            return user;
+        }
+
+        public StoredCharacter NewCharacter(int characterInfoId, int starLevel)
+        {
+            return new StoredCharacter
+            {
+                CharacterId = NewRowId(),
+                CharacterInfoId = characterInfoId,
+                StarLevel = starLevel,
+                CharLevel = Settings.StartCharLevel,
+            };
+        }
+
+        public static string WeekRevision()
+        {
+            string revision;
+            WeekStartMs(out revision);
+            return revision;
+        }
+
+        /// <summary>Zero progress for every quest of the schema (empty when no schema was set).</summary>
+        public JsonObject InitialQuests()
+        {
+            JsonObject quests = new JsonObject();
+            if (QuestSchema == null)
+            {
+                return quests;
+            }
+            foreach (KeyValuePair<string, JsonNode> category in QuestSchema)
+            {
+                JsonObject types = new JsonObject();
+                JsonObject schemaTypes = category.Value as JsonObject;
+                if (schemaTypes != null)
+                {
+                    foreach (KeyValuePair<string, JsonNode> type in schemaTypes)
+                    {
+                        int count = type.Value is JsonArray list ? list.Count : 0;
+                        JsonArray status = new JsonArray();
+                        JsonArray counts = new JsonArray();
+                        for (int i = 0; i < count; ++i)
+                        {
+                            status.Add(0);
+                            counts.Add(0);
+                        }
+                        types[type.Key] = new JsonObject { ["status"] = status, ["counts"] = counts };
+                    }
+                }
+                quests[category.Key] = types;
+            }
+            return quests;
+        }
+
+        /// <summary>
+        /// Brings the regen items up to date: one unit per RegenMinutes since the last one, up to the maximum.
+        /// </summary>
+        public void RefreshRegenItems(StoredUser user)
+        {
+            long now = NowMs();
+            foreach (RegenRule rule in Settings.RegenItems)
+            {
+                if (!user.RegenIds.ContainsKey(rule.ItemNameId))
+                {
+                    user.RegenIds[rule.ItemNameId] = NewRowId();
+                    user.RegenTimes[rule.ItemNameId] = now;
+                }
+                int count = user.GetItem(rule.ItemNameId);
+                long periodMs = Math.Max(1, rule.RegenMinutes) * 60000L;
+                if (count >= rule.MaxCount)
+                {
+                    user.RegenTimes[rule.ItemNameId] = now;
+                    continue;
+                }
+                long since = now - user.RegenTimes[rule.ItemNameId];
+                long gained = since / periodMs;
+                if (gained <= 0)
+                {
+                    continue;
+                }
+                int newCount = (int)Math.Min(rule.MaxCount, count + gained);
+                user.Items[rule.ItemNameId] = newCount;
+                user.RegenTimes[rule.ItemNameId] = newCount >= rule.MaxCount ? now : user.RegenTimes[rule.ItemNameId] + gained * periodMs;
+            }
+        }
+
+        /// <summary>
+        /// Takes a price; false (and nothing taken) when the user has too little.
+        /// </summary>
+        public bool Pay(StoredUser user, string itemNameId, int price)
+        {
+            if (price <= 0)
+            {
+                return true;
+            }
+            int have = user.GetItem(itemNameId);
+            if (have < price)
+            {
+                return false;
+            }
+            user.Items[itemNameId] = have - price;
+            return true;
+        }
+
+        /// <summary>
+        /// A soulstone or weapon option pair with a random type and value.
+        /// </summary>
+        public StoredOption RandomOption()
+        {
+            return new StoredOption
+            {
+                Type = random.Next(1, Math.Max(2, Settings.WeaponOptionTypeCount + 1)),
+                Value = random.Next(1, 11),
+            };
+        }
+
+        /// <summary>
+        /// Gives one grant to the user and records it in the opened result.
+        /// </summary>
+        public void Give(StoredUser user, Grant grant, OpenedResult result)
+        {
+            switch (grant.TableType)
+            {
+                case "characters":
+                {
+                    StoredCharacter character = NewCharacter(grant.CharacterInfoId, Math.Max(1, grant.StarLevel));
+                    user.Characters.Add(character);
+                    result.AddOpened("characters", grant.ItemNameId, character.CharacterId, 1);
+                    result.NewCharacters.Add(user.CharacterRow(character));
+                    break;
+                }
+                case "weapons":
+                {
+                    StoredWeapon weapon = new StoredWeapon { WeaponId = NewRowId(), ItemNameId = grant.ItemNameId, StarLevel = Math.Max(1, grant.StarLevel) };
+                    weapon.Options.Add(RandomOption());
+                    user.Weapons.Add(weapon);
+                    result.AddOpened("weapons", grant.ItemNameId, weapon.WeaponId, 1);
+                    result.NewWeapons.Add(user.WeaponRow(weapon));
+                    break;
+                }
+                case "soulstones":
+                {
+                    StoredSoulstone soulstone = new StoredSoulstone { SoulstoneId = NewRowId(), StarLevel = Math.Max(1, grant.StarLevel) };
+                    soulstone.Options.Add(RandomOption());
+                    user.Soulstones.Add(soulstone);
+                    result.AddOpened("soulstones", grant.ItemNameId, soulstone.SoulstoneId, 1);
+                    result.NewSoulstones.Add(user.SoulstoneRow(soulstone));
+                    break;
+                }
+                default:
+                {
+                    user.Items[grant.ItemNameId] = user.GetItem(grant.ItemNameId) + grant.ItemCount;
+                    result.AddOpened("items", grant.ItemNameId, 0, grant.ItemCount);
+                    result.ItemsChanged = true;
+                    break;
+                }
+            }
+        }
+
+        // ---- mail --------------------------------------------------------------------------
+
+        public StoredMail SendMail(StoredUser to, ulong fromId, string fromName, string productId, List<Grant> items, string message)
+        {
+            StoredMail mail = new StoredMail
+            {
+                MailId = nextMailId++,
+                FromId = fromId,
+                FromName = fromName ?? string.Empty,
+                CreatedMs = NowMs(),
+                ProductId = productId,
+                Message = message ?? string.Empty,
+            };
+            if (items != null)
+            {
+                mail.Items.AddRange(items);
+            }
+            to.Mails.Add(mail);
+            return mail;
+        }
+
+        public JsonObject MailRow(StoredUser to, StoredMail mail)
+        {
+            JsonObject row = new JsonObject
+            {
+                ["mail_id"] = mail.MailId,
+                ["from_id"] = mail.FromId,
+                ["to_id"] = to.UserId,
+                ["created_time"] = DateTimeOffset.FromUnixTimeMilliseconds(mail.CreatedMs).UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                ["product_id"] = mail.ProductId,
+                ["from_name"] = mail.FromName,
+                ["mail_type"] = mail.MailType,
+                ["message"] = mail.Message,
+            };
+            if (mail.ProductId == "ServerProduct")
+            {
+                JsonArray group = new JsonArray();
+                foreach (Grant grant in mail.Items)
+                {
+                    group.Add(new JsonObject { ["item_name_id"] = grant.ItemNameId, ["item_count"] = grant.ItemCount });
+                }
+                row["extended_info"] = Json.ToUglyText(new JsonObject { ["product_items"] = new JsonArray(group) });
+            }
+            return row;
+        }
+
+        // ---- friends -----------------------------------------------------------------------
+
+        public FriendshipRequest AddFriendshipRequest(ulong fromId, ulong toId)
+        {
+            FriendshipRequest request = new FriendshipRequest { FriendshipId = nextFriendshipId++, FromId = fromId, ToId = toId };
+            FriendshipRequests.Add(request);
+            return request;
+        }
+
+        public int RequestedFriendsCount(ulong userId)
+        {
+            return FriendshipRequests.FindAll(x => x.ToId == userId).Count;
+        }
+
+        public void MakeFriends(StoredUser a, StoredUser b)
+        {
+            long now = NowMs();
+            a.Friends[b.UserId] = new StoredFriend { FriendId = b.UserId, SinceMs = now };
+            b.Friends[a.UserId] = new StoredFriend { FriendId = a.UserId, SinceMs = now };
+        }
+
+        /// <summary>
+        /// The friend list shape (friends_login_users, friends_represent_characters, friends_facebooks,
+        /// friends, friends_users) for the given users, seen by the viewer.
+        /// </summary>
+        public JsonObject FriendsRepresent(StoredUser viewer, IEnumerable<StoredUser> users)
+        {
+            JsonArray loginUsers = new JsonArray();
+            JsonArray characters = new JsonArray();
+            JsonArray facebooks = new JsonArray();
+            JsonArray friends = new JsonArray();
+            JsonArray friendsUsers = new JsonArray();
+            foreach (StoredUser user in users)
+            {
+                loginUsers.Add(new JsonObject { ["user_id"] = user.UserId, ["user_name"] = user.UserName });
+                StoredCharacter represent = user.RepresentCharacter();
+                if (represent != null)
+                {
+                    characters.Add(user.CharacterRow(represent));
+                }
+                facebooks.Add(new JsonObject { ["user_id"] = user.UserId, ["facebook_id"] = user.FacebookId });
+                StoredFriend link;
+                if (viewer != null && viewer.Friends.TryGetValue(user.UserId, out link))
+                {
+                    friends.Add(new JsonObject
+                    {
+                        ["user_id"] = viewer.UserId,
+                        ["friend_id"] = user.UserId,
+                        ["honor_sent_time"] = link.HonorSentMs,
+                        ["honor_received"] = link.HonorReceived ? 1 : 0,
+                    });
+                }
+                friendsUsers.Add(new JsonObject { ["user_id"] = user.UserId, ["login_time"] = user.LoginTimeMs, ["user_level"] = user.UserLevel });
+            }
+            return new JsonObject
+            {
+                ["friends_login_users"] = loginUsers,
+                ["friends_represent_characters"] = characters,
+                ["friends_facebooks"] = facebooks,
+                ["friends"] = friends,
+                ["friends_users"] = friendsUsers,
+            };
+        }
+
+        /// <summary>
+        /// A made-up opponent or partner (matching with nobody about): a user of its own that cannot log in.
+        /// </summary>
+        public StoredUser CreateFakeUser()
+        {
+            ulong number = nextUserId;
+            StoredUser user = CreateUser("fake", "fake" + number.ToString(CultureInfo.InvariantCulture), string.Empty, "Player" + number.ToString(CultureInfo.InvariantCulture));
+            return user;
+        }
+    }
+}
