@@ -1,13 +1,17 @@
 // Stand-in for the game's servers, written for this project: the lobby chat, a WebSocket server
-// (WebSocketSharp) with one behaviour on "/" that speaks sub-protocol "echo-protocol". Users join
-// numbered rooms (1..9999); join_room and chat reach everybody in the room in the shapes
+// on 127.0.0.1 (HttpListener's WebSockets) at "/" that speaks sub-protocol "echo-protocol". Users
+// join numbered rooms (1..9999); join_room and chat reach everybody in the room in the shapes
 // AttackOnChatting reads (chat_joined_room, chat_existed_room_users, chat_leaved_room, chat_text).
+// WebSocketSharp-netstandard 1.0.1's server is not used: it calls Delegate.BeginInvoke, which .NET
+// does not support, as soon as a message comes in while another is being handled.
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.WebSockets;
+using System.Text;
 using System.Text.Json.Nodes;
-using WebSocketSharp;
-using WebSocketSharp.Server;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace GameServer
 {
@@ -17,54 +21,47 @@ namespace GameServer
 
         sealed class ChatUser
         {
-            public ChatBehavior Session;
+            public ChatSession Session;
             public ulong UserId;
             public string UserName = string.Empty;
             public int RoomId;
         }
 
-        /// <summary>One WebSocket session; hands everything to the server.</summary>
-        sealed class ChatBehavior : WebSocketBehavior
+        /// <summary>One WebSocket connection; its sends go out one at a time, in order.</summary>
+        sealed class ChatSession
         {
-            public ChatServer Owner;
-
-            public ChatBehavior()
-            {
-                Protocol = "echo-protocol";
-                IgnoreExtensions = true;
-            }
-
-            protected override void OnMessage(MessageEventArgs e)
-            {
-                if (e.IsText)
-                {
-                    Owner.Receive(this, e.Data);
-                }
-            }
-
-            protected override void OnClose(CloseEventArgs e)
-            {
-                Owner.Leave(this);
-            }
-
-            protected override void OnError(ErrorEventArgs e)
-            {
-                Owner.Leave(this);
-            }
+            public WebSocket Socket;
+            readonly object queueLock = new object();
+            Task tail = Task.CompletedTask;
 
             public void SendText(string text)
             {
-                if (State == WebSocketState.Open)
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                lock (queueLock)
                 {
-                    SendAsync(text, null);
+                    tail = tail.ContinueWith(async _ =>
+                    {
+                        try
+                        {
+                            if (Socket.State == WebSocketState.Open)
+                            {
+                                await Socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }, TaskScheduler.Default).Unwrap();
                 }
             }
         }
 
         readonly ServerSettings settings;
         readonly object sync = new object();
-        readonly Dictionary<ChatBehavior, ChatUser> users = new Dictionary<ChatBehavior, ChatUser>();
-        WebSocketServer server;
+        readonly Dictionary<ChatSession, ChatUser> users = new Dictionary<ChatSession, ChatUser>();
+        HttpListener listener;
+        Thread acceptThread;
+        volatile bool stopping;
         int nextMessageId = 1;
 
         public int Port { get; private set; }
@@ -81,27 +78,98 @@ namespace GameServer
             for (int attempt = 0; attempt < 20; ++attempt)
             {
                 int tryPort = port != 0 ? port : HttpServerBase.FreePort();
-                WebSocketServer candidate = new WebSocketServer(IPAddress.Loopback, tryPort);
-                candidate.Log.Output = (data, path) => { Console.Error.WriteLine(data); }; candidate.Log.Level = LogLevel.Trace;
-                candidate.AddWebSocketService<ChatBehavior>("/", behavior => behavior.Owner = this);
+                HttpListener candidate = new HttpListener();
+                candidate.Prefixes.Add("http://127.0.0.1:" + tryPort + "/");
+                candidate.Prefixes.Add("http://localhost:" + tryPort + "/");
                 try
                 {
                     candidate.Start();
                 }
-                catch (Exception e)
+                catch (HttpListenerException e)
                 {
                     last = e;
+                    candidate.Close();
                     if (port != 0)
                     {
                         break;
                     }
                     continue;
                 }
-                server = candidate;
+                listener = candidate;
                 Port = tryPort;
+                acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "ChatServer" };
+                acceptThread.Start();
                 return;
             }
             throw new InvalidOperationException("cannot listen on 127.0.0.1:" + port, last);
+        }
+
+        void AcceptLoop()
+        {
+            while (!stopping)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    if (stopping)
+                    {
+                        return;
+                    }
+                    continue;
+                }
+                Task.Run(() => Serve(context));
+            }
+        }
+
+        /// <summary>Upgrades a request on "/" (answering sub-protocol "echo-protocol" when asked) and reads its messages.</summary>
+        async Task Serve(HttpListenerContext context)
+        {
+            if (!context.Request.IsWebSocketRequest || context.Request.Url.AbsolutePath != "/")
+            {
+                context.Response.StatusCode = 400;
+                context.Response.Close();
+                return;
+            }
+            string protocols = context.Request.Headers["Sec-WebSocket-Protocol"];
+            string protocol = protocols != null && Array.Exists(protocols.Split(','), p => p.Trim() == "echo-protocol") ? "echo-protocol" : null;
+            ChatSession session = new ChatSession();
+            try
+            {
+                HttpListenerWebSocketContext socketContext = await context.AcceptWebSocketAsync(protocol);
+                session.Socket = socketContext.WebSocket;
+                byte[] buffer = new byte[8192];
+                List<byte> message = new List<byte>();
+                while (!stopping && session.Socket.State == WebSocketState.Open)
+                {
+                    WebSocketReceiveResult result = await session.Socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                    if (result.MessageType == WebSocketMessageType.Close)
+                    {
+                        break;
+                    }
+                    message.AddRange(new ArraySegment<byte>(buffer, 0, result.Count));
+                    if (!result.EndOfMessage)
+                    {
+                        continue;
+                    }
+                    if (result.MessageType == WebSocketMessageType.Text)
+                    {
+                        Receive(session, Encoding.UTF8.GetString(message.ToArray()));
+                    }
+                    message.Clear();
+                }
+                if (session.Socket.State == WebSocketState.CloseReceived)
+                {
+                    await session.Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            Leave(session);
         }
 
         JsonObject Message(string packetId)
@@ -134,7 +202,7 @@ namespace GameServer
             }
         }
 
-        void Receive(ChatBehavior session, string text)
+        void Receive(ChatSession session, string text)
         {
             JsonNode packet = Json.Parse(text);
             lock (sync)
@@ -158,7 +226,7 @@ namespace GameServer
         /// Joins the room asked for, or (no room_id) the first room with space. The room hears who
         /// joined; the joiner also hears who was there.
         /// </summary>
-        void JoinRoom(ChatBehavior session, JsonNode packet)
+        void JoinRoom(ChatSession session, JsonNode packet)
         {
             ulong? userId = Json.U64(packet, "user_id");
             if (!userId.HasValue)
@@ -219,7 +287,7 @@ namespace GameServer
         }
 
         /// <summary>The text (base64 of UTF-8, passed as it came) goes to everybody in the room, the sender too.</summary>
-        void Chat(ChatBehavior session, JsonNode packet)
+        void Chat(ChatSession session, JsonNode packet)
         {
             ChatUser user;
             string text = Json.Str(packet, "text");
@@ -246,7 +314,7 @@ namespace GameServer
             SendToRoom(roomId, left, user);
         }
 
-        void Leave(ChatBehavior session)
+        void Leave(ChatSession session)
         {
             lock (sync)
             {
@@ -313,9 +381,30 @@ namespace GameServer
 
         public void Dispose()
         {
-            if (server != null && server.IsListening)
+            stopping = true;
+            if (listener != null)
             {
-                server.Stop();
+                try
+                {
+                    listener.Stop();
+                    listener.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
+            List<ChatSession> open;
+            lock (sync)
+            {
+                open = new List<ChatSession>(users.Keys);
+            }
+            foreach (ChatSession session in open)
+            {
+                session.Socket.Abort();
+            }
+            if (acceptThread != null)
+            {
+                acceptThread.Join(2000);
             }
         }
     }

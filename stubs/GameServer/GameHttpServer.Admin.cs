@@ -189,10 +189,10 @@ namespace GameServer
                 {
                     continue;
                 }
-                GameEvent gameEvent = store.Events.Find(x => x.EventFullId == fullId);
+                LoginEvent gameEvent = store.Events.Find(x => x.EventFullId == fullId);
                 if (gameEvent == null)
                 {
-                    gameEvent = new GameEvent { EventFullId = fullId, StartMs = now };
+                    gameEvent = new LoginEvent { EventFullId = fullId, StartMs = now };
                     store.Events.Add(gameEvent);
                 }
                 if (Json.Bool(entry, "start_now") ?? false)

@@ -227,7 +227,7 @@ namespace GameServer
         /// <summary>Each running login event gives its reward to the user once, by mail.</summary>
         void GiveEventRewards(StoredUser user, long now)
         {
-            foreach (GameEvent gameEvent in store.Events)
+            foreach (LoginEvent gameEvent in store.Events)
             {
                 if (now < gameEvent.StartMs || gameEvent.EndMs <= now || user.ReceivedEvents.Contains(gameEvent.EventFullId))
                 {

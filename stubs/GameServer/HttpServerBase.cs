@@ -76,6 +76,7 @@ namespace GameServer
                 int tryPort = port != 0 ? port : FreePort();
                 HttpListener candidate = new HttpListener();
                 candidate.Prefixes.Add("http://127.0.0.1:" + tryPort + "/");
+                candidate.Prefixes.Add("http://localhost:" + tryPort + "/");
                 try
                 {
                     candidate.Start();

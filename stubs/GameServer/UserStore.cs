@@ -17,7 +17,7 @@ namespace GameServer
     /// <summary>
     /// A login event set by /events/set: each user logging in while it runs gets its reward once, by mail.
     /// </summary>
-    public sealed class GameEvent
+    public sealed class LoginEvent
     {
         public string EventFullId = string.Empty;
         public long StartMs;
@@ -45,7 +45,7 @@ namespace GameServer
         public readonly ServerSettings Settings;
         public readonly Dictionary<ulong, StoredUser> Users = new Dictionary<ulong, StoredUser>();
         public readonly List<FriendshipRequest> FriendshipRequests = new List<FriendshipRequest>();
-        public readonly List<GameEvent> Events = new List<GameEvent>();
+        public readonly List<LoginEvent> Events = new List<LoginEvent>();
         public readonly List<PushMessage> PushMessages = new List<PushMessage>();
         public readonly HashSet<ulong> HackUserIds = new HashSet<ulong>();
         /// <summary>Payload ids handed out by /google/receipts/receipt/gen_payload, by user.</summary>

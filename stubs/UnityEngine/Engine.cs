@@ -28,7 +28,7 @@ namespace UnityEngine
 
         private static readonly List<KeyValuePair<Object, float>> timedDestroys = new List<KeyValuePair<Object, float>>();
 
-        private static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         private static readonly Dictionary<Type, Type[]> requiredComponents = new Dictionary<Type, Type[]>();
 
@@ -380,7 +380,7 @@ namespace UnityEngine
         /// <summary>The parameterless method of that name on the script's class or a base class below MonoBehaviour.</summary>
         private static MethodInfo FindMessage(Type type, string message)
         {
-            string key = type.AssemblyQualifiedName + "|" + message;
+            (Type, string) key = (type, message);
             MethodInfo method;
             if (messages.TryGetValue(key, out method))
                 return method;

@@ -1,0 +1,160 @@
+// Stand-in for the Unity player, written for this project: it does the host's part and no more. It
+// installs the stand-in Android activity, holds the scene table, loads scene "Start" and runs the
+// frames at about 30 per second until Application.Quit or a typed "quit". Typed commands (one a
+// line on standard input): "tap" = one Fire1 press and release, "back" = the back key (Cancel),
+// "quit". Debug.Log lines go to standard output as they come.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using GooglePlay;
+using UnityEngine;
+
+namespace Player
+{
+    public static class Program
+    {
+        private const float FrameSeconds = 1f / 30f;
+
+        /// <summary>The scenes the code loads by a fixed name; each is built from Resources/Scenes/&lt;name&gt;.</summary>
+        private static readonly string[] SceneNames = { "Start", "MainMenu", "LoadingScene", "CinemaScene", "NetworkReLogin", "ClientVersionUpScene" };
+
+        /// <summary>What every stage map scene holds when the map has no scene file of its own.</summary>
+        private const string StageMapScene = "StageMap";
+
+        public static int Main(string[] args)
+        {
+            GooglePlayActivity.Install();
+            RegisterScenes();
+
+            BlockingCollection<string> commands = new BlockingCollection<string>();
+            Thread reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    commands.Add(line.Trim());
+                }
+            });
+            reader.IsBackground = true;
+            reader.Start();
+
+            Engine.LoadScene("Start");
+            Stopwatch clock = Stopwatch.StartNew();
+            double last = 0;
+            while (Engine.QuitRequested == false)
+            {
+                string command;
+                bool quit = false;
+                while (commands.TryTake(out command))
+                {
+                    if (command == "quit")
+                    {
+                        quit = true;
+                    }
+                    else if (command == "tap")
+                    {
+                        PressAndRelease("Fire1");
+                    }
+                    else if (command == "back")
+                    {
+                        PressAndRelease("Cancel");
+                    }
+                    else if (command != string.Empty)
+                    {
+                        Console.Out.WriteLine("commands: tap, back, quit");
+                    }
+                }
+                if (quit)
+                {
+                    break;
+                }
+
+                double now = clock.Elapsed.TotalSeconds;
+                Engine.RunFrame((float)(now - last));
+                last = now;
+
+                double wait = last + FrameSeconds - clock.Elapsed.TotalSeconds;
+                if (wait > 0)
+                {
+                    Thread.Sleep(TimeSpan.FromSeconds(wait));
+                }
+            }
+            Console.Out.WriteLine("player stopped");
+            return 0;
+        }
+
+        /// <summary>The press is seen in the next frame and the release in the frame after.</summary>
+        private static void PressAndRelease(string button)
+        {
+            Input.SetButton(button, true);
+            Input.SetButton(button, false);
+        }
+
+        /// <summary>
+        /// The fixed scenes, then the stage map scenes named by the level design's stages (when the
+        /// level data is there).
+        /// </summary>
+        private static void RegisterScenes()
+        {
+            foreach (string sceneName in SceneNames)
+            {
+                string name = sceneName;
+                Engine.Scenes[name] = () => BuildScene(name);
+            }
+
+            if (File.Exists(Path.Combine(Engine.ResourcesRoot, "Rule", "rule_levels.json")) == false)
+            {
+                return;
+            }
+            LevelDesign levelDesign = AttackOnLevels.GetLevelDesign();
+            if (levelDesign == null)
+            {
+                return;
+            }
+            foreach (LevelDesign.BattleData battle in levelDesign.Battles)
+            {
+                if (battle == null)
+                {
+                    continue;
+                }
+                foreach (LevelDesign.ChapterData chapter in battle.Chapters)
+                {
+                    foreach (LevelDesign.StageData stage in chapter.GetStages())
+                    {
+                        string mapName = stage.MapName;
+                        if (mapName == string.Empty || Engine.Scenes.ContainsKey(mapName))
+                        {
+                            continue;
+                        }
+                        string sceneFile = File.Exists(Path.Combine(Engine.ResourcesRoot, "Scenes", mapName + ".json")) ? mapName : StageMapScene;
+                        Engine.Scenes[mapName] = () => BuildScene(sceneFile);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Copies the scene's data (Resources/Scenes/&lt;name&gt;: an inactive root whose children are
+        /// the scene's root objects) into the scene. The whole tree is copied at once, so references
+        /// between the scene's objects point at the copies; then each root object is taken out in
+        /// turn, which wakes it.
+        /// </summary>
+        private static void BuildScene(string sceneFile)
+        {
+            GameObject scene = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Scenes/" + sceneFile));
+            List<Transform> rootObjects = new List<Transform>();
+            for (int i = 0; i < scene.transform.childCount; i++)
+            {
+                rootObjects.Add(scene.transform.GetChild(i));
+            }
+            foreach (Transform rootObject in rootObjects)
+            {
+                rootObject.parent = null;
+            }
+            UnityEngine.Object.DestroyImmediate(scene);
+        }
+    }
+}
