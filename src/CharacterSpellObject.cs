@@ -28,8 +28,8 @@ public class CharacterSpellObject
 	/// </summary>
 	public void InitSpellObject(string spellId, float spellTime, Character character)
 	{
-		SpellSenderPlayerId = character.CharacterGameData.user_id;
-		SpellSenderCharacterId = character.CharacterGameData.character_id;
+		SpellSenderPlayerId = character != null ? character.CharacterGameData.user_id : 0;
+		SpellSenderCharacterId = character != null ? character.CharacterGameData.character_id : 0;
 		SpellId = spellId;
 		SpellRecoverAfterTime = spellTime;
 		SpellPastTime = 0.0f;

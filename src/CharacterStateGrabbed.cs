@@ -168,7 +168,7 @@ public class CharacterStateGrabbed : CharacterStateIdle
             return;
         }
 
-        spellManager.RemoveSpellObject(CHARACTER_SPELL_TYPE.SPELL_ANIM_SPEED, ThisStateParams.GrabbedSkillName);
+        spellManager.RemoveSpellObject(CHARACTER_SPELL_TYPE.SPELL_ANIM_SPEED, "Grab", ThisStateParams.GrabberCharacter.CharacterGameData.character_id);
     }
 
     public override CHARACTER_AI_PATTERN GetClassAiPattern() { return CHARACTER_AI_PATTERN.AI_GRABBED; }

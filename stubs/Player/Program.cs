@@ -144,6 +144,7 @@ namespace Player
         /// </summary>
         private static void BuildScene(string sceneFile)
         {
+            Console.Out.WriteLine("[Player] scene " + Engine.CurrentScene);
             GameObject scene = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Scenes/" + sceneFile));
             List<Transform> rootObjects = new List<Transform>();
             for (int i = 0; i < scene.transform.childCount; i++)

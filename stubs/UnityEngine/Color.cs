@@ -60,20 +60,10 @@ namespace UnityEngine
             return new Color(a.r * b, a.g * b, a.b * b, a.a * b);
         }
 
-        public static implicit operator Vector4(Color c)
-        {
-            return new Vector4(c.r, c.g, c.b, c.a);
-        }
-
-        public static implicit operator Color(Vector4 v)
-        {
-            return new Color(v.x, v.y, v.z, v.w);
-        }
-
-        /// <summary>Equal when the components are within Vector4's tolerance (as Unity compares colours).</summary>
+        /// <summary>Equal when the components are within the vectors' tolerance (as Unity compares colours).</summary>
         public static bool operator ==(Color lhs, Color rhs)
         {
-            return (Vector4)lhs == (Vector4)rhs;
+            return new Vector4(lhs.r, lhs.g, lhs.b, lhs.a) == new Vector4(rhs.r, rhs.g, rhs.b, rhs.a);
         }
 
         public static bool operator !=(Color lhs, Color rhs)
@@ -91,7 +81,7 @@ namespace UnityEngine
 
         public override int GetHashCode()
         {
-            return ((Vector4)this).GetHashCode();
+            return new Vector4(r, g, b, a).GetHashCode();
         }
 
         public override string ToString()
@@ -100,7 +90,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>An RGBA colour with byte components 0..255; converts to and from Color.</summary>
+    /// <summary>An RGBA colour with byte components 0..255; a Color converts to it.</summary>
     [Serializable]
     public struct Color32
     {
@@ -124,11 +114,6 @@ namespace UnityEngine
         public static implicit operator Color32(Color c)
         {
             return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        }
-
-        public static implicit operator Color(Color32 c)
-        {
-            return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
         }
 
         private static byte ToByte(float value)

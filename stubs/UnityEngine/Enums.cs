@@ -44,15 +44,12 @@ namespace UnityEngine
         Turkish = 37,
         Ukrainian = 38,
         Vietnamese = 39,
-        Unknown = 42,
     }
 
     /// <summary>What an animation does when it reaches its end.</summary>
     public enum WrapMode
     {
-        Default = 0,
         Once = 1,
-        Clamp = 1,
         Loop = 2,
         PingPong = 4,
         ClampForever = 8,
@@ -70,7 +67,6 @@ namespace UnityEngine
     {
         Began = 0,
         Moved = 1,
-        Stationary = 2,
         Ended = 3,
         Canceled = 4,
     }

@@ -6,13 +6,11 @@ namespace UnityEngine
     /// <summary>Float maths: rounding, clamping, interpolation and angle conversion.</summary>
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
-
         /// <summary>Multiply degrees by this to get radians.</summary>
-        public const float Deg2Rad = PI / 180f;
+        public const float Deg2Rad = (float)Math.PI / 180f;
 
         /// <summary>Multiply radians by this to get degrees.</summary>
-        public const float Rad2Deg = 180f / PI;
+        public const float Rad2Deg = 180f / (float)Math.PI;
 
         public static float Abs(float f) { return Math.Abs(f); }
 
@@ -39,9 +37,6 @@ namespace UnityEngine
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 
         public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-
-        /// <summary>Rounds to the nearest integer, halves to the even one.</summary>
-        public static int RoundToInt(float f) { return (int)Math.Round(f); }
 
         public static float Clamp(float value, float min, float max)
         {

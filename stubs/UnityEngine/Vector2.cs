@@ -4,11 +4,11 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    /// <summary>A point or direction in 2D space; converts to and from Vector3 (z dropped or 0).</summary>
+    /// <summary>A point or direction in 2D space; a Vector3 converts to it (z dropped).</summary>
     [Serializable]
     public struct Vector2
     {
-        public const float kEpsilon = 0.00001f;
+        private const float kEpsilon = 0.00001f;
 
         public float x;
 
@@ -43,11 +43,6 @@ namespace UnityEngine
         public static implicit operator Vector2(Vector3 v)
         {
             return new Vector2(v.x, v.y);
-        }
-
-        public static implicit operator Vector3(Vector2 v)
-        {
-            return new Vector3(v.x, v.y, 0f);
         }
 
         public static Vector2 operator +(Vector2 a, Vector2 b)

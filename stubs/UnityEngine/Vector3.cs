@@ -9,7 +9,7 @@ namespace UnityEngine
     public struct Vector3
     {
         /// <summary>Below this length a vector counts as zero, and two vectors this close count as equal.</summary>
-        public const float kEpsilon = 0.00001f;
+        private const float kEpsilon = 0.00001f;
 
         public float x;
 
@@ -22,13 +22,6 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
             this.z = z;
-        }
-
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = 0f;
         }
 
         /// <summary>x, y, z by index 0, 1, 2.</summary>

@@ -8,7 +8,7 @@ namespace UnityEngine
     [Serializable]
     public struct Vector4
     {
-        public const float kEpsilon = 0.00001f;
+        private const float kEpsilon = 0.00001f;
 
         public float x;
 
