@@ -205,6 +205,7 @@ namespace GameServer
         void Receive(ChatSession session, string text)
         {
             JsonNode packet = Json.Parse(text);
+            Console.Out.WriteLine("ChatServer " + Json.Str(packet, "packet_id") + " from user " + Json.U64(packet, "user_id"));
             lock (sync)
             {
                 switch (Json.Str(packet, "packet_id"))

@@ -223,7 +223,7 @@ namespace GameServer
             return b.TroopBattlePoint != a.TroopBattlePoint ? b.TroopBattlePoint.CompareTo(a.TroopBattlePoint) : a.UserId.CompareTo(b.UserId);
         }
 
-        /// <summary>The user and the friends, best troop battle points first.</summary>
+        /// <summary>The friends, best troop battle points first (the client adds the user's own row).</summary>
         HttpReply FriendsRankingGet(HttpRequestData request)
         {
             HttpReply failure;
@@ -232,7 +232,7 @@ namespace GameServer
             {
                 return failure;
             }
-            List<StoredUser> rankers = new List<StoredUser> { user };
+            List<StoredUser> rankers = new List<StoredUser>();
             foreach (ulong friendId in user.Friends.Keys)
             {
                 StoredUser friend = store.Find(friendId);

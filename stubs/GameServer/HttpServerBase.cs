@@ -159,6 +159,7 @@ namespace GameServer
                     reply = Dispatch(request, handler);
                 }
                 byte[] bytes = Encoding.UTF8.GetBytes(reply.Text);
+                Console.Out.WriteLine(GetType().Name + " " + request.Path + " -> " + context.Response.StatusCode + ", " + bytes.Length + " bytes");
                 context.Response.ContentType = reply.ContentType + "; charset=utf-8";
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -84,6 +84,8 @@ namespace GameServer
                     if (v.TryGetValue(out u)) return u;
                     long l;
                     if (v.TryGetValue(out l)) return l < 0 ? (ulong?)null : (ulong)l;
+                    int i;
+                    if (v.TryGetValue(out i)) return i < 0 ? (ulong?)null : (ulong)i;
                     double d;
                     if (v.TryGetValue(out d) && d >= 0) return (ulong)d;
                     return null;

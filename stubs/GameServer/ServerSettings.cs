@@ -145,8 +145,16 @@ namespace GameServer
         /// <summary>Day-by-day monthly attendance rewards (index 0 = first day); sent as mail.</summary>
         public List<Grant> MonthlyAttendanceRewards = new List<Grant>();
 
-        /// <summary>Products by product id (the product prefab's name).</summary>
-        public Dictionary<string, ProductRule> Products = new Dictionary<string, ProductRule>();
+        /// <summary>Products by product id (the product prefab's name, Resources/Product).</summary>
+        public Dictionary<string, ProductRule> Products = new Dictionary<string, ProductRule>
+        {
+            { "Product_Character", new ProductRule { Price = 30, Items = { new Grant { TableType = "characters", ItemNameId = "Item_Character_Knight", CharacterInfoId = 1 } } } },
+            { "Product_Sword", new ProductRule { PriceItem = "Item_Gold", Price = 500, Items = { new Grant { TableType = "weapons", ItemNameId = "Item_Sword" } } } },
+            { "Product_PotionHp", new ProductRule { PriceItem = "Item_Gold", Price = 100, Items = { Grant.Item("Item_PotionHp", 5) } } },
+            { "Product_Gold", new ProductRule { Price = 10, Items = { Grant.Item("Item_Gold", 1000) } } },
+            // Bought in the store (in-app), so it has no in-game price; the store's purchase sends it to the mail.
+            { "Product_Diamond", new ProductRule { PriceItem = string.Empty, SendToMail = true, Items = { Grant.Item("Item_Diamond", 100) } } },
+        };
 
         // Multiplay rooms.
         public int RoomCapacity = 2;

@@ -259,12 +259,13 @@ namespace GameServer
             return revision;
         }
 
-        /// <summary>Zero progress for every quest of the schema (empty when no schema was set).</summary>
+        /// <summary>Zero progress for every quest of the schema (an empty "Daily" category, which the client reads unchecked, when no schema was set).</summary>
         public JsonObject InitialQuests()
         {
             JsonObject quests = new JsonObject();
             if (QuestSchema == null)
             {
+                quests["Daily"] = new JsonObject();
                 return quests;
             }
             foreach (KeyValuePair<string, JsonNode> category in QuestSchema)

@@ -65,6 +65,7 @@ namespace GooglePlay
                     PoppedEmail = AccountEmail;
                     PoppedToken = AccountToken;
                     AccountTokenResult = "succeeded";
+                    Debug.Log("[GooglePlay] signed in as " + AccountEmail);
                     return null;
                 case "getAccountTokenResult":
                     return AccountTokenResult;
@@ -74,6 +75,7 @@ namespace GooglePlay
                     return Pop(ref PoppedToken);
                 case "connectBilling":
                     InventoryResult = "succeeded";
+                    Debug.Log("[GooglePlay] billing connected, " + Purchases.Count + " purchases owned");
                     return null;
                 case "getInventoryResult":
                     return InventoryResult;

@@ -12,7 +12,7 @@ using System.Threading;
 using GooglePlay;
 using UnityEngine;
 
-namespace Player
+namespace StandInPlayer
 {
     public static class Program
     {

@@ -302,19 +302,31 @@ namespace UnityEngine
             found = SearchLoaded(name);
             if (found == null && !referencesLoaded)
             {
-                // The game's assembly may not be loaded yet when the first prefab is read.
+                // The game's assembly may not be loaded yet when the first prefab is read: load what
+                // the loaded assemblies refer to and the assemblies in the program's folder, as a
+                // player loads its script assemblies.
                 referencesLoaded = true;
+                List<AssemblyName> names = new List<AssemblyName>();
                 foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                    names.AddRange(assembly.GetReferencedAssemblies());
+                foreach (string library in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
                 {
-                    foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
+                    try
                     {
-                        try
-                        {
-                            Assembly.Load(reference);
-                        }
-                        catch (Exception)
-                        {
-                        }
+                        names.Add(AssemblyName.GetAssemblyName(library));
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+                foreach (AssemblyName each in names)
+                {
+                    try
+                    {
+                        Assembly.Load(each);
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
                 found = SearchLoaded(name);
