@@ -2211,6 +2211,7 @@ public class FriendsMenu : MainMenuBase
         else
         {
 			FacebookCallBackResponse = "Empty Response\n";
+			FacebookNewsfeedIsSucceeded = true;
         }
 		
 		// Destroying the posting object lets the newsfeed dialog report completion to Update.

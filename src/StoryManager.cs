@@ -137,7 +137,7 @@ public class StoryManager : ServerKeyStorageManager
 		// 전송할 값을 JSON Object로 구성함
 		JSONObject jsonRootObject = new JSONObject();
 		jsonRootObject.AddField("Version", KeyStorageVersion);
-		JSONObject jsonContents = new JSONObject();
+		JSONObject jsonContents = new JSONObject(JSONObject.Type.OBJECT);
 		jsonRootObject.AddField("Contents", jsonContents);
 
 		foreach (StoryStatusData statusData in this.StoryStatusList)

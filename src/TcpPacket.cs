@@ -109,7 +109,7 @@ public class TcpPacket
 		recvPacket.PacketSerializeType = GetPacketSerializeType(recvData);
 
 		int bodyLength = packetSize - GetHeaderSize();
-		recvPacket.PacketBody = new byte[packetSize];
+		recvPacket.PacketBody = new byte[bodyLength];
 		
 		Array.Copy(recvData, GetHeaderSize(), recvPacket.PacketBody, 0, bodyLength);
 

@@ -58,6 +58,7 @@ namespace UnityEngine
                 foreach (KeyValuePair<object, JsonElement> each in reader.pending)
                     reader.Fill(each.Key, each.Value, false);
                 AddRequired(reader.root);
+                CompleteTree(reader.root);
                 return reader.root;
             }
         }
@@ -222,9 +223,48 @@ namespace UnityEngine
             {
                 object instance = NewInstance(type);
                 Fill(instance, value, false);
+                Complete(instance, 1);
                 return instance;
             }
             throw new FormatException("a JSON " + value.ValueKind + " cannot be read as " + type.Name);
+        }
+
+        private static void CompleteTree(GameObject gameObject)
+        {
+            foreach (Component component in gameObject.components)
+                Complete(component, 0);
+            foreach (Transform child in gameObject.transform.children)
+                CompleteTree(child.owner);
+        }
+
+        /// <summary>
+        /// Gives the saved fields that the data left null the value Unity's serializer gives them:
+        /// "" for a string, an empty array or list, a new instance of a [Serializable] class (to
+        /// Unity's depth of 7).
+        /// </summary>
+        private static void Complete(object target, int depth)
+        {
+            foreach (FieldInfo field in SavedFields(target.GetType()))
+            {
+                Type type = field.FieldType;
+                if (typeof(Object).IsAssignableFrom(type) || type.IsValueType)
+                    continue;
+                object value = field.GetValue(target);
+                if (value == null)
+                {
+                    if (type == typeof(string))
+                        value = string.Empty;
+                    else if (type.IsArray)
+                        value = Array.CreateInstance(type.GetElementType(), 0);
+                    else if (IsList(type) || depth < 7)
+                        value = NewInstance(type);
+                    else
+                        continue;
+                    field.SetValue(target, value);
+                }
+                if (type != typeof(string) && !type.IsArray && !IsList(type) && depth < 7)
+                    Complete(value, depth + 1);
+            }
         }
 
         /// <summary>A struct made by its constructor that takes as many numbers as the array holds.</summary>

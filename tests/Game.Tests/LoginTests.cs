@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using GameServer;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The client and the stand-in servers in one process: a fresh engine, the game's singletons
@@ -13,13 +18,19 @@ internal sealed class StandInClient : IDisposable
 {
 	public readonly StandInServers Servers;
 
+	private readonly List<string> scenes = new List<string>();
+
 	public StandInClient()
 	{
 		Engine.Reset();
+		if (!Directory.Exists(Engine.ResourcesRoot))
+			Engine.ResourcesRoot = ResourcesBesideTests();
 		ResourceFactories.RemoveOldResources();
 		HttpToGameServer.RootHttpPacket = null;
 		GameInfo.RebootGameInfo();
 		GameInfo.GameIsLogIn = false;
+		ServerTimer.IsInitialized = false;
+		AndroidJavaObject.ActivityHandler = null;
 		Servers = StandInServers.Start(versionCode: VersionCode.GetNewVersionCode());
 		GameServerUrl.GetGameServerUrlObject();
 		GameServerUrl.TargetServerData target = GameServerUrl.GetTargetServerData();
@@ -27,6 +38,12 @@ internal sealed class StandInClient : IDisposable
 		target.MaintenanceServer = Servers.MaintenanceUrl;
 		target.RelayServerTcpPort = Servers.RelayPort;
 		target.ChatServerWebSocket = Servers.ChatUrl;
+	}
+
+	/// <summary>The checkout's Resources folder, for test runs built outside the checkout (--artifacts-path).</summary>
+	private static string ResourcesBesideTests([CallerFilePath] string thisFile = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Resources"));
 	}
 
 	/// <summary>Runs frames until done holds or the time is up (5 s); whether it held.</summary>
@@ -52,13 +69,83 @@ internal sealed class StandInClient : IDisposable
 		return login;
 	}
 
+	/// <summary>
+	/// Makes the scene loadable by name as the player does (its objects from Resources/Scenes, or
+	/// from build when given) for the rest of this test.
+	/// </summary>
+	public void AddScene(string name, Action build = null)
+	{
+		scenes.Add(name);
+		Engine.Scenes[name] = build ?? (() =>
+		{
+			GameObject scene = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Scenes/" + name));
+			while (scene.transform.childCount > 0)
+				scene.transform.GetChild(0).parent = null;
+			UnityEngine.Object.DestroyImmediate(scene);
+		});
+	}
+
+	/// <summary>One tap (Fire1 pressed and released over the next two frames).</summary>
+	public static void Tap()
+	{
+		Input.SetButton("Fire1", true);
+		Input.SetButton("Fire1", false);
+	}
+
 	public void Dispose()
 	{
+		foreach (string name in scenes)
+			Engine.Scenes.Remove(name);
 		Servers.Dispose();
 		Engine.Reset();
 	}
 }
 
+/// <summary>
+/// The phone's Google services as AndroidGpgs reaches them through the Java bridge: one signed-in
+/// account (Email), a store holding Purchases; every call is recorded.
+/// </summary>
+internal sealed class FakeActivity
+{
+	public readonly List<string> Calls = new List<string>();
+	public string Email = "player@localhost";
+	public string Purchases = "[]";
+	public string GcmToken = "gcm-token";
+
+	public static FakeActivity Install()
+	{
+		FakeActivity activity = new FakeActivity();
+		AndroidJavaObject.ActivityHandler = activity.Call;
+		return activity;
+	}
+
+	private object Call(string method, object[] args)
+	{
+		Calls.Add(method);
+		switch (method)
+		{
+			case "getConnectionResult":
+			case "getAccountTokenResult":
+			case "getInventoryResult":
+				return "succeeded";
+			case "popAccountEmail":
+				return Email;
+			case "popAccountToken":
+				return "id-token";
+			case "getJsonAllSkuDetails":
+				return "[]";
+			case "getJsonAllPurchases":
+				return Purchases;
+			case "connectGcm":
+				return "true";
+			case "getGcmToken":
+				return GcmToken;
+		}
+		return null;
+	}
+}
+
+/// <summary>Start-up, login and session (jobs.md §1).</summary>
 public class LoginTests
 {
 	[Fact]
@@ -75,7 +162,239 @@ public class LoginTests
 			Assert.Equal("player", user.DbLoginUserInfo.user_name);
 			Assert.Equal(1, user.DbUserInfo.login_count);
 			Assert.NotEmpty(user.DbCharacterInfoList.DbCharacterInfos);
+			Assert.Equal(1000, user.DbItemInfoList.GetItemCount("Item_Gold"));
+			Assert.NotEmpty(user.DbRegenItems.RegenItems);
 			Assert.NotEqual(0, GameInfo.GetGameInfo().LoginId);
+			Assert.True(ServerTimer.IsInitialized);
+		}
+	}
+
+	/// <summary>J1-J3, J8: title, maintenance check, Google sign-in, login, leftover purchase sent and refused (unpaid), tap to the lobby.</summary>
+	[Fact]
+	public void StartSceneSignsInAndATapEntersTheLobby()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			FakeActivity activity = FakeActivity.Install();
+			activity.Purchases = "[{\"orderId\":\"o1\",\"productId\":\"diamond_10\",\"purchaseState\":\"0\",\"purchaseToken\":\"t1\"}]";
+			client.AddScene("Start");
+			client.AddScene("MainMenu", () => { });
+			Engine.LoadScene("Start");
+
+			Assert.True(StandInClient.RunUntil(() =>
+			{
+				StandInClient.Tap();
+				return Engine.CurrentScene == "MainMenu";
+			}, 10));
+			Assert.True(GameInfo.GameIsLogIn);
+			Assert.Equal("player", GameInfo.GetMyUserData().DbLoginUserInfo.user_name);
+			Assert.DoesNotContain("consumeInAppPurchase", activity.Calls);
+			Assert.NotNull(GameObject.Find("GoogleBuyer"));
+		}
+	}
+
+	[Fact]
+	public void MaintenanceBreakHoldsSignInAndCountsDown()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			FakeActivity activity = FakeActivity.Install();
+			client.Servers.Settings.MaintenanceBreak = true;
+			client.Servers.Settings.MaintenanceEndMs = UserStore.NowMs() + 3725000;
+			client.AddScene("Start");
+			Engine.LoadScene("Start");
+
+			Assert.True(StandInClient.RunUntil(() => GameObject.Find("MaintenanceBreak(Clone)") != null));
+			Engine.RunFrame(0.02f);
+			string timeText = GameObject.Find("MaintenanceBreak(Clone)").transform.Find("TimeText").GetComponent<TextMesh>().text;
+			Assert.StartsWith("01:02:0", timeText);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.DoesNotContain("connectGoogle", activity.Calls);
+		}
+	}
+
+	[Fact]
+	public void AllowedIpSignsInDuringMaintenance()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			FakeActivity.Install();
+			client.Servers.Settings.MaintenanceBreak = true;
+			client.Servers.Settings.AllowedIps.Add("127.0.0.1");
+			client.AddScene("Start");
+			Engine.LoadScene("Start");
+
+			Assert.True(StandInClient.RunUntil(() => GameInfo.GameIsLogIn, 10));
+			Assert.Null(GameObject.Find("MaintenanceBreak(Clone)"));
+		}
+	}
+
+	/// <summary>J2 → J10: a newer version on the server sends the client to the update scene, whose OK opens the store and quits.</summary>
+	[Fact]
+	public void NewerServerVersionForcesTheUpdate()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			FakeActivity activity = FakeActivity.Install();
+			client.Servers.Settings.VersionCode = VersionCode.GetNewVersionCode() + 1;
+			client.AddScene("Start");
+			client.AddScene("ClientVersionUpScene", () =>
+				new GameObject("ClientVersionUp").AddComponent<ClientVersionUp>().GameUpdateDialogPrefab = Menus.DialogPrefab("Dialog_GameUpdate"));
+			Engine.LoadScene("Start");
+
+			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "ClientVersionUpScene", 10));
+			Assert.DoesNotContain("connectGoogle", activity.Calls);
+			Engine.RunFrame(0.02f);
+			Menus.PressOk("Dialog_GameUpdate");
+			Engine.RunFrame(1f);
+			Assert.False(Engine.QuitRequested);
+			Assert.True(StandInClient.RunUntil(() => Engine.QuitRequested));
+		}
+	}
+
+	/// <summary>J3 error path and J12: a sign-in without an account fails the login; the next tap quits.</summary>
+	[Fact]
+	public void SignInWithoutAccountFailsAndATapQuits()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			FakeActivity activity = FakeActivity.Install();
+			activity.Email = string.Empty;
+			client.AddScene("Start");
+			Engine.LoadScene("Start");
+
+			Assert.True(StandInClient.RunUntil(() =>
+			{
+				StandInClient.Tap();
+				return Engine.QuitRequested;
+			}, 10));
+			Assert.DoesNotContain("connectBilling", activity.Calls);
+			Assert.False(GameInfo.GameIsLogIn);
+		}
+	}
+
+	/// <summary>J9: the lobby scene starts the background services, opens the pending pre-menu (once) instead of the lobby and refreshes the tickets.</summary>
+	[Fact]
+	public void LobbySceneStartsServicesAndOpensThePendingMenu()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.LogIn();
+			StoredUser me = Menus.Me(client);
+			lock (client.Servers.Store.Sync)
+				me.Items["Item_Ticket_Meat"] = 1;
+			AttackOnMainPreMenu.SetMainPreMenu("QuestMenu", null);
+			GameObject sceneObject = new GameObject("MainMenuScene");
+			sceneObject.SetActive(false);
+			MainMenuScene scene = sceneObject.AddComponent<MainMenuScene>();
+			scene.MainMenuPrefab = Resources.Load<GameObject>("TestPrefabs/MainMenu");
+			scene.QuestMenuPrefab = Resources.Load<GameObject>("TestPrefabs/QuestMenu");
+
+			sceneObject.SetActive(true);
+			Menus.Settle();
+
+			Assert.NotNull(GameObject.Find("QuestMenu(Clone)"));
+			Assert.Null(GameObject.Find("MainMenu(Clone)"));
+			Assert.Equal(string.Empty, AttackOnMainPreMenu.GetMainPreMenuId());
+			Assert.Equal(1, GameInfo.GetMyUserData().DbRegenItems.FindRegenItem("Item_Ticket_Meat").item_count);
+			Assert.NotNull(GameObject.Find("AttackOnRootSingletone/AttackOnRegularChecker"));
+			Assert.NotNull(GameObject.Find("AttackOnRootSingletone/AttackOnChatting"));
+		}
+	}
+
+	/// <summary>J12: the quit button quits; the back key's exit dialog quits once the pending requests are done.</summary>
+	[Fact]
+	public void LobbyQuitsFromItsButtonAndFromTheExitDialog()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			MainMenu lobby = LobbyTests.Lobby(client);
+			lobby.OnButtonUp(Menus.Button("GameQuitButton"));
+			Assert.True(Engine.QuitRequested);
+			Engine.QuitRequested = false;
+
+			lobby.ExitDialogPrefab = Menus.DialogPrefab("Dialog_ExitApplication");
+			lobby.OnBackKey();
+			lobby.OnBackKey();
+			Assert.Equal(2, Object.FindObjectsOfType<MessageDialog>().Count(x => x.DialogId == "Dialog_ExitApplication"));
+			AttackOnRegenItems.GetAttackOnRegenItems().ForcePollingRegenItems();
+			Menus.PressOk("Dialog_ExitApplication");
+			Menus.Settle();
+			Assert.True(Engine.QuitRequested);
+		}
+	}
+
+	/// <summary>J7: the language saved with the account is used; an unsupported one falls back to Korean.</summary>
+	[Fact]
+	public void SavedLanguageIsUsedElseKorean()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.LogIn();
+			StoredUser me = Menus.Me(client);
+			lock (client.Servers.Store.Sync)
+				me.Lang = "jpn";
+			client.LogIn();
+			Assert.Equal("jpn", GameInfo.GetGameInfo().Language);
+
+			lock (client.Servers.Store.Sync)
+				me.Lang = "xx";
+			client.LogIn();
+			Assert.Equal("kor", GameInfo.GetGameInfo().Language);
+		}
+	}
+
+	[Fact]
+	public void RefusedLoginFails()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.Servers.Settings.VersionCode = VersionCode.GetNewVersionCode() + 1;
+			GameLogIn login = client.LogIn();
+
+			Assert.Equal(GameLogIn.LOGIN_STATE.LOGIN_FAILED, login.LogInState);
+			Assert.False(GameInfo.GameIsLogIn);
+		}
+	}
+
+	/// <summary>J5, J6 [dev]: the custom account made by LoginAsCustomNew refuses another password.</summary>
+	[Fact]
+	public void CustomAccountRefusesAnotherPassword()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameLogIn login = new GameObject("GameLogIn").AddComponent<GameLogIn>();
+			login.LoginAsCustomNew("tester", "secret");
+			Assert.True(StandInClient.RunUntil(() => login.LogInState == GameLogIn.LOGIN_STATE.LOGIN_SUCCEEDED));
+			Assert.Equal("tester", GameInfo.GetMyUserData().DbLoginUserInfo.user_name);
+
+			login.LoginAsCustum("tester", "wrong");
+			Assert.True(StandInClient.RunUntil(() => login.LogInState != GameLogIn.LOGIN_STATE.LOGGING));
+			Assert.Equal(GameLogIn.LOGIN_STATE.LOGIN_FAILED, login.LogInState);
+			Assert.False(GameInfo.GameIsLogIn);
+		}
+	}
+
+	/// <summary>J11: an unreachable server is tried three times, 2 s apart, then the re-login scene's OK restarts.</summary>
+	[Fact]
+	public void UnreachableServerIsRetriedThenReLogsIn()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.LogIn();
+			GameInfo.GetGameInfo().bStartScene = false;
+			client.AddScene("NetworkReLogin", () =>
+				new GameObject("NetworkReLogin").AddComponent<NetworkReLogin>().ReLogInDialogPrefab = Menus.DialogPrefab("Dialog_NetworkReLogin"));
+			client.AddScene("Start", () => { });
+			HttpToGameServer.GetRootHttpPacket().BaseUrl = "http://127.0.0.1:1";
+			AttackOnRegularChecker.GetAttackOnRegularChecker();
+
+			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "NetworkReLogin"));
+			Assert.True(Time.unscaledTime >= 4f);
+			Engine.RunFrame(0.02f);
+			Menus.PressOk("Dialog_NetworkReLogin");
+			Engine.RunFrame(0.02f);
+			Assert.Equal("Start", Engine.CurrentScene);
 		}
 	}
 }
