@@ -11,6 +11,13 @@ public class DataLookupTests
 {
 	static readonly string[] BattleIds = { "adventure_battle", "troop_battle", "infinite_battle", "raid_battle" };
 
+	public DataLookupTests()
+	{
+		// Other tests change the prefabs they load; look-ups start from the files.
+		Engine.Reset();
+		ResourceFactories.RemoveOldResources();
+	}
+
 	[Fact]
 	public void EveryBattleTheCodeNamesHasAChapterAndAStageOnAMap()
 	{
