@@ -8,6 +8,13 @@ using Xunit;
 /// </summary>
 public class RuleTableTests
 {
+	public RuleTableTests()
+	{
+		// Other tests change the prefabs they load; the exports start from the files.
+		UnityEngine.Engine.Reset();
+		ResourceFactories.RemoveOldResources();
+	}
+
 	[Fact]
 	public void EveryRuleTableTheProgramNamesIsLoaded()
 	{
