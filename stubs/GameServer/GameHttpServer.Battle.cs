@@ -165,7 +165,8 @@ namespace GameServer
             {
                 ["res_result"] = "ok",
                 ["dropped_result"] = dropped.WriteTo(new JsonObject(), user),
-                ["killed_result"] = new JsonObject { ["updated_characters"] = updatedCharacters, ["is_exp_up"] = false },
+                // updated_characters only when some changed: the client reads an empty list as none and fails on it.
+                ["killed_result"] = updatedCharacters.Count > 0 ? new JsonObject { ["updated_characters"] = updatedCharacters, ["is_exp_up"] = false } : new JsonObject { ["is_exp_up"] = false },
                 ["user_exp_result"] = new JsonObject { ["user_level"] = user.UserLevel, ["user_exp"] = user.UserExp },
                 ["updated_items"] = user.ItemsArray(),
             };

@@ -90,6 +90,8 @@ namespace GameServer
         };
         /// <summary>Items that last until a time (one lifetime_items column each, in ms).</summary>
         public List<string> LifetimeItems = new List<string> { "Item_Lifetime_Exp" };
+        /// <summary>The socket skills (short ids, SkillTree_Socket_ less) the socket_skills row has a column for, level 0 until learnt.</summary>
+        public List<string> SocketSkillIds = new List<string> { "Guard" };
         public List<RegenRule> RegenItems = new List<RegenRule>
         {
             new RegenRule { ItemNameId = "Item_Ticket_Meat" },

@@ -201,6 +201,10 @@ namespace GameServer
             {
                 user.LifetimeItems[itemNameId] = 0;
             }
+            foreach (string socketSkillId in Settings.SocketSkillIds)
+            {
+                user.SocketSkills[socketSkillId] = 0;
+            }
             long now = NowMs();
             foreach (RegenRule rule in Settings.RegenItems)
             {
