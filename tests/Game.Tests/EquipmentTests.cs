@@ -63,6 +63,9 @@ public class EquipmentTests
 		Menus.Child(root, "TabMenuBodies/WeaponTab/BottomMenu/BottomModes/MODE_NORMAL");
 		Menus.Child(root, "TabMenuBodies/SoulstoneTab/BottomMenu/BottomModes/MODE_NORMAL");
 		Menus.Child(root, "TabMenuBodies/SoulstoneTab/TabRightMenu/all").AddComponent<GuiButton>();
+		Menus.Child(root, "TabMenuBodies/SoulstoneTab/Composition/ProbabilityText").AddComponent<TextMesh>();
+		for (int slot = 0; slot < 4; ++slot)
+			Menus.Child(root, "TabMenuBodies/SoulstoneTab/Composition/ComposingSoulstones/Soulstone" + slot).AddComponent<GuiButton>().ButtonId = "ComposingSoulstoneButton";
 		foreach (string tab in new[] { "WeaponTab", "SoulstoneTab" })
 			Menus.Child(root, "TabMenuBodies/" + tab + "/Prefabs").SetActive(false);
 		string weapons = "TabMenuBodies/WeaponTab/Prefabs/";
@@ -364,6 +367,79 @@ public class EquipmentTests
 			Assert.Empty(me.Soulstones);
 			Assert.Equal(0UL, GameInfo.GetMyUserData().DbWeaponList.FindWeapon(sword.WeaponId).sockets[0]);
 			Assert.Empty(GameInfo.GetMyUserData().DbSoulstoneList.DbSoulstones);
+		}
+	}
+
+	/// <summary>J77: two picked stones show their odds and, after the dialog's OK, the first takes in the other a star higher; the cost is paid.</summary>
+	[Fact]
+	public void PickedSoulstonesAreComposed()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			StoredSoulstone first = null, second = null;
+			StoredUser me = HeroTests.LogIn(client, (store, user) => { first = Soulstone(store, user); second = Soulstone(store, user); });
+			EquipmentMenu menu = Open();
+			menu.OnButtonUp(Menus.Button("SoulstoneTabButton"));
+
+			menu.OnButtonUp(SoulstoneButton(first.SoulstoneId));
+			menu.OnButtonUp(SoulstoneButton(second.SoulstoneId));
+			Assert.Equal("100%", Text(menu, "TabMenuBodies/SoulstoneTab/Composition/ProbabilityText"));
+			menu.OnButtonUp(Menus.Button("ComposeSoulstoneButton"));
+			Menus.PressOk("Dialog_ConfirmSoulstoneComposing");
+			Menus.Settle();
+
+			StoredSoulstone composed = me.Soulstones.Single();
+			Assert.Equal((2, 2), (composed.StarLevel, composed.Options.Count));
+			DbSoulstone local = GameInfo.GetMyUserData().DbSoulstoneList.DbSoulstones.Single();
+			Assert.Equal((composed.SoulstoneId, 2), (local.soulstone_id, local.star_level));
+			Assert.Equal(900, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
+			Assert.NotNull(GameObject.Find("Dialog_SoulstoneComposedResult"));
+		}
+	}
+
+	/// <summary>
+	/// The equipment menu opened from a battle's party menu to pick its creature: the creature tab's group slot, the
+	/// group and line prefabs (a line per listed creature, with its avatar) under an inactive "Prefabs", the texts.
+	/// </summary>
+	static EquipmentMenu OpenCreatures(string battleId)
+	{
+		GameObject root = MenuPrefab();
+		root.GetComponent<EquipmentMenu>().CreatureList = new List<string> { "Character_Wolf" };
+		Menus.Child(root, "TabMenuBodies/CreatureTab/CreatureGroupSlot");
+		foreach (string text in new[] { "TitleText", "SubText" })
+			Menus.Child(root, "TabMenuBodies/CreatureTab/" + text).AddComponent<TextMesh>();
+		Menus.Child(root, "TabMenuBodies/CreatureTab/Prefabs").SetActive(false);
+		Menus.Child(root, "TabMenuBodies/CreatureTab/Prefabs/CreatureGroupPrefab/Slots");
+		Menus.Child(root, "TabMenuBodies/CreatureTab/Prefabs/CreatureAvatarPrefabs/Avatar_Wolf");
+		GameObject line = Menus.Child(root, "TabMenuBodies/CreatureTab/Prefabs/CreaturePrefab");
+		line.AddComponent<LeftTopUi>();
+		line.AddComponent<GuiButton>().ButtonId = "CreatureButton";
+		Menus.Child(line, "CreatureAvatarSlot");
+		EquipmentMenu menu = ((GameObject)Object.Instantiate(root)).GetComponent<EquipmentMenu>();
+		menu.SetSelectingCreatureIsEnabled(true, battleId);
+		Engine.RunFrame(0.02f);
+		return menu;
+	}
+
+	/// <summary>J79: the creature picked on the creature tab becomes the battle's creature after the equip button.</summary>
+	[Fact]
+	public void PickedCreatureIsEquippedForTheBattle()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			StoredCharacter wolf = null;
+			StoredUser me = HeroTests.LogIn(client, (store, user) => user.Characters.Add(wolf = store.NewCharacter(4, 1)));
+			EquipmentMenu menu = OpenCreatures("adventure_battle");
+
+			GuiButton line = GameObject.Find("CreatureGroup").transform.Find("Slots").Cast<Transform>().Single().GetComponent<GuiButton>();
+			menu.OnButtonUp(line);
+			Assert.Equal("Bite", Text(menu, "TabMenuBodies/CreatureTab/TitleText"));
+			menu.OnButtonUp(Menus.Button("EquipCreatureButton"));
+			Menus.Settle();
+
+			lock (client.Servers.Store.Sync)
+				Assert.Equal(wolf.CharacterId, me.Lineups["adventure_battle"].Creature);
+			Assert.Equal(wolf.CharacterId, GameInfo.GetMyUserData().FindBattleInCreature("adventure_battle").character_id);
 		}
 	}
 }

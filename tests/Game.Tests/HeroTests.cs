@@ -368,4 +368,31 @@ public class HeroTests
 			Assert.Equal(("Guard", 1), (knight.socket_skill_id, knight.socket_skill_level));
 		}
 	}
+
+	/// <summary>J68: a hero at its star's top level and reinforcement is upgraded a star for honor after the dialog's OK; a hero below the top level only gets a dialog saying it cannot.</summary>
+	[Fact]
+	public void HeroAtTheTopIsUpgradedAStar()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			StoredUser me = LogIn(client, (store, user) =>
+			{
+				StoredCharacter knight = Knight(user);
+				(knight.CharLevel, knight.PartPower, knight.PartHealth) = (10, 3, 3);
+				user.Items["Item_Honor"] = 10;
+			});
+			CharacterInfoMenu menu = OpenHero(client, Knight(me).CharacterId);
+
+			menu.OnButtonUp(Menus.Button("UpgradeCharacterButton"));
+			Menus.PressOk("Dialog_UpgradeStarLevel");
+			Menus.Settle();
+			Assert.Equal(2, Knight(me).StarLevel);
+			Assert.Equal("Lv 10/20", Text(menu, "CharacterLevelInfo/LevelText"));
+			Assert.NotNull(GameObject.Find("Dialog_UpgradeCharacterResult"));
+
+			menu.SetSelectedCharacterId(me.Characters.Single(x => x.CharacterInfoId == 2).CharacterId);
+			menu.OnButtonUp(Menus.Button("UpgradeCharacterButton"));
+			Assert.NotNull(GameObject.Find("Dialog_CannotUpgrade"));
+		}
+	}
 }

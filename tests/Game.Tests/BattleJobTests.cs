@@ -1,0 +1,497 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using GameServer;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Battle in a stage (jobs.md §4): a single-player stage started as the party menu starts it
+/// (BattleStarter, the loading scene, the stage map scene whose StageEnter starts the GameStage and
+/// its GameStateContextBattle), with the level design, characters and skills of Resources/. What the
+/// stage scene reads besides (layouts, effects and art: the battle box and its seats, the interface
+/// boxes with the puzzle pipe, fades, the result screen, avatars; and the character state machine)
+/// is handed to the factories as blank prefabs carrying the components the code reads.
+/// The battle rules themselves (damage, spells, AI, relay) are in BattleRuleTests and its neighbours.
+/// </summary>
+public class BattleJobTests
+{
+	/// <summary>The stage's battle state.</summary>
+	internal static GameStateContextBattle.STAGE_GAME_STATE State()
+	{
+		GameStateContext context = GameStage.GetGameStage() == null ? null : GameStage.GetGameStage().GetGameStateContext();
+		if (context == null)
+			return GameStateContextBattle.STAGE_GAME_STATE.STATE_NONE;
+		return (GameStateContextBattle.STAGE_GAME_STATE)(int)typeof(GameStateContext).GetField("GameState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context);
+	}
+
+	/// <summary>
+	/// The factory's prefab of that name, if Resources/ has none (a blank placeholder): given the objects
+	/// at paths under it and a T (returned); null when Resources/ has it.
+	/// </summary>
+	static T Blank<T>(ResourceFactory factory, string name, params string[] paths) where T : Component
+	{
+		GameObject prefab = Blank(factory, name, paths);
+		return prefab == null ? null : prefab.AddComponent<T>();
+	}
+
+	static GameObject Blank(ResourceFactory factory, string name, params string[] paths)
+	{
+		GameObject prefab = factory.FindPrefab(name);
+		if (prefab.GetComponents<Component>().Length > 1 || prefab.transform.childCount > 0)
+			return null;
+		return StageEntryTests.Tree(prefab, paths);
+	}
+
+	/// <summary>Four seats at path0..path3 under the prefab, in a row.</summary>
+	static void Seats(GameObject prefab, string path)
+	{
+		StageEntryTests.Tree(prefab, Enumerable.Range(0, 4).Select(i => path + i).ToArray());
+		for (int i = 0; i < 4; i++)
+			prefab.transform.Find(path + i).position = new Vector3(300 - 100 * i, 0, 50 + 50 * i);
+	}
+
+	/// <summary>The stage scene's prefabs that Resources/ leaves blank (see the class summary).</summary>
+	static void StagePrefabs()
+	{
+		GameWorldPrefabFactory world = GameWorldPrefabFactory.GetFactory();
+		BattleBox box = Blank<BattleBox>(world, "BattleBox");
+		if (box != null)
+		{
+			Seats(box.gameObject, "BattleFormation/Seat");
+			box.BattleBoxSize = new Vector3(1000, 100, 300);
+			box.LeftBattleZone = new BattleBox.BattleZone { BandCount = 1, BandLineCount = 3 };
+			box.RightBattleZone = new BattleBox.BattleZone { BandCount = 1, BandLineCount = 3 };
+			box.VictoryForamtionName = "VictoryFormation";
+		}
+		GameObject victoryFormation = Blank(world, "VictoryFormation");
+		if (victoryFormation != null)
+			Seats(victoryFormation, "Seat");
+		Blank<DestroyAfterObject>(world, "DamageEffectCenter");
+		foreach (CharacterInfo info in CharacterFactory.GetFactory().LoadAll().Select(x => ((GameObject)x.BaseObject).GetComponent<CharacterInfo>()))
+		{
+			if (info.CharacterPhysicsType == CHARACTER_PHYSICS_TYPE.CHARACTER_PHYSICS_NONE)
+				info.CharacterPhysicsType = CHARACTER_PHYSICS_TYPE.CHARACTER_PHYSICS_WALK;
+			CharacterController body = Blank<CharacterController>(AvatarFactory.GetFactory(), info.AvatarName);
+			if (body != null)
+			{
+				body.height = 100;
+				body.gameObject.AddComponent<AvatarInfo>();
+			}
+		}
+
+		PrefabFactory prefabs = PrefabFactory.GetFactory();
+		string[] states = { "None", "Idle", "Damage", "Stun", "Skill", "Death", "UnmovedSpawn", "Move", "Move/MoveTo", "Move/MoveToFightingLine", "Move/MoveForAttack", "Move/MoveBackMyPosition", "Move/MoveUserControl" };
+		CharacterStateManager stateManager = Blank<CharacterStateManager>(prefabs, "CharacterStateManager", states.Append("CharacterAi").ToArray());
+		if (stateManager != null)
+		{
+			foreach (string state in states)
+				stateManager.transform.Find(state).gameObject.AddComponent(Type.GetType("CharacterState" + state.Split('/').Last() + ", Game"));
+			stateManager.transform.Find("CharacterAi").gameObject.AddComponent<CharacterAi>();
+		}
+
+		string[] boxes = { "StageCharactersInfo", "StageCreatureSkillUi", "StageGameInfoUi", "StageMonsterInfo", "StageFadeUi", "StagePauseDialogUi" };
+		GameObject uiBoxesPrefab = Blank(prefabs, "UiBoxes", boxes.Concat(Enumerable.Range(0, 8).Select(i => "PuzzleBlockPipe/BlockPositions/Block" + i)).ToArray());
+		if (uiBoxesPrefab != null)
+		{
+			Transform uiBoxes = uiBoxesPrefab.transform;
+			foreach (string ui in boxes)
+				uiBoxes.Find(ui).gameObject.AddComponent(Type.GetType(ui + ", Game"));
+			uiBoxes.Find("StagePauseDialogUi").gameObject.SetActive(false);
+			for (int i = 0; i < 8; i++)
+				uiBoxes.Find("PuzzleBlockPipe/BlockPositions/Block" + i).position = new Vector3(i * 100, 0, 500);
+			CombinePuzzleBlockPipe pipe = uiBoxes.Find("PuzzleBlockPipe").gameObject.AddComponent<CombinePuzzleBlockPipe>();
+			pipe.PuzzleBlockContainerPrefab = StageEntryTests.Prefab("PuzzleBlockContainer", "EffectController/Block/BlockSlot/Slot0");
+			pipe.PuzzleBlockContainerPrefab.AddComponent<CombinePuzzleBlockContainer>();
+			pipe.DefaultNormalPuzzleBlockPrefab = StageEntryTests.Prefab("PuzzleBlock");
+			pipe.BlockColors = new List<Color> { Color.red, Color.green, Color.blue };
+		}
+
+		Blank<VirtualPad>(prefabs, "VirtualPad");
+		Blank<StageEvent_PartFadeBlackUi>(prefabs, "StageEvent_PartFadeBlackUi");
+		Blank<StageEvent_PartFadeInUi>(prefabs, "StageEvent_PartFadeInUi");
+		Blank<StageEvent_StageStartUi>(prefabs, "StageEvent_StageStartUi");
+		Blank<StageEvent_StageStartUi>(prefabs, "StageEvent_StageBossUi");
+		DestroyAfterObject slowMotion = Blank<DestroyAfterObject>(prefabs, "StageVictorySlowEvent");
+		if (slowMotion != null)
+		{
+			slowMotion.DestroyAfterTime = 0.1f;
+			slowMotion.gameObject.AddComponent<StageVictorySlowEvent>();
+		}
+		Blank<StageEvent_StageResultUi>(prefabs, "StageEvent_StageResultUi_Adventure");
+		if (GameStage.GetGameStage().transform.Find("CameraDirector") == null)
+			new GameObject("CameraDirector").AddComponent<CameraDirector>().transform.parent = GameStage.GetGameStage().transform;
+	}
+
+	/// <summary>Logs in and starts the stage as the party menu does; returns once its first wave is spawned.</summary>
+	internal static GameStage Stage(StandInClient client, Action inScene = null)
+	{
+		client.LogIn();
+		client.AddScene("LoadingScene");
+		client.AddScene("Map_Field", () =>
+		{
+			GameObject scene = (GameObject)Object.Instantiate(Resources.Load("Scenes/StageMap"));
+			while (scene.transform.childCount > 0)
+				scene.transform.GetChild(0).parent = null;
+			Object.DestroyImmediate(scene);
+			StagePrefabs();
+			if (inScene != null)
+				inScene();
+		});
+		client.AddScene("MainMenu", () => { });
+		BattleStarter.LoadScenesForSinglePlay(StageEntryTests.FirstStage(), true, string.Empty, true);
+		Assert.True(StandInClient.RunUntil(() => State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
+		return GameStage.GetGameStage();
+	}
+
+	/// <summary>
+	/// Lethal hits (Character.AttackByWeapon, the end of every weapon) by the first hero on the victims,
+	/// dealt during the next frame as weapons deal them.
+	/// </summary>
+	static void Kill(GameStage stage, IEnumerable<Character> victims)
+	{
+		stage.StartCoroutine(InNextFrame(() =>
+		{
+			foreach (Character victim in victims.Where(x => x != null).ToList())
+				Kill(stage, victim);
+		}));
+		Engine.RunFrame(0.02f);
+	}
+
+	static System.Collections.IEnumerator InNextFrame(Action action)
+	{
+		yield return null;
+		action();
+	}
+
+	static void Kill(GameStage stage, Character victim)
+	{
+		Character hero = stage.GetMyTroop().Characters.First(x => x != null);
+		WeaponObject weapon = new GameObject("Weapon").AddComponent<WeaponObject>();
+		weapon.GetWeaponParamData().CharacterOwnedSkill = hero.GetOwnedSkills()[0];
+		weapon.GetWeaponParamData().SkillPrefab = hero.GetOwnedSkills()[0].SkillPrefab;
+		weapon.GetWeaponParamData().OnAttackPower = 1e6f;
+		weapon.GetWeaponParamData().AttackerCharacterId = hero.CharacterGameData.character_id;
+		weapon.GetWeaponParamData().AttackerPlayerId = GameInfo.GetMyUserId();
+		typeof(WeaponObject).GetField("OwnerCharacter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(weapon, hero);
+		bool destroyed;
+		victim.SetShowDamgeText(false);
+		Character.AttackByWeapon(hero, victim, weapon, out destroyed);
+	}
+
+	/// <summary>
+	/// J29-J32, J44, J45: the party and the wave are set up, the party beats the wave on its own and
+	/// catches its drops, and the server settles the gold and drops; Next starts the next stage.
+	/// </summary>
+	[Fact]
+	public void PartyWinsTheStageAndTheServerSettlesIt()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			UnityEngine.Random.seed = 1;
+			client.Servers.Settings.BattleDrops = new List<Grant> { Grant.Item("Item_PotionHp", 1) };
+			GameStage stage = Stage(client);
+			List<Character> heroes = stage.GetMyTroop().Characters;
+			List<Character> wave = stage.GetMyEnemyTroop().Characters;
+			Assert.Equal(3, heroes.Count(x => x != null && x.IsAlive()));
+			// The first stage's one part spawns its goblin twice (SpawnRepeatCount 2).
+			Assert.Equal(2, wave.Count(x => x != null && x.IsAlive()));
+			DbBattleRuntimeData runtime = GameInfo.GetGameInfo().BattleRuntime;
+			int gold, potions;
+			lock (client.Servers.Store.Sync)
+			{
+				gold = Menus.Me(client).GetItem("Item_Gold");
+				potions = Menus.Me(client).GetItem("Item_PotionHp");
+			}
+
+			Assert.True(StandInClient.RunUntil(() => State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_BATTLE_RESULT, 20));
+			Assert.Equal(runtime.monster_gold, stage.GetStageEarningGold());
+			Assert.Equal(runtime.drop_item_indices.Count(x => x != -1), runtime.UserCaughtRewardItems.Count);
+			lock (client.Servers.Store.Sync)
+			{
+				Assert.Empty(Menus.Me(client).Battles);
+				Assert.Equal(gold + runtime.monster_gold, Menus.Me(client).GetItem("Item_Gold"));
+				Assert.Equal(potions + runtime.UserCaughtRewardItems.Count, Menus.Me(client).GetItem("Item_PotionHp"));
+			}
+			Assert.Equal(gold + runtime.monster_gold, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
+			Assert.Equal(1, GameInfo.GetGameInfo().GetMapCursorGameId().StageIndexId);
+
+			StageGui.OnButtonUp(Menus.Button("StageResultNextButton"));
+			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
+			lock (client.Servers.Store.Sync)
+				Assert.Equal(1, Menus.Me(client).Battles.Values.Single().StageIndexId);
+		}
+	}
+
+	/// <summary>J29 (defeat), J46: a party wiped out loses the stage, reported as failed; Again replays the same stage.</summary>
+	[Fact]
+	public void LostStageIsReportedAndAgainReplaysIt()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			Kill(stage, stage.GetMyTroop().Characters);
+			Assert.True(StandInClient.RunUntil(() => State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_BATTLE_RESULT));
+			lock (client.Servers.Store.Sync)
+			{
+				Assert.Empty(Menus.Me(client).Battles);
+				Assert.Equal(0, Menus.Me(client).UserExp);
+			}
+			Assert.Equal(0, GameInfo.GetGameInfo().GetMapCursorGameId().StageIndexId);
+
+			StageGui.OnButtonUp(Menus.Button("StageResultAgainButton"));
+			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
+			lock (client.Servers.Store.Sync)
+				Assert.Equal(0, Menus.Me(client).Battles.Values.Single().StageIndexId);
+		}
+	}
+
+	/// <summary>J40: giving up from the pause dialog ends the battle on the server and returns to the lobby.</summary>
+	[Fact]
+	public void GivingUpEndsTheBattleAndReturnsToTheLobby()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Stage(client);
+			StageGui.OnButtonUp(Menus.Button("ExitButton"));
+			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu"));
+			lock (client.Servers.Store.Sync)
+				Assert.Empty(Menus.Me(client).Battles);
+		}
+	}
+
+	/// <summary>J39: pause stops the battle's clock (the party stands still) until Continue.</summary>
+	[Fact]
+	public void PauseStopsTheBattleUntilContinue()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			Character monster = stage.GetMyEnemyTroop().Characters.First(x => x != null);
+			StageGui.OnButtonUp(Menus.Button("PauseButton"));
+			Vector3 paused = monster.transform.position;
+			for (int i = 0; i < 20; i++)
+				Engine.RunFrame(0.05f);
+			Assert.Equal(paused, monster.transform.position);
+
+			StageGui.OnButtonUp(Menus.Button("ContinueButton"));
+			for (int i = 0; i < 20; i++)
+				Engine.RunFrame(0.05f);
+			Assert.NotEqual(paused, monster.transform.position);
+		}
+	}
+
+	/// <summary>J38: the speed button cycles x1.5, x2, x4 and back to x1.</summary>
+	[Fact]
+	public void SpeedButtonCyclesThePlaySpeed()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Stage(client);
+			List<float> speeds = new List<float>();
+			for (int i = 0; i < 4; i++)
+			{
+				StageGui.OnButtonUp(Menus.Button("X2Button"));
+				speeds.Add(Time.timeScale);
+			}
+			Assert.Equal(new[] { 1.5f, 2f, 4f, 1f }, speeds);
+		}
+	}
+
+	/// <summary>J37: the auto-play button turns the user's auto play off and on again.</summary>
+	[Fact]
+	public void AutoPlayButtonTogglesAutoPlay()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Stage(client);
+			DbUserInfo user = GameInfo.GetMyUserData().DbUserInfo;
+			int before = user.auto_play;
+			StageGui.OnButtonUp(Menus.Button("AutoPlayButton"));
+			Assert.Equal(1 - before, user.auto_play);
+			StageGui.OnButtonUp(Menus.Button("AutoPlayButton"));
+			Assert.Equal(before, user.auto_play);
+		}
+	}
+
+	/// <summary>J35, J52: a tap on the head block of the pipe breaks it and its hero plays the chained skill.</summary>
+	[Fact]
+	public void TappedBlockMakesItsHeroPlayTheSkill()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			CombinePuzzleBlockPipe pipe = stage.GetPuzzleBlockPipe();
+			Assert.True(StandInClient.RunUntil(() => Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.Any(x => x.IsBlockReached())));
+			CombinePuzzleBlockContainer head = Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.First(x => x.IsBlockReached());
+			Character hero = stage.GetMyTroop().FindCharacter(pipe.BlockPrefabDataList[head.GetBlockIndexId()].CharacterId);
+			Vector3 tap = SceneSystem.GetSystemObject<Camera>("GuiCamera").WorldToScreenPoint(pipe.transform.Find("BlockPositions/Block0").position);
+			GuiButton button = Menus.Button("PuzzleButton");
+			button.SetEventPosition(tap.x, tap.y);
+
+			StageGui.OnButtonDown(button);
+			Assert.Equal(0, head.GetPuzzleBlockCount());
+			Assert.Equal(pipe.BlockPrefabDataList[head.GetBlockIndexId()].NormalSkillTreePrefab.name, hero.GetPlayingOwnedSkill().SkillTreeDataPrefab.SkillTreeName);
+		}
+	}
+
+	/// <summary>J33: a hero's skill button plays that skill tree's chained skill.</summary>
+	[Fact]
+	public void SkillButtonMakesTheHeroPlayTheSkill()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
+			string tree = hero.GetOwnedSkills()[0].SkillTreeDataPrefab.SkillTreeName;
+			StageGui.OnButtonDown(Menus.Button("SkillButton.0.0", hero.CharacterGameData.character_id + "." + tree + ".2"));
+			Assert.Equal(2, hero.GetPlayingOwnedSkill().ChainSkillInfoPrefab.ChainCount);
+		}
+	}
+
+	/// <summary>J36: the stage's pad option buttons switch the pad's centre, direction and display modes.</summary>
+	[Fact]
+	public void PadOptionButtonsSwitchThePadModes()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Stage(client);
+			VirtualPad pad = SceneSystem.GetSystemObject<VirtualPad>("UserController");
+			VirtualPad.PAD_CENTER_TYPE center = pad.PadCenterType;
+			VirtualPad.PAD_DIR_TYPE direction = pad.PadDirType;
+			pad.PadDisplayType = VirtualPad.PAD_DISPLAY_TYPE.PAD_DISPLAY_NONE;
+
+			foreach (string option in new[] { "VPadFixedButton", "VPadDirButton", "VPadDisplayButton", "VPadDisplayButton" })
+				StageGui.OnButtonUp(Menus.Button(option));
+
+			Assert.NotEqual(center, pad.PadCenterType);
+			Assert.NotEqual(direction, pad.PadDirType);
+			Assert.Equal(VirtualPad.PAD_DISPLAY_TYPE.PAD_DISPLAY_DIR_CURSOR, pad.PadDisplayType);
+		}
+	}
+
+	/// <summary>J52: when the leader falls, the next hero becomes leader and takes the leader's share of the block deck.</summary>
+	[Fact]
+	public void FallenLeaderHandsTheDeckShareToTheNewLeader()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			Player me = GameInfo.GetPlayerManager().GetMe();
+			CombinePuzzleBlockPipe pipe = stage.GetPuzzleBlockPipe();
+			Func<ulong, int> share = id => pipe.RandomDeck.Count(x => pipe.BlockPrefabDataList[x].CharacterId == id);
+			ulong leader = me.PlayingLeader.character_id;
+			Assert.Equal(pipe.MainBlockGenerationChance, share(leader));
+
+			Kill(stage, new[] { stage.GetMyTroop().FindCharacter(leader) });
+			Assert.NotEqual(leader, me.PlayingLeader.character_id);
+			Assert.Equal(pipe.MainBlockGenerationChance, share(me.PlayingLeader.character_id));
+		}
+	}
+
+	/// <summary>J53: a player whose puzzle is played for him (as after leaving a multiplayer battle) fires his heroes' chained skills untouched.</summary>
+	[Fact]
+	public void SimulatedPuzzleFiresTheHeroesSkills()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			GameInfo.GetPlayerManager().GetMe().SetAsAutoUserPuzzleBlockPipeSkillTree("adventure_battle");
+			List<Character> heroes = stage.GetMyTroop().Characters.Where(x => x != null).ToList();
+			Func<bool> chaining = () => heroes.Any(x => x.GetPlayingOwnedSkill() != null && x.GetPlayingOwnedSkill().SkillTreeDataPrefab.SkillAttachedType == SKILL_ATTACHED_TYPE.SKILL_ATTACHED_MAIN);
+			Assert.False(chaining());
+
+			Assert.True(StandInClient.RunUntil(chaining));
+		}
+	}
+
+	/// <summary>J47: a battlefield spell set on the stage reaches the characters once its time has run in the fight.</summary>
+	[Fact]
+	public void BattlefieldSpellReachesTheCharactersOnItsTime()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Skill_Status guard = null;
+			GameStage stage = Stage(client, () =>
+			{
+				guard = new GameObject("Guard").AddComponent<Skill_Status>();
+				guard.SpellTarget = AttackExtender.SPELL_TARGET.ToMe;
+				guard.SpellTime = 100;
+				guard.Status.Add(new Skill_Status.State { Type = STATUS_SPELL_TYPE.Pd, Value = 200 });
+				BattlefieldSpells spells = new GameObject("BattlefieldSpells").AddComponent<BattlefieldSpells>();
+				spells.transform.parent = GameStage.GetGameStage().transform;
+				spells.Spells.Add(new BattlefieldSpells.BattlefieldSpell { AfterTime = 0.5f, SpellObject = guard.gameObject });
+			});
+			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
+			float defence = hero.GetCurrentCharacterStatus().Pd;
+
+			for (int i = 0; i < 5; i++)
+				Engine.RunFrame(0.05f);
+			Assert.Equal(defence, hero.GetCurrentCharacterStatus().Pd);
+			for (int i = 0; i < 10; i++)
+				Engine.RunFrame(0.05f);
+			Assert.Equal(defence + 200, hero.GetCurrentCharacterStatus().Pd);
+		}
+	}
+
+	/// <summary>J48: during the fight a character with lines in the chat schema speaks within the chat cycle.</summary>
+	[Fact]
+	public void CharactersSpeakRandomLinesDuringTheFight()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			GameInfo.GetGameInfo().Language = "eng";
+			// Nobody falls, so the fight lasts through a whole chat cycle.
+			foreach (Character character in stage.GetMyTroop().Characters.Concat(stage.GetMyEnemyTroop().Characters).Where(x => x != null))
+				character.SetUnbeatable(true);
+			for (int i = 0; i < 160 && GameObject.Find("CharacterTalkBubble") == null; i++)
+				Engine.RunFrame(0.1f);
+			Transform speaker = GameObject.Find("CharacterTalkBubble").transform;
+			while (speaker.GetComponent<Character>() == null)
+				speaker = speaker.parent;
+			Assert.Contains(speaker.GetComponent<Character>().CharacterGameData.CharacterInfoName, new[] { "Character_Knight", "Character_Goblin" });
+		}
+	}
+
+	/// <summary>J49: an equipped active potion is set out in the stage with the count held and its cool time, ready to use.</summary>
+	[Fact]
+	public void EquippedPotionIsSetOutWithItsCountAndCoolTime()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.LogIn();
+			lock (client.Servers.Store.Sync)
+			{
+				Menus.Me(client).Items["Item_PotionHp"] = 3;
+				Menus.Me(client).Equipments["Item_PotionHp"] = 1;
+			}
+			GameStage stage = Stage(client);
+
+			InGameActivePotion potion = stage.GetDisplayedActivePotions().Single();
+			Assert.Equal("Item_PotionHp", potion.ActiveItem.name);
+			Assert.Equal(3, potion.ItemCount);
+			Assert.Equal(potion.ActiveItem.CoolTime, potion.CoolTime);
+			Assert.False(potion.IsCoolTime());
+		}
+	}
+
+	/// <summary>J50: a relay connection that fails ends the battle as an error and returns to the lobby with the error dialog.</summary>
+	[Fact]
+	public void FailedRelayEndsTheBattleWithTheErrorDialog()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Stage(client);
+			MultiplayGame multiplay = MultiplayGame.CreateMultiplayGame();
+			multiplay.GetRelayServer().Port = 1;
+			multiplay.ConnectToServer();
+
+			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu"));
+			Assert.Equal("BattleEndErrorDialog", AttackOnMainPreMenu.GetMainPreMenuId());
+			Assert.Null(MultiplayGame.GetMultiplayGame());
+		}
+	}
+}
