@@ -2158,7 +2158,7 @@ public class Character : MonoBehaviour
             return false;
         }
 
-        if( CharacterIsAutoPlay == false && skillAttachedType == SKILL_ATTACHED_TYPE.SKILL_ATTACHED_SOCKET )
+        if( IsCharacterAutoPlay() == false && skillAttachedType == SKILL_ATTACHED_TYPE.SKILL_ATTACHED_SOCKET )
         {
             return false;
         }

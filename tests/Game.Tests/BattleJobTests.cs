@@ -10,11 +10,9 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Battle in a stage (jobs.md §4): a single-player stage started as the party menu starts it
 /// (BattleStarter, the loading scene, the stage map scene whose StageEnter starts the GameStage and
-/// its GameStateContextBattle), with the level design, characters and skills of Resources/. What the
-/// stage scene reads besides (layouts, effects and art: the battle box and its seats, the interface
-/// boxes with the puzzle pipe, fades, the result screen, avatars; and the character state machine)
-/// is handed to the factories as blank prefabs carrying the components the code reads.
-/// The battle rules themselves (damage, spells, AI, relay) are in BattleRuleTests and its neighbours.
+/// its GameStateContextBattle), on the level design, characters, skills and stage prefabs of
+/// Resources/, driven through the stage's buttons (StageGui). The battle rules themselves (damage,
+/// spells, AI, relay) are in BattleRuleTests and its neighbours.
 /// </summary>
 public class BattleJobTests
 {
@@ -25,104 +23,6 @@ public class BattleJobTests
 		if (context == null)
 			return GameStateContextBattle.STAGE_GAME_STATE.STATE_NONE;
 		return (GameStateContextBattle.STAGE_GAME_STATE)(int)typeof(GameStateContext).GetField("GameState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context);
-	}
-
-	/// <summary>
-	/// The factory's prefab of that name, if Resources/ has none (a blank placeholder): given the objects
-	/// at paths under it and a T (returned); null when Resources/ has it.
-	/// </summary>
-	static T Blank<T>(ResourceFactory factory, string name, params string[] paths) where T : Component
-	{
-		GameObject prefab = Blank(factory, name, paths);
-		return prefab == null ? null : prefab.AddComponent<T>();
-	}
-
-	static GameObject Blank(ResourceFactory factory, string name, params string[] paths)
-	{
-		GameObject prefab = factory.FindPrefab(name);
-		if (prefab.GetComponents<Component>().Length > 1 || prefab.transform.childCount > 0)
-			return null;
-		return StageEntryTests.Tree(prefab, paths);
-	}
-
-	/// <summary>Four seats at path0..path3 under the prefab, in a row.</summary>
-	static void Seats(GameObject prefab, string path)
-	{
-		StageEntryTests.Tree(prefab, Enumerable.Range(0, 4).Select(i => path + i).ToArray());
-		for (int i = 0; i < 4; i++)
-			prefab.transform.Find(path + i).position = new Vector3(300 - 100 * i, 0, 50 + 50 * i);
-	}
-
-	/// <summary>The stage scene's prefabs that Resources/ leaves blank (see the class summary).</summary>
-	static void StagePrefabs()
-	{
-		GameWorldPrefabFactory world = GameWorldPrefabFactory.GetFactory();
-		BattleBox box = Blank<BattleBox>(world, "BattleBox");
-		if (box != null)
-		{
-			Seats(box.gameObject, "BattleFormation/Seat");
-			box.BattleBoxSize = new Vector3(1000, 100, 300);
-			box.LeftBattleZone = new BattleBox.BattleZone { BandCount = 1, BandLineCount = 3 };
-			box.RightBattleZone = new BattleBox.BattleZone { BandCount = 1, BandLineCount = 3 };
-			box.VictoryForamtionName = "VictoryFormation";
-		}
-		GameObject victoryFormation = Blank(world, "VictoryFormation");
-		if (victoryFormation != null)
-			Seats(victoryFormation, "Seat");
-		Blank<DestroyAfterObject>(world, "DamageEffectCenter");
-		foreach (CharacterInfo info in CharacterFactory.GetFactory().LoadAll().Select(x => ((GameObject)x.BaseObject).GetComponent<CharacterInfo>()))
-		{
-			if (info.CharacterPhysicsType == CHARACTER_PHYSICS_TYPE.CHARACTER_PHYSICS_NONE)
-				info.CharacterPhysicsType = CHARACTER_PHYSICS_TYPE.CHARACTER_PHYSICS_WALK;
-			CharacterController body = Blank<CharacterController>(AvatarFactory.GetFactory(), info.AvatarName);
-			if (body != null)
-			{
-				body.height = 100;
-				body.gameObject.AddComponent<AvatarInfo>();
-			}
-		}
-
-		PrefabFactory prefabs = PrefabFactory.GetFactory();
-		string[] states = { "None", "Idle", "Damage", "Stun", "Skill", "Death", "UnmovedSpawn", "Move", "Move/MoveTo", "Move/MoveToFightingLine", "Move/MoveForAttack", "Move/MoveBackMyPosition", "Move/MoveUserControl" };
-		CharacterStateManager stateManager = Blank<CharacterStateManager>(prefabs, "CharacterStateManager", states.Append("CharacterAi").ToArray());
-		if (stateManager != null)
-		{
-			foreach (string state in states)
-				stateManager.transform.Find(state).gameObject.AddComponent(Type.GetType("CharacterState" + state.Split('/').Last() + ", Game"));
-			stateManager.transform.Find("CharacterAi").gameObject.AddComponent<CharacterAi>();
-		}
-
-		string[] boxes = { "StageCharactersInfo", "StageCreatureSkillUi", "StageGameInfoUi", "StageMonsterInfo", "StageFadeUi", "StagePauseDialogUi" };
-		GameObject uiBoxesPrefab = Blank(prefabs, "UiBoxes", boxes.Concat(Enumerable.Range(0, 8).Select(i => "PuzzleBlockPipe/BlockPositions/Block" + i)).ToArray());
-		if (uiBoxesPrefab != null)
-		{
-			Transform uiBoxes = uiBoxesPrefab.transform;
-			foreach (string ui in boxes)
-				uiBoxes.Find(ui).gameObject.AddComponent(Type.GetType(ui + ", Game"));
-			uiBoxes.Find("StagePauseDialogUi").gameObject.SetActive(false);
-			for (int i = 0; i < 8; i++)
-				uiBoxes.Find("PuzzleBlockPipe/BlockPositions/Block" + i).position = new Vector3(i * 100, 0, 500);
-			CombinePuzzleBlockPipe pipe = uiBoxes.Find("PuzzleBlockPipe").gameObject.AddComponent<CombinePuzzleBlockPipe>();
-			pipe.PuzzleBlockContainerPrefab = StageEntryTests.Prefab("PuzzleBlockContainer", "EffectController/Block/BlockSlot/Slot0");
-			pipe.PuzzleBlockContainerPrefab.AddComponent<CombinePuzzleBlockContainer>();
-			pipe.DefaultNormalPuzzleBlockPrefab = StageEntryTests.Prefab("PuzzleBlock");
-			pipe.BlockColors = new List<Color> { Color.red, Color.green, Color.blue };
-		}
-
-		Blank<VirtualPad>(prefabs, "VirtualPad");
-		Blank<StageEvent_PartFadeBlackUi>(prefabs, "StageEvent_PartFadeBlackUi");
-		Blank<StageEvent_PartFadeInUi>(prefabs, "StageEvent_PartFadeInUi");
-		Blank<StageEvent_StageStartUi>(prefabs, "StageEvent_StageStartUi");
-		Blank<StageEvent_StageStartUi>(prefabs, "StageEvent_StageBossUi");
-		DestroyAfterObject slowMotion = Blank<DestroyAfterObject>(prefabs, "StageVictorySlowEvent");
-		if (slowMotion != null)
-		{
-			slowMotion.DestroyAfterTime = 0.1f;
-			slowMotion.gameObject.AddComponent<StageVictorySlowEvent>();
-		}
-		Blank<StageEvent_StageResultUi>(prefabs, "StageEvent_StageResultUi_Adventure");
-		if (GameStage.GetGameStage().transform.Find("CameraDirector") == null)
-			new GameObject("CameraDirector").AddComponent<CameraDirector>().transform.parent = GameStage.GetGameStage().transform;
 	}
 
 	/// <summary>Logs in and starts the stage as the party menu does; returns once its first wave is spawned.</summary>
@@ -136,7 +36,6 @@ public class BattleJobTests
 			while (scene.transform.childCount > 0)
 				scene.transform.GetChild(0).parent = null;
 			Object.DestroyImmediate(scene);
-			StagePrefabs();
 			if (inScene != null)
 				inScene();
 		});
@@ -177,7 +76,6 @@ public class BattleJobTests
 		weapon.GetWeaponParamData().AttackerPlayerId = GameInfo.GetMyUserId();
 		typeof(WeaponObject).GetField("OwnerCharacter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(weapon, hero);
 		bool destroyed;
-		victim.SetShowDamgeText(false);
 		Character.AttackByWeapon(hero, victim, weapon, out destroyed);
 	}
 
@@ -492,6 +390,34 @@ public class BattleJobTests
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu"));
 			Assert.Equal("BattleEndErrorDialog", AttackOnMainPreMenu.GetMainPreMenuId());
 			Assert.Null(MultiplayGame.GetMultiplayGame());
+		}
+	}
+	/// <summary>J34: blocks broken by the party charge the creature's skill; its button then makes the creature play it and spends the points.</summary>
+	[Fact]
+	public void CreatureSkillFiresOnThePointsTheBlocksCharged()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.Servers.Settings.StartCreatureInfoId = 4;
+			GameStage stage = Stage(client);
+			Character creature = stage.GetMyTroop().Characters.Single(x => x != null && x.CharacterGameData.PrefabCharacterInfo.DefaultRoleType == ROLE_TYPE.ROLE_CREATURE);
+			Character.CharacterOwnedSkill bite = creature.FindCharacterOnwedSkill(SKILL_ATTACHED_TYPE.SKILL_ATTACHED_SOCKET);
+			CombinePuzzleBlockPipe pipe = stage.GetPuzzleBlockPipe();
+			Vector3 head = SceneSystem.GetSystemObject<Camera>("GuiCamera").WorldToScreenPoint(pipe.transform.Find("BlockPositions/Block0").position);
+			GuiButton tap = Menus.Button("PuzzleButton");
+			tap.SetEventPosition(head.x, head.y);
+			StageGui.OnButtonDown(Menus.Button("CreatureSkillButton"));
+			Assert.Null(creature.GetPlayingOwnedSkill());
+
+			Assert.True(StandInClient.RunUntil(() =>
+			{
+				StageGui.OnButtonDown(tap);
+				return bite.HasAttackablePoint();
+			}));
+			float points = bite.AttackPoint;
+			StageGui.OnButtonDown(Menus.Button("CreatureSkillButton"));
+			Assert.Same(bite, creature.GetPlayingOwnedSkill());
+			Assert.Equal(points - bite.GetCoolAttackPoint(), bite.AttackPoint);
 		}
 	}
 }

@@ -27,6 +27,7 @@ internal sealed class StandInClient : IDisposable
 			Engine.ResourcesRoot = ResourcesBesideTests();
 		ResourceFactories.RemoveOldResources();
 		HttpToGameServer.RootHttpPacket = null;
+		GlobalLoadingScene.ClearFullLoadingScene();
 		GameInfo.RebootGameInfo();
 		GameInfo.GameIsLogIn = false;
 		ServerTimer.IsInitialized = false;
