@@ -31,7 +31,8 @@ namespace WebSocketSharp
 	{
 		readonly Uri Url;
 		readonly ClientWebSocket Socket = new ClientWebSocket();
-		readonly SemaphoreSlim SendLock = new SemaphoreSlim(1, 1);
+		readonly object SendLock = new object();
+		Task Sending = Task.CompletedTask;
 		readonly CancellationTokenSource Closing = new CancellationTokenSource();
 
 		public event EventHandler OnOpen;
@@ -67,27 +68,28 @@ namespace WebSocketSharp
 			Task.Run(ReceiveLoop);
 		}
 
+		/// <summary>Sends in the background; texts go out in the order they were given.</summary>
 		public void SendAsync(string data, Action<bool> completed)
 		{
-			Task.Run(async () =>
+			lock (SendLock)
 			{
-				bool sent = false;
-				await SendLock.WaitAsync();
-				try
-				{
-					await Socket.SendAsync(Encoding.UTF8.GetBytes(data), WebSocketMessageType.Text, true, Closing.Token);
-					sent = true;
-				}
-				catch (Exception e)
-				{
-					OnError?.Invoke(this, new ErrorEventArgs(e.Message));
-				}
-				finally
-				{
-					SendLock.Release();
-				}
-				completed?.Invoke(sent);
-			});
+				Sending = Sending.ContinueWith(_ => Send(data, completed)).Unwrap();
+			}
+		}
+
+		async Task Send(string data, Action<bool> completed)
+		{
+			bool sent = false;
+			try
+			{
+				await Socket.SendAsync(Encoding.UTF8.GetBytes(data), WebSocketMessageType.Text, true, Closing.Token);
+				sent = true;
+			}
+			catch (Exception e)
+			{
+				OnError?.Invoke(this, new ErrorEventArgs(e.Message));
+			}
+			completed?.Invoke(sent);
 		}
 
 		async Task ReceiveLoop()
