@@ -143,9 +143,6 @@ public class AttackOnChatting : MonoBehaviour
 			return;
 		}
 		
-		// The revision goes up before parsing, so frames that end up ignored still count.
-		ChatInternalRevision++;
-		
 		JSONObject jsonData = new JSONObject(e.Data);
 		if (jsonData == null)
 		{
@@ -281,6 +278,9 @@ public class AttackOnChatting : MonoBehaviour
 		{
 			Messages.RemoveAt(0);
 		}
+		// The revision goes up once the message is in the list, so a screen that polls it from
+		// the main thread never takes the new revision without the message.
+		ChatInternalRevision++;
 	}
 	
 	public int GetJoinedRoom()
