@@ -164,6 +164,33 @@ public class AdminToolTests
 		}
 	}
 
+	/// <summary>J154: each user's exported quest steps are logged keyed by the old schema's quest ids.</summary>
+	[Fact]
+	public void ExportedQuestsAreReKeyedByQuestId()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			StoredUser other = OtherUser(client);
+			lock (client.Servers.Store.Sync)
+				other.Quests = System.Text.Json.Nodes.JsonNode.Parse("{\"Daily\":{\"MonsterKillNoname\":{\"status\":[2,1],\"counts\":[10,4]}}}").AsObject();
+			System.IO.TextWriter console = System.Console.Out;
+			System.IO.StringWriter log = new System.IO.StringWriter();
+			System.Console.SetOut(log);
+			try
+			{
+				Tool<QuestConverterDb>().ConvertAllDbQuests(Id, Password);
+				Menus.Settle();
+			}
+			finally
+			{
+				System.Console.SetOut(console);
+			}
+
+			string logged = System.Text.RegularExpressions.Regex.Replace(log.ToString(), @"\s", string.Empty);
+			Assert.Contains("{\"user_id\":" + other.UserId + ",\"quests\":{\"Daily_MonsterKillNoname_0\":{\"state\":2,\"count\":10},\"Daily_MonsterKillNoname_1\":{\"state\":1,\"count\":4}}}", logged);
+		}
+	}
+
 	/// <summary>Runs the tool with the target servers of TEST_SERVER (the only targets that have a maintenance server).</summary>
 	static void WithMaintenanceServer(System.Action<MaintenanceServerManager> use)
 	{

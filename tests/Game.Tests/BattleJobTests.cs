@@ -420,4 +420,31 @@ public class BattleJobTests
 			Assert.Equal(points - bite.GetCoolAttackPoint(), bite.AttackPoint);
 		}
 	}
+	/// <summary>J43: the archer's shot fires its arrow, which flies to the hit enemy and is removed on reaching it.</summary>
+	[Fact]
+	public void ArcherShotFliesAnArrowToItsTarget()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			Character archer = stage.GetMyTroop().Characters.First(x => x != null && x.GetOwnedSkills()[0].SkillTreeDataPrefab.SkillTreeName == "SkillTree_Archer");
+			GuiButton shot = Menus.Button("SkillButton.0.0", archer.CharacterGameData.character_id + ".SkillTree_Archer.1");
+			Projectile arrow = null;
+			Assert.True(StandInClient.RunUntil(() =>
+			{
+				// Pressed now and then: a press every frame would restart the shot before its attack event.
+				if (Time.frameCount % 60 == 0)
+					StageGui.OnButtonDown(shot);
+				arrow = Object.FindObjectsOfType<Projectile>().FirstOrDefault(x => x.GetComponent<ProjectileCollisionDestroyer>() != null);
+				return arrow != null;
+			}, 10));
+			GameObject target = arrow.TargetGameObject;
+			Assert.NotNull(target.GetComponent<Character>());
+			float distance = (arrow.transform.position - target.transform.position).magnitude;
+
+			Engine.RunFrame(0.02f);
+			Assert.True(arrow == null || (arrow.transform.position - target.transform.position).magnitude < distance);
+			Assert.True(StandInClient.RunUntil(() => arrow == null));
+		}
+	}
 }
