@@ -4,7 +4,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Cinema, story and tutorial (jobs.md §13). Stories and cinemas are made here (Resources has none) and put in their factories.</summary>
+/// <summary>Cinema, story and tutorial (jobs.md §13). Stories and cinemas are made here and put in their factories, besides the one story Resources ships.</summary>
 public class StoryTests
 {
 	internal static readonly GameInfo.GameId Stage = new GameInfo.GameId { BattleId = "adventure_battle", ChapterId = "forest", StageIndexId = 0 };
@@ -72,17 +72,15 @@ public class StoryTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			UseStories();
 			client.LogIn();
 			client.AddScene("CinemaScene");
 			client.AddScene("LoadingScene", () => { });
 			GlobalLoadingScene.ClearFullLoadingScene();
-			GlobalLoadingScene.AddLoadingScene(BattleStarter.MakeLoadingSceneInfoForStory("Story_Enter", false));
+			GlobalLoadingScene.AddLoadingScene(BattleStarter.MakeLoadingSceneInfoForStory("Story_Tower_Before", false)); // the story and cinema shipped in Resources
 
 			BattleStarter.LoadScenesForSinglePlay(null, false, "MainMenu", true);
 
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "CinemaScene"));
-			Cinema("Story_Enter", "Welcome, (Character0)."); // the scene change emptied the factories; the scene's Start comes next frame
 			CinemaDialog dialog = null;
 			Assert.True(StandInClient.RunUntil(() => (dialog = Object.FindObjectsOfType<CinemaDialog>().FirstOrDefault()) != null && Said(dialog, 0) == "Welcome, player."));
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
