@@ -543,7 +543,7 @@ public class CsvMemberPorting : MonoBehaviour
                 JSONObject csvLineObject = new JSONObject();
                 // "ArrayIndex" is exported as the first column but import never reads it, since
                 // list order rebuilds the elements.
-                csvLineObject.AddField("ArrayIndex", listIndex);
+                csvLineObject.AddField("ArrayIndex", listIndex.ToString());
 
                 if (IsTerminalType(elementType))
                 {

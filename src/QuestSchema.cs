@@ -265,14 +265,12 @@ public class QuestSchema : MonoBehaviour
 	{
 		string filePath = exportedPath;
 		string textList = string.Empty;
-		// Loading builds the path with a backslash while saving uses a forward slash; Windows
-		// accepts both.
-		if (!File.Exists(filePath+"\\"+fileName))
+		if (!File.Exists(filePath+"/"+fileName))
 		{
 			return textList;
 		}
 		
-		StreamReader r = File.OpenText(filePath+"\\"+fileName);
+		StreamReader r = File.OpenText(filePath+"/"+fileName);
 		textList = r.ReadToEnd();
 		r.Close();
 		

@@ -291,4 +291,46 @@ public class LobbyTests
 			Assert.Equal(12345.ToString("N0"), gold.text);
 		}
 	}
+
+	/// <summary>J127: a developer button replays its tutorial and saves it as cleared.</summary>
+	[Fact]
+	public void TutorialButtonReplaysTheTutorialAndSavesIt()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			MainMenu lobby = Lobby(client);
+			StoryTests.Cinema("Tutorial_UpgradeCharacter", "Upgrade your hero.");
+			Assert.Empty(Object.FindObjectsOfType<CinemaDialog>());
+
+			lobby.OnButtonUp(Menus.Button("Tutorial_UpgradeCharacter_Button"));
+			Menus.Settle();
+
+			Assert.Single(Object.FindObjectsOfType<CinemaDialog>());
+			Assert.True(TutorialManager.GetTutorialManager().IsClearedTutorial("Tutorial_UpgradeCharacter"));
+			lock (client.Servers.Store.Sync)
+				Assert.Contains("Tutorial_UpgradeCharacter", StringUtil.Base64StringToString(Menus.Me(client).Storages["tutorial"]));
+		}
+	}
+
+	/// <summary>J128: the developer story button clears the saved stories and rebuilds them unplayed.</summary>
+	[Fact]
+	public void StoryClearButtonResetsStoryProgress()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			StoryTests.UseStories();
+			lock (client.Servers.Store.Sync)
+				client.Servers.Store.CreateUser("android", "player@localhost", string.Empty, "player").Storages["story"] =
+					StringUtil.StringToBase64String("{\"Version\":1,\"Contents\":{\"Story_Enter\":{\"characters\":[[2,3,\"\"]]}}}");
+			MainMenu lobby = Lobby(client);
+			Assert.True(StoryManager.GetStoryManager().IsClearedStory("Story_Enter"));
+
+			lobby.OnButtonUp(Menus.Button("Story_Clear_Button"));
+			Menus.Settle();
+
+			Assert.False(StoryManager.GetStoryManager().IsClearedStory("Story_Enter"));
+			lock (client.Servers.Store.Sync)
+				Assert.False(Menus.Me(client).Storages.ContainsKey("story"));
+		}
+	}
 }
