@@ -172,4 +172,17 @@ public class ResourceFactory
     {
         LoadedPrefabs.Clear();
     }
+
+    /// <summary>
+    /// The clip of the AnimationClipObject prefab of that name; null when the folder holds no clip of that name.
+    /// </summary>
+    public AnimationClip FindAnimationClip(string animationName)
+    {
+        AnimationClipObject clipObject = FindPrefabComponent<AnimationClipObject>(animationName);
+        if (clipObject == null)
+        {
+            return null;
+        }
+        return clipObject.AnimationClip;
+    }
 }

@@ -20,17 +20,4 @@ public class UsualAnimationFactory : ResourceFactory
         }
         return FactoryInstance;
     }
-
-    /// <summary>
-    /// Null when the folder holds no clip of that name.
-    /// </summary>
-    public AnimationClip FindAnimationClip(string animationName)
-    {
-        AnimationClipObject clipObject = FindPrefabComponent<AnimationClipObject>(animationName);
-        if (clipObject == null)
-        {
-            return null;
-        }
-        return clipObject.AnimationClip;
-    }
 }
