@@ -952,6 +952,8 @@ public class GameInput : MonoBehaviour
 	{
 		// 轉譯觸控為遊戲內的輸入狀態
 		TranslateTouchToGameInput();
+		// Mouse and keys stand in for a finger only while no real touch is held.
+		if(HasTouchingDeviceInput()) ClearSingleInputToGameInput(); else TranslateSingleInputToGameInput();
 	}
 	
 	/// <summary>

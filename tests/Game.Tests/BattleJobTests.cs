@@ -249,13 +249,26 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J36: the stage's pad option buttons switch the pad's centre, direction and display modes.</summary>
+	/// <summary>
+	/// J36: a held pad key (the system default keys the pad reads through GameInput) moves the hero
+	/// handed to the pad, who leaves user control when it is let go; the stage's pad option buttons
+	/// switch the pad's centre, direction and display modes.
+	/// </summary>
 	[Fact]
-	public void PadOptionButtonsSwitchThePadModes()
+	public void PadMovesTheControlledHeroAndItsButtonsSwitchThePadModes()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			Stage(client);
+			GameStage stage = Stage(client);
+			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
+			stage.SetUserControlCharacter(hero);
+			float x = hero.transform.position.x;
+			Input.SetButton("Left", true);
+			Assert.True(StandInClient.RunUntil(() => hero.StateManager.GetCurrentState() is CharacterStateMoveUserControl));
+			Assert.True(StandInClient.RunUntil(() => hero.transform.position.x < x - 10));
+			Input.SetButton("Left", false);
+			Assert.True(StandInClient.RunUntil(() => !(hero.StateManager.GetCurrentState() is CharacterStateMoveUserControl)));
+
 			VirtualPad pad = SceneSystem.GetSystemObject<VirtualPad>("UserController");
 			VirtualPad.PAD_CENTER_TYPE center = pad.PadCenterType;
 			VirtualPad.PAD_DIR_TYPE direction = pad.PadDirType;
@@ -325,7 +338,7 @@ public class BattleJobTests
 			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
 			float defence = hero.GetCurrentCharacterStatus().Pd;
 
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < 6; i++)
 				Engine.RunFrame(0.05f);
 			Assert.Equal(defence, hero.GetCurrentCharacterStatus().Pd);
 			for (int i = 0; i < 10; i++)

@@ -345,6 +345,21 @@ public class LoginTests
 		}
 	}
 
+	/// <summary>J4: the iOS auto-login (unreachable from the start scene, which is fixed to Android) signs in by the Game Center token.</summary>
+	[Fact]
+	public void IosLoginSignsInByTheGameCenterToken()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameLogIn login = new GameObject("GameLogIn").AddComponent<GameLogIn>();
+			login.LoginAsAutoOnIos("{\"playerID\":\"G:1\"}", "ios-player");
+			Assert.True(StandInClient.RunUntil(() => login.LogInState != GameLogIn.LOGIN_STATE.LOGGING));
+
+			Assert.Equal(GameLogIn.LOGIN_STATE.LOGIN_SUCCEEDED, login.LogInState);
+			Assert.Equal("ios-player", GameInfo.GetMyUserData().DbLoginUserInfo.user_name);
+		}
+	}
+
 	[Fact]
 	public void RefusedLoginFails()
 	{

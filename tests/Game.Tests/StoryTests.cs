@@ -76,7 +76,7 @@ public class StoryTests
 			client.AddScene("CinemaScene");
 			client.AddScene("LoadingScene", () => { });
 			GlobalLoadingScene.ClearFullLoadingScene();
-			GlobalLoadingScene.AddLoadingScene(BattleStarter.MakeLoadingSceneInfoForStory("Story_Tower_Before", false)); // the story and cinema shipped in Resources
+			GlobalLoadingScene.AddLoadingScene(BattleStarter.MakeLoadingSceneInfoForStory("infinite_Normal_tower_1_Before", false)); // the story and cinema shipped in Resources
 
 			BattleStarter.LoadScenesForSinglePlay(null, false, "MainMenu", true);
 
@@ -105,6 +105,32 @@ public class StoryTests
 			Assert.Equal(string.Empty, stories.OnEndBattle(Stage, GameStage.GAME_END_TYPE.battle_end_failed));
 			Assert.Equal("Story_After", stories.OnEndBattle(Stage, GameStage.GAME_END_TYPE.battle_end_clear));
 			Assert.Equal(string.Empty, stories.OnEndBattle(Stage, GameStage.GAME_END_TYPE.battle_end_clear));
+		}
+	}
+
+	/// <summary>
+	/// J146 [dev]: the schemas built from the cinema prefabs (CinemaPrefabInfo and the
+	/// battle_difficulty_chapter_stage_type name) give back the story schema Resources ships; each
+	/// storage type keeps to its own list.
+	/// </summary>
+	[Fact]
+	public void SchemasBuiltFromTheCinemasGiveBackTheShippedStories()
+	{
+		using (new StandInClient())
+		{
+			StorySchema stories = new GameObject("StorySchema").AddComponent<StorySchema>();
+			stories.LoadFromCinemaFactory(CinemaPrefabInfo.STORAGE_TYPE.CHARACTER_STORY);
+			StorySchema.StoryData shipped = ManualFactory.GetFactory().FindPrefabComponent<StorySchema>("StorySchema").StoryList.Single();
+			StorySchema.StoryData built = stories.StoryList.Single();
+			Assert.Equal(shipped.StoryId, built.StoryId);
+			Assert.Equal(shipped.StoryType, built.StoryType);
+			Assert.True(shipped.GameId.IsEqual(built.GameId));
+
+			stories.LoadFromCinemaFactory(CinemaPrefabInfo.STORAGE_TYPE.OWNERLESS_STORY);
+			Assert.Empty(stories.StoryList);
+			TutorialSchema tutorials = new GameObject("TutorialSchema").AddComponent<TutorialSchema>();
+			tutorials.LoadFromCinemaFactory();
+			Assert.Equal(new[] { "Tutorial_NewUser" }, tutorials.TutorialList);
 		}
 	}
 
