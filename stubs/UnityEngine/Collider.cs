@@ -1,4 +1,4 @@
-// Stand-in for Unity's colliders (Collider, BoxCollider, CharacterController), written for this project: there is no physics engine; shapes give bounds, and a controller's moves stop on the ground plane y = 0.
+// Stand-in for Unity's colliders (Collider, BoxCollider, CharacterController), written for this project: there is no physics engine; shapes give bounds (which Physics reads for trigger contacts), and a controller's moves stop on the ground plane y = 0.
 namespace UnityEngine
 {
     /// <summary>A shape on an object. bounds is the world box of the shape (center and size in the object's space).</summary>

@@ -153,6 +153,7 @@ namespace UnityEngine
                         Call(script, "Start");
                     }
                 }
+                Physics.StepTriggers(objects);
                 foreach (GameObject each in objects)
                 {
                     foreach (MonoBehaviour script in RunningScripts(each, true))

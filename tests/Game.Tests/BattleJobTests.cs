@@ -433,6 +433,36 @@ public class BattleJobTests
 			Assert.Equal(points - bite.GetCoolAttackPoint(), bite.AttackPoint);
 		}
 	}
+	/// <summary>J43, J41: the magician's bolt (a moving weapon) flies to its target and deals its hit on touching it, then is removed.</summary>
+	[Fact]
+	public void MagicianBoltHitsItsTargetOnTouchingIt()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = Stage(client);
+			Character magician = stage.GetMyTroop().Characters.First(x => x != null && x.GetOwnedSkills()[0].SkillTreeDataPrefab.SkillTreeName == "SkillTree_Magician");
+			foreach (Character other in stage.GetMyTroop().Characters.Where(x => x != null && x != magician))
+				other.SetAiIsAllowed(false);
+			GuiButton cast = Menus.Button("SkillButton.0.0", magician.CharacterGameData.character_id + ".SkillTree_Magician.1");
+			WeaponMoving bolt = null;
+			Assert.True(StandInClient.RunUntil(() =>
+			{
+				if (Time.frameCount % 60 == 0)
+					StageGui.OnButtonDown(cast);
+				bolt = Object.FindObjectsOfType<WeaponMoving>().FirstOrDefault();
+				return bolt != null;
+			}, 10));
+			Character target = bolt.GetComponent<Projectile>().TargetGameObject.GetComponent<Character>();
+			float hp = target.GetCurrentCharacterStatus().Hp;
+
+			// Within a second of its 3 s life: it is removed because it touched the target.
+			for (int frame = 0; bolt != null && frame < 50; frame++)
+				Engine.RunFrame(0.02f);
+			Assert.True(bolt == null);
+			Assert.True(target.GetCurrentCharacterStatus().Hp < hp);
+		}
+	}
+
 	/// <summary>J43: the archer's shot fires its arrow, which flies to the hit enemy and is removed on reaching it.</summary>
 	[Fact]
 	public void ArcherShotFliesAnArrowToItsTarget()
