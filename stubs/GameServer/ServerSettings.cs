@@ -44,6 +44,17 @@ namespace GameServer
         public List<Grant> Items = new List<Grant>();
     }
 
+    /// <summary>
+    /// A chapter as the level design's server rule gives it (rule_battles' Chapters and
+    /// ScenarioStageIndices): its scenario, and for each difficulty the scenario-wide index of its
+    /// first stage.
+    /// </summary>
+    public sealed class ScenarioChapter
+    {
+        public string ScenarioId;
+        public Dictionary<string, int> FirstStageIndices = new Dictionary<string, int>();
+    }
+
     public sealed class ServerSettings
     {
         /// <summary>The client version the maintenance server names and the logins require.</summary>
@@ -120,6 +131,15 @@ namespace GameServer
         public int MonsterGoldMin = 50;
         public int MonsterGoldMax = 150;
         public int MonsterExp = 10;
+        /// <summary>
+        /// The chapters of the battles that keep their clears (ServerUseClearedIndex), by
+        /// "battle_id.chapter_id": a new user starts each scenario at cleared index -1, and a cleared
+        /// stage raises it to that stage's index (cleared_index_&lt;scenario&gt; in the users row).
+        /// </summary>
+        public Dictionary<string, ScenarioChapter> ClearedIndexChapters = new Dictionary<string, ScenarioChapter>
+        {
+            { "adventure_battle.forest", new ScenarioChapter { ScenarioId = "forest", FirstStageIndices = { { "Normal", 0 } } } },
+        };
         public int TroopBattleWinPoint = 10;
 
         // Prices and rewards of the menus.

@@ -205,6 +205,10 @@ namespace GameServer
             {
                 user.SocketSkills[socketSkillId] = 0;
             }
+            foreach (ScenarioChapter chapter in Settings.ClearedIndexChapters.Values)
+            {
+                user.ClearedIndex[chapter.ScenarioId] = -1;
+            }
             long now = NowMs();
             foreach (RegenRule rule in Settings.RegenItems)
             {

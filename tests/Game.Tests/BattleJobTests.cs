@@ -81,7 +81,7 @@ public class BattleJobTests
 
 	/// <summary>
 	/// J29-J32, J44, J45: the party and the wave are set up, the party beats the wave on its own and
-	/// catches its drops, and the server settles the gold and drops; Next starts the next stage.
+	/// catches its drops, and the server settles the gold, the drops and the clear; Next starts the next stage.
 	/// </summary>
 	[Fact]
 	public void PartyWinsTheStageAndTheServerSettlesIt()
@@ -115,6 +115,10 @@ public class BattleJobTests
 			}
 			Assert.Equal(gold + runtime.monster_gold, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
 			Assert.Equal(1, GameInfo.GetGameInfo().GetMapCursorGameId().StageIndexId);
+			// The first stage's clear is kept on both sides, so the next stage is open now and at the next login.
+			Assert.Equal(0, GameInfo.GetMyUserData().DbUserInfo.GetClearedIndex("forest"));
+			lock (client.Servers.Store.Sync)
+				Assert.Equal(0, Menus.Me(client).ClearedIndex["forest"]);
 
 			StageGui.OnButtonUp(Menus.Button("StageResultNextButton"));
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
