@@ -99,7 +99,7 @@ namespace GameServer
             {
                 return failure;
             }
-            if (!store.Pay(user, Settings.GoldItem, Settings.StarUpgradePrice))
+            if (!store.Pay(user, Settings.HonorItem, Settings.StarUpgradePrice))
             {
                 return HttpReply.Error;
             }

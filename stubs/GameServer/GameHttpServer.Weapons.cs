@@ -128,7 +128,7 @@ namespace GameServer
             {
                 return HttpReply.ParamError;
             }
-            if (!store.Pay(user, Settings.RemodelingPriceItem, Settings.RemodelingPrice))
+            if (!store.Pay(user, Settings.GoldItem, Settings.RemodelingValuePrice))
             {
                 return HttpReply.Error;
             }

@@ -146,11 +146,14 @@ namespace GameServer
         public string GoldItem = "Item_Gold";
         public int ReinforcementPrice = 100;
         public double ReinforcementUpChance = 0.5;
-        public int StarUpgradePrice = 1000;
+        /// <summary>Honor (HonorItem) per star upgrade, as the client's rule_characters upgrade HonorCost.</summary>
+        public int StarUpgradePrice = 10;
         public int MainSkillLevelUpPrice = 100;
         public int SocketSkillSetPrice = 0;
         public int RemodelingPrice = 10;
         public string RemodelingPriceItem = "Item_Diamond";
+        /// <summary>Gold per option value draw, as the client's rule_weapons RemodelingValueCostGold (the option types cost RemodelingPrice).</summary>
+        public int RemodelingValuePrice = 10;
         public int WeaponOptionTypeCount = 5;
         public int SoulstoneComposePrice = 100;
         public int WeaponSellGold = 100;

@@ -321,7 +321,7 @@ public class EquipmentTests
 		using (StandInClient client = new StandInClient())
 		{
 			StoredWeapon sword = null;
-			StoredUser me = HeroTests.LogIn(client, (store, user) => sword = Sword(store, user));
+			HeroTests.LogIn(client, (store, user) => sword = Sword(store, user));
 			WeaponRemodelingMenu menu = OpenRemodeling(sword.WeaponId);
 
 			menu.OnButtonUp(Menus.Button("RemodelingTypesButton"));
@@ -330,11 +330,14 @@ public class EquipmentTests
 			AssertSameParams(sword);
 			Assert.Equal(90, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Diamond"));
 
+			int gold = GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold");
 			menu.OnButtonUp(LineButton("DINAMIC_OPTION/RemodelingWeaponParamButton"));
 			Menus.PressOk("RemodelingWeaponParamConfirmDialog");
 			Menus.Settle();
 			AssertSameParams(sword);
-			Assert.Equal(me.GetItem("Item_Gold"), GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
+			// Paid in gold, as the rule's RemodelingValueCostGold says.
+			Assert.Equal(gold - 10, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
+			Assert.Equal(90, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Diamond"));
 		}
 	}
 

@@ -387,6 +387,7 @@ public class HeroTests
 			Menus.PressOk("Dialog_UpgradeStarLevel");
 			Menus.Settle();
 			Assert.Equal(2, Knight(me).StarLevel);
+			Assert.Equal(0, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Honor"));
 			Assert.Equal("Lv 10/20", Text(menu, "CharacterLevelInfo/LevelText"));
 			Assert.NotNull(GameObject.Find("Dialog_UpgradeCharacterResult"));
 
