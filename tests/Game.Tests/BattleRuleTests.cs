@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -16,7 +14,6 @@ internal static class BattleRig
 	public static void Reset()
 	{
 		Engine.Reset();
-		Engine.ResourcesRoot = ResourcesBesideTests();
 		ResourceFactories.RemoveOldResources();
 		GameInfo.RebootGameInfo();
 		GameTimer.SetTimeScale(1.0f);
@@ -47,11 +44,6 @@ internal static class BattleRig
 		PlayerManager players = GameInfo.GetPlayerManager();
 		players.CreatePlayTeam(1).TeamPlace = PlayTeam.TEAM_PLACE.LEFT_TEAM;
 		players.CreatePlayTeam(2).TeamPlace = PlayTeam.TEAM_PLACE.RIGHT_TEAM;
-	}
-
-	private static string ResourcesBesideTests([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Resources"));
 	}
 
 	private static GameObject AddStates(GameObject parent, params Type[] states)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +13,6 @@ public class DataPortingTests : IDisposable
 	public DataPortingTests()
 	{
 		Engine.Reset();
-		Engine.ResourcesRoot = Directory.Exists(Engine.ResourcesRoot) ? Path.GetFullPath(Engine.ResourcesRoot) : ResourcesBesideTests();
 		ResourceFactories.RemoveOldResources();
 		GameInfo.RebootGameInfo();
 		Directory.CreateDirectory(Path.Combine(folder, "ResourceForge", "data_porting"));
@@ -26,11 +24,6 @@ public class DataPortingTests : IDisposable
 		Environment.CurrentDirectory = previousDirectory;
 		Directory.Delete(folder, true);
 		Engine.Reset();
-	}
-
-	static string ResourcesBesideTests([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Resources"));
 	}
 
 	static CharacterLevelInfo LevelInfo(string name)

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using GameServer;
 using UnityEngine;
@@ -23,8 +21,6 @@ internal sealed class StandInClient : IDisposable
 	public StandInClient()
 	{
 		Engine.Reset();
-		if (!Directory.Exists(Engine.ResourcesRoot))
-			Engine.ResourcesRoot = ResourcesBesideTests();
 		ResourceFactories.RemoveOldResources();
 		HttpToGameServer.RootHttpPacket = null;
 		GlobalLoadingScene.ClearFullLoadingScene();
@@ -39,12 +35,6 @@ internal sealed class StandInClient : IDisposable
 		target.MaintenanceServer = Servers.MaintenanceUrl;
 		target.RelayServerTcpPort = Servers.RelayPort;
 		target.ChatServerWebSocket = Servers.ChatUrl;
-	}
-
-	/// <summary>The checkout's Resources folder, for test runs built outside the checkout (--artifacts-path).</summary>
-	private static string ResourcesBesideTests([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Resources"));
 	}
 
 	/// <summary>Runs frames until done holds or the time is up (5 s); whether it held.</summary>

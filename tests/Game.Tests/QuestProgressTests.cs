@@ -1,5 +1,3 @@
-using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -12,14 +10,8 @@ public class QuestProgressTests
 	public QuestProgressTests()
 	{
 		Engine.Reset();
-		Engine.ResourcesRoot = ResourcesBesideTests();
 		ResourceFactories.RemoveOldResources();
 		GameInfo.RebootGameInfo();
-	}
-
-	private static string ResourcesBesideTests([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Resources"));
 	}
 
 	[Fact]

@@ -1,10 +1,8 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -19,14 +17,8 @@ public class RelayPacketTests
 	public RelayPacketTests()
 	{
 		Engine.Reset();
-		Engine.ResourcesRoot = ResourcesBesideTests();
 		ResourceFactories.RemoveOldResources();
 		GameInfo.RebootGameInfo();
-	}
-
-	private static string ResourcesBesideTests([CallerFilePath] string thisFile = "")
-	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Resources"));
 	}
 
 	private static RelayPackets.CharacterTransform MakeCharacterTransform(ulong characterId)
