@@ -1,5 +1,5 @@
 // Stand-in for the game's Android activity (the Java side of AndroidGpgs), written for this project:
-// Google sign-in of one local account, billing with nothing bought (unpaid), a fixed push token and
+// Google sign-in of one local account, billing with nothing bought (unpaid), a push token and
 // achievements kept in memory. Callbacks go to GameObjects by name, as UnitySendMessage does.
 using System.Collections.Generic;
 using System.Text;
@@ -15,14 +15,17 @@ namespace GooglePlay
     /// </summary>
     public class GooglePlayActivity
     {
-        /// <summary>The one Google account on this device.</summary>
-        public const string AccountEmail = "player@localhost";
+        /// <summary>The one Google account on this device (empty: none signed in).</summary>
+        public string AccountEmail = "player@localhost";
 
         /// <summary>The sign-in token of that account.</summary>
         public const string AccountToken = "local-google-id-token";
 
         /// <summary>The push token the device registers.</summary>
-        public const string GcmToken = "local-gcm-token";
+        public string GcmToken = "local-gcm-token";
+
+        /// <summary>The names of the activity methods called, in order.</summary>
+        public readonly List<string> Calls = new List<string>();
 
         private string ConnectionResult = string.Empty;
         private string AccountTokenResult = string.Empty;
@@ -54,6 +57,7 @@ namespace GooglePlay
         /// <summary>Runs one Java method of the activity; null for the void ones.</summary>
         public object Call(string methodName, object[] args)
         {
+            Calls.Add(methodName);
             switch (methodName)
             {
                 case "connectGoogle":

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GameServer;
+using GooglePlay;
 using UnityEngine;
 using Xunit;
 
@@ -89,7 +90,7 @@ public class BackgroundServiceTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			FakeActivity activity = FakeActivity.Install();
+			GooglePlayActivity activity = GooglePlayActivity.Install();
 			client.LogIn();
 			AttackOnAndroidChecker.GetAttackOnAndroidChecker();
 			Engine.RunFrame(0.02f);
@@ -98,7 +99,7 @@ public class BackgroundServiceTests
 			StoredUser me = Menus.Me(client);
 			lock (client.Servers.Store.Sync)
 			{
-				Assert.Equal("gcm-token", me.GcmToken);
+				Assert.Equal(activity.GcmToken, me.GcmToken);
 				me.GcmToken = string.Empty;
 			}
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using GameServer;
+using GooglePlay;
 using UnityEngine;
 using Xunit;
 
@@ -238,7 +239,7 @@ public class LobbyTests
 		using (StandInClient client = new StandInClient())
 		{
 			MainMenu lobby = Lobby(client);
-			FakeActivity activity = FakeActivity.Install();
+			GooglePlayActivity activity = GooglePlayActivity.Install();
 
 			lobby.OnButtonUp(Menus.Button("Archivements_Android_Button"));
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using GameServer;
+using GooglePlay;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -92,50 +93,6 @@ internal sealed class StandInClient : IDisposable
 	}
 }
 
-/// <summary>
-/// The phone's Google services as AndroidGpgs reaches them through the Java bridge: one signed-in
-/// account (Email), a store holding Purchases; every call is recorded.
-/// </summary>
-internal sealed class FakeActivity
-{
-	public readonly List<string> Calls = new List<string>();
-	public string Email = "player@localhost";
-	public string Purchases = "[]";
-	public string GcmToken = "gcm-token";
-
-	public static FakeActivity Install()
-	{
-		FakeActivity activity = new FakeActivity();
-		AndroidJavaObject.ActivityHandler = activity.Call;
-		return activity;
-	}
-
-	private object Call(string method, object[] args)
-	{
-		Calls.Add(method);
-		switch (method)
-		{
-			case "getConnectionResult":
-			case "getAccountTokenResult":
-			case "getInventoryResult":
-				return "succeeded";
-			case "popAccountEmail":
-				return Email;
-			case "popAccountToken":
-				return "id-token";
-			case "getJsonAllSkuDetails":
-				return "[]";
-			case "getJsonAllPurchases":
-				return Purchases;
-			case "connectGcm":
-				return "true";
-			case "getGcmToken":
-				return GcmToken;
-		}
-		return null;
-	}
-}
-
 /// <summary>Start-up, login and session (jobs.md §1).</summary>
 public class LoginTests
 {
@@ -166,8 +123,9 @@ public class LoginTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			FakeActivity activity = FakeActivity.Install();
-			activity.Purchases = "[{\"orderId\":\"o1\",\"productId\":\"diamond_10\",\"purchaseState\":\"0\",\"purchaseToken\":\"t1\"}]";
+			GooglePlayActivity activity = GooglePlayActivity.Install();
+			activity.Call("buyProduct", new object[] { "diamond_10", null, string.Empty });
+			activity.CompletePendingPurchase();
 			client.AddScene("Start");
 			client.AddScene("MainMenu", () => { });
 			Engine.LoadScene("Start");
@@ -189,7 +147,7 @@ public class LoginTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			FakeActivity activity = FakeActivity.Install();
+			GooglePlayActivity activity = GooglePlayActivity.Install();
 			client.Servers.Settings.MaintenanceBreak = true;
 			client.Servers.Settings.MaintenanceEndMs = UserStore.NowMs() + 3725000;
 			client.AddScene("Start");
@@ -209,7 +167,7 @@ public class LoginTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			FakeActivity.Install();
+			GooglePlayActivity.Install();
 			client.Servers.Settings.MaintenanceBreak = true;
 			client.Servers.Settings.AllowedIps.Add("127.0.0.1");
 			client.AddScene("Start");
@@ -226,7 +184,7 @@ public class LoginTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			FakeActivity activity = FakeActivity.Install();
+			GooglePlayActivity activity = GooglePlayActivity.Install();
 			client.Servers.Settings.VersionCode = VersionCode.GetNewVersionCode() + 1;
 			client.AddScene("Start");
 			client.AddScene("ClientVersionUpScene", () =>
@@ -249,8 +207,8 @@ public class LoginTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			FakeActivity activity = FakeActivity.Install();
-			activity.Email = string.Empty;
+			GooglePlayActivity activity = GooglePlayActivity.Install();
+			activity.AccountEmail = string.Empty;
 			client.AddScene("Start");
 			Engine.LoadScene("Start");
 
