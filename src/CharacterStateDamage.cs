@@ -36,10 +36,10 @@ public class CharacterStateDamage : CharacterState
             return null;
         }
 
+        // The damage motion is held for its minimum time before the AI may take the character on.
         if (0.0f < RemainedMinDamageMotionTime)
         {
             RemainedMinDamageMotionTime -= Time.deltaTime;
-        } else {
             return null;
         }
 

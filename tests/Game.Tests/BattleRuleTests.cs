@@ -159,4 +159,20 @@ public class BattleRuleTests
 		Assert.True(goblin.IsDead());
 		Assert.Equal(CHARACTER_AI_PATTERN.AI_DEATH, goblin.GetAiPattern());
 	}
+
+	/// <summary>A hit character holds the damage motion for its minimum 0.2 s, though its damage animation has ended; then, with nothing for its AI to do, it goes idle.</summary>
+	[Fact]
+	public void HitCharacterHoldsTheDamageMotionThenGoesIdle()
+	{
+		Character goblin = BattleRig.Spawn("Goblin", 2, 0);
+		goblin.SetAiIsAllowed(false);
+		goblin.AiGoDamage();
+		for (int frame = 0; frame < 3; frame++)
+			Engine.RunFrame(0.05f);
+		Assert.Equal(CHARACTER_AI_PATTERN.AI_DAMAGE, goblin.GetAiPattern());
+
+		for (int frame = 0; frame < 3; frame++)
+			Engine.RunFrame(0.05f);
+		Assert.Equal(CHARACTER_AI_PATTERN.AI_IDLE, goblin.GetAiPattern());
+	}
 }
