@@ -370,7 +370,7 @@ public class TroopMenu : MainMenuBase
 		UserData userData = GameInfo.GetMyUserData();
 		int heroCounts = userData.DbCharacterInfoList.ComputeHeroCharactersCount();
 		// With 10 heroes and 7 selected, 10 - 7 = 3 and the next selection is refused, so a sale
-		// can never leave fewer than 4 heroes. The count comes from the local user's data, not the
+		// can never leave fewer than 3 heroes. The count comes from the local user's data, not the
 		// displayed one.
 		if (characters != null && heroCounts - characters.Count <= 3) {
 			return true;
