@@ -143,20 +143,21 @@ namespace GameServer
             user.Items[Settings.GoldItem] = user.GetItem(Settings.GoldItem) + gold;
 
             JsonArray updatedCharacters = new JsonArray();
-            ScenarioChapter chapter;
-            int firstStageIndex;
-            if (cleared && Settings.ClearedIndexChapters.TryGetValue(runtime.BattleId + "." + runtime.ChapterId, out chapter) &&
-                chapter.FirstStageIndices.TryGetValue(runtime.Difficulty, out firstStageIndex))
-            {
-                // Only rises: replaying an earlier stage keeps the furthest clear.
-                int clearedIndex;
-                if (!user.ClearedIndex.TryGetValue(chapter.ScenarioId, out clearedIndex) || clearedIndex < firstStageIndex + runtime.StageIndexId)
-                {
-                    user.ClearedIndex[chapter.ScenarioId] = firstStageIndex + runtime.StageIndexId;
-                }
-            }
             if (cleared)
             {
+                ScenarioChapter chapter;
+                int firstStageIndex;
+                if (Settings.ClearedIndexChapters.TryGetValue(runtime.BattleId + "." + runtime.ChapterId, out chapter) &&
+                    chapter.FirstStageIndices.TryGetValue(runtime.Difficulty, out firstStageIndex))
+                {
+                    // Only rises: replaying an earlier stage keeps the furthest clear.
+                    int stageIndex = firstStageIndex + runtime.StageIndexId;
+                    int clearedIndex;
+                    if (!user.ClearedIndex.TryGetValue(chapter.ScenarioId, out clearedIndex) || clearedIndex < stageIndex)
+                    {
+                        user.ClearedIndex[chapter.ScenarioId] = stageIndex;
+                    }
+                }
                 user.UserExp += runtime.MonsterExp;
                 BattleLineup lineup;
                 if (user.Lineups.TryGetValue(runtime.BattleId, out lineup))

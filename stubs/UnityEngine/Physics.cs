@@ -29,9 +29,11 @@ namespace UnityEngine
             HashSet<KeyValuePair<Collider, Collider>> now = new HashSet<KeyValuePair<Collider, Collider>>();
             foreach (Collider trigger in colliders)
             {
+                if (!trigger.isTrigger)
+                    continue;
                 foreach (Collider other in colliders)
                 {
-                    if (!trigger.isTrigger || other.gameObject == trigger.gameObject
+                    if (other.gameObject == trigger.gameObject
                         || !(other is CharacterController || trigger is CharacterController)
                         || GetIgnoreLayerCollision(trigger.gameObject.layer, other.gameObject.layer)
                         || GetIgnoreCollision(trigger, other) || !trigger.bounds.Intersects(other.bounds))
@@ -46,13 +48,14 @@ namespace UnityEngine
                 Raise(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
             foreach (KeyValuePair<Collider, Collider> pair in touching)
             {
-                if (!now.Contains(pair) && pair.Key != null && pair.Value != null)
+                if (!now.Contains(pair))
                     Raise(pair, "OnTriggerExit");
             }
             touching.Clear();
             touching.UnionWith(now);
         }
 
+        /// <summary>Nothing is sent for a pair one of whose colliders is destroyed, also by the first receiver.</summary>
         private static void Raise(KeyValuePair<Collider, Collider> pair, string message)
         {
             if (pair.Key != null && pair.Value != null)
