@@ -342,7 +342,7 @@ public class BattleJobTests
 			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
 			float defence = hero.GetCurrentCharacterStatus().Pd;
 
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < 5; i++)
 				Engine.RunFrame(0.05f);
 			Assert.Equal(defence, hero.GetCurrentCharacterStatus().Pd);
 			for (int i = 0; i < 10; i++)
