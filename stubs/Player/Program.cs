@@ -1,8 +1,10 @@
 // Stand-in for the Unity player, written for this project: it does the host's part and no more. It
 // installs the stand-in Android activity, holds the scene table, loads scene "Start" and runs the
 // frames at about 30 per second until Application.Quit or a typed "quit". Typed commands (one a
-// line on standard input): "tap" = one Fire1 press and release, "back" = the back key (Cancel),
-// "quit". Debug.Log lines go to standard output as they come.
+// line on standard input): "tap" = one Fire1 press and release, "tap <ButtonId> [<UserExtendId>]" =
+// a finger on that button (Phone.Tap), "screen" = what the screen shows, "type <text>" = the text
+// into the touch keyboard, "back" = the back key (Cancel), "quit". Debug.Log lines go to standard
+// output as they come.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -44,12 +46,19 @@ namespace StandInPlayer
             Engine.LoadScene("Start");
             Stopwatch clock = Stopwatch.StartNew();
             double last = 0;
+            int inputFrames = 0;
             while (Engine.QuitRequested == false)
             {
                 string command;
                 bool quit = false;
-                while (commands.TryTake(out command))
+                // A tap's press and release take the next two frames; the next command waits for them.
+                while (inputFrames == 0 && commands.TryTake(out command))
                 {
+                    string[] words = command.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length == 0)
+                    {
+                        continue;
+                    }
                     if (command == "quit")
                     {
                         quit = true;
@@ -57,14 +66,35 @@ namespace StandInPlayer
                     else if (command == "tap")
                     {
                         PressAndRelease("Fire1");
+                        inputFrames = 2;
+                    }
+                    else if (words[0] == "tap")
+                    {
+                        if (Phone.Tap(words[1], words.Length > 2 ? words[2] : null) == false)
+                        {
+                            Console.Out.WriteLine("no button " + command.Substring(4) + " on the screen");
+                        }
+                        inputFrames = 2;
+                    }
+                    else if (command == "screen")
+                    {
+                        Console.Out.Write(Phone.Screen());
+                    }
+                    else if (words[0] == "type")
+                    {
+                        if (Phone.Type(command.Substring(4).Trim()) == false)
+                        {
+                            Console.Out.WriteLine("no keyboard is open");
+                        }
                     }
                     else if (command == "back")
                     {
                         PressAndRelease("Cancel");
+                        inputFrames = 2;
                     }
-                    else if (command != string.Empty)
+                    else
                     {
-                        Console.Out.WriteLine("commands: tap, back, quit");
+                        Console.Out.WriteLine("commands: tap, tap <ButtonId> [<UserExtendId>], screen, type <text>, back, quit");
                     }
                 }
                 if (quit)
@@ -75,6 +105,10 @@ namespace StandInPlayer
                 double now = clock.Elapsed.TotalSeconds;
                 Engine.RunFrame((float)(now - last));
                 last = now;
+                if (inputFrames > 0)
+                {
+                    inputFrames--;
+                }
 
                 double wait = last + FrameSeconds - clock.Elapsed.TotalSeconds;
                 if (wait > 0)
@@ -97,7 +131,7 @@ namespace StandInPlayer
         /// The fixed scenes, then the stage map scenes named by the level design's stages (when the
         /// level data is there).
         /// </summary>
-        private static void RegisterScenes()
+        public static void RegisterScenes()
         {
             foreach (string sceneName in SceneNames)
             {

@@ -1,0 +1,70 @@
+// Stand-in for the phone's screen, written for this project: a finger on a drawn button, what the
+// screen shows, and the touch keyboard. The game's own region look-up and hit test decide what a tap
+// hits; this only puts the finger where the button is drawn.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+namespace StandInPlayer
+{
+    public static class Phone
+    {
+        /// <summary>
+        /// Puts a Fire1 press and release at the screen point where the active button of that id
+        /// (and extend id, when given) is drawn through the GUI camera: the press is seen in the next
+        /// frame, the release in the frame after. False when no such button is on the screen.
+        /// </summary>
+        public static bool Tap(string buttonId, string userExtendId = null)
+        {
+            Camera guiCamera = SceneSystem.GetSystemObject<Camera>("GuiCamera");
+            GuiButton button = Object.FindObjectsOfType<GuiButton>().LastOrDefault(x => x.ButtonId == buttonId && (userExtendId == null || x.UserExtendId == userExtendId));
+            if (guiCamera == null || button == null)
+            {
+                return false;
+            }
+            Vector3 center = button.GetGuiCenter();
+            Camera cullingCamera = button.CullingCamera == string.Empty ? null : SceneSystem.GetSystemObject<Camera>(button.CullingCamera);
+            if (cullingCamera != null)
+            {
+                center = button.GetGuiCenter(cullingCamera, guiCamera);
+            }
+            Input.mousePosition = guiCamera.WorldToScreenPoint(center);
+            Input.SetButton("Fire1", true);
+            Input.SetButton("Fire1", false);
+            return true;
+        }
+
+        /// <summary>Types the text into the open touch keyboard and closes it; false when none is open.</summary>
+        public static bool Type(string text)
+        {
+            TouchScreenKeyboard keyboard = TouchScreenKeyboard.Current;
+            if (keyboard == null || keyboard.active == false)
+            {
+                return false;
+            }
+            keyboard.text = text;
+            keyboard.done = true;
+            return true;
+        }
+
+        /// <summary>A line for each active root object: its active buttons' ids and its active texts.</summary>
+        public static string Screen()
+        {
+            StringBuilder screen = new StringBuilder();
+            GuiButton[] buttons = Object.FindObjectsOfType<GuiButton>();
+            TextMesh[] texts = Object.FindObjectsOfType<TextMesh>();
+            foreach (GameObject root in Object.FindObjectsOfType<GameObject>().Where(x => x.transform.parent == null))
+            {
+                List<string> shown = buttons.Where(x => x.transform.root == root.transform && x.enabled)
+                    .Select(x => string.IsNullOrEmpty(x.UserExtendId) ? x.ButtonId : x.ButtonId + " " + x.UserExtendId).ToList();
+                shown.AddRange(texts.Where(x => x.transform.root == root.transform && x.text != string.Empty).Select(x => "\"" + x.text + "\""));
+                if (shown.Count > 0)
+                {
+                    screen.AppendLine(root.name + ": " + string.Join(", ", shown));
+                }
+            }
+            return screen.ToString();
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using StandInPlayer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>What the view tests share: the shipped scenes and views, reached as the player reaches them.</summary>
+internal static class Views
+{
+	/// <summary>Logs in, then loads the shipped MainMenu scene (the player's scene table) and runs its first frames.</summary>
+	public static MainMenu EnterLobby(StandInClient client, string email = "player@localhost")
+	{
+		client.LogIn(email);
+		Program.RegisterScenes();
+		Engine.LoadScene("MainMenu");
+		Engine.RunFrame(0.02f);
+		Menus.Settle();
+		return Object.FindObjectOfType<MainMenu>();
+	}
+
+	/// <summary>A finger on the button as the player's `tap &lt;ButtonId&gt; [&lt;UserExtendId&gt;]` puts it, the two frames it takes, then the requests it sends answered.</summary>
+	public static void Tap(string buttonId, string userExtendId = null)
+	{
+		Assert.True(Phone.Tap(buttonId, userExtendId), "no button " + buttonId + " on the screen:\n" + Phone.Screen());
+		Engine.RunFrame(0.02f);
+		Engine.RunFrame(0.02f);
+		Menus.Settle();
+	}
+
+	/// <summary>The player's `type &lt;text&gt;`, then a frame.</summary>
+	public static void Type(string text)
+	{
+		Assert.True(Phone.Type(text), "no keyboard is open");
+		Engine.RunFrame(0.02f);
+		Menus.Settle();
+	}
+
+	/// <summary>The player's `screen`.</summary>
+	public static string Screen()
+	{
+		return Phone.Screen();
+	}
+}
