@@ -56,7 +56,7 @@ namespace StandInPlayer
             TextMesh[] texts = Object.FindObjectsOfType<TextMesh>();
             foreach (GameObject root in Object.FindObjectsOfType<GameObject>().Where(x => x.transform.parent == null))
             {
-                List<string> shown = buttons.Where(x => x.transform.root == root.transform && x.enabled)
+                List<string> shown = buttons.Where(x => x.transform.root == root.transform)
                     .Select(x => string.IsNullOrEmpty(x.UserExtendId) ? x.ButtonId : x.ButtonId + " " + x.UserExtendId).ToList();
                 shown.AddRange(texts.Where(x => x.transform.root == root.transform && x.text != string.Empty).Select(x => "\"" + x.text + "\""));
                 if (shown.Count > 0)
