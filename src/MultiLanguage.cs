@@ -256,6 +256,14 @@ public class MultiLanguage : MonoBehaviour
 
 	void TraverseAllGameObject(TraverseCallback traverseCallback)
 	{
+		foreach (PrefabFamily prefabFamily in PrefabFamilyList)
+		{
+			foreach (GameObject prefab in prefabFamily.Prefabs)
+			{
+				bool prefabIsChanged = false;
+				TraverseGameObject(prefab, new List<string>(), traverseCallback, ref prefabIsChanged);
+			}
+		}
 	}
 
 	public void Print()
@@ -265,7 +273,7 @@ public class MultiLanguage : MonoBehaviour
 
 	void PrintCallback(GameObject game_object, List<string> path, object data, out string resultText, ref bool targetObjectIsChanged)
 	{
-		resultText = (string)data;
+		resultText = data.ToString();
 		CDebug.Log("GameObject:" + game_object);
 		CDebug.Log("path:" + PathToStringPath(path));
 		CDebug.Log("member path:" + PathToMemberStringPath(path));

@@ -56,6 +56,32 @@ public class DataPortingTests : IDisposable
 		Assert.Equal("Title", languages.TextList[0].MultiCountyText.Find(x => x.Code == "eng").Text);
 	}
 
+	/// <summary>J141's first and last steps: the texts of a prefab family read into the list, printed, changed there, written back.</summary>
+	[Fact]
+	public void LocalisationTextsAreReadFromPrefabsAndWrittenBack()
+	{
+		GameObject menu = new GameObject("Menu");
+		GameObject title = new GameObject("Title");
+		title.transform.parent = menu.transform;
+		MultiLangText titleText = title.AddComponent<MultiLangText>();
+		titleText.TextList.Add(new MultiLanguage.TargetMultiText { Key = "title" });
+		titleText.TextList[0].MultiCountyText.Add(new MultiLanguage.CountryText { Code = "eng", Text = "Title" });
+		MultiLangTextSource source = new GameObject("Dialog").AddComponent<MultiLangTextSource>();
+		source.MultiCountyText.Add(new MultiLanguage.CountryText { Code = "eng", Text = "Close" });
+		MultiLanguage languages = new GameObject("MultiLanguage").AddComponent<MultiLanguage>();
+		languages.PrefabFamilyList.Add(new MultiLanguage.PrefabFamily { FamilyName = "Menus", Prefabs = new List<GameObject> { menu, source.gameObject } });
+
+		languages.ReadFromPrefabs();
+		Assert.Equal(new[] { "/Menu/Title@MultiLangText", "/Dialog@MultiLangTextSource" }, languages.TextList.ConvertAll(x => x.Path));
+		languages.Print();
+
+		languages.TextList[0].MultiCountyText.Add(new MultiLanguage.CountryText { Code = "kor", Text = "제목" });
+		languages.TextList[1].MultiCountyText.Add(new MultiLanguage.CountryText { Code = "kor", Text = "닫기" });
+		languages.WriteToPrefabs();
+		Assert.Equal("제목", titleText.TextList[0].MultiCountyText.Find(x => x.Code == "kor").Text);
+		Assert.Equal("닫기", source.MultiCountyText.Find(x => x.Code == "kor").Text);
+	}
+
 	[Fact]
 	public void ComponentListAndMembersRoundTripThroughCsv()
 	{
