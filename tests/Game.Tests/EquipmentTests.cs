@@ -1,11 +1,10 @@
-using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Equipment: weapons, soulstones, creatures (jobs.md §8), the menus' handlers against the in-process stand-in servers.</summary>
+/// <summary>Equipment: weapons, soulstones, creatures (jobs.md §8), through the shipped views against the in-process stand-in servers.</summary>
 public class EquipmentTests
 {
 	static StoredWeapon Sword(UserStore store, StoredUser user, int starLevel = 1)
@@ -24,94 +23,10 @@ public class EquipmentTests
 		return soulstone;
 	}
 
-	/// <summary>Blank art the lists need: head icons per hero, soulstone icons (both sets) per option type and size.</summary>
-	static void Icons()
-	{
-		GameObject heads = new GameObject("CharacterHeadIcons");
-		foreach (string hero in new[] { "Character_Knight", "Character_Archer", "Character_Magician" })
-			Menus.Child(heads, hero);
-		PrefabFactory.GetFactory().AddObject(heads);
-		foreach (string kind in new[] { "SoulstoneIcons", "ScaledSoulstoneIcons" })
-		{
-			GameObject soulstones = new GameObject(kind);
-			foreach (WEAPON_OPTION_TYPE type in System.Enum.GetValues(typeof(WEAPON_OPTION_TYPE)))
-				foreach (string size in new[] { "s", "m", "l" })
-					Menus.Child(soulstones, type + "_" + size);
-			OutgamePrefabFactory.GetFactory().AddObject(soulstones);
-		}
-	}
-
-	/// <summary>
-	/// The equipment menu: tab bodies with their scrollers, bottom modes and slot counts; the line prefabs and dialogs
-	/// under each tab's inactive "Prefabs".
-	/// </summary>
-	static GameObject MenuPrefab()
-	{
-		Icons();
-		EquipmentMenu menu = HeroTests.Asset<EquipmentMenu>("EquipmentMenu");
-		menu.WeponOptionTypes = new List<string> { "attack", "defense", "dexterity" };
-		GameObject root = menu.gameObject;
-		foreach (string scroller in new[] { "WeaponTab/EquipmentMenuCharacterScroller", "WeaponTab/EquipmentMenuWeaponScroller", "SoulstoneTab/EquipmentMenuSoulstoneScroller" })
-		{
-			string region = scroller.Split('/')[1].Replace("Scroller", "ScrollButton");
-			Menus.Child(root, "TabMenuBodies/" + scroller).AddComponent<TouchScroller>().PanelRegion = region;
-			Menus.Child(root, "TabMenuBodies/" + scroller + "/Region").AddComponent<TouchRegion>().InputButtonName = region;
-		}
-		foreach (string text in new[] { "WeaponTab/WeaponNumberPlusButton/NumberText", "SoulstoneTab/SoulstoneNumberPlusButton/NumberText",
-			"WeaponTab/BottomMenu/BottomModes/MODE_DECOMPOSE_WEAPON/SellText/NumberText", "SoulstoneTab/BottomMenu/BottomModes/MODE_SELL_SOULSTONE/SellingPriceText" })
-			Menus.Child(root, "TabMenuBodies/" + text).AddComponent<TextMesh>();
-		Menus.Child(root, "TabMenuBodies/WeaponTab/BottomMenu/BottomModes/MODE_NORMAL");
-		Menus.Child(root, "TabMenuBodies/SoulstoneTab/BottomMenu/BottomModes/MODE_NORMAL");
-		Menus.Child(root, "TabMenuBodies/SoulstoneTab/TabRightMenu/all").AddComponent<GuiButton>();
-		Menus.Child(root, "TabMenuBodies/SoulstoneTab/Composition/ProbabilityText").AddComponent<TextMesh>();
-		for (int slot = 0; slot < 4; ++slot)
-			Menus.Child(root, "TabMenuBodies/SoulstoneTab/Composition/ComposingSoulstones/Soulstone" + slot).AddComponent<GuiButton>().ButtonId = "ComposingSoulstoneButton";
-		foreach (string tab in new[] { "WeaponTab", "SoulstoneTab" })
-			Menus.Child(root, "TabMenuBodies/" + tab + "/Prefabs").SetActive(false);
-		string weapons = "TabMenuBodies/WeaponTab/Prefabs/";
-		Menus.Child(root, weapons + "CharacterGroupPrefab/CharacterSlots");
-		Menus.Child(root, weapons + "CharacterInfoLinePrefab/CharacterInfo/CharacterIconSlot").transform.parent.parent.gameObject.AddComponent<LeftTopUi>();
-		Menus.Child(root, weapons + "CharacterInfoLinePrefab/CharacterButton").AddComponent<GuiButton>().ButtonId = "CharacterButton";
-		Menus.Child(root, weapons + "WeaponGroupPrefab/Slots");
-		Menus.Child(root, weapons + "WeaponInfoLinePrefab/BasicWeaponInfo/Character/CharacterIconSlot").transform.parent.parent.parent.gameObject.AddComponent<LeftTopUi>();
-		foreach (string button in new[] { "State/Normal/WeaponBasicButton", "State/Expanded/WeaponExpandedButton", "State/Selection/WeaponSelectionButton",
-			"ExpandedWeaponInfo/WeaponRemodelingButton", "ExpandedWeaponInfo/WeaponEquipButton", "ExpandedWeaponInfo/WeaponDetachButton" })
-			Menus.Child(root, weapons + "WeaponInfoLinePrefab/" + button).AddComponent<GuiButton>().ButtonId = button.Split('/').Last();
-		string soulstones = "TabMenuBodies/SoulstoneTab/Prefabs/";
-		Menus.Child(root, soulstones + "SoulstoneGroupPrefab/Slots");
-		Menus.Child(root, soulstones + "SoulstonePrefabs").AddComponent<LeftTopUi>();
-		Menus.Child(root, soulstones + "SoulstonePrefabs/SoulstoneButton").AddComponent<GuiButton>().ButtonId = "SoulstoneButton";
-		Menus.Child(root, soulstones + "SoulstonePrefabs/SoulstoneInfo/ValueText").AddComponent<TextMesh>();
-		foreach (string dialog in new[] { "WeaponTab/WeaponSellConfirmDialog", "WeaponTab/Dialog_WeaponSlotExtention", "WeaponTab/Dialog_WeaponFullSlots",
-			"SoulstoneTab/Dialog_NotEnoughDiamond", "SoulstoneTab/Dialog_SoulstoneSlotExtention", "SoulstoneTab/Dialog_SoulstoneFullSlots",
-			"SoulstoneTab/Dialog_ConfirmSoulstoneComposing", "SoulstoneTab/Dialog_NotEnoughGoldOrHonor", "SoulstoneTab/Dialog_SoulstoneComposedResult",
-			"SoulstoneTab/Dialog_ConfirmSoulstoneSelling" })
-		{
-			string[] parts = dialog.Split('/');
-			Menus.Child(root, "TabMenuBodies/" + parts[0] + "/Prefabs/" + parts[1] + "Prefab").AddComponent<MessageDialog>().DialogId = parts[1];
-		}
-		return root;
-	}
-
-	/// <summary>The equipment menu opened on a hero (as the hero's details open it), or on all heroes.</summary>
-	static EquipmentMenu Open(ulong characterId = 0)
-	{
-		EquipmentMenu menu = ((GameObject)Object.Instantiate(MenuPrefab())).GetComponent<EquipmentMenu>();
-		menu.SetInitialCharacterId(characterId);
-		Engine.RunFrame(0.02f);
-		return menu;
-	}
-
 	/// <summary>The listed weapon lines' weapon ids.</summary>
 	static ulong[] WeaponLines()
 	{
 		return GameObject.Find("WeaponGroup").transform.Find("Slots").Cast<Transform>().Select(x => ulong.Parse(x.GetComponent<GuiValueObject>().ValueString)).ToArray();
-	}
-
-	static GuiButton WeaponButton(ulong weaponId, string path)
-	{
-		return GameObject.Find("WeaponGroup").transform.Find("Slots").Cast<Transform>()
-			.Single(x => x.GetComponent<GuiValueObject>().ValueString == weaponId.ToString()).Find(path).GetComponent<GuiButton>();
 	}
 
 	static ulong[] SoulstoneLines()
@@ -119,20 +34,19 @@ public class EquipmentTests
 		return GameObject.Find("SoulstoneGroup").transform.Find("Slots").Cast<Transform>().Select(x => ulong.Parse(x.Find("SoulstoneButton").GetComponent<GuiButton>().UserExtendId)).ToArray();
 	}
 
-	static GuiButton SoulstoneButton(ulong soulstoneId)
+	static string Text(string path)
 	{
-		return GameObject.Find("SoulstoneGroup").transform.Find("Slots").Cast<Transform>()
-			.Select(x => x.Find("SoulstoneButton").GetComponent<GuiButton>()).Single(x => x.UserExtendId == soulstoneId.ToString());
-	}
-
-	static string Text(Component menu, string path)
-	{
-		return menu.transform.Find(path).GetComponent<TextMesh>().text;
+		return HeroTests.Text("EquipmentMenu(Clone)", "TabMenuBodies/" + path);
 	}
 
 	static StoredCharacter Hero(StoredUser me, int characterInfoId)
 	{
-		return me.Characters.Single(x => x.CharacterInfoId == characterInfoId);
+		return me.Characters.First(x => x.CharacterInfoId == characterInfoId);
+	}
+
+	static int Local(string item)
+	{
+		return GameInfo.GetMyUserData().DbItemInfoList.GetItemCount(item);
 	}
 
 	/// <summary>J73: the weapon tab lists the weapons of the picked hero's class; the soulstone tab lists the stones not set in a weapon.</summary>
@@ -141,24 +55,23 @@ public class EquipmentTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			StoredWeapon sword = null;
 			StoredSoulstone free = null;
-			StoredUser me = HeroTests.LogIn(client, (store, user) =>
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) =>
 			{
-				sword = Sword(store, user);
+				Sword(store, user);
 				free = Soulstone(store, user);
 				Sword(store, user).Sockets[0] = Soulstone(store, user).SoulstoneId;
 			});
-			EquipmentMenu menu = Open();
+			Views.Tap("EquipmentButton");
 			Assert.Equal(2, WeaponLines().Length);
-			Assert.Equal("2/30", Text(menu, "TabMenuBodies/WeaponTab/WeaponNumberPlusButton/NumberText"));
+			Assert.Equal("2/30", Text("WeaponTab/WeaponNumberPlusButton/NumberText"));
 
-			menu.OnButtonUp(Menus.Button("CharacterButton", Hero(me, 2).CharacterId.ToString()));
+			Views.Tap("CharacterButton", Hero(me, 2).CharacterId.ToString());
 			Assert.Empty(WeaponLines());
-			menu.OnButtonUp(Menus.Button("CharacterButton", Hero(me, 1).CharacterId.ToString()));
+			Views.Tap("CharacterButton", Hero(me, 1).CharacterId.ToString());
 			Assert.Equal(2, WeaponLines().Length);
 
-			menu.OnButtonUp(Menus.Button("SoulstoneTabButton"));
+			Views.Tap("SoulstoneTabButton");
 			Assert.Equal(new[] { free.SoulstoneId }, SoulstoneLines());
 		}
 	}
@@ -170,23 +83,23 @@ public class EquipmentTests
 		using (StandInClient client = new StandInClient())
 		{
 			StoredWeapon sword = null;
-			StoredUser me = HeroTests.LogIn(client, (store, user) =>
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) =>
 			{
 				sword = Sword(store, user);
 				user.Characters.Add(store.NewCharacter(1, 1));
 				user.Characters.Last().WeaponId = sword.WeaponId;
 			});
 			StoredCharacter[] knights = me.Characters.Where(x => x.CharacterInfoId == 1).ToArray();
-			EquipmentMenu menu = Open(knights[0].CharacterId);
+			string id = sword.WeaponId.ToString();
+			Views.Tap("EquipmentButton");
+			Views.Tap("CharacterButton", knights[0].CharacterId.ToString());
 
-			menu.OnButtonUp(WeaponButton(sword.WeaponId, "ExpandedWeaponInfo/WeaponEquipButton"));
-			Menus.Settle();
+			Views.Tap("WeaponBasicButton", id);
+			Views.Tap("WeaponEquipButton", id);
 			Assert.Equal(new ulong[] { sword.WeaponId, 0 }, knights.Select(x => x.WeaponId));
 			Assert.Equal(new ulong[] { sword.WeaponId, 0 }, knights.Select(x => GameInfo.GetMyUserData().FindCharacter(x.CharacterId).weapon_id));
-			Assert.True(WeaponButton(sword.WeaponId, "ExpandedWeaponInfo/WeaponDetachButton").gameObject.activeSelf);
 
-			menu.OnButtonUp(WeaponButton(sword.WeaponId, "ExpandedWeaponInfo/WeaponDetachButton"));
-			Menus.Settle();
+			Views.Tap("WeaponDetachButton", id);
 			Assert.Equal(0UL, knights[0].WeaponId);
 			Assert.Equal(0UL, GameInfo.GetMyUserData().FindCharacter(knights[0].CharacterId).weapon_id);
 		}
@@ -199,20 +112,19 @@ public class EquipmentTests
 		using (StandInClient client = new StandInClient())
 		{
 			StoredWeapon held = null, kept = null;
-			StoredUser me = HeroTests.LogIn(client, (store, user) => { held = Sword(store, user); kept = Sword(store, user); Hero(user, 1).WeaponId = held.WeaponId; });
-			EquipmentMenu menu = Open();
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) => { held = Sword(store, user); kept = Sword(store, user); Hero(user, 1).WeaponId = held.WeaponId; });
+			Views.Tap("EquipmentButton");
 
-			menu.OnButtonUp(Menus.Button("DecompositionModeButton"));
-			menu.OnButtonUp(WeaponButton(held.WeaponId, "State/Selection/WeaponSelectionButton"));
-			Assert.Equal("100", Text(menu, "TabMenuBodies/WeaponTab/BottomMenu/BottomModes/MODE_DECOMPOSE_WEAPON/SellText/NumberText"));
-			menu.OnButtonUp(Menus.Button("DecomposeWeaponButton"));
-			Menus.PressOk("WeaponSellConfirmDialog");
-			Menus.Settle();
+			Views.Tap("DecompositionModeButton");
+			Views.Tap("WeaponSelectionButton", held.WeaponId.ToString());
+			Assert.Equal("100", Text("WeaponTab/BottomMenu/BottomModes/MODE_DECOMPOSE_WEAPON/SellText/NumberText"));
+			Views.Tap("DecomposeWeaponButton");
+			Views.Tap("OkButton");
 
 			Assert.Equal(new[] { kept.WeaponId }, me.Weapons.Select(x => x.WeaponId));
 			Assert.Equal(new[] { kept.WeaponId }, WeaponLines());
 			Assert.Equal(0UL, GameInfo.GetMyUserData().FindCharacter(Hero(me, 1).CharacterId).weapon_id);
-			Assert.Equal(1100, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
+			Assert.Equal(1100, Local("Item_Gold"));
 		}
 	}
 
@@ -223,20 +135,19 @@ public class EquipmentTests
 		using (StandInClient client = new StandInClient())
 		{
 			StoredSoulstone sold = null, kept = null;
-			StoredUser me = HeroTests.LogIn(client, (store, user) => { sold = Soulstone(store, user); kept = Soulstone(store, user); });
-			EquipmentMenu menu = Open();
-			menu.OnButtonUp(Menus.Button("SoulstoneTabButton"));
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) => { sold = Soulstone(store, user); kept = Soulstone(store, user); });
+			Views.Tap("EquipmentButton");
+			Views.Tap("SoulstoneTabButton");
 
-			menu.OnButtonUp(Menus.Button("SellSoulstoneModeButton"));
-			menu.OnButtonUp(SoulstoneButton(sold.SoulstoneId));
-			Assert.Equal("50", Text(menu, "TabMenuBodies/SoulstoneTab/BottomMenu/BottomModes/MODE_SELL_SOULSTONE/SellingPriceText"));
-			menu.OnButtonUp(Menus.Button("SellSoulstonesButton"));
-			Menus.PressOk("Dialog_ConfirmSoulstoneSelling");
-			Menus.Settle();
+			Views.Tap("SellSoulstoneModeButton");
+			Views.Tap("SoulstoneButton", sold.SoulstoneId.ToString());
+			Assert.Equal("50", Text("SoulstoneTab/BottomMenu/BottomModes/MODE_SELL_SOULSTONE/SellingPriceText"));
+			Views.Tap("SellSoulstonesButton");
+			Views.Tap("OkButton");
 
 			Assert.Equal(new[] { kept.SoulstoneId }, me.Soulstones.Select(x => x.SoulstoneId));
 			Assert.Equal(new[] { kept.SoulstoneId }, SoulstoneLines());
-			Assert.Equal(1050, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
+			Assert.Equal(1050, Local("Item_Gold"));
 		}
 	}
 
@@ -246,66 +157,57 @@ public class EquipmentTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			StoredUser me = HeroTests.LogIn(client, (store, user) => user.Items["Item_Diamond"] = 20);
-			EquipmentMenu menu = Open();
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) => user.Items["Item_Diamond"] = 20);
+			Views.Tap("EquipmentButton");
 
-			menu.OnButtonUp(Menus.Button("WeaponNumberPlusButton"));
-			Menus.PressOk("Dialog_WeaponSlotExtention");
-			Menus.Settle();
-			menu.OnButtonUp(Menus.Button("SoulstoneNumberPlusButton"));
-			Menus.PressOk("Dialog_SoulstoneSlotExtention");
-			Menus.Settle();
+			Views.Tap("WeaponNumberPlusButton");
+			Views.Tap("OkButton");
+			Assert.Equal(35, me.MaxWeapons);
+			Assert.Equal("0/35", Text("WeaponTab/WeaponNumberPlusButton/NumberText"));
+			Views.Tap("SoulstoneTabButton");
+			Views.Tap("SoulstoneNumberPlusButton");
+			Views.Tap("OkButton");
+			Assert.Equal(35, me.MaxSoulstones);
+			Assert.Equal("0/35", Text("SoulstoneTab/SoulstoneNumberPlusButton/NumberText"));
 
-			Assert.Equal((35, 35), (me.MaxWeapons, me.MaxSoulstones));
-			Assert.Equal("0/35", Text(menu, "TabMenuBodies/WeaponTab/WeaponNumberPlusButton/NumberText"));
-			Assert.Equal("0/35", Text(menu, "TabMenuBodies/SoulstoneTab/SoulstoneNumberPlusButton/NumberText"));
-			menu.OnButtonUp(Menus.Button("WeaponNumberPlusButton"));
+			Views.Tap("SoulstoneNumberPlusButton");
 			Assert.NotNull(GameObject.Find("Dialog_NotEnoughDiamond"));
-			Assert.Null(GameObject.Find("Dialog_WeaponSlotExtention"));
+			Assert.Null(GameObject.Find("Dialog_SoulstoneSlotExtention"));
 		}
 	}
 
-	/// <summary>The weapon remodeling menu as a prefab: the weapon info and option line prefabs, one slot per option, its dialogs; the socket menu it opens.</summary>
-	static GameObject RemodelingPrefab()
+	/// <summary>J77: two picked stones show their odds and, after the dialog's OK, the first takes in the other a star higher; the cost is paid.</summary>
+	[Fact]
+	public void PickedSoulstonesAreComposed()
 	{
-		WeaponRemodelingMenu menu = HeroTests.Asset<WeaponRemodelingMenu>("WeaponRemodelingMenu");
-		GameObject root = menu.gameObject;
-		for (int slot = 0; slot < 4; ++slot)
-			Menus.Child(root, "Modify/OptionSlots/Slot" + slot);
-		Menus.Child(root, "Prefabs").SetActive(false);
-		Menus.Child(root, "Prefabs/WeaponInfoPrefab");
-		Menus.Child(root, "Prefabs/RemodelingLinePrefab/RemodelingOptionTypes/FIXED_OPTION").transform.parent.parent.gameObject.AddComponent<LeftTopUi>();
-		foreach (string button in new[] { "DINAMIC_OPTION/RemodelingWeaponParamButton", "SOCKET_OPTION/Buttons/CombineSoulstoneButton", "SOCKET_OPTION/Buttons/BreakingSoulstoneButton" })
-			Menus.Child(root, "Prefabs/RemodelingLinePrefab/RemodelingOptionTypes/" + button).AddComponent<GuiButton>().ButtonId = button.Split('/').Last();
-		foreach (string dialog in new[] { "Dialog_NotEnoughDiamond", "Dialog_NotEnoughGold", "WeaponRemodelingOptionsConfirmDialog", "RemodelingWeaponParamConfirmDialog", "BreakingSoulstoneConfirmDialog" })
-			Menus.Child(root, "Prefabs/" + dialog + "Prefab").AddComponent<MessageDialog>().DialogId = dialog;
+		using (StandInClient client = new StandInClient())
+		{
+			StoredSoulstone first = null, second = null;
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) => { first = Soulstone(store, user); second = Soulstone(store, user); });
+			Views.Tap("EquipmentButton");
+			Views.Tap("SoulstoneTabButton");
 
-		WeaponSocketCombineMenu combine = HeroTests.Asset<WeaponSocketCombineMenu>("WeaponSocketCombineMenu");
-		combine.gameObject.AddComponent<TouchScroller>();
-		Menus.Child(combine.gameObject, "Prefabs").SetActive(false);
-		Menus.Child(combine.gameObject, "Prefabs/SoulstoneGroupPrefab/Slots");
-		Menus.Child(combine.gameObject, "Prefabs/SoulstonePrefabs").AddComponent<LeftTopUi>();
-		Menus.Child(combine.gameObject, "Prefabs/SoulstonePrefabs/SoulstoneButton").AddComponent<GuiButton>().ButtonId = "SoulstoneButton";
-		Menus.Child(combine.gameObject, "Prefabs/Dialog_ConfirmCombineSoulstonePrefab").AddComponent<MessageDialog>().DialogId = "Dialog_ConfirmCombineSoulstone";
-		menu.WeaponSocketCombineMenuPrefab = combine.gameObject;
-		return root;
+			Views.Tap("SoulstoneButton", first.SoulstoneId.ToString());
+			Views.Tap("SoulstoneButton", second.SoulstoneId.ToString());
+			Assert.Equal("100%", Text("SoulstoneTab/Composition/ProbabilityText"));
+			Views.Tap("ComposeSoulstoneButton");
+			Views.Tap("OkButton");
+
+			StoredSoulstone composed = me.Soulstones.Single();
+			Assert.Equal((2, 2), (composed.StarLevel, composed.Options.Count));
+			DbSoulstone local = GameInfo.GetMyUserData().DbSoulstoneList.DbSoulstones.Single();
+			Assert.Equal((composed.SoulstoneId, 2), (local.soulstone_id, local.star_level));
+			Assert.Equal(900, Local("Item_Gold"));
+			Assert.NotNull(GameObject.Find("Dialog_SoulstoneComposedResult"));
+		}
 	}
 
-	/// <summary>The remodeling menu of a weapon, opened from its line's remodeling button in the equipment menu.</summary>
-	static WeaponRemodelingMenu OpenRemodeling(ulong weaponId)
+	/// <summary>The remodeling menu of the weapon, opened from its expanded line in the equipment menu.</summary>
+	static void OpenRemodeling(ulong weaponId)
 	{
-		EquipmentMenu equipment = Open();
-		equipment.WeaponRemodelingMenuPrefab = RemodelingPrefab();
-		equipment.OnButtonUp(WeaponButton(weaponId, "ExpandedWeaponInfo/WeaponRemodelingButton"));
-		Engine.RunFrame(0.02f);
-		return Object.FindObjectsOfType<WeaponRemodelingMenu>().Single(x => x.name.EndsWith("(Clone)"));
-	}
-
-	/// <summary>The shown option line's button of that kind (the first).</summary>
-	static GuiButton LineButton(string path)
-	{
-		return GameObject.Find("WeaponGroup").transform.Cast<Transform>().Where(x => x.name == "RemodelingLine")
-			.Select(x => x.Find("RemodelingOptionTypes/" + path)).First(x => x.gameObject.activeInHierarchy).GetComponent<GuiButton>();
+		Views.Tap("EquipmentButton");
+		Views.Tap("WeaponBasicButton", weaponId.ToString());
+		Views.Tap("WeaponRemodelingButton", weaponId.ToString());
 	}
 
 	static void AssertSameParams(StoredWeapon weapon)
@@ -321,23 +223,21 @@ public class EquipmentTests
 		using (StandInClient client = new StandInClient())
 		{
 			StoredWeapon sword = null;
-			HeroTests.LogIn(client, (store, user) => sword = Sword(store, user));
-			WeaponRemodelingMenu menu = OpenRemodeling(sword.WeaponId);
+			HeroTests.EnterLobby(client, (store, user) => sword = Sword(store, user));
+			OpenRemodeling(sword.WeaponId);
 
-			menu.OnButtonUp(Menus.Button("RemodelingTypesButton"));
-			Menus.PressOk("WeaponRemodelingOptionsConfirmDialog");
-			Menus.Settle();
+			Views.Tap("RemodelingTypesButton");
+			Views.Tap("OkButton");
 			AssertSameParams(sword);
-			Assert.Equal(90, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Diamond"));
+			Assert.Equal(90, Local("Item_Diamond"));
 
-			int gold = GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold");
-			menu.OnButtonUp(LineButton("DINAMIC_OPTION/RemodelingWeaponParamButton"));
-			Menus.PressOk("RemodelingWeaponParamConfirmDialog");
-			Menus.Settle();
+			int gold = Local("Item_Gold");
+			Views.Tap("RemodelingWeaponParamButton", "0");
+			Views.Tap("OkButton");
 			AssertSameParams(sword);
 			// Paid in gold, as the rule's RemodelingValueCostGold says.
-			Assert.Equal(gold - 10, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
-			Assert.Equal(90, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Diamond"));
+			Assert.Equal(gold - 10, Local("Item_Gold"));
+			Assert.Equal(90, Local("Item_Diamond"));
 		}
 	}
 
@@ -349,96 +249,44 @@ public class EquipmentTests
 		{
 			StoredWeapon sword = null;
 			StoredSoulstone stone = null;
-			StoredUser me = HeroTests.LogIn(client, (store, user) => { sword = Sword(store, user); stone = Soulstone(store, user); });
-			WeaponRemodelingMenu menu = OpenRemodeling(sword.WeaponId);
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) => { sword = Sword(store, user); stone = Soulstone(store, user); });
+			OpenRemodeling(sword.WeaponId);
 
-			menu.OnButtonUp(LineButton("SOCKET_OPTION/Buttons/CombineSoulstoneButton"));
-			Engine.RunFrame(0.02f);
-			WeaponSocketCombineMenu combine = Object.FindObjectsOfType<WeaponSocketCombineMenu>().Single(x => x.name.EndsWith("(Clone)"));
-			combine.OnButtonUp(GameObject.Find("SoulstoneGroup").transform.Find("Slots/Soulstone/SoulstoneButton").GetComponent<GuiButton>());
-			combine.OnButtonUp(Menus.Button("CombineButton"));
-			Menus.PressOk("Dialog_ConfirmCombineSoulstone");
-			Menus.Settle();
+			Views.Tap("CombineSoulstoneButton", "0");
+			Views.Tap("SoulstoneButton", stone.SoulstoneId.ToString());
+			Views.Tap("CombineButton");
+			Views.Tap("OkButton");
 			Assert.Equal(stone.SoulstoneId, sword.Sockets[0]);
 			Assert.Equal(stone.SoulstoneId, GameInfo.GetMyUserData().DbWeaponList.FindWeapon(sword.WeaponId).sockets[0]);
-			Assert.True(combine == null);
+			Assert.Null(Object.FindObjectOfType<WeaponSocketCombineMenu>());
 
-			menu.OnButtonUp(LineButton("SOCKET_OPTION/Buttons/BreakingSoulstoneButton"));
-			Menus.PressOk("BreakingSoulstoneConfirmDialog");
-			Menus.Settle();
+			Views.Tap("BreakingSoulstoneButton", "0");
+			Views.Tap("OkButton");
 			Assert.Equal(0UL, sword.Sockets[0]);
 			Assert.Empty(me.Soulstones);
 			Assert.Equal(0UL, GameInfo.GetMyUserData().DbWeaponList.FindWeapon(sword.WeaponId).sockets[0]);
-			Assert.Empty(GameInfo.GetMyUserData().DbSoulstoneList.DbSoulstones);
-		}
-	}
-
-	/// <summary>J77: two picked stones show their odds and, after the dialog's OK, the first takes in the other a star higher; the cost is paid.</summary>
-	[Fact]
-	public void PickedSoulstonesAreComposed()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			StoredSoulstone first = null, second = null;
-			StoredUser me = HeroTests.LogIn(client, (store, user) => { first = Soulstone(store, user); second = Soulstone(store, user); });
-			EquipmentMenu menu = Open();
-			menu.OnButtonUp(Menus.Button("SoulstoneTabButton"));
-
-			menu.OnButtonUp(SoulstoneButton(first.SoulstoneId));
-			menu.OnButtonUp(SoulstoneButton(second.SoulstoneId));
-			Assert.Equal("100%", Text(menu, "TabMenuBodies/SoulstoneTab/Composition/ProbabilityText"));
-			menu.OnButtonUp(Menus.Button("ComposeSoulstoneButton"));
-			Menus.PressOk("Dialog_ConfirmSoulstoneComposing");
-			Menus.Settle();
-
-			StoredSoulstone composed = me.Soulstones.Single();
-			Assert.Equal((2, 2), (composed.StarLevel, composed.Options.Count));
-			DbSoulstone local = GameInfo.GetMyUserData().DbSoulstoneList.DbSoulstones.Single();
-			Assert.Equal((composed.SoulstoneId, 2), (local.soulstone_id, local.star_level));
-			Assert.Equal(900, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
-			Assert.NotNull(GameObject.Find("Dialog_SoulstoneComposedResult"));
+			Assert.Contains("CombineSoulstoneButton 0", Views.Screen());
 		}
 	}
 
 	/// <summary>
-	/// The equipment menu opened from a battle's party menu to pick its creature: the creature tab's group slot, the
-	/// group and line prefabs (a line per listed creature, with its avatar) under an inactive "Prefabs", the texts.
+	/// J79: the creature picked on the creature tab becomes the battle's creature after the equip button. The equipment
+	/// menu is opened in its creature mode as the party menu's creature button opens it (the lobby gone).
 	/// </summary>
-	static EquipmentMenu OpenCreatures(string battleId)
-	{
-		GameObject root = MenuPrefab();
-		root.GetComponent<EquipmentMenu>().CreatureList = new List<string> { "Character_Wolf" };
-		Menus.Child(root, "TabMenuBodies/CreatureTab/CreatureGroupSlot");
-		foreach (string text in new[] { "TitleText", "SubText" })
-			Menus.Child(root, "TabMenuBodies/CreatureTab/" + text).AddComponent<TextMesh>();
-		Menus.Child(root, "TabMenuBodies/CreatureTab/Prefabs").SetActive(false);
-		Menus.Child(root, "TabMenuBodies/CreatureTab/Prefabs/CreatureGroupPrefab/Slots");
-		Menus.Child(root, "TabMenuBodies/CreatureTab/Prefabs/CreatureAvatarPrefabs/Avatar_Wolf");
-		GameObject line = Menus.Child(root, "TabMenuBodies/CreatureTab/Prefabs/CreaturePrefab");
-		line.AddComponent<LeftTopUi>();
-		line.AddComponent<GuiButton>().ButtonId = "CreatureButton";
-		Menus.Child(line, "CreatureAvatarSlot");
-		EquipmentMenu menu = ((GameObject)Object.Instantiate(root)).GetComponent<EquipmentMenu>();
-		menu.SetSelectingCreatureIsEnabled(true, battleId);
-		Engine.RunFrame(0.02f);
-		return menu;
-	}
-
-	/// <summary>J79: the creature picked on the creature tab becomes the battle's creature after the equip button.</summary>
 	[Fact]
 	public void PickedCreatureIsEquippedForTheBattle()
 	{
 		using (StandInClient client = new StandInClient())
 		{
 			StoredCharacter wolf = null;
-			StoredUser me = HeroTests.LogIn(client, (store, user) => user.Characters.Add(wolf = store.NewCharacter(4, 1)));
-			EquipmentMenu menu = OpenCreatures("adventure_battle");
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) => user.Characters.Add(wolf = store.NewCharacter(4, 1)));
+			Object.Destroy(Object.FindObjectOfType<MainMenu>().gameObject);
+			((GameObject)Object.Instantiate(Resources.Load("MainMenu/EquipmentMenu"))).GetComponent<EquipmentMenu>().SetSelectingCreatureIsEnabled(true, "adventure_battle");
+			Engine.RunFrame(0.02f);
 
-			GuiButton line = GameObject.Find("CreatureGroup").transform.Find("Slots").Cast<Transform>().Single().GetComponent<GuiButton>();
-			menu.OnButtonUp(line);
-			Assert.Equal("Bite", Text(menu, "TabMenuBodies/CreatureTab/TitleText"));
-			menu.OnButtonUp(Menus.Button("EquipCreatureButton"));
-			Menus.Settle();
+			Views.Tap("CreatureButton", "Character_Wolf");
+			Assert.Equal("Bite", Text("CreatureTab/TitleText"));
+			Views.Tap("EquipCreatureButton");
 
 			lock (client.Servers.Store.Sync)
 				Assert.Equal(wolf.CharacterId, me.Lineups["adventure_battle"].Creature);

@@ -35,11 +35,6 @@ public class HeroTests
 		return me;
 	}
 
-	internal static T Asset<T>(string name) where T : Component
-	{
-		return Resources.Load<GameObject>("TestPrefabs/" + name).AddComponent<T>();
-	}
-
 	/// <summary>The shipped troop menu (MainMenu/TroopMenu).</summary>
 	internal static GameObject TroopMenuPrefab()
 	{
