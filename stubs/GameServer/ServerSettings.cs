@@ -112,6 +112,8 @@ namespace GameServer
         /// <summary>The battle ids the client's battle_characters row has columns for.</summary>
         public List<string> BattleIds = new List<string> { "adventure_battle", "troop_battle", "infinite_battle", "raid_battle" };
         public int UserNameEditableCount = 1;
+        /// <summary>False: a new user gets no name, whatever its login sends (the client then asks for a nickname).</summary>
+        public bool NameNewUsers = true;
         public int StartMaxCharacters = 30;
         public int StartMaxWeapons = 30;
         public int StartMaxSoulstones = 30;

@@ -181,7 +181,7 @@ namespace GameServer
             user.AccountKey = key;
             user.Password = password ?? string.Empty;
             // A name somebody already has is left empty, so the client asks for a nickname.
-            user.UserName = (string.IsNullOrEmpty(userName) || UserNameIsTaken(userName, 0)) ? string.Empty : userName;
+            user.UserName = (!Settings.NameNewUsers || string.IsNullOrEmpty(userName) || UserNameIsTaken(userName, 0)) ? string.Empty : userName;
             user.UserNameEditableCount = Settings.UserNameEditableCount;
             user.UserLevel = Settings.StartUserLevel;
             user.MaxCharacters = Settings.StartMaxCharacters;

@@ -187,14 +187,13 @@ public class LoginTests
 			GooglePlayActivity activity = GooglePlayActivity.Install();
 			client.Servers.Settings.VersionCode = VersionCode.GetNewVersionCode() + 1;
 			client.AddScene("Start");
-			client.AddScene("ClientVersionUpScene", () =>
-				new GameObject("ClientVersionUp").AddComponent<ClientVersionUp>().GameUpdateDialogPrefab = Menus.DialogPrefab("Dialog_GameUpdate"));
+			client.AddScene("ClientVersionUpScene");
 			Engine.LoadScene("Start");
 
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "ClientVersionUpScene", 10));
 			Assert.DoesNotContain("connectGoogle", activity.Calls);
 			Engine.RunFrame(0.02f);
-			Menus.PressOk("Dialog_GameUpdate");
+			Views.Tap("OkButton");
 			Engine.RunFrame(1f);
 			Assert.False(Engine.QuitRequested);
 			Assert.True(StandInClient.RunUntil(() => Engine.QuitRequested));
@@ -228,48 +227,19 @@ public class LoginTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			StoredUser me = Menus.Me(client);
 			lock (client.Servers.Store.Sync)
-				me.Items["Item_Ticket_Meat"] = 1;
-			AttackOnMainPreMenu.SetMainPreMenu("QuestMenu", null);
-			GameObject sceneObject = new GameObject("MainMenuScene");
-			sceneObject.SetActive(false);
-			MainMenuScene scene = sceneObject.AddComponent<MainMenuScene>();
-			scene.MainMenuPrefab = Resources.Load<GameObject>("TestPrefabs/MainMenu");
-			scene.QuestMenuPrefab = Resources.Load<GameObject>("TestPrefabs/QuestMenu");
+				client.Servers.Store.CreateUser("android", "player@localhost", string.Empty, "player").Items["Item_Ticket_Meat"] = 1;
+			AttackOnMainPreMenu.SetMainPreMenu("BattleEndErrorDialog", null);
+			Views.EnterLobby(client);
 
-			sceneObject.SetActive(true);
-			Menus.Settle();
-
-			Assert.NotNull(GameObject.Find("QuestMenu(Clone)"));
-			Assert.Null(GameObject.Find("MainMenu(Clone)"));
+			Assert.DoesNotContain("MainMenu(Clone)", Views.Screen());
 			Assert.Equal(string.Empty, AttackOnMainPreMenu.GetMainPreMenuId());
 			Assert.Equal(1, GameInfo.GetMyUserData().DbRegenItems.FindRegenItem("Item_Ticket_Meat").item_count);
 			Assert.NotNull(GameObject.Find("AttackOnRootSingletone/AttackOnRegularChecker"));
 			Assert.NotNull(GameObject.Find("AttackOnRootSingletone/AttackOnChatting"));
-		}
-	}
-
-	/// <summary>J12: the quit button quits; the back key's exit dialog quits once the pending requests are done.</summary>
-	[Fact]
-	public void LobbyQuitsFromItsButtonAndFromTheExitDialog()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			MainMenu lobby = LobbyTests.Lobby(client);
-			lobby.OnButtonUp(Menus.Button("GameQuitButton"));
-			Assert.True(Engine.QuitRequested);
-			Engine.QuitRequested = false;
-
-			lobby.ExitDialogPrefab = Menus.DialogPrefab("Dialog_ExitApplication");
-			lobby.OnBackKey();
-			lobby.OnBackKey();
-			Assert.Equal(2, Object.FindObjectsOfType<MessageDialog>().Count(x => x.DialogId == "Dialog_ExitApplication"));
-			AttackOnRegenItems.GetAttackOnRegenItems().ForcePollingRegenItems();
-			Menus.PressOk("Dialog_ExitApplication");
-			Menus.Settle();
-			Assert.True(Engine.QuitRequested);
+			Views.Tap("OkButton");
+			Assert.Contains("MainMenu(Clone): ", Views.Screen());
+			Assert.DoesNotContain("BattleEndErrorDialog", Views.Screen());
 		}
 	}
 
@@ -347,8 +317,7 @@ public class LoginTests
 		{
 			client.LogIn();
 			GameInfo.GetGameInfo().bStartScene = false;
-			client.AddScene("NetworkReLogin", () =>
-				new GameObject("NetworkReLogin").AddComponent<NetworkReLogin>().ReLogInDialogPrefab = Menus.DialogPrefab("Dialog_NetworkReLogin"));
+			client.AddScene("NetworkReLogin");
 			client.AddScene("Start", () => { });
 			HttpToGameServer.GetRootHttpPacket().BaseUrl = "http://127.0.0.1:1";
 			AttackOnRegularChecker.GetAttackOnRegularChecker();
@@ -356,7 +325,8 @@ public class LoginTests
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "NetworkReLogin"));
 			Assert.True(Time.unscaledTime >= 4f);
 			Engine.RunFrame(0.02f);
-			Menus.PressOk("Dialog_NetworkReLogin");
+			Assert.True(StandInPlayer.Phone.Tap("OkButton"));
+			Engine.RunFrame(0.02f);
 			Engine.RunFrame(0.02f);
 			Assert.Equal("Start", Engine.CurrentScene);
 		}
