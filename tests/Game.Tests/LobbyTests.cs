@@ -188,6 +188,25 @@ public class LobbyTests
 	}
 
 	[Fact]
+	public void AnnouncedServerBreakShowsItsGuideOverTheLobby()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			lock (client.Servers.Store.Sync)
+			{
+				client.Servers.Settings.ServerBreak = true;
+				client.Servers.Settings.ServerBreakStartMs = UserStore.NowMs() + 600000;
+				client.Servers.Settings.ServerBreakDurationMin = 30;
+			}
+			Engine.RunFrame(120f);
+			Menus.Settle();
+
+			Assert.Matches("ServerBreakGuideDialog\\(Clone\\): OkButton, \"서버 점검까지 [89], 점검 시간 00:30\"", Views.Screen());
+		}
+	}
+
+	[Fact]
 	public void AndroidAchievementsButtonOpensThePlayGamesList()
 	{
 		using (StandInClient client = new StandInClient())
