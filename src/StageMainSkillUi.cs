@@ -35,16 +35,15 @@ public class StageMainSkillUi : MonoBehaviour
     /// Returns false when no button exists at that index; the icons passed in are then left
     /// unattached.
     /// </summary>
-    private bool AttachSkill(int skillButtonIndex, ulong characterId, string skillTreeName, 
+    private bool AttachSkill(int skillButtonIndex, ulong characterId, string skillTreeName, int chainCount,
                              GameObject normalFrontImage, GameObject pressedFrontImage, GameObject dimmedFrontImage)
 	{
         // 버튼
 		GuiButton guiButton = FindSkillButton(skillButtonIndex);
 		if(guiButton != null)
 		{
-			// Only the character id is stored here, while the cooldown refresh expects three
-			// dot-separated parts and skips the button otherwise.
-			guiButton.UserExtendId = characterId.ToString();
+			// "<character id>.<skill tree>.<chain count>", as StageGui's press and the cool-time refresh read it.
+			guiButton.UserExtendId = characterId + "." + skillTreeName + "." + chainCount;
 
 			guiButton.SetButtonLayerChild(BUTTON_STATE.NORMAL, GuiBaseComponent.FrontObjectName, normalFrontImage);
 			guiButton.SetButtonLayerChild(BUTTON_STATE.PRESSED, GuiBaseComponent.FrontObjectName, pressedFrontImage);
@@ -117,7 +116,7 @@ public class StageMainSkillUi : MonoBehaviour
             PaintIconObject(dimmedFrontImage, DimmedButtonColor);
         }
 
-        AttachSkill(skillButtonIndex, character.CharacterGameData.character_id, skillTree.name, normalFrontImage, pressedFrontImage, dimmedFrontImage);
+        AttachSkill(skillButtonIndex, character.CharacterGameData.character_id, skillTree.name, ownedSkill.ChainSkillInfoPrefab.ChainCount, normalFrontImage, pressedFrontImage, dimmedFrontImage);
     }
 
     private void UpdateSkillLevelButtonStateUi(Character character, Character.CharacterOwnedSkill ownedSkill, int skillButtonIndex)

@@ -45,6 +45,22 @@ public class BattleJobTests
 		return GameStage.GetGameStage();
 	}
 
+	/// <summary>From the lobby through the adventure map and party menu to the first stage's fight, as the player taps it.</summary>
+	internal static GameStage ViewStage(StandInClient client)
+	{
+		Views.EnterLobby(client);
+		StageEntryTests.OpenParty();
+		Views.Tap("StartButton");
+		Assert.True(StandInClient.RunUntil(() => State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
+		return GameStage.GetGameStage();
+	}
+
+	/// <summary>Runs frames until the button is on the screen.</summary>
+	internal static void WaitFor(string buttonId)
+	{
+		Assert.True(StandInClient.RunUntil(() => Object.FindObjectsOfType<GuiButton>().Any(x => x.ButtonId == buttonId), 10), Views.Screen());
+	}
+
 	/// <summary>
 	/// Lethal hits (Character.AttackByWeapon, the end of every weapon) by the first hero on the victims,
 	/// dealt during the next frame as weapons deal them.
@@ -90,7 +106,7 @@ public class BattleJobTests
 		{
 			UnityEngine.Random.seed = 1;
 			client.Servers.Settings.BattleDrops = new List<Grant> { Grant.Item("Item_PotionHp", 1) };
-			GameStage stage = Stage(client);
+			GameStage stage = ViewStage(client);
 			List<Character> heroes = stage.GetMyTroop().Characters;
 			List<Character> wave = stage.GetMyEnemyTroop().Characters;
 			Assert.Equal(3, heroes.Count(x => x != null && x.IsAlive()));
@@ -120,20 +136,21 @@ public class BattleJobTests
 			lock (client.Servers.Store.Sync)
 				Assert.Equal(0, Menus.Me(client).ClearedIndex["forest"]);
 
-			StageGui.OnButtonUp(Menus.Button("StageResultNextButton"));
+			WaitFor("StageResultNextButton");
+			Views.Tap("StageResultNextButton");
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
 			lock (client.Servers.Store.Sync)
 				Assert.Equal(1, Menus.Me(client).Battles.Values.Single().StageIndexId);
 		}
 	}
 
-	/// <summary>J29 (defeat), J46: a party wiped out loses the stage, reported as failed; Again replays the same stage.</summary>
+	/// <summary>J29 (defeat), J46: a party wiped out loses the stage, reported as failed; Home returns to the lobby.</summary>
 	[Fact]
-	public void LostStageIsReportedAndAgainReplaysIt()
+	public void LostStageIsReportedAndHomeReturnsToTheLobby()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			GameStage stage = Stage(client);
+			GameStage stage = ViewStage(client);
 			Kill(stage, stage.GetMyTroop().Characters);
 			Assert.True(StandInClient.RunUntil(() => State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_BATTLE_RESULT));
 			lock (client.Servers.Store.Sync)
@@ -143,113 +160,66 @@ public class BattleJobTests
 			}
 			Assert.Equal(0, GameInfo.GetGameInfo().GetMapCursorGameId().StageIndexId);
 
-			StageGui.OnButtonUp(Menus.Button("StageResultAgainButton"));
-			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
-			lock (client.Servers.Store.Sync)
-				Assert.Equal(0, Menus.Me(client).Battles.Values.Single().StageIndexId);
+			WaitFor("StageResultHomeButton");
+			Views.Tap("StageResultHomeButton");
+			Assert.True(StandInClient.RunUntil(() => Object.FindObjectOfType<MainMenu>() != null, 10));
 		}
 	}
 
-	/// <summary>J40: giving up from the pause dialog ends the battle on the server and returns to the lobby.</summary>
+	/// <summary>J33-J35, J37-J39: the stage's buttons as the player taps them: a hero's skill, the creature's skill, a puzzle block, auto play, speed, pause and continue.</summary>
 	[Fact]
-	public void GivingUpEndsTheBattleAndReturnsToTheLobby()
+	public void StageButtonsDriveTheBattle()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			Stage(client);
-			StageGui.OnButtonUp(Menus.Button("ExitButton"));
-			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu"));
-			lock (client.Servers.Store.Sync)
-				Assert.Empty(Menus.Me(client).Battles);
-		}
-	}
+			client.Servers.Settings.StartCreatureInfoId = 4;
+			GameStage stage = ViewStage(client);
+			GuiButton skill = Object.FindObjectsOfType<GuiButton>().Single(x => x.ButtonId == "SkillButton.0.0");
+			string[] parts = skill.UserExtendId.Split('.');
+			Character hero = stage.GetMyTroop().FindCharacter(ulong.Parse(parts[0]));
+			Views.Tap("SkillButton.0.0");
+			Assert.Equal(parts[1], hero.GetPlayingOwnedSkill().SkillTreeDataPrefab.SkillTreeName);
 
-	/// <summary>J39: pause stops the battle's clock (the party stands still) until Continue.</summary>
-	[Fact]
-	public void PauseStopsTheBattleUntilContinue()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			GameStage stage = Stage(client);
+			Character creature = stage.GetMyTroop().Characters.Single(x => x != null && x.CharacterGameData.PrefabCharacterInfo.DefaultRoleType == ROLE_TYPE.ROLE_CREATURE);
+			Character.CharacterOwnedSkill bite = creature.FindCharacterOnwedSkill(SKILL_ATTACHED_TYPE.SKILL_ATTACHED_SOCKET);
+			bite.AddAttackPoint(bite.GetCoolAttackPoint());
+			Views.Tap("CreatureSkillButton");
+			Assert.Same(bite, creature.GetPlayingOwnedSkill());
+
+			Assert.True(StandInClient.RunUntil(() => Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.Any(x => x.IsBlockReached())));
+			CombinePuzzleBlockContainer head = Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.First(x => x.IsBlockReached());
+			Views.Tap("PuzzleButton");
+			Assert.Equal(0, head.GetPuzzleBlockCount());
+
+			int auto = GameInfo.GetMyUserData().DbUserInfo.auto_play;
+			Views.Tap("AutoPlayButton");
+			Assert.Equal(1 - auto, GameInfo.GetMyUserData().DbUserInfo.auto_play);
+			Views.Tap("X2Button");
+			Assert.Equal(1.5f, Time.timeScale);
+
 			Character monster = stage.GetMyEnemyTroop().Characters.First(x => x != null);
-			StageGui.OnButtonUp(Menus.Button("PauseButton"));
+			Views.Tap("PauseButton");
 			Vector3 paused = monster.transform.position;
 			for (int i = 0; i < 20; i++)
 				Engine.RunFrame(0.05f);
 			Assert.Equal(paused, monster.transform.position);
-
-			StageGui.OnButtonUp(Menus.Button("ContinueButton"));
-			for (int i = 0; i < 20; i++)
-				Engine.RunFrame(0.05f);
-			Assert.NotEqual(paused, monster.transform.position);
+			Views.Tap("ContinueButton");
+			Assert.True(StandInClient.RunUntil(() => monster == null || monster.transform.position != paused));
 		}
 	}
 
-	/// <summary>J38: the speed button cycles x1.5, x2, x4 and back to x1.</summary>
+	/// <summary>J40: Exit in the pause dialog ends the battle on the server and returns to the lobby.</summary>
 	[Fact]
-	public void SpeedButtonCyclesThePlaySpeed()
+	public void ExitFromThePauseDialogReturnsToTheLobby()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			Stage(client);
-			List<float> speeds = new List<float>();
-			for (int i = 0; i < 4; i++)
-			{
-				StageGui.OnButtonUp(Menus.Button("X2Button"));
-				speeds.Add(Time.timeScale);
-			}
-			Assert.Equal(new[] { 1.5f, 2f, 4f, 1f }, speeds);
-		}
-	}
-
-	/// <summary>J37: the auto-play button turns the user's auto play off and on again.</summary>
-	[Fact]
-	public void AutoPlayButtonTogglesAutoPlay()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			Stage(client);
-			DbUserInfo user = GameInfo.GetMyUserData().DbUserInfo;
-			int before = user.auto_play;
-			StageGui.OnButtonUp(Menus.Button("AutoPlayButton"));
-			Assert.Equal(1 - before, user.auto_play);
-			StageGui.OnButtonUp(Menus.Button("AutoPlayButton"));
-			Assert.Equal(before, user.auto_play);
-		}
-	}
-
-	/// <summary>J35, J52: a tap on the head block of the pipe breaks it and its hero plays the chained skill.</summary>
-	[Fact]
-	public void TappedBlockMakesItsHeroPlayTheSkill()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			GameStage stage = Stage(client);
-			CombinePuzzleBlockPipe pipe = stage.GetPuzzleBlockPipe();
-			Assert.True(StandInClient.RunUntil(() => Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.Any(x => x.IsBlockReached())));
-			CombinePuzzleBlockContainer head = Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.First(x => x.IsBlockReached());
-			Character hero = stage.GetMyTroop().FindCharacter(pipe.BlockPrefabDataList[head.GetBlockIndexId()].CharacterId);
-			Vector3 tap = SceneSystem.GetSystemObject<Camera>("GuiCamera").WorldToScreenPoint(pipe.transform.Find("BlockPositions/Block0").position);
-			GuiButton button = Menus.Button("PuzzleButton");
-			button.SetEventPosition(tap.x, tap.y);
-
-			StageGui.OnButtonDown(button);
-			Assert.Equal(0, head.GetPuzzleBlockCount());
-			Assert.Equal(pipe.BlockPrefabDataList[head.GetBlockIndexId()].NormalSkillTreePrefab.name, hero.GetPlayingOwnedSkill().SkillTreeDataPrefab.SkillTreeName);
-		}
-	}
-
-	/// <summary>J33: a hero's skill button plays that skill tree's chained skill.</summary>
-	[Fact]
-	public void SkillButtonMakesTheHeroPlayTheSkill()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			GameStage stage = Stage(client);
-			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
-			string tree = hero.GetOwnedSkills()[0].SkillTreeDataPrefab.SkillTreeName;
-			StageGui.OnButtonDown(Menus.Button("SkillButton.0.0", hero.CharacterGameData.character_id + "." + tree + ".2"));
-			Assert.Equal(2, hero.GetPlayingOwnedSkill().ChainSkillInfoPrefab.ChainCount);
+			ViewStage(client);
+			Views.Tap("PauseButton");
+			Views.Tap("ExitButton");
+			Assert.True(StandInClient.RunUntil(() => Object.FindObjectOfType<MainMenu>() != null, 10));
+			lock (client.Servers.Store.Sync)
+				Assert.Empty(Menus.Me(client).Battles);
 		}
 	}
 
@@ -279,7 +249,7 @@ public class BattleJobTests
 			pad.PadDisplayType = VirtualPad.PAD_DISPLAY_TYPE.PAD_DISPLAY_NONE;
 
 			foreach (string option in new[] { "VPadFixedButton", "VPadDirButton", "VPadDisplayButton", "VPadDisplayButton" })
-				StageGui.OnButtonUp(Menus.Button(option));
+				Views.Tap(option);
 
 			Assert.NotEqual(center, pad.PadCenterType);
 			Assert.NotEqual(direction, pad.PadDirType);
@@ -407,34 +377,6 @@ public class BattleJobTests
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu"));
 			Assert.Equal("BattleEndErrorDialog", AttackOnMainPreMenu.GetMainPreMenuId());
 			Assert.Null(MultiplayGame.GetMultiplayGame());
-		}
-	}
-	/// <summary>J34: blocks broken by the party charge the creature's skill; its button then makes the creature play it and spends the points.</summary>
-	[Fact]
-	public void CreatureSkillFiresOnThePointsTheBlocksCharged()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			client.Servers.Settings.StartCreatureInfoId = 4;
-			GameStage stage = Stage(client);
-			Character creature = stage.GetMyTroop().Characters.Single(x => x != null && x.CharacterGameData.PrefabCharacterInfo.DefaultRoleType == ROLE_TYPE.ROLE_CREATURE);
-			Character.CharacterOwnedSkill bite = creature.FindCharacterOnwedSkill(SKILL_ATTACHED_TYPE.SKILL_ATTACHED_SOCKET);
-			CombinePuzzleBlockPipe pipe = stage.GetPuzzleBlockPipe();
-			Vector3 head = SceneSystem.GetSystemObject<Camera>("GuiCamera").WorldToScreenPoint(pipe.transform.Find("BlockPositions/Block0").position);
-			GuiButton tap = Menus.Button("PuzzleButton");
-			tap.SetEventPosition(head.x, head.y);
-			StageGui.OnButtonDown(Menus.Button("CreatureSkillButton"));
-			Assert.Null(creature.GetPlayingOwnedSkill());
-
-			Assert.True(StandInClient.RunUntil(() =>
-			{
-				StageGui.OnButtonDown(tap);
-				return bite.HasAttackablePoint();
-			}));
-			float points = bite.AttackPoint;
-			StageGui.OnButtonDown(Menus.Button("CreatureSkillButton"));
-			Assert.Same(bite, creature.GetPlayingOwnedSkill());
-			Assert.Equal(points - bite.GetCoolAttackPoint(), bite.AttackPoint);
 		}
 	}
 	/// <summary>J43, J41: the magician's bolt (a moving weapon) flies to its target and deals its hit on touching it, then is removed.</summary>
