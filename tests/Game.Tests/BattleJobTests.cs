@@ -65,7 +65,7 @@ public class BattleJobTests
 	/// Lethal hits (Character.AttackByWeapon, the end of every weapon) by the first hero on the victims,
 	/// dealt during the next frame as weapons deal them.
 	/// </summary>
-	static void Kill(GameStage stage, IEnumerable<Character> victims)
+	internal static void Kill(GameStage stage, IEnumerable<Character> victims)
 	{
 		stage.StartCoroutine(InNextFrame(() =>
 		{

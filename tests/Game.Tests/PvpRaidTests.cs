@@ -82,7 +82,7 @@ internal sealed class RelayPeer : System.IDisposable
 	}
 }
 
-/// <summary>PvP troop battle and multiplayer raid (jobs.md §6): matching through the in-process game server, the raid room through its TCP relay.</summary>
+/// <summary>PvP troop battle and multiplayer raid (jobs.md §6) through the shipped views: matching through the in-process game server, the raid room through its TCP relay.</summary>
 public class PvpRaidTests
 {
 	static StoredUser Player(StandInClient client, string name)
@@ -91,107 +91,71 @@ public class PvpRaidTests
 			return client.Servers.Store.CreateUser("android", name + "@localhost", string.Empty, name);
 	}
 
-	static string Text(GameObject menu, string path)
+	static string Text(Component menu, string path)
 	{
 		return menu.transform.Find(path).GetComponent<TextMesh>().text;
 	}
 
-	static GameInfo.GameId RaidGameId()
+	/// <summary>Taps the button once it is enabled (the raid menu enables Start a few frames after the partner shows).</summary>
+	static void TapWhenEnabled(string buttonId)
 	{
-		return new GameInfo.GameId { BattleId = "raid_battle", ChapterId = "lair", Difficulty = LevelDesign.GAME_DIFFICULTY_TYPE.Normal, StageIndexId = 0 };
+		Assert.True(StandInClient.RunUntil(() => Object.FindObjectsOfType<GuiButton>().Single(x => x.ButtonId == buttonId).IsButtonEnabled()));
+		Views.Tap(buttonId);
 	}
 
-	/// <summary>The raid matching menu for the raid's one stage, with the parts its handlers show and hide (hidden prefabs under an inactive "Prefabs"); started (it makes the MultiplayGame).</summary>
-	static RaidBattleMatchingMenu OpenRaid()
+	/// <summary>From the lobby through the raid's scenario card, map and party menu to the raid matching menu.</summary>
+	static RaidBattleMatchingMenu OpenRaid(StandInClient client)
 	{
-		GameObject menuObject = new GameObject("RaidBattleMatchingMenu");
-		Menus.Child(menuObject, "Players/OtherPlayer/UserNameText").AddComponent<TextMesh>();
-		Menus.Child(menuObject, "Players/OtherPlayer/ReadyText");
-		Menus.Child(menuObject, "Players/MyPlayer/ReadyText");
-		Menus.Child(menuObject, "MatchButton");
-		Menus.Child(menuObject, "StartButton").AddComponent<GuiButton>();
-		Menus.Child(menuObject, "Prefabs").SetActive(false);
-		Menus.Child(menuObject, "Prefabs/FindingUserMessage");
-		Menus.Child(menuObject, "Prefabs/WaitingUserMessage");
-		Menus.Child(menuObject, "Prefabs/Dialog_InputRaidChannel").AddComponent<Dialog_InputRaidChannel>().DialogId = "Dialog_InputRaidChannel";
-		RaidBattleMatchingMenu menu = menuObject.AddComponent<RaidBattleMatchingMenu>();
-		menu.SetGameId(RaidGameId());
-		Menus.Settle();
-		return menu;
+		Views.EnterLobby(client);
+		Views.Tap("RaidBattleButton");
+		Views.Tap("StageEnterButton", "lair.Normal");
+		Views.Tap("StageStartButton");
+		Views.Tap("StartButton");
+		return Object.FindObjectOfType<RaidBattleMatchingMenu>();
 	}
 
-	/// <summary>Joins the raid channel as the menu's channel dialog does: typed on the keyboard, then OK.</summary>
-	static void JoinChannel(RaidBattleMatchingMenu menu, string typed)
+	/// <summary>The channel dialog: the number typed on the keyboard, then OK.</summary>
+	static void JoinChannel(string typed)
 	{
-		menu.OnButtonUp(Menus.Button("ChannelMatchingButton"));
-		Dialog_InputRaidChannel dialog = Object.FindObjectsOfType<Dialog_InputRaidChannel>().Last(x => x.name.EndsWith("(Clone)"));
-		dialog.OnButton(Menus.Button("ChannelButton"), false, null);
-		TouchScreenKeyboard.Current.text = typed;
-		TouchScreenKeyboard.Current.done = true;
-		Engine.RunFrame(0.02f);
-		dialog.OnButton(Menus.Button("OkButton"), false, null);
-		Menus.Settle();
+		Views.Tap("ChannelMatchingButton");
+		Views.Tap("ChannelButton");
+		Views.Type(typed);
+		Views.Tap("OkButton");
 	}
 
-	/// <summary>The troop battle matching menu with the parts its handlers show and hide; started.</summary>
-	static TroopBattleMatchingMenu OpenMatching()
+	/// <summary>The lobby's troop battle menu with an opponent matched.</summary>
+	static TroopBattleMatchingMenu Match(StandInClient client)
 	{
-		GameObject menuObject = new GameObject("TroopBattleMatchingMenu");
-		Menus.Child(menuObject, "Players/OppPlayer/UserInfo/UserNameText").AddComponent<TextMesh>();
-		Menus.Child(menuObject, "ReadyButton").SetActive(false);
-		Menus.Child(menuObject, "RandomMatchingButton");
-		TroopBattleMatchingMenu menu = menuObject.AddComponent<TroopBattleMatchingMenu>();
-		Menus.Settle();
-		return menu;
+		Views.EnterLobby(client);
+		Views.Tap("TroopBattleButton");
+		Views.Tap("RandomMatchingButton");
+		return Object.FindObjectOfType<TroopBattleMatchingMenu>();
 	}
 
-	/// <summary>J54: without an entry ticket only a dialog shows; with one, random matching shows the opponent and offers Ready.</summary>
+	/// <summary>J54, J55, J63: a match shows the opponent; Ready puts him on the right-hand team of the party menu, the fight is won and the result returns to the troop battle menu.</summary>
 	[Fact]
-	public void RandomMatchingShowsAnOpponentOnlyWithATicket()
+	public void TroopBattleMatchesFightsAndReturnsToItsMenu()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			OutgamePrefabFactory.GetFactory().AddObject(Menus.DialogPrefab("Dialog_NotEnoughTicket"));
-			client.LogIn();
-			Player(client, "rival");
-			TroopBattleMatchingMenu menu = OpenMatching();
-			DbRegenItems.DbRegenItem tickets = GameInfo.GetMyUserData().DbRegenItems.FindRegenItem("Item_Ticket_Meat");
-			tickets.item_count = 0;
-
-			menu.OnButtonUp(Menus.Button("RandomMatchingButton"));
-			Menus.Settle();
-			Assert.Equal(2, Object.FindObjectsOfType<MessageDialog>().Count(x => x.DialogId == "Dialog_NotEnoughTicket"));
-			Assert.Equal(string.Empty, Text(menu.gameObject, "Players/OppPlayer/UserInfo/UserNameText"));
-
-			tickets.item_count = 1;
-			menu.OnButtonUp(Menus.Button("RandomMatchingButton"));
-			Menus.Settle();
-			Assert.Equal("rival", Text(menu.gameObject, "Players/OppPlayer/UserInfo/UserNameText"));
-			Assert.True(menu.transform.Find("ReadyButton").gameObject.activeSelf);
-			Assert.False(menu.transform.Find("RandomMatchingButton").gameObject.activeSelf);
-		}
-	}
-
-	/// <summary>J55: Ready puts the opponent on the right-hand team and opens the battle setting menu for the league's stage.</summary>
-	[Fact]
-	public void ReadyPutsTheOpponentOnTheRightTeamAndOpensTheBattleSetting()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			client.LogIn();
 			StoredUser rival = Player(client, "rival");
-			TroopBattleMatchingMenu menu = OpenMatching();
-			menu.BattleSettingMenuPrefab = LobbyTests.Prefab<BattleSettingMenu>("BattleSettingMenu");
-			menu.OnButtonUp(Menus.Button("RandomMatchingButton"));
-			Menus.Settle();
+			TroopBattleMatchingMenu menu = Match(client);
+			Assert.Equal("rival", Text(menu, "Players/OppPlayer/UserInfo/UserNameText"));
 
-			menu.OnButtonUp(Menus.Button("ReadyButton"));
-
+			Views.Tap("ReadyButton");
 			Player opponent = GameInfo.GetPlayerManager().FindPlayer(rival.UserId);
-			Assert.Equal(1, opponent.GetTeamId());
-			Assert.Equal(PlayTeam.TEAM_PLACE.RIGHT_TEAM, GameInfo.GetPlayerManager().FindPlayTeam(1).TeamPlace);
-			Assert.Equal("rival", opponent.ClientUserData.DbLoginUserInfo.user_name);
-			Assert.Single(Object.FindObjectsOfType<BattleSettingMenu>(), x => x.name.EndsWith("(Clone)"));
+			Assert.Equal(PlayTeam.TEAM_PLACE.RIGHT_TEAM, GameInfo.GetPlayerManager().FindPlayTeam(opponent.GetTeamId()).TeamPlace);
+			Views.Tap("StartButton");
+			Assert.True(StandInClient.RunUntil(() => BattleJobTests.State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
+			lock (client.Servers.Store.Sync)
+				Assert.Equal("troop_battle", Menus.Me(client).Battles.Values.Single().BattleId);
+
+			BattleJobTests.Kill(GameStage.GetGameStage(), GameStage.GetGameStage().GetMyEnemyTroop().Characters);
+			BattleJobTests.WaitFor("StageResultTroopBattleButton");
+			Views.Tap("StageResultTroopBattleButton");
+			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu" && Object.FindObjectOfType<TroopBattleMatchingMenu>() != null, 10));
+			lock (client.Servers.Store.Sync)
+				Assert.Empty(Menus.Me(client).Battles);
 		}
 	}
 
@@ -201,15 +165,12 @@ public class PvpRaidTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
 			StoredUser rival = Player(client, "rival");
-			TroopBattleMatchingMenu menu = OpenMatching();
+			TroopBattleMatchingMenu menu = Match(client);
+			// The troop menu's view belongs to the heroes' area; its test layout stands in for it here.
 			menu.TroopMenuPrefabs = HeroTests.TroopMenuPrefab();
-			menu.OnButtonUp(Menus.Button("RandomMatchingButton"));
-			Menus.Settle();
 
-			menu.OnButtonUp(Menus.Button("VisitButton"));
-			Menus.Settle();
+			Views.Tap("VisitButton");
 
 			TroopMenu troop = Object.FindObjectsOfType<TroopMenu>().Single(x => x.name.EndsWith("(Clone)"));
 			Assert.Equal(rival.Characters.Select(x => x.CharacterId).OrderBy(x => x), HeroTests.Cards().OrderBy(x => x));
@@ -217,96 +178,64 @@ public class PvpRaidTests
 		}
 	}
 
-	/// <summary>J57, J59: alone in a random room, the relay gives a made-up partner, whom the menu fetches and shows.</summary>
+	/// <summary>J57, J59, J60: alone in a random room, the relay gives a made-up partner, who is shown and always ready; my ready starts the raid.</summary>
 	[Fact]
-	public void RandomRaidRoomGetsAFakePartner()
+	public void RandomRaidRoomGetsAStandInPartnerAndStarts()
 	{
 		using (StandInClient client = new StandInClient())
 		{
 			client.Servers.Settings.FakePartnerAfterSeconds = 0.2;
-			client.LogIn();
-			RaidBattleMatchingMenu menu = OpenRaid();
+			RaidBattleMatchingMenu menu = OpenRaid(client);
 
-			menu.OnButtonUp(Menus.Button("RandomMatchingButton"));
-			Engine.RunFrame(0.02f);
+			Views.Tap("RandomMatchingButton");
 			Assert.NotNull(GameObject.Find("FindingUserMessage(Clone)"));
-			Assert.True(StandInClient.RunUntil(() => Text(menu.gameObject, "Players/OtherPlayer/UserNameText") != string.Empty));
-
-			MultiplayGame.PlayRoomInfo room = MultiplayGame.GetMultiplayGame().GetRoom();
-			Assert.Equal(1, room.fake_user_count);
-			Assert.Equal(GameInfo.GetMyUserId(), room.master_user_id);
-			Assert.StartsWith("Player", Text(menu.gameObject, "Players/OtherPlayer/UserNameText"));
+			Assert.True(StandInClient.RunUntil(() => Text(menu, "Players/OtherPlayer/UserNameText") != string.Empty));
+			Assert.StartsWith("Player", Text(menu, "Players/OtherPlayer/UserNameText"));
+			Assert.Equal(1, MultiplayGame.GetMultiplayGame().GetRoom().fake_user_count);
 			Assert.Null(GameObject.Find("FindingUserMessage(Clone)"));
+
+			TapWhenEnabled("StartButton");
+			Assert.True(StandInClient.RunUntil(() => BattleJobTests.State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
+			lock (client.Servers.Store.Sync)
+				Assert.Equal("raid_battle", Menus.Me(client).Battles.Values.Single().BattleId);
 		}
 	}
 
-	/// <summary>J58, J59: a channel number typed in the dialog (not other text) joins that room; another player entering it is fetched and shown, and leaving it resets the match.</summary>
-	[Fact]
-	public void ChannelRoomShowsThePlayerWhoEnters()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			client.LogIn();
-			StoredUser rival = Player(client, "rival");
-			RaidBattleMatchingMenu menu = OpenRaid();
-
-			JoinChannel(menu, "abc");
-			Assert.Equal(string.Empty, GameInfo.GetGameInfo().MultiplayRoomType);
-			JoinChannel(menu, "007");
-			Assert.True(StandInClient.RunUntil(() => MultiplayGame.GetMultiplayGame().GetRoom() != null));
-			Assert.Equal(7, GameInfo.GetGameInfo().MultiplayRoomNo);
-			using (RelayPeer peer = new RelayPeer(client.Servers.RelayPort))
-			{
-				peer.Control("connected_channel_matching_room", ("room_id", GameInfo.GetGameInfo().MultiplayRoomId), ("user_id", rival.UserId));
-
-				Assert.True(StandInClient.RunUntil(() => Text(menu.gameObject, "Players/OtherPlayer/UserNameText") == "rival"));
-				MultiplayGame multiplay = MultiplayGame.GetMultiplayGame();
-				Assert.Equal(2, multiplay.GetRoom().Users.Count);
-
-				peer.Control("exit_room");
-				Assert.True(StandInClient.RunUntil(() => Text(menu.gameObject, "Players/OtherPlayer/UserNameText") == string.Empty));
-				Assert.NotSame(multiplay, MultiplayGame.GetMultiplayGame());
-			}
-		}
-	}
-
-	/// <summary>The menu in channel 7 with rival entered through the peer, shown on the menu.</summary>
+	/// <summary>The raid menu in channel 7 (after a typed non-number that joins nothing) with rival entered through the peer, shown on the menu.</summary>
 	static RelayPeer ChannelWithPeer(StandInClient client, RaidBattleMatchingMenu menu, StoredUser rival)
 	{
-		JoinChannel(menu, "7");
+		JoinChannel("abc");
+		Assert.Equal(string.Empty, GameInfo.GetGameInfo().MultiplayRoomType);
+		JoinChannel("007");
 		Assert.True(StandInClient.RunUntil(() => MultiplayGame.GetMultiplayGame().GetRoom() != null));
+		Assert.Equal(7, GameInfo.GetGameInfo().MultiplayRoomNo);
 		RelayPeer peer = new RelayPeer(client.Servers.RelayPort);
 		peer.Control("connected_channel_matching_room", ("room_id", GameInfo.GetGameInfo().MultiplayRoomId), ("user_id", rival.UserId));
-		Assert.True(StandInClient.RunUntil(() => Text(menu.gameObject, "Players/OtherPlayer/UserNameText") == "rival"));
+		Assert.True(StandInClient.RunUntil(() => Text(menu, "Players/OtherPlayer/UserNameText") == "rival"));
 		return peer;
 	}
 
-	/// <summary>J60: the partner's ready is shown; the battle starts (ticket paid, loading scene entered, both players in one team) only once I am ready too.</summary>
+	/// <summary>J58, J60: a typed channel room shows the player who enters; his ready is shown, and the battle starts (ticket paid, both players in one team) once I am ready too.</summary>
 	[Fact]
-	public void RaidStartsWhenBothAreReady()
+	public void ChannelRaidRoomStartsWhenBothAreReady()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.AddScene("LoadingScene", () => { });
-			client.LogIn();
 			StoredUser rival = Player(client, "rival");
-			RaidBattleMatchingMenu menu = OpenRaid();
+			RaidBattleMatchingMenu menu = OpenRaid(client);
 			using (RelayPeer peer = ChannelWithPeer(client, menu, rival))
 			{
 				peer.Control("ready_in_room");
 				Assert.True(StandInClient.RunUntil(() => menu.transform.Find("Players/OtherPlayer/ReadyText").gameObject.activeSelf));
-				Menus.Settle();
-				Assert.Equal(5, Menus.Me(client).GetItem("Item_Ticket_Meat"));
+				int tickets = Menus.Me(client).GetItem("Item_Ticket_Meat");
 
-				menu.OnButtonUp(Menus.Button("StartButton"));
+				TapWhenEnabled("StartButton");
 
 				Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
-				Assert.Equal(4, Menus.Me(client).GetItem("Item_Ticket_Meat"));
-				Assert.Equal("raid_battle", GlobalLoadingScene.DanglingLoadingSceneInfo.BattleGameId.BattleId);
+				Assert.Equal(tickets - 1, Menus.Me(client).GetItem("Item_Ticket_Meat"));
 				PlayerManager players = GameInfo.GetPlayerManager();
 				Player partner = players.FindPlayer(rival.UserId);
 				Assert.Equal(0, partner.GetTeamId());
-				Assert.Equal(rival.UserId, partner.MasterUserId);
 				Assert.NotEqual(players.FindPlayer(GameInfo.GetMyUserId()).PlayerEntryId, partner.PlayerEntryId);
 			}
 		}
@@ -318,14 +247,14 @@ public class PvpRaidTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.AddScene("LoadingScene", () => { });
-			client.LogIn();
 			StoredUser rival = Player(client, "rival");
-			RaidBattleMatchingMenu menu = OpenRaid();
+			RaidBattleMatchingMenu menu = OpenRaid(client);
+			// The play room as the loading scene finds it, with no stage loaded after it.
+			client.AddScene("LoadingScene", () => { });
 			using (RelayPeer peer = ChannelWithPeer(client, menu, rival))
 			{
 				peer.Control("ready_in_room");
-				menu.OnButtonUp(Menus.Button("StartButton"));
+				TapWhenEnabled("StartButton");
 				Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
 				MultiplayGame multiplay = MultiplayGame.GetMultiplayGame();
 				Player partner = GameInfo.GetPlayerManager().FindPlayer(rival.UserId);

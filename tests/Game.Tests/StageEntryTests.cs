@@ -57,4 +57,54 @@ public class StageEntryTests
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "Map_Field"));
 		}
 	}
+
+	/// <summary>J25: a stage start is stopped by a dialog while tickets are short, then while weapon slots are full; OK closes it.</summary>
+	[Fact]
+	public void StageStartWaitsForTicketsAndAFreeWeaponSlot()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.LogIn();
+			lock (client.Servers.Store.Sync)
+				Menus.Me(client).Items["Item_Ticket_Meat"] = 0;
+			Views.EnterLobby(client);
+			OpenParty();
+			Assert.True(Menus.Spawned("Dialog_NotEnoughTicket"));
+			Views.Tap("OkButton");
+			Assert.False(Menus.Spawned("Dialog_NotEnoughTicket"));
+
+			UserData me = GameInfo.GetMyUserData();
+			me.DbRegenItems.FindRegenItem("Item_Ticket_Meat").item_count = 1;
+			me.DbUserInfo.max_weapons_count = me.DbWeaponList.DbWeapons.Count;
+			Views.Tap("StageStartButton");
+			Assert.True(Menus.Spawned("Dialog_NotEnoughEquipmentSlots"));
+			Views.Tap("OkButton");
+			me.DbUserInfo.max_weapons_count++;
+			Views.Tap("StageStartButton");
+			Assert.Single(Object.FindObjectsOfType<BattleSettingMenu>());
+		}
+	}
+
+	/// <summary>J62: the infinite tower plays its Before cinema on the first entry only, then the stage.</summary>
+	[Fact]
+	public void InfiniteTowerPlaysItsCinemaOnceThenTheStage()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			for (int entry = 0; entry < 2; entry++)
+			{
+				bool cinema = false;
+				Views.Tap("InfiniteBattleButton");
+				Views.Tap("StageEnterButton", "tower.Normal");
+				Views.Tap("StageStartButton");
+				Views.Tap("StartButton");
+				Assert.True(StandInClient.RunUntil(() => (cinema |= Engine.CurrentScene == "CinemaScene") && false || BattleJobTests.State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
+				Assert.Equal(entry == 0, cinema);
+				Views.Tap("PauseButton");
+				Views.Tap("ExitButton");
+				Assert.True(StandInClient.RunUntil(() => Object.FindObjectOfType<MainMenu>() != null, 10));
+			}
+		}
+	}
 }
