@@ -107,4 +107,21 @@ public class StageEntryTests
 			}
 		}
 	}
+
+	/// <summary>The back arrow leads from the party menu to the map, the scenario cards and the lobby.</summary>
+	[Fact]
+	public void BackArrowLeadsFromThePartyToTheLobby()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			OpenParty();
+			Views.Tap("BackArrowButton");
+			Assert.NotNull(Object.FindObjectOfType<MapMenu>());
+			Views.Tap("BackArrowButton");
+			Views.Tap("BackArrowButton");
+			Assert.NotNull(Object.FindObjectOfType<MainMenu>());
+			Assert.Null(Object.FindObjectOfType<MapScenarioMenu>());
+		}
+	}
 }
