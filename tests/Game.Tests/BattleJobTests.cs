@@ -11,8 +11,9 @@ using Object = UnityEngine.Object;
 /// Battle in a stage (jobs.md §4): a single-player stage started as the party menu starts it
 /// (BattleStarter, the loading scene, the stage map scene whose StageEnter starts the GameStage and
 /// its GameStateContextBattle), on the level design, characters, skills and stage prefabs of
-/// Resources/, driven through the stage's buttons (StageGui). The battle rules themselves (damage,
-/// spells, AI, relay) are in BattleRuleTests and its neighbours.
+/// Resources/. The jobs are reached from the lobby through the shipped views (ViewStage) and the stage's
+/// buttons tapped as the player taps them; the tests of rules start the stage directly (Stage). The
+/// battle rules themselves (damage, spells, AI, relay) are in BattleRuleTests and its neighbours.
 /// </summary>
 public class BattleJobTests
 {

@@ -17,11 +17,11 @@ public class StageEntryTests
 	}
 
 	/// <summary>From the lobby to the party menu of the stage picked on the adventure map.</summary>
-	internal static void OpenParty(string stage = "0")
+	internal static void OpenParty()
 	{
 		Views.Tap("AdventureBattleButton");
 		Views.Tap("StageEnterButton", "forest.Normal");
-		Views.Tap("MapSelectionButton", stage);
+		Views.Tap("MapSelectionButton", "0");
 		Views.Tap("StageStartButton");
 	}
 
@@ -43,6 +43,7 @@ public class StageEntryTests
 			Views.Tap("CharacterButton", party[0].ToString());
 			Views.Tap("LeaderButton");
 			Views.Tap("CharacterSlotButton", "2");
+			int tickets = GameInfo.GetMyUserData().DbRegenItems.FindRegenItem("Item_Ticket_Meat").item_count;
 			Views.Tap("StartButton");
 
 			lock (client.Servers.Store.Sync)
@@ -51,10 +52,33 @@ public class StageEntryTests
 				Assert.Equal(2, me.Lineups["adventure_battle"].Leader);
 				Assert.Equal(0, me.Battles.Values.Single().StageIndexId);
 			}
+			Assert.Equal(tickets - 1, GameInfo.GetMyUserData().DbRegenItems.FindRegenItem("Item_Ticket_Meat").item_count);
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
+			float loaded = Time.time;
 			Engine.RunFrame(0.02f);
 			Assert.Contains(Object.FindObjectsOfType<GameObject>(), x => x.name.StartsWith("Tip_"));
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "Map_Field"));
+			Assert.True(Time.time - loaded >= 2f);
+		}
+	}
+
+	/// <summary>J24: the map opens the stage after the cleared one and focuses it; another open stage can be picked instead.</summary>
+	[Fact]
+	public void MapFocusesTheStageAfterTheClearedOne()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.LogIn();
+			lock (client.Servers.Store.Sync)
+				Menus.Me(client).ClearedIndex["forest"] = 0;
+			Views.EnterLobby(client);
+			Views.Tap("AdventureBattleButton");
+			Views.Tap("StageEnterButton", "forest.Normal");
+			GuiButton[] stages = Object.FindObjectsOfType<GuiButton>().Where(x => x.ButtonId == "MapSelectionButton").OrderBy(x => x.UserExtendId).ToArray();
+			Assert.Equal(new[] { false, true }, stages.Select(x => x.ButtonIsSwitched));
+
+			Views.Tap("MapSelectionButton", "0");
+			Assert.Equal(new[] { true, false }, stages.Select(x => x.ButtonIsSwitched));
 		}
 	}
 
