@@ -280,9 +280,8 @@ public class EquipmentTests
 		{
 			StoredCharacter wolf = null;
 			StoredUser me = HeroTests.EnterLobby(client, (store, user) => user.Characters.Add(wolf = store.NewCharacter(4, 1)));
-			Object.Destroy(Object.FindObjectOfType<MainMenu>().gameObject);
-			((GameObject)Object.Instantiate(Resources.Load("MainMenu/EquipmentMenu"))).GetComponent<EquipmentMenu>().SetSelectingCreatureIsEnabled(true, "adventure_battle");
-			Engine.RunFrame(0.02f);
+			foreach (string button in new[] { "AdventureBattleButton", "StageEnterButton", "MapSelectionButton", "StageStartButton", "CreatureButton" })
+				Views.Tap(button);
 
 			Views.Tap("CreatureButton", "Character_Wolf");
 			Assert.Equal("Bite", Text("CreatureTab/TitleText"));

@@ -166,10 +166,7 @@ public class PvpRaidTests
 		using (StandInClient client = new StandInClient())
 		{
 			StoredUser rival = Player(client, "rival");
-			TroopBattleMatchingMenu menu = Match(client);
-			// The troop menu's view belongs to the heroes' area; its test layout stands in for it here.
-			menu.TroopMenuPrefabs = HeroTests.TroopMenuPrefab();
-
+			Match(client);
 			Views.Tap("VisitButton");
 
 			TroopMenu troop = Object.FindObjectsOfType<TroopMenu>().Single(x => x.name.EndsWith("(Clone)"));
