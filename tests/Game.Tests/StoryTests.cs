@@ -130,7 +130,7 @@ public class StoryTests
 			Assert.Empty(stories.StoryList);
 			TutorialSchema tutorials = new GameObject("TutorialSchema").AddComponent<TutorialSchema>();
 			tutorials.LoadFromCinemaFactory();
-			Assert.Equal(new[] { "Tutorial_NewUser" }, tutorials.TutorialList);
+			Assert.Equal(ManualFactory.GetFactory().FindPrefabComponent<TutorialSchema>("TutorialSchema").TutorialList, tutorials.TutorialList);
 		}
 	}
 
