@@ -82,168 +82,120 @@ internal static class Menus
 	}
 }
 
-/// <summary>Shop and purchases (jobs.md §9). Each test makes its own products (and their server rules) and puts them in the ProductFactory.</summary>
+/// <summary>Shop and purchases (jobs.md §9), through the shipped shop view and the products in Resources/Product.</summary>
 public class ShopTests
 {
-	/// <summary>A product prefab of the shop category; itemName, when given, is the one item it holds.</summary>
-	static Product AddProduct(string name, Product.SHOP_CATEGORY category, Product.PRICE_UNIT unit, int price, int order = 0, string itemName = null, bool isEquipment = false)
-	{
-		Product product = new GameObject(name).AddComponent<Product>();
-		product.ShopCategory = category;
-		product.PriceUnit = unit;
-		product.Price = price;
-		product.DisplayOrder = order;
-		if (itemName != null)
-		{
-			Item item = new GameObject(itemName).AddComponent<Item>();
-			item.IsEquipment = isEquipment;
-			Product.ProductItem slot = new Product.ProductItem();
-			slot.OneOfItems.Add(new Product.ProductItemData { ItemObject = item.gameObject, Probability = 1f });
-			product.ProductItemList.Add(slot);
-		}
-		ProductFactory.GetFactory().AddObject(product.gameObject);
-		return product;
-	}
-
-	const string Dialogs = "Dialog_ConfirmBuyProduct,Dialog_NotEnoughGold,Dialog_NotEnoughDiamond,Dialog_BoughProduct_SentToMail,Dialog_BoughProduct_OpenDirectly,Dialog_FailedToBuyInAppProduct,Dialog_SucceededToBuyInAppProduct";
-
-	/// <summary>The shop menu with the gold and item shops (two slots each), its product button and dialog prefabs; started, then its products emptied for the test's own.</summary>
-	static ShopMenu OpenShop()
-	{
-		GameObject prefabs = new GameObject("ShopMenuPrefabs");
-		Menus.Child(prefabs, "ProductButton").AddComponent<GuiButton>();
-		Menus.Child(prefabs, "ProductButton/ProductPriceText").AddComponent<TextMesh>();
-		Menus.Child(prefabs, "ProductButton/EquipButton").AddComponent<GuiButton>().ButtonId = "EquipButton";
-		Menus.Child(prefabs, "PriceIcons");
-		foreach (string dialogId in Dialogs.Split(','))
-			Menus.Child(prefabs, dialogId).AddComponent<MessageDialog>().DialogId = dialogId;
-		GameObject menuObject = new GameObject("ShopMenu");
-		foreach (string shop in new[] { "Shop_GOLD", "Shop_ITEM" })
-		{
-			Menus.Child(menuObject, "Shop_Tab_Menu/TabButtons/" + shop).AddComponent<GuiButton>();
-			Menus.Child(menuObject, "Shops/" + shop + "/Slots/Slot0");
-			Menus.Child(menuObject, "Shops/" + shop + "/Slots/Slot1");
-		}
-		ShopMenu menu = menuObject.AddComponent<ShopMenu>();
-		menu.ShopMenuPrefabs = prefabs;
-		menu.ProductBuyTexts = new ShopMenu.BuyTexts { ConfirmBuyProductTextFormat = "Buy {0}?", BoughtProductTextFormat = "{0} bought.", ConfirmOnMailText = "See the mail.", ConfirmOnDirectText = "Opened." };
-		Menus.Settle();
-		ProductFactory.GetFactory().Clear();
-		return menu;
-	}
-
-	static GuiButton ProductButton(int index)
-	{
-		return GameObject.Find("ShopProductGroup").transform.Find("ProductButton" + index).GetComponent<GuiButton>();
-	}
-
 	static int Items(string itemName)
 	{
 		return GameInfo.GetMyUserData().DbItemInfoList.GetItemCount(itemName);
 	}
 
+	/// <summary>The lobby, then the shop from its item shop button, on the tab of that button id.</summary>
+	static void OpenShop(StandInClient client, string tabButtonId = null)
+	{
+		Views.EnterLobby(client);
+		GameInfo.GetGameInfo().Language = "eng"; // the player's device language (StartSceneAnimation), the one the products are named in
+		Views.Tap("ItemShopButton");
+		if (tabButtonId != null)
+			Views.Tap(tabButtonId);
+	}
+
 	[Fact]
-	public void ShopTabShowsItsProductsInOrderWithPrices()
+	public void ShopOpensOnEachTab()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			ShopMenu menu = OpenShop();
-			AddProduct("Gold_Small", Product.SHOP_CATEGORY.GOLD, Product.PRICE_UNIT.DIAMOND, 12345, 2);
-			AddProduct("Gold_Large", Product.SHOP_CATEGORY.GOLD, Product.PRICE_UNIT.DIAMOND, 50, 1);
-			AddProduct("Potion", Product.SHOP_CATEGORY.ITEM, Product.PRICE_UNIT.GOLD, 10);
+			OpenShop(client);
+			Assert.Contains("ProductButton Product_Character", Views.Screen());
 
-			menu.OnButtonUp(Menus.Button("TabButton.Shop_GOLD"));
-
-			Assert.Equal("Gold_Large", ProductButton(0).UserExtendId);
-			Assert.Equal("Gold_Small", ProductButton(1).UserExtendId);
-			Assert.Equal("12,345", ProductButton(1).transform.Find("ProductPriceText").GetComponent<TextMesh>().text);
-			Assert.True(ProductButton(0).ButtonIsSwitched);
-			Assert.Null(GameObject.Find("ShopMenu/Shops/Shop_ITEM"));
-
-			menu.OnButtonUp(Menus.Button("ProductButton.1", "Gold_Small"));
-			Assert.True(ProductButton(1).ButtonIsSwitched);
-			Assert.False(ProductButton(0).ButtonIsSwitched);
+			Views.Tap("TabButton.Shop_GOLD");
+			Assert.Contains("ProductButton Product_Gold", Views.Screen());
+			Views.Tap("SwordShopButton");
+			Assert.Contains("ProductButton Product_PotionHp", Views.Screen());
+			Assert.Contains("ProductButton Product_Sword", Views.Screen());
+			Views.Tap("DiamondShopButton");
+			Assert.Contains("ProductButton Product_Diamond", Views.Screen());
+			Views.Tap("GoldShopButton");
+			Assert.Contains("ProductButton Product_Gold", Views.Screen());
+			Assert.DoesNotContain("Product_Diamond", Views.Screen());
 		}
 	}
 
-	/// <summary>
-	/// OnConfirmOkBuyProduct picks the store by platform (GameInfo.IsPcDevice/IsAndroidDevice/IsIosDevice);
-	/// while no UNITY_* platform is defined in the build it does nothing, and the test then calls the
-	/// game-currency purchase (BuyProduct) that every platform runs for a product that is not in-app.
-	/// </summary>
-	static void ConfirmAndBuy(ShopMenu menu)
-	{
-		menu.OnButtonUp(Menus.Button("BuyButton"));
-		Menus.PressOk("Dialog_ConfirmBuyProduct");
-		if (HttpToGameServer.GetRootHttpPacket().GetLastChildPacket() == null)
-			typeof(ShopMenu).GetMethod("BuyProduct", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, null);
-		Menus.Settle();
-	}
-
 	[Fact]
-	public void BuyingWithGameCurrencyPaysAndOpensOrMailsTheProduct()
+	public void ProductIsBoughtWithGameCurrencyAndShown()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.Servers.Settings.Products["Gold_Pack"] = new ProductRule { PriceItem = "Item_Diamond", Price = 30, Items = { Grant.Item("Item_Gold", 500) } };
-			client.Servers.Settings.Products["Gold_Mail"] = new ProductRule { PriceItem = "Item_Diamond", Price = 20, SendToMail = true, Items = { Grant.Item("Item_Gold", 100) } };
-			client.LogIn();
-			ShopMenu menu = OpenShop();
-			AddProduct("Gold_Pack", Product.SHOP_CATEGORY.GOLD, Product.PRICE_UNIT.DIAMOND, 30, 0, "Item_Gold");
-			AddProduct("Gold_Mail", Product.SHOP_CATEGORY.GOLD, Product.PRICE_UNIT.DIAMOND, 20, 1, "Item_Gold");
+			OpenShop(client, "TabButton.Shop_GOLD");
 			int gold = Items("Item_Gold"), diamonds = Items("Item_Diamond");
-			menu.OnButtonUp(Menus.Button("TabButton.Shop_GOLD"));
 
-			ConfirmAndBuy(menu);
-			Assert.Equal(gold + 500, Items("Item_Gold"));
-			Assert.Equal(diamonds - 30, Items("Item_Diamond"));
-			Assert.True(Menus.Spawned("Dialog_BoughProduct_OpenDirectly"));
+			Views.Tap("BuyButton");
+			Assert.Contains("Buy 1000 gold?", Views.Screen());
+			Views.Tap("OkButton");
 
-			menu.OnButtonUp(Menus.Button("ProductButton.1", "Gold_Mail"));
-			ConfirmAndBuy(menu);
-			Assert.Equal(gold + 500, Items("Item_Gold"));
-			Assert.True(Menus.Spawned("Dialog_BoughProduct_SentToMail"));
+			Assert.Equal(gold + 1000, Items("Item_Gold"));
+			Assert.Equal(diamonds - 10, Items("Item_Diamond"));
+			Assert.Contains("1000 gold bought.\nIt is yours now.", Views.Screen());
 			lock (client.Servers.Store.Sync)
-				Assert.Equal("Gold_Mail", Menus.Me(client).Mails.Single().ProductId);
+				Assert.Equal(diamonds - 10, Menus.Me(client).Items["Item_Diamond"]);
+			Views.Tap("OkButton");
+			Assert.DoesNotContain("OkButton", Views.Screen());
 		}
 	}
 
 	[Fact]
-	public void ProductBeyondTheWalletAsksForMoreInsteadOfConfirming()
+	public void PurchaseNotAffordedShowsItsNotEnoughDialog()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			ShopMenu menu = OpenShop();
-			AddProduct("Gold_Huge", Product.SHOP_CATEGORY.GOLD, Product.PRICE_UNIT.GOLD, Items("Item_Gold") + 1);
-			menu.OnButtonUp(Menus.Button("TabButton.Shop_GOLD"));
+			client.Servers.Settings.StartItems["Item_Gold"] = 50;
+			OpenShop(client, "SwordShopButton");
 
-			menu.OnButtonUp(Menus.Button("BuyButton"));
+			Views.Tap("BuyButton");
 
-			Assert.True(Menus.Spawned("Dialog_NotEnoughGold"));
-			Assert.False(Menus.Spawned("Dialog_ConfirmBuyProduct"));
+			Assert.Contains("Not enough gold.", Views.Screen());
+			Assert.DoesNotContain("Buy ", Views.Screen());
+			Views.Tap("OkButton");
+			Assert.DoesNotContain("Not enough gold.", Views.Screen());
 		}
 	}
 
 	[Fact]
-	public void EquippingAnItemIsSavedWhenLeavingTheShop()
+	public void InAppProductGoesToTheStoreWhichRefusesItUnpaid()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			ShopMenu menu = OpenShop();
-			AddProduct("Potion_Pack", Product.SHOP_CATEGORY.ITEM, Product.PRICE_UNIT.GOLD, 10, 0, "Item_PotionHp", true);
-			menu.OnButtonUp(Menus.Button("TabButton.Shop_ITEM"));
-			GuiButton equip = ProductButton(0).transform.Find("EquipButton").GetComponent<GuiButton>();
-			Assert.False(equip.ButtonIsSwitched);
+			GooglePlay.GooglePlayActivity store = GooglePlay.GooglePlayActivity.Install();
+			OpenShop(client, "DiamondShopButton");
+			int diamonds = Items("Item_Diamond");
 
-			menu.OnButtonUp(Menus.Button("EquipButton.0", equip.UserExtendId));
-			menu.SendChangedEquipments(); // what leaving the shop (OnPreBackKey) sends; the back arrow needs the top bar's layout
-			Menus.Settle();
+			Views.Tap("BuyButton");
+			Views.Tap("OkButton");
+
+			Assert.Contains("buyProduct", store.Calls);
+			lock (client.Servers.Store.Sync)
+			{
+				Assert.Single(client.Servers.Store.IssuedPayloads);
+				Assert.Empty(Menus.Me(client).Mails);
+			}
+			Assert.Equal(diamonds, Items("Item_Diamond"));
+		}
+	}
+
+	[Fact]
+	public void BattleItemEquippedInTheShopIsSavedOnLeaving()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			OpenShop(client, "SwordShopButton");
+			Assert.Contains("EquipButton Product_PotionHp", Views.Screen());
+
+			Views.Tap("EquipButton", "Product_PotionHp");
+			Views.Tap("BackArrowButton");
 
 			lock (client.Servers.Store.Sync)
 				Assert.Equal(1, Menus.Me(client).Equipments["Item_PotionHp"]);
+			Assert.Contains("ItemShopButton", Views.Screen());
 		}
 	}
 
@@ -252,8 +204,7 @@ public class ShopTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			OpenShop();
+			OpenShop(client);
 			int diamonds = Items("Item_Diamond");
 			List<object[]> bought = new List<object[]>();
 			AndroidJavaObject.ActivityHandler = (method, args) =>
@@ -290,8 +241,7 @@ public class ShopTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			OpenShop();
+			OpenShop(client);
 
 			Assert.False(AppleBuyer.GetAppleBuyer().CanMakePayments());
 			AppleBuyer.GetAppleBuyer().BuyProduct("Product_Diamond");
