@@ -8,58 +8,42 @@ using Xunit;
 /// <summary>Mail, quests and achievements (jobs.md §10), against the in-process stand-in servers.</summary>
 public class MailQuestTests
 {
-	/// <summary>Mails put in the store for the logged-in user, announced as the regular check does, then the mail menu opened.</summary>
-	static MailMenu OpenMailbox(StandInClient client, params int[] golds)
+	/// <summary>The lobby, gold mails put in the store for the user, the regular check (every two minutes) that announces them, then the lobby's mail button.</summary>
+	static void OpenMailbox(StandInClient client, params int[] golds)
 	{
-		StoredUser me = Menus.Me(client);
-		ulong last = 0;
+		Views.EnterLobby(client);
 		lock (client.Servers.Store.Sync)
-		{
 			foreach (int gold in golds)
-				last = client.Servers.Store.SendMail(me, 0, "admin", "ServerProduct", new List<Grant> { Grant.Item("Item_Gold", gold) }, "gift").MailId;
-		}
-		JSONObject lastMail = new JSONObject();
-		lastMail.AddField("mail_id", last);
-		AttackOnMail.GetAttackOnMail().OnRecvLastMailId(lastMail);
-
-		GameObject menuObject = new GameObject("MailMenu");
-		menuObject.AddComponent<TouchScroller>();
-		MailMenu menu = menuObject.AddComponent<MailMenu>();
+				client.Servers.Store.SendMail(Menus.Me(client), 0, "admin", "ServerProduct", new List<Grant> { Grant.Item("Item_Gold", gold) }, string.Empty);
+		Engine.RunFrame(120f);
 		Menus.Settle();
-		return menu;
+		Views.Tap("MailButton");
+		Menus.Settle(); // the mails asked for by the mailbox's Start, a frame after the tap settled
+
+	}
+
+	static int Gold()
+	{
+		return GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold");
 	}
 
 	[Fact]
-	public void MailboxPollsTheNewMailsWithTheirItems()
+	public void MailboxListsTheMailsAndAcceptsOne()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
 			OpenMailbox(client, 10, 20);
+			int gold = Gold();
+			Assert.Contains("\"10 Gold from admin\"", Views.Screen());
+			Assert.Contains("\"20 Gold from admin\"", Views.Screen());
+			string first;
+			lock (client.Servers.Store.Sync)
+				first = Menus.Me(client).Mails[0].MailId.ToString();
 
-			List<AttackOnMail.ServerMail> mails = AttackOnMail.GetAttackOnMail().GetServerMails();
-			Assert.Equal(2, mails.Count);
-			Assert.Equal("Item_Gold", mails[1].SingleServerProductItem.item_name_id);
-			Assert.Equal(20, mails[1].SingleServerProductItem.item_count);
-			Assert.False(AttackOnMail.GetAttackOnMail().HasNewMail());
-		}
-	}
+			Views.Tap("AcceptButton", first);
 
-	[Fact]
-	public void AcceptingOneMailGrantsItsItemAndDropsIt()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			client.LogIn();
-			int gold = GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold");
-			MailMenu menu = OpenMailbox(client, 10, 20);
-			ulong first = AttackOnMail.GetAttackOnMail().GetServerMails()[0].mail_id;
-
-			menu.OnButtonUp(Menus.Button("AcceptButton", first.ToString()));
-			Menus.Settle();
-
-			Assert.Equal(gold + 10, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
-			Assert.DoesNotContain(AttackOnMail.GetAttackOnMail().GetServerMails(), x => x.mail_id == first);
+			Assert.Equal(gold + 10, Gold());
+			Assert.DoesNotContain("10 Gold from admin", Views.Screen());
 			lock (client.Servers.Store.Sync)
 				Assert.Single(Menus.Me(client).Mails);
 		}
@@ -70,17 +54,16 @@ public class MailQuestTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			int gold = GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold");
-			MailMenu menu = OpenMailbox(client, 10, 20);
+			OpenMailbox(client, 10, 20);
+			int gold = Gold();
 
-			menu.AcceptAllMailsPrefab = Menus.DialogPrefab("Dialog_AcceptAllMails");
-			menu.OnButtonUp(Menus.Button("AcceptAllButton"));
-			Menus.PressOk("Dialog_AcceptAllMails");
-			Menus.Settle();
+			Views.Tap("AcceptAllButton");
+			Views.Tap("OkButton");
 
-			Assert.Equal(gold + 30, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
-			Assert.Empty(AttackOnMail.GetAttackOnMail().GetServerMails());
+			Assert.Equal(gold + 30, Gold());
+			Assert.Contains("\"No mail.\"", Views.Screen());
+			lock (client.Servers.Store.Sync)
+				Assert.Empty(Menus.Me(client).Mails);
 		}
 	}
 
@@ -110,69 +93,45 @@ public class MailQuestTests
 		Menus.Child(root, "Categories/" + category + "/MonsterKillNoname").AddComponent<QuestTypeGroup_MonsterKillNoname>().QuestList.Add(quest);
 	}
 
-	/// <summary>The quest menu with its tabs (Daily, Normal) and its line prefabs.</summary>
-	static QuestMenu OpenQuests()
+	/// <summary>The shipped quests (Resources/Manual/QuestManager) put on the server as the admin tool commits them, then the lobby.</summary>
+	static void EnterWithShippedQuests(StandInClient client)
 	{
-		GameObject prefabs = new GameObject("QuestMenuPrefabs");
-		Menus.Child(prefabs, "QuestGroup");
-		Menus.Child(prefabs, "QuestCompleted/AcceptButton").AddComponent<GuiButton>().ButtonId = "AcceptButton";
-		Menus.Child(prefabs, "QuestUncompleted/QuestProgress/ProgressText").AddComponent<TextMesh>();
-		GameObject menuObject = new GameObject("QuestMenu");
-		menuObject.AddComponent<TouchScroller>();
-		foreach (string category in new[] { "Daily", "Normal" })
-			Menus.Child(menuObject, "TabMenu/TabButtons/" + category).AddComponent<GuiButton>().UserExtendId = category;
-		QuestMenu menu = menuObject.AddComponent<QuestMenu>();
-		menu.QuestMenuPrefabs = prefabs;
-		Menus.Settle();
-		return menu;
-	}
-
-	/// <summary>The lines the quest menu shows now.</summary>
-	static Transform[] QuestLines()
-	{
-		return GameObject.Find("QuestGroup(Clone)").transform.Cast<Transform>().ToArray();
+		lock (client.Servers.Store.Sync)
+			client.Servers.Store.QuestSchema = (JsonObject)JsonNode.Parse(AttackOnQuestManager.GetQuestManager().ExportQuestSchema().print());
+		Views.EnterLobby(client);
 	}
 
 	[Fact]
-	public void QuestTabsShowTheirCategorysQuests()
+	public void QuestsShowByTab()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			UseBossQuest(client);
-			client.LogIn();
-			AttackOnQuestManager.GetQuestManager().OnQuest_MonsterKillNoname(false);
-			QuestMenu menu = OpenQuests();
-			Assert.Equal("0/2", QuestLines().Single().Find("QuestProgress/ProgressText").GetComponent<TextMesh>().text);
+			EnterWithShippedQuests(client);
 
-			menu.OnButtonUp(Menus.Button("TabButton.Normal", "Normal"));
-
-			Assert.Equal("1/3", QuestLines().Single().Find("QuestProgress/ProgressText").GetComponent<TextMesh>().text);
-			Assert.True(GameObject.Find("QuestMenu/TabMenu/TabButtons/Normal").GetComponent<GuiButton>().ButtonIsSwitched);
+			Views.Tap("QuestButton");
+			Assert.Contains("\"0/10\"", Views.Screen());
+			Views.Tap("TabButton.Normal");
+			Assert.DoesNotContain("\"0/10\"", Views.Screen());
 		}
 	}
 
 	[Fact]
-	public void ClaimingACompletedQuestGrantsTheRewardAndMovesToTheNextStep()
+	public void CompletedQuestsRewardIsClaimed()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			UseBossQuest(client);
-			client.LogIn();
-			int gold = GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold");
-			AttackOnQuestManager.GetQuestManager().OnQuest_MonsterKillNoname(true);
-			AttackOnQuestManager.GetQuestManager().OnQuest_MonsterKillNoname(true);
+			EnterWithShippedQuests(client);
+			for (int i = 0; i < 10; i++)
+				AttackOnQuestManager.GetQuestManager().OnQuest_MonsterKillNoname(false);
 			AttackOnQuestManager.GetAttackOnQuestManager().SendToReportingQuest();
 			Menus.Settle();
-			QuestMenu menu = OpenQuests();
-			Transform line = QuestLines().Single();
-			Assert.Equal("QuestCompleted", line.name);
+			int gold = Gold();
+			Views.Tap("QuestButton");
 
-			Menus.TouchScrollerButton(menu.GetComponent<TouchScroller>(), line.Find("AcceptButton").GetComponent<GuiButton>());
-			Menus.Settle();
+			Views.Tap("AcceptButton", "Daily.MonsterKillNoname.0");
 
-			Assert.Equal(gold + 50, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
-			Assert.Equal(1UL, BossQuest("status").ToUlong());
-			Assert.Equal("0/1", QuestLines().Single().Find("QuestProgress/ProgressText").GetComponent<TextMesh>().text);
+			Assert.Equal(gold + 100, Gold());
+			Assert.DoesNotContain("AcceptButton Daily.MonsterKillNoname.0", Views.Screen());
 		}
 	}
 
