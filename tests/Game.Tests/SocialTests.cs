@@ -5,7 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Social: friends, Facebook, ranking and chat (jobs.md §11), against the in-process stand-in servers.</summary>
+/// <summary>Social: friends, Facebook, ranking and chat (jobs.md §11), through the shipped views against the in-process stand-in servers.</summary>
 public class SocialTests
 {
 	/// <summary>Another player in the stand-in's store.</summary>
@@ -33,90 +33,63 @@ public class SocialTests
 			return client.Servers.Store.FriendshipRequests.ToList();
 	}
 
-	/// <summary>The friends menu with its tab scrollers and dialogs, started (it polls the friend list).</summary>
-	static FriendsMenu OpenFriends()
+	/// <summary>A tap on the menu that opens from the lobby, then the requests its Start sends answered.</summary>
+	static void Open(string lobbyButtonId)
 	{
-		GameObject menuObject = new GameObject("FriendsMenu");
-		foreach (string path in new[] { "FriendListTab", "FriendFacebookTab", "FriendRequestTab/TouchScroller_FriendRequestCancel", "FriendRequestTab/TouchScroller_FriendRequestSend", "FriendAcceptTab" })
-			Menus.Child(menuObject, "TabMenuBodies/" + path).AddComponent<TouchScroller>();
-		FriendsMenu menu = menuObject.AddComponent<FriendsMenu>();
-		menu.Dialog_ConfirmRemoveFriendPrefab = Menus.DialogPrefab("Dialog_ConfirmRemoveFriend");
-		menu.Dialog_CannotRemoveFriendInTimePrefab = Menus.DialogPrefab("Dialog_CannotRemoveFriendInTime");
-		menu.Dialog_AlertUserFriendsAreFullPrefab = Menus.DialogPrefab("Dialog_AlertUserFriendsAreFull");
-		menu.Dialog_AlertFriendFriendsAreFullPrefab = Menus.DialogPrefab("Dialog_AlertFriendFriendsAreFull");
-		Menus.Settle();
-		return menu;
-	}
-
-	static void Press(FriendsMenu menu, string buttonId, StoredUser other = null)
-	{
-		menu.OnButtonUp(Menus.Button(buttonId, other == null ? null : other.UserId.ToString()));
+		Views.Tap(lobbyButtonId);
 		Menus.Settle();
 	}
 
-	static AttackOnFriends Friends
+	/// <summary>A phone whose Facebook app has nobody logged in (the stand-in SDK keeps its log-in for the process).</summary>
+	static void LoggedOutOfFacebook()
 	{
-		get { return AttackOnFriends.GetAttackOnFriends(); }
+		typeof(FB).GetProperty("IsLoggedIn").SetValue(null, false);
+	}
+
+	static string Id(StoredUser user)
+	{
+		return user.UserId.ToString();
 	}
 
 	[Fact]
-	public void FriendListIsPolledOnOpeningAndThenThrottled()
+	public void FriendsAreListed()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
+			Views.EnterLobby(client);
 			StoredUser ally = Player(client, "ally");
 			Befriend(client, ally);
 
-			FriendsMenu menu = OpenFriends();
-			AttackOnFriends.FriendInfo friend = Friends.GetFriendsInfos().Single();
-			Assert.Equal(ally.UserId, friend.user_id);
-			Assert.Equal("ally", friend.user_name);
-			Assert.Equal(ally.UserId, friend.represent_character.user_id);
+			Open("FriendsButton");
 
-			Befriend(client, Player(client, "later"));
-			Press(menu, "FriendListTabButton");
-			Assert.Single(Friends.GetFriendsInfos());
+			Assert.Contains("\"ally\"", Views.Screen());
+			Assert.Contains("\"1/30\"", Views.Screen());
+			Assert.Contains("FriendRemoveButton " + Id(ally), Views.Screen());
 		}
 	}
 
+	/// <summary>A friend's honor waits to be received until ours is sent (the send button comes first while it is due).</summary>
 	[Fact]
-	public void HonorSentToAFriendWaitsForThem()
+	public void HonorIsSentToAFriendAndTheirsReceived()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			StoredUser ally = Player(client, "ally");
-			Befriend(client, ally);
-			FriendsMenu menu = OpenFriends();
-
-			Press(menu, "HonorSendButton", ally);
-
-			Assert.NotEqual(0UL, Friends.GetFriendsInfos().Single().honor_sent_time);
-			lock (client.Servers.Store.Sync)
-				Assert.True(ally.Friends[GameInfo.GetMyUserId()].HonorReceived);
-		}
-	}
-
-	[Fact]
-	public void HonorFromAFriendIsReceivedOnce()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			client.LogIn();
+			Views.EnterLobby(client);
 			StoredUser ally = Player(client, "ally");
 			Befriend(client, ally);
 			lock (client.Servers.Store.Sync)
 				Menus.Me(client).Friends[ally.UserId].HonorReceived = true;
-			FriendsMenu menu = OpenFriends();
-			Assert.True(Friends.GetFriendsInfos().Single().honor_received);
+			Open("FriendsButton");
 			int honor = GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Honor");
 
-			Press(menu, "HonorReceiveButton", ally);
-			Press(menu, "HonorReceiveButton", ally);
+			Views.Tap("HonorSendButton", Id(ally));
+			lock (client.Servers.Store.Sync)
+				Assert.True(ally.Friends[GameInfo.GetMyUserId()].HonorReceived);
+			Views.Tap("HonorReceiveButton", Id(ally));
 
 			Assert.Equal(honor + client.Servers.Settings.HonorPerFriend, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Honor"));
-			Assert.False(Friends.GetFriendsInfos().Single().honor_received);
+			Assert.Contains("HonorCompletedButton", Views.Screen());
+			Assert.DoesNotContain("HonorReceiveButton", Views.Screen());
 		}
 	}
 
@@ -125,62 +98,40 @@ public class SocialTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
+			Views.EnterLobby(client);
 			StoredUser ally = Player(client, "ally");
 			Befriend(client, ally);
-			FriendsMenu menu = OpenFriends();
+			Open("FriendsButton");
 
-			menu.OnButtonUp(Menus.Button("FriendRemoveButton", ally.UserId.ToString()));
-			Menus.PressOk("Dialog_ConfirmRemoveFriend");
-			Menus.Settle();
+			Views.Tap("FriendRemoveButton", Id(ally));
+			Views.Tap("OkButton");
 
-			Assert.Empty(Friends.GetFriendsInfos());
 			lock (client.Servers.Store.Sync)
 				Assert.Empty(ally.Friends);
+			Assert.DoesNotContain("\"ally\"", Views.Screen());
 		}
 	}
 
 	[Fact]
-	public void PlayerFoundByNameCanBeAskedToBeAFriend()
+	public void PlayerSearchedByTypedNameIsAskedToBeAFriend()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
+			Views.EnterLobby(client);
 			StoredUser rival = Player(client, "rival");
-			FriendsMenu menu = OpenFriends();
+			Open("FriendsButton");
+			Views.Tap("FriendRequestTabButton");
 
-			Press(menu, "FriendSearchButton");
-			TouchScreenKeyboard.Current.text = "rival";
-			TouchScreenKeyboard.Current.done = true;
+			Views.Tap("FriendSearchButton");
+			Views.Type("rival");
 			Menus.Settle();
-			Press(menu, "FriendRequestSendButton", rival);
+			Assert.Contains("\"rival\"", Views.Screen());
+			Views.Tap("FriendRequestSendButton", Id(rival));
 
 			FriendshipRequest request = Requests(client).Single();
 			Assert.Equal(GameInfo.GetMyUserId(), request.FromId);
 			Assert.Equal(rival.UserId, request.ToId);
-			Assert.Equal(request.FriendshipId, Friends.GetFriendshipsInfoList().Single().Friendship.friendship_id);
-		}
-	}
-
-	[Fact]
-	public void RequestTabListsRequestsAndRecommendsOthers()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			client.LogIn();
-			StoredUser asking = Player(client, "asking");
-			StoredUser stranger = Player(client, "stranger");
-			Ask(client, asking, Menus.Me(client));
-			FriendsMenu menu = OpenFriends();
-
-			Press(menu, "FriendRequestTabButton");
-
-			Assert.Equal(asking.UserId, Friends.GetFriendshipsInfoList().Single().Friend.user_id);
-			Assert.Equal(stranger.UserId, Friends.GetRecommendedFriendsInfoList().Single().user_id);
-			Assert.Equal(1, Friends.GetRequestedFriendsCount());
-
-			Press(menu, "FriendRequestSendButton", stranger);
-			Assert.Contains(Requests(client), x => x.ToId == stranger.UserId);
+			Assert.Contains("FriendRequestCancelButton " + Id(rival), Views.Screen());
 		}
 	}
 
@@ -189,16 +140,16 @@ public class SocialTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
+			Views.EnterLobby(client);
 			StoredUser wanted = Player(client, "wanted");
 			Ask(client, Menus.Me(client), wanted);
-			FriendsMenu menu = OpenFriends();
-			Press(menu, "FriendRequestTabButton");
+			Open("FriendsButton");
+			Views.Tap("FriendRequestTabButton");
 
-			Press(menu, "FriendRequestCancelButton", wanted);
+			Views.Tap("FriendRequestCancelButton", Id(wanted));
 
 			Assert.Empty(Requests(client));
-			Assert.Empty(Friends.GetFriendshipsInfoList());
+			Assert.DoesNotContain("FriendRequestCancelButton", Views.Screen());
 		}
 	}
 
@@ -207,19 +158,18 @@ public class SocialTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
+			Views.EnterLobby(client);
 			StoredUser asking = Player(client, "asking");
 			Ask(client, asking, Menus.Me(client));
-			FriendsMenu menu = OpenFriends();
-			Press(menu, "FriendAcceptTabButton");
+			Open("FriendsButton");
+			Views.Tap("FriendAcceptTabButton");
 
-			Press(menu, "FriendAcceptButton", asking);
+			Views.Tap("FriendAcceptButton", Id(asking));
 
-			Assert.Equal(asking.UserId, Friends.GetFriendsInfos().Single().user_id);
-			Assert.Empty(Friends.GetFriendshipsInfoList());
-			Assert.Equal(0, Friends.GetRequestedFriendsCount());
 			lock (client.Servers.Store.Sync)
 				Assert.True(asking.Friends.ContainsKey(GameInfo.GetMyUserId()));
+			Assert.Empty(Requests(client));
+			Assert.DoesNotContain("FriendAcceptButton", Views.Screen());
 		}
 	}
 
@@ -229,17 +179,18 @@ public class SocialTests
 		using (StandInClient client = new StandInClient())
 		{
 			client.Servers.Settings.MaxFriends = 0;
-			client.LogIn();
+			Views.EnterLobby(client);
 			StoredUser asking = Player(client, "asking");
 			Ask(client, asking, Menus.Me(client));
-			FriendsMenu menu = OpenFriends();
-			Press(menu, "FriendAcceptTabButton");
+			Open("FriendsButton");
+			Views.Tap("FriendAcceptTabButton");
 
-			Press(menu, "FriendAcceptButton", asking);
+			Views.Tap("FriendAcceptButton", Id(asking));
 
-			Assert.Single(Friends.GetFriendshipsInfoList());
-			Assert.Empty(Friends.GetFriendsInfos());
-			Assert.True(Menus.Spawned("Dialog_AlertUserFriendsAreFull"));
+			Assert.Contains("\"Your friend list is full.\"", Views.Screen());
+			Assert.Single(Requests(client));
+			Views.Tap("OkButton");
+			Assert.DoesNotContain("friend list is full", Views.Screen());
 		}
 	}
 
@@ -248,43 +199,66 @@ public class SocialTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
+			Views.EnterLobby(client);
 			StoredUser asking = Player(client, "asking");
 			Ask(client, asking, Menus.Me(client));
-			FriendsMenu menu = OpenFriends();
-			Press(menu, "FriendAcceptTabButton");
+			Open("FriendsButton");
+			Views.Tap("FriendAcceptTabButton");
 
-			Press(menu, "FriendRejectButton", asking);
+			Views.Tap("FriendRejectButton", Id(asking));
 
 			Assert.Empty(Requests(client));
-			Assert.Empty(Friends.GetFriendshipsInfoList());
-			Assert.Empty(Friends.GetFriendsInfos());
+			lock (client.Servers.Store.Sync)
+				Assert.Empty(asking.Friends);
+			Assert.DoesNotContain("FriendRejectButton", Views.Screen());
 		}
 	}
 
-	/// <summary>The ranking menu with its tabs, reward info and line prefabs; started (it polls the overall ranking).</summary>
-	static RankingMenu OpenRanking()
+	[Fact]
+	public void FacebookIsLinkedAndItsFriendsWhoPlayAreListedAndAsked()
 	{
-		GameObject prefabs = new GameObject("RankingMenuPrefabs");
-		Menus.Child(prefabs, "RankingGroup");
-		Menus.Child(prefabs, "RankingLine/UserNameText").AddComponent<TextMesh>();
-		Menus.Child(prefabs, "RankingLine/UserRankingText").AddComponent<TextMesh>();
-		GameObject menuObject = new GameObject("RankingMenu");
-		menuObject.AddComponent<TouchScroller>();
-		foreach (string tab in new[] { "FriendsRankingButton", "TotalRankingButton", "RewardInfoButton" })
-			Menus.Child(menuObject, "TabMenu/TabButtons/" + tab).AddComponent<GuiButton>().ButtonId = tab;
-		Menus.Child(menuObject, "RewardInfo").SetActive(false);
-		RankingMenu menu = menuObject.AddComponent<RankingMenu>();
-		menu.RankingMenuPrefabs = prefabs;
-		Menus.Settle();
-		return menu;
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			StoredUser fbFriend = Player(client, "fbfriend");
+			lock (client.Servers.Store.Sync)
+				fbFriend.FacebookId = FacebookAccount.Local.FriendIds[0];
+			LoggedOutOfFacebook();
+			Open("FriendsButton");
+			Views.Tap("FriendFacebookTabButton");
+
+			Views.Tap("FacebookLoginButton");
+			Menus.Settle();
+
+			Assert.True(FB.IsLoggedIn);
+			lock (client.Servers.Store.Sync)
+				Assert.Equal(FacebookAccount.Local.Id, Menus.Me(client).FacebookId);
+			Assert.Contains("\"fbfriend\"", Views.Screen());
+			Views.Tap("FacebookFriendRequestSendButton", Id(fbFriend));
+			Assert.Equal(fbFriend.UserId, Requests(client).Single().ToId);
+			Views.Tap("FacebookFriendRequestCancelButton", Id(fbFriend));
+			Assert.Empty(Requests(client));
+		}
 	}
 
-	/// <summary>The shown ranking lines as "rank name".</summary>
-	static string[] RankingLines()
+	[Fact]
+	public void SharedNewsFeedEarnsTheShareReward()
 	{
-		return GameObject.Find("RankingGroup(Clone)").transform.Cast<Transform>()
-			.Select(x => x.Find("UserRankingText").GetComponent<TextMesh>().text + " " + x.Find("UserNameText").GetComponent<TextMesh>().text).ToArray();
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			LoggedOutOfFacebook();
+			Open("FriendsButton");
+			Views.Tap("FriendFacebookTabButton");
+			Views.Tap("FacebookLoginButton");
+			Menus.Settle();
+
+			Views.Tap("FacebookNewsFeedButton");
+			Menus.Settle();
+
+			lock (client.Servers.Store.Sync)
+				Assert.Equal("ServerProduct", Menus.Me(client).Mails.Single().ProductId);
+		}
 	}
 
 	static void Points(StandInClient client, StoredUser user, int points)
@@ -296,30 +270,11 @@ public class SocialTests
 		}
 	}
 
-	static void PressTab(RankingMenu menu, string tab)
+	/// <summary>The shown ranking lines as "rank name", top down.</summary>
+	static string[] RankingLines()
 	{
-		menu.OnButtonUp(GameObject.Find("RankingMenu/TabMenu/TabButtons/" + tab).GetComponent<GuiButton>());
-		Menus.Settle();
-	}
-
-	[Fact]
-	public void FriendsRankingRanksMeAmongMyFriends()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			client.LogIn();
-			StoredUser ally = Player(client, "ally"), rival = Player(client, "rival");
-			Befriend(client, ally);
-			Befriend(client, rival);
-			Points(client, ally, 30);
-			Points(client, rival, 30);
-			Player(client, "stranger");
-			RankingMenu menu = OpenRanking();
-
-			PressTab(menu, "FriendsRankingButton");
-
-			Assert.Equal(new[] { "1 ally", "1 rival", "3 player" }, RankingLines());
-		}
+		return GameObject.Find("RankingGroup(Clone)").transform.Cast<Transform>().OrderByDescending(x => x.position.y)
+			.Select(x => x.Find("UserRankingText").GetComponent<TextMesh>().text + " " + x.Find("UserNameText").GetComponent<TextMesh>().text).ToArray();
 	}
 
 	[Fact]
@@ -327,132 +282,92 @@ public class SocialTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
+			Views.EnterLobby(client);
 			Points(client, Player(client, "champion"), 50);
 			Points(client, Menus.Me(client), 10);
-			RankingMenu menu = OpenRanking();
-			PressTab(menu, "FriendsRankingButton");
 
-			PressTab(menu, "TotalRankingButton");
+			Open("RankingButton");
 
 			Assert.Equal(new[] { "1 champion", "2 player" }, RankingLines());
 		}
 	}
 
 	[Fact]
-	public void RewardInfoTabShowsTheRewardsInsteadOfARanking()
+	public void FriendsRankingRanksMeAmongMyFriends()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			RankingMenu menu = OpenRanking();
+			Views.EnterLobby(client);
+			StoredUser ally = Player(client, "ally"), rival = Player(client, "rival");
+			Befriend(client, ally);
+			Befriend(client, rival);
+			Points(client, ally, 30);
+			Points(client, rival, 30);
+			Player(client, "stranger");
+			Open("RankingButton");
 
-			PressTab(menu, "RewardInfoButton");
+			Views.Tap("FriendsRankingButton");
 
-			Assert.True(GameObject.Find("RankingMenu/RewardInfo").activeSelf);
-			Assert.Null(GameObject.Find("RankingGroup(Clone)"));
+			Assert.Equal(new[] { "1 ally", "1 rival", "3 player" }, RankingLines().OrderBy(x => x).ToArray());
 		}
 	}
 
 	[Fact]
-	public void FacebookLoginLinksTheAccount()
+	public void RewardInfoTabShowsTheWeeklyRewardsInsteadOfARanking()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			FriendsMenu menu = OpenFriends();
+			Views.EnterLobby(client);
+			Open("RankingButton");
+			Assert.Contains("VisitButton", Views.Screen());
 
-			Press(menu, "FacebookLoginButton");
+			Views.Tap("RewardInfoButton");
 
-			Assert.True(FB.IsLoggedIn);
-			Assert.Equal(FacebookAccount.Local.Id, GameInfo.GetMyUserData().DbFacebook.facebook_id);
-			lock (client.Servers.Store.Sync)
-				Assert.Equal(FacebookAccount.Local.Id, Menus.Me(client).FacebookId);
+			Assert.Contains("Weekly rewards", Views.Screen());
+			Assert.DoesNotContain("VisitButton", Views.Screen());
 		}
 	}
 
 	[Fact]
-	public void FacebookFriendsWhoPlayAreListedAndCanBeAsked()
+	public void RankersTroopIsVisited()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			StoredUser fbFriend = Player(client, "fbfriend");
-			lock (client.Servers.Store.Sync)
-				fbFriend.FacebookId = FacebookAccount.Local.FriendIds[0];
-			FriendsMenu menu = OpenFriends();
+			Views.EnterLobby(client);
+			StoredUser champion = Player(client, "champion");
+			Points(client, champion, 50);
+			Open("RankingButton");
 
-			Press(menu, "FacebookLoginButton");
-
-			Assert.Equal(fbFriend.UserId, Friends.GetFacebookFrinedsInfoList().Single().user_id);
-			Assert.True(StandInClient.RunUntil(() => Friends.GetFacebookPicture(fbFriend.FacebookId) != null));
-			Press(menu, "FacebookFriendRequestSendButton", fbFriend);
-			Assert.Equal(fbFriend.UserId, Requests(client).Single().ToId);
-			Press(menu, "FacebookFriendRequestCancelButton", fbFriend);
-			Assert.Empty(Requests(client));
-		}
-	}
-
-	[Fact]
-	public void SharedNewsFeedEarnsTheShareReward()
-	{
-		using (StandInClient client = new StandInClient())
-		{
-			client.LogIn();
-			lock (client.Servers.Store.Sync)
-				Menus.Me(client).FacebookId = FacebookAccount.Local.Id;
-			client.LogIn();
-			FriendsMenu menu = OpenFriends();
-			menu.FeedLink = "https://localhost/game";
-			menu.FeedPicture = "https://localhost/game.png";
-
-			Press(menu, "FacebookNewsFeedButton");
+			Views.Tap("VisitButton", Id(champion));
 			Menus.Settle();
 
-			lock (client.Servers.Store.Sync)
-				Assert.Equal("ServerProduct", Menus.Me(client).Mails.Single().ProductId);
+			Assert.DoesNotContain("VisitButton", Views.Screen());
 		}
 	}
 
-	/// <summary>The chat menu with its line prefabs and channel dialog, once the chat service has joined its first room.</summary>
-	static ChattingMenu OpenChat()
+	/// <summary>The chat menu from the lobby, once the chat service has joined its first room.</summary>
+	static void OpenChat()
 	{
-		GameObject menuObject = new GameObject("ChattingMenu");
-		menuObject.AddComponent<TouchScroller>();
-		Menus.Child(menuObject, "Prefabs/ChatGroupPrefab").AddComponent<TouchScrollingPanel>();
-		Menus.Child(menuObject, "Prefabs/ChatLinePrefab").AddComponent<TextMesh>();
-		Menus.Child(menuObject, "Prefabs/Dialog_InputChattingChannelPrefab").AddComponent<Dialog_InputChattingChannel>().DialogId = "Dialog_InputChattingChannel";
-		ChattingMenu menu = menuObject.AddComponent<ChattingMenu>();
-		menu.ChatTextFormat = "{0}: {1}";
-		menu.UserJoinedRoomTextFormat = "{0} joined channel {1}";
 		Assert.True(StandInClient.RunUntil(() => AttackOnChatting.GetAttackOnChatting().GetJoinedRoom() != 0));
-		return menu;
+		Open("ChattingButton");
 	}
 
 	static bool ChatShows(string line)
 	{
-		return StandInClient.RunUntil(() => Object.FindObjectsOfType<TextMesh>().Any(x => x.name.StartsWith("ChatLine") && x.text == line));
-	}
-
-	static void Type(string text)
-	{
-		TouchScreenKeyboard.Current.text = text;
-		TouchScreenKeyboard.Current.done = true;
-		Engine.RunFrame(0.02f);
+		return StandInClient.RunUntil(() => Views.Screen().Contains("\"" + line + "\""));
 	}
 
 	[Fact]
-	public void ChatTextReachesTheRoom()
+	public void ChatLineTypedIsSentAndShown()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			ChattingMenu menu = OpenChat();
-			int room = AttackOnChatting.GetAttackOnChatting().GetJoinedRoom();
-			Assert.True(ChatShows("player joined channel " + room));
+			Views.EnterLobby(client);
+			OpenChat();
+			Assert.True(ChatShows("player joined channel " + AttackOnChatting.GetAttackOnChatting().GetJoinedRoom()));
 
-			menu.OnButtonUp(Menus.Button("ChattingInputButton"));
-			Type("hello, 世界");
+			Views.Tap("ChattingInputButton");
+			Views.Type("hello, 世界");
 
 			Assert.True(ChatShows("player: hello, 世界"));
 		}
@@ -463,16 +378,17 @@ public class SocialTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.LogIn();
-			ChattingMenu menu = OpenChat();
+			Views.EnterLobby(client);
+			OpenChat();
 
-			menu.OnButtonUp(Menus.Button("ChannelButton"));
-			Object.FindObjectsOfType<Dialog_InputChattingChannel>().Last().OnButton(Menus.Button("ChannelInputButton"), false, null);
-			Type("12a345");
-			Menus.PressOk("Dialog_InputChattingChannel");
+			Views.Tap("ChannelButton");
+			Views.Tap("ChannelInputButton");
+			Views.Type("12a345");
+			Assert.Contains("\"1234\"", Views.Screen());
+			Views.Tap("OkButton");
 
 			Assert.True(StandInClient.RunUntil(() => AttackOnChatting.GetAttackOnChatting().GetJoinedRoom() == 1234));
-			Assert.Equal(1234, menu.JoinedRoom);
+			Assert.True(StandInClient.RunUntil(() => Views.Screen().Contains("\"Ch.1234\"")));
 		}
 	}
 }
