@@ -122,6 +122,28 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void ShopOpensOnItsTabFromTheLobbysAndAMenusTopBarAndGoesBack()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+
+			Views.Tap("DiamondShopButton");
+			Assert.Contains("ProductButton Product_Diamond", Views.Screen());
+			Views.Tap("BackArrowButton");
+			Views.Tap("MailButton");
+			Menus.Settle();
+			Views.Tap("GoldShopButton");
+			Assert.Contains("ProductButton Product_Gold", Views.Screen());
+			Assert.DoesNotContain("AcceptAllButton", Views.Screen());
+			Views.Tap("BackArrowButton");
+
+			Assert.Contains("AcceptAllButton", Views.Screen());
+			Assert.DoesNotContain("ProductButton", Views.Screen());
+		}
+	}
+
+	[Fact]
 	public void ProductIsBoughtWithGameCurrencyAndShown()
 	{
 		using (StandInClient client = new StandInClient())

@@ -342,6 +342,8 @@ public class SocialTests
 			Menus.Settle();
 
 			Assert.DoesNotContain("VisitButton", Views.Screen());
+			lock (client.Servers.Store.Sync)
+				Assert.Contains("CharacterButton " + champion.Characters[0].CharacterId, Views.Screen());
 		}
 	}
 
