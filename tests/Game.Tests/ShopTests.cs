@@ -110,6 +110,7 @@ public class ShopTests
 
 			Views.Tap("TabButton.Shop_GOLD");
 			Assert.Contains("ProductButton Product_Gold", Views.Screen());
+			Assert.Contains("\"1000 gold for 10 diamonds.\"", Views.Screen());
 			Views.Tap("SwordShopButton");
 			Assert.Contains("ProductButton Product_PotionHp", Views.Screen());
 			Assert.Contains("ProductButton Product_Sword", Views.Screen());

@@ -68,6 +68,23 @@ public class SocialTests
 		}
 	}
 
+	[Fact]
+	public void FriendListIsNotPolledAgainSoonAfterOpening()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			Befriend(client, Player(client, "ally"));
+			Open("FriendsButton");
+			Befriend(client, Player(client, "later"));
+
+			Views.Tap("FriendListTabButton");
+
+			Assert.Contains("\"ally\"", Views.Screen());
+			Assert.DoesNotContain("\"later\"", Views.Screen());
+		}
+	}
+
 	/// <summary>A friend's honor waits to be received until ours is sent (the send button comes first while it is due).</summary>
 	[Fact]
 	public void HonorIsSentToAFriendAndTheirsReceived()
@@ -119,19 +136,39 @@ public class SocialTests
 		{
 			Views.EnterLobby(client);
 			StoredUser rival = Player(client, "rival");
+			Player(client, "other");
 			Open("FriendsButton");
 			Views.Tap("FriendRequestTabButton");
+			Assert.Contains("\"other\"", Views.Screen());
 
 			Views.Tap("FriendSearchButton");
 			Views.Type("rival");
 			Menus.Settle();
 			Assert.Contains("\"rival\"", Views.Screen());
+			Assert.DoesNotContain("\"other\"", Views.Screen());
 			Views.Tap("FriendRequestSendButton", Id(rival));
 
 			FriendshipRequest request = Requests(client).Single();
 			Assert.Equal(GameInfo.GetMyUserId(), request.FromId);
 			Assert.Equal(rival.UserId, request.ToId);
 			Assert.Contains("FriendRequestCancelButton " + Id(rival), Views.Screen());
+		}
+	}
+
+	[Fact]
+	public void RecommendedPlayerIsAskedToBeAFriend()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			StoredUser stranger = Player(client, "stranger");
+			Open("FriendsButton");
+
+			Views.Tap("FriendRequestTabButton");
+			Views.Tap("FriendRequestSendButton", Id(stranger));
+
+			Assert.Equal(stranger.UserId, Requests(client).Single().ToId);
+			Assert.Contains("FriendRequestCancelButton " + Id(stranger), Views.Screen());
 		}
 	}
 
