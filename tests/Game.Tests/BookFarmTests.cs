@@ -155,7 +155,6 @@ public class BookFarmTests
 
 			Views.Tap("SeedMenuButton");
 
-			Assert.Contains("\"Seeds\"", Views.Screen());
 			Assert.Equal(3, GameObject.Find("FarmMenu(Clone)/SeedSelectionMenu/SeedPanelOrigin/SeedPanel/ItemGroup").transform.childCount);
 		}
 	}

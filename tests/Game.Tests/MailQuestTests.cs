@@ -61,7 +61,7 @@ public class MailQuestTests
 			Views.Tap("OkButton");
 
 			Assert.Equal(gold + 30, Gold());
-			Assert.Contains("\"No mail.\"", Views.Screen());
+			Assert.NotNull(GameObject.Find("MailMenu(Clone)/NoMailText"));
 			lock (client.Servers.Store.Sync)
 				Assert.Empty(Menus.Me(client).Mails);
 		}

@@ -176,10 +176,10 @@ public class ShopTests
 
 			Views.Tap("BuyButton");
 
-			Assert.Contains("Not enough gold.", Views.Screen());
+			Assert.True(Menus.Spawned("Dialog_NotEnoughGold"));
 			Assert.DoesNotContain("Buy ", Views.Screen());
 			Views.Tap("OkButton");
-			Assert.DoesNotContain("Not enough gold.", Views.Screen());
+			Assert.False(Menus.Spawned("Dialog_NotEnoughGold"));
 		}
 	}
 

@@ -224,10 +224,10 @@ public class SocialTests
 
 			Views.Tap("FriendAcceptButton", Id(asking));
 
-			Assert.Contains("\"Your friend list is full.\"", Views.Screen());
+			Assert.True(Menus.Spawned("Dialog_AlertUserFriendsAreFull"));
 			Assert.Single(Requests(client));
 			Views.Tap("OkButton");
-			Assert.DoesNotContain("friend list is full", Views.Screen());
+			Assert.False(Menus.Spawned("Dialog_AlertUserFriendsAreFull"));
 		}
 	}
 
@@ -360,7 +360,7 @@ public class SocialTests
 
 			Views.Tap("RewardInfoButton");
 
-			Assert.Contains("Weekly rewards", Views.Screen());
+			Assert.NotNull(GameObject.Find("RankingMenu(Clone)/RewardInfo"));
 			Assert.DoesNotContain("VisitButton", Views.Screen());
 		}
 	}

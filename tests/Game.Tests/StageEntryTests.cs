@@ -109,7 +109,7 @@ public class StageEntryTests
 		}
 	}
 
-	/// <summary>J62: the infinite tower plays its Before cinema on the first entry only, then the stage.</summary>
+	/// <summary>J123: the infinite tower plays its Before cinema on the first entry only, then the stage.</summary>
 	[Fact]
 	public void InfiniteTowerPlaysItsCinemaOnceThenTheStage()
 	{
