@@ -30,9 +30,15 @@ namespace StandInPlayer
                 center = button.GetGuiCenter(cullingCamera, guiCamera);
             }
             Input.mousePosition = guiCamera.WorldToScreenPoint(center);
-            Input.SetButton("Fire1", true);
-            Input.SetButton("Fire1", false);
+            PressAndRelease("Fire1");
             return true;
+        }
+
+        /// <summary>The press is seen in the next frame and the release in the frame after.</summary>
+        public static void PressAndRelease(string button)
+        {
+            Input.SetButton(button, true);
+            Input.SetButton(button, false);
         }
 
         /// <summary>Types the text into the open touch keyboard and closes it; false when none is open.</summary>

@@ -65,7 +65,7 @@ namespace StandInPlayer
                     }
                     else if (command == "tap")
                     {
-                        PressAndRelease("Fire1");
+                        Phone.PressAndRelease("Fire1");
                         inputFrames = 2;
                     }
                     else if (words[0] == "tap")
@@ -89,7 +89,7 @@ namespace StandInPlayer
                     }
                     else if (command == "back")
                     {
-                        PressAndRelease("Cancel");
+                        Phone.PressAndRelease("Cancel");
                         inputFrames = 2;
                     }
                     else
@@ -118,13 +118,6 @@ namespace StandInPlayer
             }
             Console.Out.WriteLine("player stopped");
             return 0;
-        }
-
-        /// <summary>The press is seen in the next frame and the release in the frame after.</summary>
-        private static void PressAndRelease(string button)
-        {
-            Input.SetButton(button, true);
-            Input.SetButton(button, false);
         }
 
         /// <summary>

@@ -80,8 +80,7 @@ internal sealed class StandInClient : IDisposable
 	/// <summary>One tap (Fire1 pressed and released over the next two frames).</summary>
 	public static void Tap()
 	{
-		Input.SetButton("Fire1", true);
-		Input.SetButton("Fire1", false);
+		StandInPlayer.Phone.PressAndRelease("Fire1");
 	}
 
 	public void Dispose()
