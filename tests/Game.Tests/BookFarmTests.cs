@@ -12,7 +12,6 @@ public class BookFarmTests
 	{
 		Views.EnterLobby(client);
 		Views.Tap("BookButton");
-		Menus.Settle();
 	}
 
 	static string Text(string path)
@@ -105,7 +104,6 @@ public class BookFarmTests
 		Assert.True(StoryManager.GetStoryManager().ClearStory(Story));
 		StoryManager.GetStoryManager().OnReportedToServer();
 		Views.Tap("BookButton");
-		Menus.Settle();
 		Views.Tap("ScenarioBook");
 	}
 
@@ -149,7 +147,6 @@ public class BookFarmTests
 		{
 			Views.EnterLobby(client);
 			Views.Tap("FarmButton");
-			Menus.Settle();
 			Transform[] plots = Enumerable.Range(0, 3).Select(i => GameObject.Find("FarmMenu(Clone)/Fields/Field" + i + "/Field")).Select(x => x.transform).ToArray();
 			Assert.Equal(new[] { false, true, true }, plots.Select(x => x.Find("FieldButton").GetComponent<GuiButton>().ButtonIsSwitched));
 

@@ -18,8 +18,6 @@ public class MailQuestTests
 		Engine.RunFrame(120f);
 		Menus.Settle();
 		Views.Tap("MailButton");
-		Menus.Settle(); // the mails asked for by the mailbox's Start, a frame after the tap settled
-
 	}
 
 	static int Gold()

@@ -133,7 +133,6 @@ public class ShopTests
 			Assert.Contains("ProductButton Product_Diamond", Views.Screen());
 			Views.Tap("BackArrowButton");
 			Views.Tap("MailButton");
-			Menus.Settle();
 			Views.Tap("GoldShopButton");
 			Assert.Contains("ProductButton Product_Gold", Views.Screen());
 			Assert.DoesNotContain("AcceptAllButton", Views.Screen());

@@ -33,13 +33,6 @@ public class SocialTests
 			return client.Servers.Store.FriendshipRequests.ToList();
 	}
 
-	/// <summary>A tap on the menu that opens from the lobby, then the requests its Start sends answered.</summary>
-	static void Open(string lobbyButtonId)
-	{
-		Views.Tap(lobbyButtonId);
-		Menus.Settle();
-	}
-
 	/// <summary>A phone whose Facebook app has nobody logged in (the stand-in SDK keeps its log-in for the process).</summary>
 	static void LoggedOutOfFacebook()
 	{
@@ -60,7 +53,7 @@ public class SocialTests
 			StoredUser ally = Player(client, "ally");
 			Befriend(client, ally);
 
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 
 			Assert.Contains("\"ally\"", Views.Screen());
 			Assert.Contains("\"1/30\"", Views.Screen());
@@ -75,7 +68,7 @@ public class SocialTests
 		{
 			Views.EnterLobby(client);
 			Befriend(client, Player(client, "ally"));
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			Befriend(client, Player(client, "later"));
 
 			Views.Tap("FriendListTabButton");
@@ -96,7 +89,7 @@ public class SocialTests
 			Befriend(client, ally);
 			lock (client.Servers.Store.Sync)
 				Menus.Me(client).Friends[ally.UserId].HonorReceived = true;
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			int honor = GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Honor");
 
 			Views.Tap("HonorSendButton", Id(ally));
@@ -118,7 +111,7 @@ public class SocialTests
 			Views.EnterLobby(client);
 			StoredUser ally = Player(client, "ally");
 			Befriend(client, ally);
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 
 			Views.Tap("FriendRemoveButton", Id(ally));
 			Views.Tap("OkButton");
@@ -137,13 +130,12 @@ public class SocialTests
 			Views.EnterLobby(client);
 			StoredUser rival = Player(client, "rival");
 			Player(client, "other");
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			Views.Tap("FriendRequestTabButton");
 			Assert.Contains("\"other\"", Views.Screen());
 
 			Views.Tap("FriendSearchButton");
 			Views.Type("rival");
-			Menus.Settle();
 			Assert.Contains("\"rival\"", Views.Screen());
 			Assert.DoesNotContain("\"other\"", Views.Screen());
 			Views.Tap("FriendRequestSendButton", Id(rival));
@@ -162,7 +154,7 @@ public class SocialTests
 		{
 			Views.EnterLobby(client);
 			StoredUser stranger = Player(client, "stranger");
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 
 			Views.Tap("FriendRequestTabButton");
 			Views.Tap("FriendRequestSendButton", Id(stranger));
@@ -180,7 +172,7 @@ public class SocialTests
 			Views.EnterLobby(client);
 			StoredUser wanted = Player(client, "wanted");
 			Ask(client, Menus.Me(client), wanted);
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			Views.Tap("FriendRequestTabButton");
 
 			Views.Tap("FriendRequestCancelButton", Id(wanted));
@@ -198,7 +190,7 @@ public class SocialTests
 			Views.EnterLobby(client);
 			StoredUser asking = Player(client, "asking");
 			Ask(client, asking, Menus.Me(client));
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			Views.Tap("FriendAcceptTabButton");
 
 			Views.Tap("FriendAcceptButton", Id(asking));
@@ -219,7 +211,7 @@ public class SocialTests
 			Views.EnterLobby(client);
 			StoredUser asking = Player(client, "asking");
 			Ask(client, asking, Menus.Me(client));
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			Views.Tap("FriendAcceptTabButton");
 
 			Views.Tap("FriendAcceptButton", Id(asking));
@@ -239,7 +231,7 @@ public class SocialTests
 			Views.EnterLobby(client);
 			StoredUser asking = Player(client, "asking");
 			Ask(client, asking, Menus.Me(client));
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			Views.Tap("FriendAcceptTabButton");
 
 			Views.Tap("FriendRejectButton", Id(asking));
@@ -261,11 +253,10 @@ public class SocialTests
 			lock (client.Servers.Store.Sync)
 				fbFriend.FacebookId = FacebookAccount.Local.FriendIds[0];
 			LoggedOutOfFacebook();
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			Views.Tap("FriendFacebookTabButton");
 
 			Views.Tap("FacebookLoginButton");
-			Menus.Settle();
 
 			Assert.True(FB.IsLoggedIn);
 			lock (client.Servers.Store.Sync)
@@ -285,13 +276,11 @@ public class SocialTests
 		{
 			Views.EnterLobby(client);
 			LoggedOutOfFacebook();
-			Open("FriendsButton");
+			Views.Tap("FriendsButton");
 			Views.Tap("FriendFacebookTabButton");
 			Views.Tap("FacebookLoginButton");
-			Menus.Settle();
 
 			Views.Tap("FacebookNewsFeedButton");
-			Menus.Settle();
 
 			lock (client.Servers.Store.Sync)
 				Assert.Equal("ServerProduct", Menus.Me(client).Mails.Single().ProductId);
@@ -323,7 +312,7 @@ public class SocialTests
 			Points(client, Player(client, "champion"), 50);
 			Points(client, Menus.Me(client), 10);
 
-			Open("RankingButton");
+			Views.Tap("RankingButton");
 
 			Assert.Equal(new[] { "1 champion", "2 player" }, RankingLines());
 		}
@@ -341,7 +330,7 @@ public class SocialTests
 			Points(client, ally, 30);
 			Points(client, rival, 30);
 			Player(client, "stranger");
-			Open("RankingButton");
+			Views.Tap("RankingButton");
 
 			Views.Tap("FriendsRankingButton");
 
@@ -355,7 +344,7 @@ public class SocialTests
 		using (StandInClient client = new StandInClient())
 		{
 			Views.EnterLobby(client);
-			Open("RankingButton");
+			Views.Tap("RankingButton");
 			Assert.Contains("VisitButton", Views.Screen());
 
 			Views.Tap("RewardInfoButton");
@@ -373,10 +362,9 @@ public class SocialTests
 			Views.EnterLobby(client);
 			StoredUser champion = Player(client, "champion");
 			Points(client, champion, 50);
-			Open("RankingButton");
+			Views.Tap("RankingButton");
 
 			Views.Tap("VisitButton", Id(champion));
-			Menus.Settle();
 
 			Assert.DoesNotContain("VisitButton", Views.Screen());
 			lock (client.Servers.Store.Sync)
@@ -388,7 +376,7 @@ public class SocialTests
 	static void OpenChat()
 	{
 		Assert.True(StandInClient.RunUntil(() => AttackOnChatting.GetAttackOnChatting().GetJoinedRoom() != 0));
-		Open("ChattingButton");
+		Views.Tap("ChattingButton");
 	}
 
 	static bool ChatShows(string line)

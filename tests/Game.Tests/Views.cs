@@ -12,25 +12,33 @@ internal static class Views
 		Program.RegisterScenes();
 		Engine.LoadScene("MainMenu");
 		Engine.RunFrame(0.02f);
-		Menus.Settle();
+		SettleAll();
 		return Object.FindObjectOfType<MainMenu>();
 	}
 
-	/// <summary>A finger on the button as the player's `tap &lt;ButtonId&gt; [&lt;UserExtendId&gt;]` puts it, the two frames it takes, then the requests it sends answered.</summary>
+	/// <summary>A finger on the button as the player's `tap &lt;ButtonId&gt; [&lt;UserExtendId&gt;]` puts it, the two frames it takes, then the requests it sends (and those of a menu it opens) answered.</summary>
 	public static void Tap(string buttonId, string userExtendId = null)
 	{
 		Assert.True(Phone.Tap(buttonId, userExtendId), "no button " + buttonId + " on the screen:\n" + Phone.Screen());
 		Engine.RunFrame(0.02f);
 		Engine.RunFrame(0.02f);
-		Menus.Settle();
+		SettleAll();
 	}
 
-	/// <summary>The player's `type &lt;text&gt;`, then a frame.</summary>
+	/// <summary>The player's `type &lt;text&gt;`, then the requests it leads to answered.</summary>
 	public static void Type(string text)
 	{
 		Assert.True(Phone.Type(text), "no keyboard is open");
 		Engine.RunFrame(0.02f);
-		Menus.Settle();
+		SettleAll();
+	}
+
+	/// <summary>Settles the requests until a settled frame sends no new ones: a menu opened once the requests cleared asks for its own data in its first frames.</summary>
+	static void SettleAll()
+	{
+		do
+			Menus.Settle();
+		while (HttpToGameServer.GetRootHttpPacket().GetLastChildPacket() != null);
 	}
 
 	/// <summary>The player's `screen`.</summary>
