@@ -104,7 +104,7 @@ namespace GameServer
 
         /// <summary>
         /// Settles a battle begun by /battle/start: the caught drops, the gold of the monsters killed,
-        /// the experience of a cleared battle, the troop battle record, and the quest and storage
+        /// the experience of a cleared battle, the troop battle record and win reward, and the quest and storage
         /// reports sent along.
         /// </summary>
         HttpReply BattleEnd(HttpRequestData request)
@@ -195,6 +195,13 @@ namespace GameServer
                     user.TroopSuccessiveVictories += 1;
                     rewardPoint = Settings.TroopBattleWinPoint;
                     user.TroopBattlePoint += rewardPoint;
+                    OpenedResult won = new OpenedResult();
+                    foreach (Grant grant in Settings.TroopBattleWinRewards)
+                    {
+                        store.Give(user, grant, won);
+                    }
+                    won.WriteTo(rewarded, user);
+                    reply["updated_items"] = user.ItemsArray();
                 }
                 else
                 {

@@ -198,7 +198,7 @@ namespace GameServer
 
         /// <summary>
         /// First login of a day counts one more attendance day this month (the count starts again each
-        /// month); that day's reward, if the settings name one, comes by mail.
+        /// month); that day's reward, if the settings name one, comes by mail (a product's as its product mail).
         /// </summary>
         bool MarkMonthlyAttendance(StoredUser user)
         {
@@ -219,7 +219,17 @@ namespace GameServer
             if (user.MonthlyDay <= Settings.MonthlyAttendanceRewards.Count)
             {
                 Grant reward = Settings.MonthlyAttendanceRewards[user.MonthlyDay - 1];
-                store.SendMail(user, 0, string.Empty, "ServerProduct", new List<Grant> { reward }, string.Empty);
+                if (reward.TableType == "products")
+                {
+                    for (int i = 0; i < Math.Max(1, reward.ItemCount); ++i)
+                    {
+                        store.SendMail(user, 0, string.Empty, reward.ItemNameId, null, string.Empty);
+                    }
+                }
+                else
+                {
+                    store.SendMail(user, 0, string.Empty, "ServerProduct", new List<Grant> { reward }, string.Empty);
+                }
             }
             return true;
         }

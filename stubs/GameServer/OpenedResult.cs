@@ -1,6 +1,6 @@
 // Stand-in for the game's servers, written for this project: the "opened result" shape the client's
 // ServerOpenedResult and UserData.UpdateOpenedProductResult read (opened_items, updated_items,
-// new_characters, new_weapons, new_soulstones, updated_regen_items).
+// new_characters, new_weapons, new_soulstones, updated_regen_items, updated_lifetime_items).
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -13,6 +13,7 @@ namespace GameServer
         public readonly JsonArray NewSoulstones = new JsonArray();
         public bool ItemsChanged;
         public bool RegenItemsChanged;
+        public bool LifetimeItemsChanged;
 
         public void AddOpened(string tableType, string itemNameId, ulong rowId, int itemCount)
         {
@@ -41,6 +42,10 @@ namespace GameServer
             if (RegenItemsChanged)
             {
                 reply["updated_regen_items"] = user.RegenItemsArray();
+            }
+            if (LifetimeItemsChanged)
+            {
+                reply["updated_lifetime_items"] = user.LifetimeItemsArray();
             }
             if (NewCharacters.Count > 0)
             {

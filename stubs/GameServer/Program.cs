@@ -10,7 +10,7 @@ namespace GameServer
 {
     public static class Program
     {
-        const string Usage = "usage: GameServer [--game-port N] [--maintenance-port N] [--relay-port N] [--chat-port N] [--version-code N] [--admin-id ID] [--admin-password PASSWORD] [--name-new-users 0|1]";
+        const string Usage = "usage: GameServer [--game-port N] [--maintenance-port N] [--relay-port N] [--chat-port N] [--version-code N] [--admin-id ID] [--admin-password PASSWORD] [--name-new-users 0|1] [--start-char-level N]";
 
         public static int Main(string[] args)
         {
@@ -45,6 +45,7 @@ namespace GameServer
                     case "--admin-id": settings.AdminUserId = value; isNumber = true; break;
                     case "--admin-password": settings.AdminPassword = value; isNumber = true; break;
                     case "--name-new-users": settings.NameNewUsers = number != 0; break;
+                    case "--start-char-level": settings.StartCharLevel = number; break;
                     default: isNumber = false; break;
                 }
                 if (!isNumber)

@@ -10,12 +10,14 @@ namespace GameServer
     /// </summary>
     public sealed class Grant
     {
-        /// <summary>"items", "characters", "weapons" or "soulstones".</summary>
+        /// <summary>"items", "characters", "weapons", "soulstones" or "lifetime_items" ("products" only in MonthlyAttendanceRewards: a product mail).</summary>
         public string TableType = "items";
         public string ItemNameId = string.Empty;
         public int ItemCount = 1;
         public int CharacterInfoId;
         public int StarLevel = 1;
+        /// <summary>For "lifetime_items": how long the item lasts from now (or from its current end, if later).</summary>
+        public int LifetimeHours;
 
         public static Grant Item(string itemNameId, int count)
         {
@@ -74,7 +76,7 @@ namespace GameServer
         public string AdminUserId = "admin";
         public string AdminPassword = "admin";
 
-        // What a new user starts with.
+        // What a new user starts with (the characters as ServerRules.json's characters_defaults sets them).
         public List<int> StartCharacterInfoIds = new List<int> { 1, 2, 3 };
         public int StartCreatureInfoId;
         public int StartCharLevel = 1;
@@ -128,7 +130,7 @@ namespace GameServer
         public string BattleTicketItem = "Item_Ticket_Meat";
         public int BattleTicketCost = 1;
         /// <summary>What a battle may drop; /battle/start picks up to BattleDropSlots of them.</summary>
-        public List<Grant> BattleDrops = new List<Grant> { Grant.Item("Item_Gold", 100), Grant.Item("Item_PotionHp", 1) };
+        public List<Grant> BattleDrops = new List<Grant> { Grant.Item("Item_Gold", 100), Grant.Item("Item_PotionHp", 1), new Grant { TableType = "soulstones", ItemNameId = "Item_Weapon_Soulstone" } };
         public int BattleDropSlots = 3;
         public int MonsterGoldMin = 50;
         public int MonsterGoldMax = 150;
@@ -143,6 +145,8 @@ namespace GameServer
             { "adventure_battle.forest", new ScenarioChapter { ScenarioId = "forest", FirstStageIndices = { { "Normal", 0 } } } },
         };
         public int TroopBattleWinPoint = 10;
+        /// <summary>What a won troop battle gives, as the client's level design lists it (troop_battle's stage, WonTeamPlayersRewards).</summary>
+        public List<Grant> TroopBattleWinRewards = new List<Grant> { Grant.Item("Item_Gold", 100) };
 
         // Prices and rewards of the menus.
         public string GoldItem = "Item_Gold";
@@ -169,7 +173,7 @@ namespace GameServer
         public long FriendRemoveAfterMs = 0;
         public List<Grant> FacebookShareReward = new List<Grant> { Grant.Item("Item_Diamond", 5) };
         public long FacebookShareIntervalMs = 24L * 3600 * 1000;
-        /// <summary>Day-by-day monthly attendance rewards (index 0 = first day); sent as mail.</summary>
+        /// <summary>Day-by-day monthly attendance rewards (index 0 = first day), as ServerRules.json's events_monthly sets them; sent as mail.</summary>
         public List<Grant> MonthlyAttendanceRewards = new List<Grant>();
 
         /// <summary>Products by product id (the product prefab's name, Resources/Product).</summary>
@@ -179,6 +183,7 @@ namespace GameServer
             { "Product_Sword", new ProductRule { PriceItem = "Item_Gold", Price = 500, Items = { new Grant { TableType = "weapons", ItemNameId = "Item_Sword" } } } },
             { "Product_PotionHp", new ProductRule { PriceItem = "Item_Gold", Price = 100, Items = { Grant.Item("Item_PotionHp", 5) } } },
             { "Product_Gold", new ProductRule { Price = 10, Items = { Grant.Item("Item_Gold", 1000) } } },
+            { "Product_ExpBoost", new ProductRule { PriceItem = "Item_Gold", Price = 300, Items = { new Grant { TableType = "lifetime_items", ItemNameId = "Item_Lifetime_Exp", LifetimeHours = 1 } } } },
             // Bought in the store (in-app), so it has no in-game price; the store's purchase sends it to the mail.
             { "Product_Diamond", new ProductRule { PriceItem = string.Empty, SendToMail = true, Items = { Grant.Item("Item_Diamond", 100) } } },
         };

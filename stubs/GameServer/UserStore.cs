@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -52,7 +53,7 @@ namespace GameServer
         public readonly Dictionary<string, ulong> IssuedPayloads = new Dictionary<string, ulong>();
         /// <summary>Notices set by /rules/notices/set, handed back in every login reply.</summary>
         public JsonNode Notices;
-        /// <summary>The quest schema set by /rules/quests/set: category → type → array of quests.</summary>
+        /// <summary>The quest schema (ServerRules.json's quests, or as /rules/quests/set sets it): category → type → array of quests.</summary>
         public JsonObject QuestSchema;
         public string QuestSchemaVersion = string.Empty;
 
@@ -66,6 +67,34 @@ namespace GameServer
         public UserStore(ServerSettings settings)
         {
             Settings = settings;
+            LoadServerRules(Path.Combine(AppContext.BaseDirectory, "ServerRules.json"));
+        }
+
+        /// <summary>
+        /// The rules the admin tools would upload, as the client's rules make them (MakeServerRule):
+        /// the quest schema (quests: the "quests" of QuestManager.CommitToDbServer), the new users'
+        /// characters (characters_defaults: rule_characters_defaults, as /rules/default_characters/set
+        /// takes it) and the monthly attendance rewards (events_monthly: rule_events_monthly).
+        /// </summary>
+        void LoadServerRules(string path)
+        {
+            JsonObject rules = (JsonObject)JsonNode.Parse(File.ReadAllText(path));
+            JsonObject quests = Json.Obj(rules, "quests");
+            QuestSchema = (JsonObject)Json.Obj(quests, "schema").DeepClone();
+            QuestSchemaVersion = Json.Str(quests, "schema_version") ?? string.Empty;
+            JsonObject defaults = Json.Obj(rules, "characters_defaults");
+            Settings.StartCharacterInfoIds.Clear();
+            foreach (ulong id in Json.U64List(Json.Arr(defaults, "default_characters")))
+            {
+                Settings.StartCharacterInfoIds.Add((int)id);
+            }
+            Settings.StartCreatureInfoId = Json.I32(defaults, "default_creature_info_id") ?? 0;
+            Settings.MonthlyAttendanceRewards.Clear();
+            foreach (JsonNode reward in Json.Arr(Json.Obj(rules, "events_monthly"), "AttendanceRewardList"))
+            {
+                string tableType = (Json.Bool(reward, "IsProduct") ?? false) ? "products" : "items";
+                Settings.MonthlyAttendanceRewards.Add(new Grant { TableType = tableType, ItemNameId = Json.Str(reward, "RewardItem"), ItemCount = Json.I32(reward, "ItemCount") ?? 0 });
+            }
         }
 
         public static long NowMs()
@@ -393,6 +422,15 @@ namespace GameServer
                     user.Soulstones.Add(soulstone);
                     result.AddOpened("soulstones", grant.ItemNameId, soulstone.SoulstoneId, 1);
                     result.NewSoulstones.Add(user.SoulstoneRow(soulstone));
+                    break;
+                }
+                case "lifetime_items":
+                {
+                    long end;
+                    user.LifetimeItems.TryGetValue(grant.ItemNameId, out end);
+                    user.LifetimeItems[grant.ItemNameId] = Math.Max(end, NowMs()) + grant.LifetimeHours * 3600000L;
+                    result.AddOpened("lifetime_items", grant.ItemNameId, 0, 1);
+                    result.LifetimeItemsChanged = true;
                     break;
                 }
                 default:

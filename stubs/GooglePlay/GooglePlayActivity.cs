@@ -10,8 +10,8 @@ namespace GooglePlay
     /// <summary>
     /// Answers the activity calls that AndroidGpgs makes through AndroidJavaObject. Poll results are
     /// the plugin's strings ("succeeded", or "" before the matching request). No purchase is ever
-    /// completed by the store here: buyProduct only keeps the request, and only a test's own call to
-    /// CompletePendingPurchase turns it into a purchase.
+    /// completed by the store here: buyProduct keeps the request and answers it unpaid, and only a
+    /// test's own call to CompletePendingPurchase turns it into a purchase.
     /// </summary>
     public class GooglePlayActivity
     {
@@ -98,6 +98,8 @@ namespace GooglePlay
                     PendingProductId = (string)args[0];
                     PendingPayload = (string)args[2];
                     Debug.Log("[GooglePlay] purchase flow opened for " + PendingProductId + "; nothing is bought here");
+                    // The store's answer: not paid (only CompletePendingPurchase completes it).
+                    SendMessage("GoogleBuyer", "OnPurchaseGoogleProduct", "unpaid");
                     return null;
                 case "connectGcm":
                     return "true";

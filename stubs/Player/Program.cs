@@ -4,7 +4,7 @@
 // line on standard input): "tap" = one Fire1 press and release, "tap <ButtonId> [<UserExtendId>]" =
 // a finger on that button (Phone.Tap), "screen" = what the screen shows, "type <text>" = the text
 // into the touch keyboard, "back" = the back key (Cancel), "quit". Debug.Log lines go to standard
-// output as they come.
+// output as they come. "--account <email>" signs in as that Google account.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,7 +28,12 @@ namespace StandInPlayer
 
         public static int Main(string[] args)
         {
-            GooglePlayActivity.Install();
+            GooglePlayActivity activity = GooglePlayActivity.Install();
+            int account = Array.IndexOf(args, "--account");
+            if (account >= 0 && account + 1 < args.Length)
+            {
+                activity.AccountEmail = args[account + 1];
+            }
             RegisterScenes();
 
             BlockingCollection<string> commands = new BlockingCollection<string>();

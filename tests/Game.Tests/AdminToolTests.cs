@@ -44,8 +44,7 @@ public class AdminToolTests
 
 			lock (client.Servers.Store.Sync)
 			{
-				StoredMail mail = Assert.Single(me.Mails);
-				Assert.Contains("welcome", mail.Message);
+				Assert.Contains(me.Mails, x => x.Message.Contains("welcome"));
 			}
 		}
 	}
@@ -152,6 +151,8 @@ public class AdminToolTests
 		using (StandInClient client = new StandInClient())
 		{
 			QuestManager questManager = ManualFactory.GetFactory().FindPrefabComponent<QuestManager>("QuestManager");
+			lock (client.Servers.Store.Sync)
+				client.Servers.Store.QuestSchema = null; // a server without the schema it starts with
 
 			questManager.CommitToDbServer(Id, Password);
 			Menus.Settle();

@@ -97,8 +97,9 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// J29-J32, J44, J45: the party and the wave are set up, the party beats the wave on its own and
-	/// catches its drops, and the server settles the gold, the drops and the clear; Next starts the next stage.
+	/// J29-J32, J44, J45, J96: the party and the wave are set up, the party beats the wave on its own and
+	/// catches its drops (the server's soulstone drop), and the server settles the gold, the drops, the clear
+	/// and the quests the kills advanced; Next starts the next stage.
 	/// </summary>
 	[Fact]
 	public void PartyWinsTheStageAndTheServerSettlesIt()
@@ -106,20 +107,17 @@ public class BattleJobTests
 		using (StandInClient client = new StandInClient())
 		{
 			UnityEngine.Random.seed = 1;
-			client.Servers.Settings.BattleDrops = new List<Grant> { Grant.Item("Item_PotionHp", 1) };
+			client.Servers.Settings.BattleDrops.RemoveAll(x => x.TableType != "soulstones");
 			GameStage stage = ViewStage(client);
 			List<Character> heroes = stage.GetMyTroop().Characters;
 			List<Character> wave = stage.GetMyEnemyTroop().Characters;
-			Assert.Equal(3, heroes.Count(x => x != null && x.IsAlive()));
+			Assert.Equal(4, heroes.Count(x => x != null && x.IsAlive())); // three heroes and the Wolf
 			// The first stage's one part spawns its goblin twice (SpawnRepeatCount 2).
 			Assert.Equal(2, wave.Count(x => x != null && x.IsAlive()));
 			DbBattleRuntimeData runtime = GameInfo.GetGameInfo().BattleRuntime;
-			int gold, potions;
+			int gold;
 			lock (client.Servers.Store.Sync)
-			{
 				gold = Menus.Me(client).GetItem("Item_Gold");
-				potions = Menus.Me(client).GetItem("Item_PotionHp");
-			}
 
 			Assert.True(StandInClient.RunUntil(() => State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_BATTLE_RESULT, 20));
 			Assert.Equal(runtime.monster_gold, stage.GetStageEarningGold());
@@ -128,8 +126,11 @@ public class BattleJobTests
 			{
 				Assert.Empty(Menus.Me(client).Battles);
 				Assert.Equal(gold + runtime.monster_gold, Menus.Me(client).GetItem("Item_Gold"));
-				Assert.Equal(potions + runtime.UserCaughtRewardItems.Count, Menus.Me(client).GetItem("Item_PotionHp"));
+				Assert.Equal(runtime.UserCaughtRewardItems.Count, Menus.Me(client).Soulstones.Count);
+				Assert.Equal(2, (int)Menus.Me(client).Quests["Daily"]["MonsterKillNoname"]["counts"][0]);
+				Assert.Equal(2, (int)Menus.Me(client).Quests["Normal"]["MonsterKill"]["counts"][0]);
 			}
+			Assert.Equal(runtime.UserCaughtRewardItems.Count, GameInfo.GetMyUserData().DbSoulstoneList.DbSoulstones.Count);
 			Assert.Equal(gold + runtime.monster_gold, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
 			Assert.Equal(1, GameInfo.GetGameInfo().GetMapCursorGameId().StageIndexId);
 			// The first stage's clear is kept on both sides, so the next stage is open now and at the next login.
@@ -167,13 +168,12 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J33-J35, J37-J39: the stage's buttons as the player taps them: a hero's skill, the creature's skill, a puzzle block, auto play, speed, pause and continue.</summary>
+	/// <summary>J33-J35, J37-J39: the stage's buttons as the player taps them: a hero's skill, the creature's skill (a new user's Wolf), a puzzle block, auto play, speed, pause and continue.</summary>
 	[Fact]
 	public void StageButtonsDriveTheBattle()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.Servers.Settings.StartCreatureInfoId = 4;
 			GameStage stage = ViewStage(client);
 			GuiButton skill = Object.FindObjectsOfType<GuiButton>().Single(x => x.ButtonId == "SkillButton.0.0");
 			string[] parts = skill.UserExtendId.Split('.');

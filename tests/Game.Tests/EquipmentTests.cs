@@ -270,7 +270,7 @@ public class EquipmentTests
 	}
 
 	/// <summary>
-	/// J79: the creature picked on the creature tab becomes the battle's creature after the equip button. The equipment
+	/// J79: a new user's creature (the Wolf), picked on the creature tab, becomes the battle's creature after the equip button. The equipment
 	/// menu is opened in its creature mode as the party menu's creature button opens it (the lobby gone).
 	/// </summary>
 	[Fact]
@@ -278,8 +278,8 @@ public class EquipmentTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			StoredCharacter wolf = null;
-			StoredUser me = HeroTests.EnterLobby(client, (store, user) => user.Characters.Add(wolf = store.NewCharacter(4, 1)));
+			StoredUser me = HeroTests.EnterLobby(client, (store, user) => user.Lineups["adventure_battle"].Creature = 0);
+			StoredCharacter wolf = Hero(me, 4);
 			foreach (string button in new[] { "AdventureBattleButton", "StageEnterButton", "MapSelectionButton", "StageStartButton", "CreatureButton" })
 				Views.Tap(button);
 

@@ -130,7 +130,7 @@ public class HeroTests
 			Views.Tap("OkButton");
 
 			Assert.Equal(cards.Skip(2), Cards());
-			Assert.Equal(3, me.Characters.Count);
+			Assert.Equal(3, me.Characters.Count(x => x.CharacterInfoId != 4));
 			Assert.Equal(20, Local("Item_Honor"));
 			Assert.Equal(20, me.GetItem("Item_Honor"));
 		}
@@ -200,16 +200,16 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J68: a hero at its star's top level and reinforcement is upgraded a star for honor after the dialog's OK; a hero below the top level only gets a dialog saying it cannot.</summary>
+	/// <summary>J68: new heroes at their star's top level (the server's --start-char-level 10): one with full parts is upgraded a star for honor after the dialog's OK; one without them only gets a dialog saying it cannot.</summary>
 	[Fact]
 	public void HeroAtTheTopIsUpgradedAStar()
 	{
 		using (StandInClient client = new StandInClient())
 		{
+			client.Servers.Settings.StartCharLevel = 10; // the server's --start-char-level 10
 			StoredUser me = EnterLobby(client, (store, user) =>
 			{
-				StoredCharacter knight = Knight(user);
-				(knight.CharLevel, knight.PartPower, knight.PartHealth) = (10, 3, 3);
+				(Knight(user).PartPower, Knight(user).PartHealth) = (3, 3);
 				user.Items["Item_Honor"] = 10;
 			});
 			OpenHero(me);

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using GameServer;
@@ -255,6 +256,24 @@ public class LobbyTests
 			Assert.False(StoryManager.GetStoryManager().IsClearedStory("Story_Enter"));
 			lock (client.Servers.Store.Sync)
 				Assert.False(Menus.Me(client).Storages.ContainsKey("story"));
+		}
+	}
+
+	/// <summary>J17: the first login of the day brings the day's attendance reward of the calendar's table (day 1: 100 gold) to the mailbox.</summary>
+	[Fact]
+	public void FirstLoginOfTheDayMailsTheAttendanceReward()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			string mailId;
+			lock (client.Servers.Store.Sync)
+				mailId = Menus.Me(client).Mails.Single().MailId.ToString();
+
+			Views.Tap("MailButton");
+			Views.Tap("AcceptButton", mailId);
+
+			Assert.Equal(1100, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
 		}
 	}
 }

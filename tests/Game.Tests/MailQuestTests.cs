@@ -36,14 +36,14 @@ public class MailQuestTests
 			Assert.Contains("\"20 Gold from admin\"", Views.Screen());
 			string first;
 			lock (client.Servers.Store.Sync)
-				first = Menus.Me(client).Mails[0].MailId.ToString();
+				first = Menus.Me(client).Mails.First(x => x.FromName == "admin").MailId.ToString();
 
 			Views.Tap("AcceptButton", first);
 
 			Assert.Equal(gold + 10, Gold());
 			Assert.DoesNotContain("10 Gold from admin", Views.Screen());
 			lock (client.Servers.Store.Sync)
-				Assert.Single(Menus.Me(client).Mails);
+				Assert.DoesNotContain(Menus.Me(client).Mails, x => x.MailId.ToString() == first);
 		}
 	}
 
@@ -58,7 +58,7 @@ public class MailQuestTests
 			Views.Tap("AcceptAllButton");
 			Views.Tap("OkButton");
 
-			Assert.Equal(gold + 30, Gold());
+			Assert.Equal(gold + 100 + 30, Gold()); // the day's attendance reward and the two mails
 			Assert.NotNull(GameObject.Find("MailMenu(Clone)/NoMailText"));
 			lock (client.Servers.Store.Sync)
 				Assert.Empty(Menus.Me(client).Mails);
@@ -91,25 +91,21 @@ public class MailQuestTests
 		Menus.Child(root, "Categories/" + category + "/MonsterKillNoname").AddComponent<QuestTypeGroup_MonsterKillNoname>().QuestList.Add(quest);
 	}
 
-	/// <summary>The shipped quests (Resources/Manual/QuestManager) put on the server as the admin tool commits them, then the lobby.</summary>
-	static void EnterWithShippedQuests(StandInClient client)
-	{
-		lock (client.Servers.Store.Sync)
-			client.Servers.Store.QuestSchema = (JsonObject)JsonNode.Parse(AttackOnQuestManager.GetQuestManager().ExportQuestSchema().print());
-		Views.EnterLobby(client);
-	}
-
+	/// <summary>J94: a new user's quests (the stand-in server starts with the shipped quest schema) show by tab, their texts filled in.</summary>
 	[Fact]
 	public void QuestsShowByTab()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			EnterWithShippedQuests(client);
+			Views.EnterLobby(client);
+			GameInfo.GetGameInfo().Language = "eng"; // the player's device language, the one the quests are written in
 
 			Views.Tap("QuestButton");
 			Assert.Contains("\"0/10\"", Views.Screen());
 			Views.Tap("TabButton.Normal");
 			Assert.DoesNotContain("\"0/10\"", Views.Screen());
+			Assert.Contains("\"Own 1 hero of 2 stars\"", Views.Screen());
+			Assert.DoesNotContain("{0}", Views.Screen());
 		}
 	}
 
@@ -118,7 +114,7 @@ public class MailQuestTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			EnterWithShippedQuests(client);
+			Views.EnterLobby(client);
 			for (int i = 0; i < 10; i++)
 				AttackOnQuestManager.GetQuestManager().OnQuest_MonsterKillNoname(false);
 			AttackOnQuestManager.GetAttackOnQuestManager().SendToReportingQuest();

@@ -132,7 +132,7 @@ public class PvpRaidTests
 		return Object.FindObjectOfType<TroopBattleMatchingMenu>();
 	}
 
-	/// <summary>J54, J55, J63: a match shows the opponent; Ready puts him on the right-hand team of the party menu, the fight is won and the result returns to the troop battle menu.</summary>
+	/// <summary>J54, J55, J63: a match shows the opponent; Ready puts him on the right-hand team of the party menu, the fight is won (its reward, 100 gold, given) and the result returns to the troop battle menu.</summary>
 	[Fact]
 	public void TroopBattleMatchesFightsAndReturnsToItsMenu()
 	{
@@ -152,6 +152,8 @@ public class PvpRaidTests
 
 			BattleJobTests.Kill(GameStage.GetGameStage(), GameStage.GetGameStage().GetMyEnemyTroop().Characters);
 			BattleJobTests.WaitFor("StageResultTroopBattleButton");
+			ServerOpenedResult.OpenedItem reward = GameInfo.GetPlayerManager().GetMe().BattleData.RewardedResult.OpenedItems.Single();
+			Assert.Equal(("Item_Gold", 100), (reward.item_name_id, reward.item_count));
 			Views.Tap("StageResultTroopBattleButton");
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu" && Object.FindObjectOfType<TroopBattleMatchingMenu>() != null, 10));
 			lock (client.Servers.Store.Sync)
@@ -170,7 +172,7 @@ public class PvpRaidTests
 			Views.Tap("VisitButton");
 
 			TroopMenu troop = Object.FindObjectsOfType<TroopMenu>().Single(x => x.name.EndsWith("(Clone)"));
-			Assert.Equal(rival.Characters.Select(x => x.CharacterId).OrderBy(x => x), HeroTests.Cards().OrderBy(x => x));
+			Assert.Equal(rival.Characters.Where(x => x.CharacterInfoId != 4).Select(x => x.CharacterId).OrderBy(x => x), HeroTests.Cards().OrderBy(x => x));
 			Assert.False(troop.transform.Find("BottomMenu").gameObject.activeSelf);
 		}
 	}

@@ -112,4 +112,19 @@ public class RuleTableTests
 		Assert.True(0 < rewardItemCount);
 		Assert.NotNull(rules.battles_troop_battle.MakeServerRule().GetField("LeaguesBonuses").GetField("0"));
 	}
+
+	/// <summary>The stand-in server starts from the rules the admin tools would upload: its ServerRules.json is what the client's quests, default characters and monthly attendance rules make.</summary>
+	[Fact]
+	public void ServerRulesFileIsWhatTheClientsRulesMake()
+	{
+		RuleFactory factory = RuleFactory.GetFactory();
+		JSONObject rules = new JSONObject();
+		rules.AddField("quests", AttackOnQuestManager.GetQuestManager().MakeServerRule());
+		rules.AddField("characters_defaults", factory.FindPrefabComponent<rule_characters>("rule_characters").MakeSubRule("defaults"));
+		rules.AddField("events_monthly", Rules.GetRules().events_monthly.MakeServerRule());
+
+		System.Text.Json.Nodes.JsonNode made = System.Text.Json.Nodes.JsonNode.Parse(rules.print());
+		System.Text.Json.Nodes.JsonNode shipped = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "ServerRules.json")));
+		Assert.True(System.Text.Json.Nodes.JsonNode.DeepEquals(made, shipped), made.ToJsonString());
+	}
 }

@@ -182,6 +182,7 @@ public class ShopTests
 		}
 	}
 
+	/// <summary>J88: the store answers the in-app purchase unpaid, and the shop says it failed.</summary>
 	[Fact]
 	public void InAppProductGoesToTheStoreWhichRefusesItUnpaid()
 	{
@@ -195,10 +196,11 @@ public class ShopTests
 			Views.Tap("OkButton");
 
 			Assert.Contains("buyProduct", store.Calls);
+			Assert.True(Menus.Spawned("Dialog_FailedToBuyInAppProduct"));
 			lock (client.Servers.Store.Sync)
 			{
 				Assert.Single(client.Servers.Store.IssuedPayloads);
-				Assert.Empty(Menus.Me(client).Mails);
+				Assert.DoesNotContain(Menus.Me(client).Mails, x => x.ProductId == "Product_Diamond");
 			}
 			Assert.Equal(diamonds, Items("Item_Diamond"));
 		}
@@ -251,7 +253,7 @@ public class ShopTests
 			Assert.True(Menus.Spawned("Dialog_SucceededToBuyInAppProduct"));
 			Assert.Equal(diamonds, Items("Item_Diamond"));
 			lock (client.Servers.Store.Sync)
-				Assert.Empty(Menus.Me(client).Mails);
+				Assert.DoesNotContain(Menus.Me(client).Mails, x => x.ProductId == "Product_Diamond");
 
 			GameObject.Find("GoogleBuyer").SendMessage("OnPurchaseGoogleProduct", "canceled");
 			Assert.True(Menus.Spawned("Dialog_FailedToBuyInAppProduct"));
@@ -269,6 +271,25 @@ public class ShopTests
 			AppleBuyer.GetAppleBuyer().BuyProduct("Product_Diamond");
 
 			Assert.True(Menus.Spawned("Dialog_FailedToBuyInAppProduct"));
+		}
+	}
+
+	/// <summary>J87, J22: an exp boost bought for gold lasts its hour, and the lobby shows the time left.</summary>
+	[Fact]
+	public void BoughtExpBoostShowsItsTimerInTheLobby()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			OpenShop(client, "SwordShopButton");
+
+			Views.Tap("ProductButton", "Product_ExpBoost");
+			Views.Tap("BuyButton");
+			Views.Tap("OkButton");
+			Views.Tap("OkButton");
+			Views.Tap("BackArrowButton");
+
+			Assert.Matches("^(00:59|01:00)$", GameObject.Find("ExpUpTimeText").GetComponent<TextMesh>().text);
+			Assert.Equal(700, Items("Item_Gold"));
 		}
 	}
 }

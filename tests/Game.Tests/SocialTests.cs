@@ -283,7 +283,7 @@ public class SocialTests
 			Views.Tap("FacebookNewsFeedButton");
 
 			lock (client.Servers.Store.Sync)
-				Assert.Equal("ServerProduct", Menus.Me(client).Mails.Single().ProductId);
+				Assert.Contains(Menus.Me(client).Mails, x => x.ProductId == "ServerProduct" && x.Items.Any(i => i.ItemNameId == "Item_Diamond"));
 		}
 	}
 
