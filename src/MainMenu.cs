@@ -663,6 +663,7 @@ public class MainMenu : MonoBehaviour {
 
                 DbCharacterInfo userCharacterInfo = myUserData.FindCharacter(myUserData.DbUserInfo.user_character_id);
                 if (null != userCharacterInfo) {
+                    GuiButtonSetter.SetButtonUserExtendedId(transform, "CharacterButton", myUserData.DbUserInfo.user_character_id.ToString());
                     GameObject characterHeadIconPrefab = GuiCharacterSpawner.SpawnCharacterHeadIcon(userCharacterInfo.CharacterInfoName, userCharacterInfo.star_level);
                     if (null != characterHeadIconPrefab) {
                         characterHeadIconPrefab.name = "CharacterIcon";

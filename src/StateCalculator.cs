@@ -166,7 +166,7 @@ public class StateCalculator
     {
         int hpLevel = characterData.part_levels[(int)HeroHpPwType.HP];
         int pwLevel = characterData.part_levels[(int)HeroHpPwType.PW];
-        return Rules.GetRules().characters_reinforcements.ComputeReinforcementStatus(hpLevel, pwLevel);
+        return Rules.GetRules().characters_reinforcements.ComputeReinforcementStatus(pwLevel, hpLevel);
     }
 
     public static float GetReinforcementHpIncRatio(int reinforcementLevel)

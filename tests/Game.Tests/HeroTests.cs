@@ -278,4 +278,39 @@ public class HeroTests
 			Assert.Equal(("Guard", 1), (knight.socket_skill_id, knight.socket_skill_level));
 		}
 	}
+
+	/// <summary>J13, J63: the lobby's hero button opens the representative hero's details, with its equipped weapon's power, star and icon.</summary>
+	[Fact]
+	public void LobbyHeroButtonOpensTheRepresentativeHeroWithItsWeapon()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			EnterLobby(client, (store, user) =>
+			{
+				StoredWeapon sword = new StoredWeapon { WeaponId = store.NewRowId(), ItemNameId = "Item_Sword", StarLevel = 2 };
+				user.Weapons.Add(sword);
+				Knight(user).WeaponId = sword.WeaponId;
+			});
+
+			Views.Tap("CharacterButton");
+
+			Assert.Equal(("400+0", "40+40"), (Text("CharacterInfoMenu(Clone)", "CharacterLevelInfo/HpText"), Text("CharacterInfoMenu(Clone)", "CharacterLevelInfo/PwText")));
+			Assert.Equal("2", Text("CharacterInfoMenu(Clone)", "EquipInfo/Weapon/Star/NumberText"));
+			Assert.NotNull(GameObject.Find("CharacterInfoMenu(Clone)/EquipInfo/Weapon/WeaponIconSlot/WeaponIcon"));
+		}
+	}
+
+	/// <summary>A hero's power reinforcement raises its power and leaves its health (StateCalculator gave the rule the two levels swapped).</summary>
+	[Fact]
+	public void PowerReinforcementRaisesPowerNotHealth()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			StoredUser me = EnterLobby(client, (store, user) => Knight(user).PartPower = 3);
+			OpenHero(me);
+
+			Assert.Equal("400+0", Text("CharacterInfoMenu(Clone)", "CharacterLevelInfo/HpText"));
+			Assert.Equal("40+6", Text("CharacterInfoMenu(Clone)", "CharacterLevelInfo/PwText"));
+		}
+	}
 }
