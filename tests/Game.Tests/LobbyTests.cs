@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using GameServer;
@@ -101,6 +102,7 @@ public class LobbyTests
 		}
 	}
 
+	/// <summary>J17, J18: the first lobby of a session opens the attendance, then the notice, which pages to its second banner, opens the cafe's page and closes.</summary>
 	[Fact]
 	public void AttendanceAndNoticeOpenOnTheFirstLobbyAndClose()
 	{
@@ -118,7 +120,21 @@ public class LobbyTests
 			Assert.Matches("^\\d\\d:\\d\\d:\\d\\d$", calendar.Find("TopBar/GuideBar/DailyAttendance/NextTimeText").GetComponent<TextMesh>().text);
 			Views.Tap("OkButton");
 			Assert.DoesNotContain("MonthlyAttendanceDialog", Views.Screen());
-			Assert.Contains("NoticeDialog(Clone): OkButton, \"k\"", Views.Screen());
+			Assert.Contains("NoticeDialog(Clone): NextButton, OkButton, NaverCafeButton, \"k\"", Views.Screen());
+			System.IO.TextWriter console = System.Console.Out;
+			System.IO.StringWriter log = new System.IO.StringWriter();
+			System.Console.SetOut(log);
+			try
+			{
+				Views.Tap("NaverCafeButton");
+			}
+			finally
+			{
+				System.Console.SetOut(console);
+			}
+			Assert.Contains("Application.OpenURL: " + Object.FindObjectOfType<NoticeDialog>().NaverCafeUrl, log.ToString());
+			Views.Tap("NextButton");
+			Assert.Contains("NoticeDialog(Clone): OkButton, NaverCafeButton\n", Views.Screen() + "\n");
 			Views.Tap("OkButton");
 			Assert.DoesNotContain("NoticeDialog", Views.Screen());
 
@@ -255,6 +271,28 @@ public class LobbyTests
 			Assert.False(StoryManager.GetStoryManager().IsClearedStory("Story_Enter"));
 			lock (client.Servers.Store.Sync)
 				Assert.False(Menus.Me(client).Storages.ContainsKey("story"));
+		}
+	}
+
+	/// <summary>J22: the lobby stands the week's troop battle leaders on their pedestals and the adventure party on its points.</summary>
+	[Fact]
+	public void LobbyShowsTheTopRankersAndTheParty()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			lock (client.Servers.Store.Sync)
+			{
+				StoredUser ranker = client.Servers.Store.CreateUser("android", "ranker@localhost", string.Empty, "Ranker");
+				(ranker.TroopBattleWin, ranker.TroopBattlePoint) = (2, 30);
+			}
+			Views.EnterLobby(client);
+
+			Transform rankers = GameObject.Find("MainMenu(Clone)/TopRankersStatue/Rankers").transform;
+			Assert.Equal(new[] { true, false, false }, rankers.Cast<Transform>().Select(x => x.gameObject.activeSelf));
+			Assert.Equal("Ranker", rankers.Find("RankerNo1/UserNameText").GetComponent<TextMesh>().text);
+			Assert.Equal("Character_Knight", rankers.Find("RankerNo1/CharacterSlot").GetChild(0).name);
+			Transform points = GameObject.Find("MainMenu(Clone)/BattleInCharacterPoints").transform;
+			Assert.All(points.Cast<Transform>(), x => Assert.NotNull(x.Find("Avatar")));
 		}
 	}
 }
