@@ -155,4 +155,43 @@ public class BookFarmTests
 			Assert.Equal(3, GameObject.Find("FarmMenu(Clone)/SeedSelectionMenu/SeedPanelOrigin/SeedPanel/ItemGroup").transform.childCount);
 		}
 	}
+
+	/// <summary>J116, J119: the book's class buttons list the heroes and the weapons of that class only.</summary>
+	[Fact]
+	public void BookListsHeroesAndWeaponsOfThePickedClass()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			OpenBook(client);
+			Views.Tap("CharacterClassButton", "archer");
+			Assert.Equal(new[] { "Character_Archer" }, Cards("CharacterButton").Select(x => x.Split('.')[0]).Distinct());
+
+			Views.Tap("WeaponBook");
+			Views.Tap("WeaponClassButton", "archer");
+			Assert.Empty(Cards("WeaponButton"));
+			Views.Tap("WeaponClassButton", "knight");
+			Assert.Equal(new[] { "Sword" }, Cards("WeaponButton"));
+		}
+	}
+
+	/// <summary>The shown cards' ids of that button.</summary>
+	static string[] Cards(string buttonId)
+	{
+		return Object.FindObjectsOfType<GuiButton>().Where(x => x.ButtonId == buttonId).Select(x => x.UserExtendId).ToArray();
+	}
+
+	/// <summary>J117: the hero's detail dialog shows its class, origin and description texts.</summary>
+	[Fact]
+	public void HeroDetailDialogShowsTheHerosTexts()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			OpenBook(client);
+			Views.Tap("CharacterButton", "Character_Knight.1");
+
+			Views.Tap("CharacterDetailButton");
+
+			Assert.Contains("\"직업: 기사\", \"출신: 부대\", \"기사 영웅\"", Views.Screen());
+		}
+	}
 }

@@ -292,4 +292,24 @@ public class EquipmentTests
 			Assert.Equal(wolf.CharacterId, GameInfo.GetMyUserData().FindBattleInCreature("adventure_battle").character_id);
 		}
 	}
+
+	/// <summary>J73: a class button lists that class's weapons only; a weapon line's basic button opens the line.</summary>
+	[Fact]
+	public void ClassButtonFiltersTheWeaponsAndTheirLinesOpen()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			StoredWeapon sword = null;
+			HeroTests.EnterLobby(client, (store, user) => sword = Sword(store, user));
+			Views.Tap("EquipmentButton");
+
+			Views.Tap("CharacterClassButton", "archer");
+			Assert.Empty(WeaponLines());
+			Views.Tap("CharacterClassButton", "knight");
+			Assert.Equal(new[] { sword.WeaponId }, WeaponLines());
+
+			Views.Tap("WeaponBasicButton", sword.WeaponId.ToString());
+			Assert.True(GameObject.Find("WeaponGroup").transform.Find("Slots").GetChild(0).Find("State/Expanded").gameObject.activeSelf);
+		}
+	}
 }
