@@ -1,7 +1,9 @@
-// Stand-in for the phone's screen, written for this project: a finger on a drawn button, what the
-// screen shows, and the touch keyboard. The game's own region look-up and hit test decide what a tap
-// hits; this only puts the finger where the button is drawn.
+// Stand-in for the phone's screen, written for this project: a finger on a drawn button, a finger
+// dragged across a touch region, what the screen shows, and the touch keyboard. The game's own
+// region look-up and hit test decide what a tap hits; this only puts the finger where the button
+// is drawn.
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -32,6 +34,51 @@ namespace StandInPlayer
             Input.mousePosition = guiCamera.WorldToScreenPoint(center);
             PressAndRelease("Fire1");
             return true;
+        }
+
+        /// <summary>The frames a drag's finger takes to move.</summary>
+        private const int DragMoveFrames = 6;
+
+        /// <summary>The player's "drag &lt;RegionId&gt; &lt;dx&gt; &lt;dy&gt;"; 0 when the words don't parse.</summary>
+        public static int Drag(string arguments)
+        {
+            string[] words = arguments.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+            float dx, dy;
+            if (words.Length != 3 || float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out dx) == false
+                || float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out dy) == false)
+            {
+                return 0;
+            }
+            return Drag(words[0], dx, dy);
+        }
+
+        /// <summary>
+        /// A finger pressed at the centre of the active touch region of that id (where the GUI camera
+        /// draws it), moved by (dx, dy) GUI units over DragMoveFrames frames and lifted: one touch
+        /// phase a frame from the next frame on. Returns the frames it takes; 0 when no such region
+        /// is on the screen.
+        /// </summary>
+        public static int Drag(string regionId, float dx, float dy)
+        {
+            Camera guiCamera = SceneSystem.GetSystemObject<Camera>("GuiCamera");
+            TouchRegion region = Object.FindObjectsOfType<TouchRegion>().LastOrDefault(x => x.InputButtonName == regionId && x.ActiveRegion);
+            if (guiCamera == null || region == null)
+            {
+                return 0;
+            }
+            Vector3 center = region.GetRegionBounds().center;
+            Vector2 from = guiCamera.WorldToScreenPoint(center);
+            Vector2 to = guiCamera.WorldToScreenPoint(center + new Vector3(dx, dy, 0f));
+            Input.SetTouches(new Touch { position = from, phase = TouchPhase.Began });
+            Vector2 last = from;
+            for (int i = 1; i <= DragMoveFrames; i++)
+            {
+                Vector2 position = from + (to - from) * ((float)i / DragMoveFrames);
+                Input.SetTouches(new Touch { position = position, deltaPosition = position - last, phase = TouchPhase.Moved });
+                last = position;
+            }
+            Input.SetTouches(new Touch { position = to, phase = TouchPhase.Ended });
+            return DragMoveFrames + 2;
         }
 
         /// <summary>The press is seen in the next frame and the release in the frame after.</summary>

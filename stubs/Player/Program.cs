@@ -76,6 +76,14 @@ namespace StandInPlayer
                         }
                         inputFrames = 2;
                     }
+                    else if (words[0] == "drag")
+                    {
+                        inputFrames = Phone.Drag(command.Substring(4));
+                        if (inputFrames == 0)
+                        {
+                            Console.Out.WriteLine("no region " + command.Substring(4).Trim() + " on the screen");
+                        }
+                    }
                     else if (command == "screen")
                     {
                         Console.Out.Write(Phone.Screen());

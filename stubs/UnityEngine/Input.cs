@@ -7,7 +7,7 @@ namespace UnityEngine
     /// Button presses and releases given with SetButton are taken one per button per frame at the
     /// frame's start (NextFrame), so a press and a release given together are seen in two frames:
     /// GetButtonDown in the first, GetButtonUp in the second. Touches given with SetTouches are seen
-    /// during the next frame only.
+    /// one call a frame: the first call's in the next frame, the second's in the frame after, and so on.
     /// </summary>
     public static class Input
     {
@@ -21,7 +21,7 @@ namespace UnityEngine
 
         private static readonly Dictionary<string, Button> buttons = new Dictionary<string, Button>();
 
-        private static Touch[] pendingTouches = new Touch[0];
+        private static readonly Queue<Touch[]> pendingTouches = new Queue<Touch[]>();
 
         private static Touch[] touches = new Touch[0];
 
@@ -40,10 +40,10 @@ namespace UnityEngine
             button.Pending.Enqueue(down);
         }
 
-        /// <summary>The touches seen during the next frame.</summary>
+        /// <summary>The touches seen during one frame: the frame after those of the previous call.</summary>
         public static void SetTouches(params Touch[] nextTouches)
         {
-            pendingTouches = nextTouches ?? new Touch[0];
+            pendingTouches.Enqueue(nextTouches ?? new Touch[0]);
         }
 
         /// <summary>Called by the frame loop at the start of each frame.</summary>
@@ -64,8 +64,7 @@ namespace UnityEngine
                     break;
                 }
             }
-            touches = pendingTouches;
-            pendingTouches = new Touch[0];
+            touches = pendingTouches.Count > 0 ? pendingTouches.Dequeue() : new Touch[0];
         }
 
         /// <summary>Forgets every button, touch and the pointer position.</summary>
@@ -73,7 +72,7 @@ namespace UnityEngine
         {
             buttons.Clear();
             touches = new Touch[0];
-            pendingTouches = new Touch[0];
+            pendingTouches.Clear();
             mousePosition = Vector3.zero;
         }
 
