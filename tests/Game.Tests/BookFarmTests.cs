@@ -155,4 +155,24 @@ public class BookFarmTests
 			Assert.Equal(3, GameObject.Find("FarmMenu(Clone)/SeedSelectionMenu/SeedPanelOrigin/SeedPanel/ItemGroup").transform.childCount);
 		}
 	}
+
+	/// <summary>The weapon dialog closes on its OK after the hero detail dialog (the same dialog region) was open.</summary>
+	[Fact]
+	public void WeaponDialogClosesAfterTheHeroDetailDialog()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			OpenBook(client);
+			Views.Tap("CharacterButton", "Character_Knight.1");
+			Views.Tap("CharacterDetailButton");
+			Views.Tap("OkButton");
+			Views.Tap("BackArrowButton");
+
+			Views.Tap("WeaponBook");
+			Views.Tap("WeaponButton", "Sword");
+			Views.Tap("OkButton");
+
+			Assert.Null(GameObject.Find("WeaponInfoDialog(Clone)"));
+		}
+	}
 }

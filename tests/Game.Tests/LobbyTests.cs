@@ -27,7 +27,7 @@ public class LobbyTests
 		FirstLobbyOfSession(false);
 	}
 
-	static void FirstLobbyOfSession(bool first)
+	internal static void FirstLobbyOfSession(bool first)
 	{
 		foreach (string flag in new[] { "IsFirstNoticeDialog", "IsFirstMonthlyAttendanceDialg" })
 			typeof(MainMenu).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, first);
@@ -255,6 +255,28 @@ public class LobbyTests
 			Assert.False(StoryManager.GetStoryManager().IsClearedStory("Story_Enter"));
 			lock (client.Servers.Store.Sync)
 				Assert.False(Menus.Me(client).Storages.ContainsKey("story"));
+		}
+	}
+
+	/// <summary>The waiting dialog holds the taps while a request runs: a lobby button tapped then does nothing.</summary>
+	[Fact]
+	public void TapWhileARequestRunsDoesNothing()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			lock (client.Servers.Store.Sync)
+			{
+				Assert.True(StandInPlayer.Phone.Tap("Story_Clear_Button"));
+				Engine.RunFrame(0.02f);
+				Engine.RunFrame(0.02f);
+				Assert.True(StandInPlayer.Phone.Tap("SettingButton"));
+				Engine.RunFrame(0.02f);
+				Engine.RunFrame(0.02f);
+			}
+			Menus.Settle();
+
+			Assert.DoesNotContain("SettingDialog", Views.Screen());
 		}
 	}
 }

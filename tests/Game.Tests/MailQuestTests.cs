@@ -190,4 +190,29 @@ public class MailQuestTests
 			Assert.Equal(new[] { "unlockArchivement achievement_slime" }, unlocked);
 		}
 	}
+
+	/// <summary>A box mail accepted in the first lobby of a session (after its attendance and notice dialogs): the item-pick result closes on its OK.</summary>
+	[Fact]
+	public void BoxMailsResultClosesInTheFirstLobby()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			LobbyTests.FirstLobbyOfSession(true);
+			Views.EnterLobby(client);
+			Views.Tap("OkButton");
+			Views.Tap("OkButton");
+			string mail;
+			lock (client.Servers.Store.Sync)
+				mail = client.Servers.Store.SendMail(Menus.Me(client), 0, "admin", "Product_Sword", null, string.Empty).MailId.ToString();
+			Engine.RunFrame(120f);
+			Menus.Settle();
+			Views.Tap("MailButton");
+
+			Views.Tap("AcceptButton", mail);
+			Assert.NotNull(GameObject.Find("Dialog_ItemChoosedResult(Clone)"));
+			Views.Tap("OkButton");
+
+			Assert.Null(GameObject.Find("Dialog_ItemChoosedResult(Clone)"));
+		}
+	}
 }

@@ -99,7 +99,8 @@ public class PvpRaidTests
 	/// <summary>Taps the button once it is enabled (the raid menu enables Start a few frames after the partner shows).</summary>
 	static void TapWhenEnabled(string buttonId)
 	{
-		Assert.True(StandInClient.RunUntil(() => Object.FindObjectsOfType<GuiButton>().Single(x => x.ButtonId == buttonId).IsButtonEnabled()));
+		// The waiting dialog of a request the menu polls with holds the taps while it is up.
+		Assert.True(StandInClient.RunUntil(() => Object.FindObjectsOfType<GuiButton>().Single(x => x.ButtonId == buttonId).IsButtonEnabled() && Object.FindObjectOfType<WaitingServerDialog>() == null));
 		Views.Tap(buttonId);
 	}
 

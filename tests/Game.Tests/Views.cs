@@ -25,6 +25,16 @@ internal static class Views
 		SettleAll();
 	}
 
+	/// <summary>The player's `drag &lt;RegionId&gt; &lt;dx&gt; &lt;dy&gt;`: the frames the finger takes, then the requests answered.</summary>
+	public static void Drag(string regionId, float dx, float dy)
+	{
+		int frames = Phone.Drag(regionId, dx, dy);
+		Assert.True(frames > 0, "no region " + regionId + " on the screen");
+		for (int i = 0; i < frames; i++)
+			Engine.RunFrame(0.02f);
+		SettleAll();
+	}
+
 	/// <summary>The player's `type &lt;text&gt;`, then the requests it leads to answered.</summary>
 	public static void Type(string text)
 	{
@@ -33,12 +43,14 @@ internal static class Views
 		SettleAll();
 	}
 
-	/// <summary>Settles the requests until a settled frame sends no new ones: a menu opened once the requests cleared asks for its own data in its first frames.</summary>
+	/// <summary>Settles the requests until a settled frame sends no new ones (a menu opened once the requests cleared asks for its own data in its first frames), then lets the waiting dialog close.</summary>
 	static void SettleAll()
 	{
 		do
 			Menus.Settle();
 		while (HttpToGameServer.GetRootHttpPacket().GetLastChildPacket() != null);
+		// The waiting dialog closes a frame after the last answer (WaitingServer.Update) and holds the taps until then.
+		StandInClient.RunUntil(() => Object.FindObjectOfType<WaitingServerDialog>() == null, 1);
 	}
 
 	/// <summary>The player's `screen`.</summary>
