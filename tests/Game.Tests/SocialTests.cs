@@ -418,4 +418,53 @@ public class SocialTests
 			Assert.True(StandInClient.RunUntil(() => Views.Screen().Contains("\"Ch.1234\"")));
 		}
 	}
+
+	/// <summary>Two honors received move the list up a line each (their events); the list comes back, so a friend's remove button still removes that friend.</summary>
+	[Fact]
+	public void FriendIsRemovedAfterTwoHonorsReceived()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			StoredUser[] friends = { Player(client, "a"), Player(client, "b"), Player(client, "c") };
+			foreach (StoredUser friend in friends)
+			{
+				Befriend(client, friend);
+				lock (client.Servers.Store.Sync)
+				{
+					Menus.Me(client).Friends[friend.UserId].HonorReceived = true;
+					Menus.Me(client).Friends[friend.UserId].HonorSentMs = UserStore.NowMs();
+				}
+			}
+			Views.Tap("FriendsButton");
+			Views.Tap("HonorReceiveButton", Id(friends[0]));
+			Views.Tap("HonorReceiveButton", Id(friends[1]));
+
+			Views.Tap("FriendRemoveButton", Id(friends[0]));
+			Views.Tap("OkButton");
+
+			lock (client.Servers.Store.Sync)
+				Assert.Empty(friends[0].Friends);
+		}
+	}
+
+	/// <summary>With more friends than the list shows, a drag brings a later line into reach and its honor is sent.</summary>
+	[Fact]
+	public void DraggedListBringsALaterFriendInReach()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			for (int i = 0; i < 6; i++)
+				Befriend(client, Player(client, "f" + i));
+			Views.Tap("FriendsButton");
+			string last = GameObject.Find("FriendListGroup(Clone)").transform.GetChild(5).name.Substring("Friend".Length);
+
+			Views.Drag("FriendButton", 0, 6);
+			Views.Tap("HonorSendButton", last);
+
+			lock (client.Servers.Store.Sync)
+				Assert.True(client.Servers.Store.Find(ulong.Parse(last)).Friends[GameInfo.GetMyUserId()].HonorReceived);
+		}
+	}
 }
