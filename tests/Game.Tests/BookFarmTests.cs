@@ -194,4 +194,24 @@ public class BookFarmTests
 			Assert.Contains("\"직업: 기사\", \"출신: 부대\", \"기사 영웅\"", Views.Screen());
 		}
 	}
+
+	/// <summary>The weapon dialog closes on its OK after the hero detail dialog (the same dialog region) was open.</summary>
+	[Fact]
+	public void WeaponDialogClosesAfterTheHeroDetailDialog()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			OpenBook(client);
+			Views.Tap("CharacterButton", "Character_Knight.1");
+			Views.Tap("CharacterDetailButton");
+			Views.Tap("OkButton");
+			Views.Tap("BackArrowButton");
+
+			Views.Tap("WeaponBook");
+			Views.Tap("WeaponButton", "Sword");
+			Views.Tap("OkButton");
+
+			Assert.Null(GameObject.Find("WeaponInfoDialog(Clone)"));
+		}
+	}
 }

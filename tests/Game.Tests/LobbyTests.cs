@@ -28,7 +28,7 @@ public class LobbyTests
 		FirstLobbyOfSession(false);
 	}
 
-	static void FirstLobbyOfSession(bool first)
+	internal static void FirstLobbyOfSession(bool first)
 	{
 		foreach (string flag in new[] { "IsFirstNoticeDialog", "IsFirstMonthlyAttendanceDialg" })
 			typeof(MainMenu).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, first);
@@ -311,6 +311,28 @@ public class LobbyTests
 			Assert.Equal("Character_Knight", rankers.Find("RankerNo1/CharacterSlot").GetChild(0).name);
 			Transform points = GameObject.Find("MainMenu(Clone)/BattleInCharacterPoints").transform;
 			Assert.All(points.Cast<Transform>(), x => Assert.NotNull(x.Find("Avatar")));
+		}
+	}
+
+	/// <summary>The waiting dialog holds the taps while a request runs: a lobby button tapped then does nothing.</summary>
+	[Fact]
+	public void TapWhileARequestRunsDoesNothing()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			lock (client.Servers.Store.Sync)
+			{
+				Assert.True(StandInPlayer.Phone.Tap("Story_Clear_Button"));
+				Engine.RunFrame(0.02f);
+				Engine.RunFrame(0.02f);
+				Assert.True(StandInPlayer.Phone.Tap("SettingButton"));
+				Engine.RunFrame(0.02f);
+				Engine.RunFrame(0.02f);
+			}
+			Menus.Settle();
+
+			Assert.DoesNotContain("SettingDialog", Views.Screen());
 		}
 	}
 }
