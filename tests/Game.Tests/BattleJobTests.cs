@@ -97,8 +97,9 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// J29-J32, J44, J45: the party and the wave are set up, the party beats the wave on its own and
-	/// catches its drops, and the server settles the gold, the drops and the clear; Next starts the next stage.
+	/// J29-J32, J44-J46: the party and the wave are set up, the party beats the wave on its own and
+	/// catches its drops, and the server settles the gold, the drops and the clear; the result screen
+	/// counts up the gold and the exp and opens the drops in its reward slots; Next starts the next stage.
 	/// </summary>
 	[Fact]
 	public void PartyWinsTheStageAndTheServerSettlesIt()
@@ -106,7 +107,7 @@ public class BattleJobTests
 		using (StandInClient client = new StandInClient())
 		{
 			UnityEngine.Random.seed = 1;
-			client.Servers.Settings.BattleDrops = new List<Grant> { Grant.Item("Item_PotionHp", 1) };
+			client.Servers.Settings.BattleDrops = new List<Grant> { Grant.Item("Item_PotionHp", 2) };
 			GameStage stage = ViewStage(client);
 			List<Character> heroes = stage.GetMyTroop().Characters;
 			List<Character> wave = stage.GetMyEnemyTroop().Characters;
@@ -128,7 +129,7 @@ public class BattleJobTests
 			{
 				Assert.Empty(Menus.Me(client).Battles);
 				Assert.Equal(gold + runtime.monster_gold, Menus.Me(client).GetItem("Item_Gold"));
-				Assert.Equal(potions + runtime.UserCaughtRewardItems.Count, Menus.Me(client).GetItem("Item_PotionHp"));
+				Assert.Equal(potions + 2 * runtime.UserCaughtRewardItems.Count, Menus.Me(client).GetItem("Item_PotionHp"));
 			}
 			Assert.Equal(gold + runtime.monster_gold, GameInfo.GetMyUserData().DbItemInfoList.GetItemCount("Item_Gold"));
 			Assert.Equal(1, GameInfo.GetGameInfo().GetMapCursorGameId().StageIndexId);
@@ -138,6 +139,13 @@ public class BattleJobTests
 				Assert.Equal(0, Menus.Me(client).ClearedIndex["forest"]);
 
 			WaitFor("StageResultNextButton");
+			Transform result = Object.FindObjectOfType<StageEvent_StageResultUi>().transform.Find("ResultDialog/ResultGroup");
+			Func<string, string> text = path => result.Find(path).GetComponent<TextMesh>().text;
+			Assert.True(StandInClient.RunUntil(() => text("GoldEarnedText") == runtime.monster_gold.ToString("N0") && text("UserInfo/ExpText") == "+" + client.Servers.Settings.MonsterExp
+				&& result.Find("Players/Player0/RewardSlots/RewardSlot0/Reward/ItemCount").gameObject.activeSelf), Views.Screen());
+			Assert.True(runtime.UserCaughtRewardItems.Count > 0);
+			for (int i = 0; i < runtime.UserCaughtRewardItems.Count; i++)
+				Assert.Equal("2", text("Players/Player0/RewardSlots/RewardSlot" + i + "/Reward/ItemCount/ItemCountText"));
 			Views.Tap("StageResultNextButton");
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
 			lock (client.Servers.Store.Sync)

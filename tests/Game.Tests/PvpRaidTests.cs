@@ -132,7 +132,7 @@ public class PvpRaidTests
 		return Object.FindObjectOfType<TroopBattleMatchingMenu>();
 	}
 
-	/// <summary>J54, J55, J63: a match shows the opponent; Ready puts him on the right-hand team of the party menu, the fight is won and the result returns to the troop battle menu.</summary>
+	/// <summary>J54, J55, J46, J63: a match shows the opponent; Ready puts him on the right-hand team of the party menu, the fight is won, the result shows the BP won and the record, and returns to the troop battle menu.</summary>
 	[Fact]
 	public void TroopBattleMatchesFightsAndReturnsToItsMenu()
 	{
@@ -152,6 +152,12 @@ public class PvpRaidTests
 
 			BattleJobTests.Kill(GameStage.GetGameStage(), GameStage.GetGameStage().GetMyEnemyTroop().Characters);
 			BattleJobTests.WaitFor("StageResultTroopBattleButton");
+			StageEvent_StageResultUi result = Object.FindObjectOfType<StageEvent_StageResultUi>();
+			string won = "+" + client.Servers.Settings.TroopBattleWinPoint;
+			Assert.True(StandInClient.RunUntil(() => Text(result, "ResultDialog/ResultGroup/UserInfo/LeagueDiffExpText") == won));
+			Assert.Equal(won, Text(result, "ResultDialog/ResultGroup/Winning_Number_Text"));
+			Assert.StartsWith("1", Text(result, "ResultDialog/ResultGroup/WinNumber_Result_Text"));
+			Assert.StartsWith("0", Text(result, "ResultDialog/ResultGroup/LoseNumber_Result_Text"));
 			Views.Tap("StageResultTroopBattleButton");
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu" && Object.FindObjectOfType<TroopBattleMatchingMenu>() != null, 10));
 			lock (client.Servers.Store.Sync)
