@@ -330,27 +330,32 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J48: during the fight a character with lines in the chat schema speaks within the chat cycle.</summary>
+	/// <summary>J48: during the fight a character with lines in the chat schema speaks within the chat cycle; the line shows in his talk bubble.</summary>
 	[Fact]
 	public void CharactersSpeakRandomLinesDuringTheFight()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			GameStage stage = Stage(client);
+			GameStage stage = ViewStage(client);
 			GameInfo.GetGameInfo().Language = "eng";
 			// Nobody falls, so the fight lasts through a whole chat cycle.
 			foreach (Character character in stage.GetMyTroop().Characters.Concat(stage.GetMyEnemyTroop().Characters).Where(x => x != null))
 				character.SetUnbeatable(true);
-			for (int i = 0; i < 160 && GameObject.Find("CharacterTalkBubble") == null; i++)
+			TextMesh line = null;
+			for (int i = 0; i < 160 && line == null; i++)
+			{
 				Engine.RunFrame(0.1f);
-			Transform speaker = GameObject.Find("CharacterTalkBubble").transform;
+				line = Object.FindObjectsOfType<TextMesh>().FirstOrDefault(x => x.text != string.Empty && x.transform.parent.name == "SpeechBubble");
+			}
+			Assert.Contains("\"" + line.text + "\"", Views.Screen());
+			Transform speaker = line.transform;
 			while (speaker.GetComponent<Character>() == null)
 				speaker = speaker.parent;
 			Assert.Contains(speaker.GetComponent<Character>().CharacterGameData.CharacterInfoName, new[] { "Character_Knight", "Character_Goblin" });
 		}
 	}
 
-	/// <summary>J49: an equipped active potion is set out in the stage with the count held and its cool time, ready to use.</summary>
+	/// <summary>J49: an equipped active potion is set out in the stage with the count held and its cool time: its button shows the count, ready to use.</summary>
 	[Fact]
 	public void EquippedPotionIsSetOutWithItsCountAndCoolTime()
 	{
@@ -362,13 +367,18 @@ public class BattleJobTests
 				Menus.Me(client).Items["Item_PotionHp"] = 3;
 				Menus.Me(client).Equipments["Item_PotionHp"] = 1;
 			}
-			GameStage stage = Stage(client);
+			GameStage stage = ViewStage(client);
 
 			InGameActivePotion potion = stage.GetDisplayedActivePotions().Single();
 			Assert.Equal("Item_PotionHp", potion.ActiveItem.name);
 			Assert.Equal(3, potion.ItemCount);
 			Assert.Equal(potion.ActiveItem.CoolTime, potion.CoolTime);
+			Transform button = StagePotionUi.GetStagePotionUi().transform.Find("ActiveItemButtons/ItemButton0");
+			Assert.Equal("3", button.Find("PotionCountText").GetComponent<GuiLetterText>().CurrentText);
+			Assert.Contains("ItemButton0", Views.Screen());
+			Assert.DoesNotContain("ItemButton1", Views.Screen());
 			Assert.False(potion.IsCoolTime());
+			Assert.True(button.GetComponent<GuiButton>().IsButtonEnabled());
 		}
 	}
 
