@@ -175,7 +175,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J33-J35, J37-J39: the stage's buttons as the player taps them: a hero's skill, the creature's skill, a puzzle block, auto play, speed, pause and continue.</summary>
+	/// <summary>J33-J35, J37-J39, J12: the stage's buttons as the player taps them: a hero's skill, the creature's skill, a puzzle block, auto play, speed, pause and continue, quit.</summary>
 	[Fact]
 	public void StageButtonsDriveTheBattle()
 	{
@@ -214,6 +214,8 @@ public class BattleJobTests
 			Assert.Equal(paused, monster.transform.position);
 			Views.Tap("ContinueButton");
 			Assert.True(StandInClient.RunUntil(() => monster == null || monster.transform.position != paused));
+			Views.Tap("QuitButton");
+			Assert.True(Engine.QuitRequested);
 		}
 	}
 
