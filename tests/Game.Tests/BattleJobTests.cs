@@ -97,9 +97,10 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// J29-J32, J44, J45, J96: the party and the wave are set up, the party beats the wave on its own and
+	/// J29-J32, J44-J46, J96: the party and the wave are set up, the party beats the wave on its own and
 	/// catches its drops (the server's soulstone drop), and the server settles the gold, the drops, the clear
-	/// and the quests the kills advanced; Next starts the next stage.
+	/// and the quests the kills advanced; the result screen counts up the gold and the exp and opens the drops
+	/// in its reward slots; Next starts the next stage.
 	/// </summary>
 	[Fact]
 	public void PartyWinsTheStageAndTheServerSettlesIt()
@@ -139,6 +140,13 @@ public class BattleJobTests
 				Assert.Equal(0, Menus.Me(client).ClearedIndex["forest"]);
 
 			WaitFor("StageResultNextButton");
+			Transform result = Object.FindObjectOfType<StageEvent_StageResultUi>().transform.Find("ResultDialog/ResultGroup");
+			Func<string, string> text = path => result.Find(path).GetComponent<TextMesh>().text;
+			Assert.True(StandInClient.RunUntil(() => text("GoldEarnedText") == runtime.monster_gold.ToString("N0") && text("UserInfo/ExpText") == "+" + client.Servers.Settings.MonsterExp
+				&& result.Find("Players/Player0/RewardSlots/RewardSlot0/Reward/StarLevel").gameObject.activeSelf), Views.Screen());
+			Assert.True(runtime.UserCaughtRewardItems.Count > 0);
+			for (int i = 0; i < runtime.UserCaughtRewardItems.Count; i++)
+				Assert.Equal(GameInfo.GetMyUserData().DbSoulstoneList.DbSoulstones[i].star_level.ToString(), text("Players/Player0/RewardSlots/RewardSlot" + i + "/Reward/StarLevel/StarLevelText"));
 			Views.Tap("StageResultNextButton");
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "LoadingScene"));
 			lock (client.Servers.Store.Sync)
@@ -168,7 +176,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J33-J35, J37-J39: the stage's buttons as the player taps them: a hero's skill, the creature's skill (a new user's Wolf), a puzzle block, auto play, speed, pause and continue.</summary>
+	/// <summary>J33-J35, J37-J39, J12: the stage's buttons as the player taps them: a hero's skill, the creature's skill, a puzzle block, auto play, speed, pause and continue, quit.</summary>
 	[Fact]
 	public void StageButtonsDriveTheBattle()
 	{
@@ -206,6 +214,8 @@ public class BattleJobTests
 			Assert.Equal(paused, monster.transform.position);
 			Views.Tap("ContinueButton");
 			Assert.True(StandInClient.RunUntil(() => monster == null || monster.transform.position != paused));
+			Views.Tap("QuitButton");
+			Assert.True(Engine.QuitRequested);
 		}
 	}
 
@@ -322,27 +332,32 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J48: during the fight a character with lines in the chat schema speaks within the chat cycle.</summary>
+	/// <summary>J48: during the fight a character with lines in the chat schema speaks within the chat cycle; the line shows in his talk bubble.</summary>
 	[Fact]
 	public void CharactersSpeakRandomLinesDuringTheFight()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			GameStage stage = Stage(client);
+			GameStage stage = ViewStage(client);
 			GameInfo.GetGameInfo().Language = "eng";
 			// Nobody falls, so the fight lasts through a whole chat cycle.
 			foreach (Character character in stage.GetMyTroop().Characters.Concat(stage.GetMyEnemyTroop().Characters).Where(x => x != null))
 				character.SetUnbeatable(true);
-			for (int i = 0; i < 160 && GameObject.Find("CharacterTalkBubble") == null; i++)
+			TextMesh line = null;
+			for (int i = 0; i < 160 && line == null; i++)
+			{
 				Engine.RunFrame(0.1f);
-			Transform speaker = GameObject.Find("CharacterTalkBubble").transform;
+				line = Object.FindObjectsOfType<TextMesh>().FirstOrDefault(x => x.text != string.Empty && x.transform.parent.name == "SpeechBubble");
+			}
+			Assert.Contains("\"" + line.text + "\"", Views.Screen());
+			Transform speaker = line.transform;
 			while (speaker.GetComponent<Character>() == null)
 				speaker = speaker.parent;
 			Assert.Contains(speaker.GetComponent<Character>().CharacterGameData.CharacterInfoName, new[] { "Character_Knight", "Character_Goblin" });
 		}
 	}
 
-	/// <summary>J49: an equipped active potion is set out in the stage with the count held and its cool time, ready to use.</summary>
+	/// <summary>J49: an equipped active potion is set out in the stage with the count held and its cool time: its button shows the count, ready to use.</summary>
 	[Fact]
 	public void EquippedPotionIsSetOutWithItsCountAndCoolTime()
 	{
@@ -354,13 +369,18 @@ public class BattleJobTests
 				Menus.Me(client).Items["Item_PotionHp"] = 3;
 				Menus.Me(client).Equipments["Item_PotionHp"] = 1;
 			}
-			GameStage stage = Stage(client);
+			GameStage stage = ViewStage(client);
 
 			InGameActivePotion potion = stage.GetDisplayedActivePotions().Single();
 			Assert.Equal("Item_PotionHp", potion.ActiveItem.name);
 			Assert.Equal(3, potion.ItemCount);
 			Assert.Equal(potion.ActiveItem.CoolTime, potion.CoolTime);
+			Transform button = StagePotionUi.GetStagePotionUi().transform.Find("ActiveItemButtons/ItemButton0");
+			Assert.Equal("3", button.Find("PotionCountText").GetComponent<GuiLetterText>().CurrentText);
+			Assert.Contains("ItemButton0", Views.Screen());
+			Assert.DoesNotContain("ItemButton1", Views.Screen());
 			Assert.False(potion.IsCoolTime());
+			Assert.True(button.GetComponent<GuiButton>().IsButtonEnabled());
 		}
 	}
 
