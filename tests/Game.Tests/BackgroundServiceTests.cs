@@ -140,6 +140,9 @@ public class BackgroundServiceTests
 
 			Engine.RunFrame(590f);
 			Assert.False(Engine.QuitRequested);
+			// The server's clock moves with the game's, so a regular check answered now counts down from the same break.
+			lock (client.Servers.Store.Sync)
+				client.Servers.Settings.ServerBreakStartMs -= 590000;
 			Engine.RunFrame(15f);
 			Engine.RunFrame(0.02f);
 			Assert.True(Engine.QuitRequested);
