@@ -54,7 +54,7 @@ namespace StandInPlayer
             return true;
         }
 
-        /// <summary>A line for each active root object: its active buttons' ids and its active texts.</summary>
+        /// <summary>A line for each active root object: its active buttons' ids and its active texts; then the OnGUI buttons drawn.</summary>
         public static string Screen()
         {
             StringBuilder screen = new StringBuilder();
@@ -69,6 +69,10 @@ namespace StandInPlayer
                 {
                     screen.AppendLine(root.name + ": " + string.Join(", ", shown));
                 }
+            }
+            if (GUI.DrawnButtons.Count > 0)
+            {
+                screen.AppendLine("OnGUI: " + string.Join(", ", GUI.DrawnButtons));
             }
             return screen.ToString();
         }

@@ -1,14 +1,17 @@
 // Stand-in for the Unity player, written for this project: it does the host's part and no more. It
-// installs the stand-in Android activity, holds the scene table, loads scene "Start" and runs the
-// frames at about 30 per second until Application.Quit or a typed "quit". Typed commands (one a
-// line on standard input): "tap" = one Fire1 press and release, "tap <ButtonId> [<UserExtendId>]" =
-// a finger on that button (Phone.Tap), "screen" = what the screen shows, "type <text>" = the text
-// into the touch keyboard, "back" = the back key (Cancel), "quit". Debug.Log lines go to standard
-// output as they come.
+// installs the stand-in Android activity, holds the scene table, loads scene "Start" (or the scene
+// named by the first argument that is no option) and runs the frames at about 30 per second until
+// Application.Quit or a typed "quit". Typed commands (one a line on standard input): "tap" = one
+// Fire1 press and release, "tap <ButtonId> [<UserExtendId>]" = a finger on that button (Phone.Tap),
+// "click <label>" = the OnGUI button drawn with that text, "hold <Left|Right|Up|Down> <seconds>" =
+// that key held so long, "screen" = what the screen shows, "type <text>" = the text into the touch
+// keyboard, "back" = the back key (Cancel), "quit". Debug.Log lines go to standard output as they
+// come.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using GooglePlay;
@@ -21,7 +24,8 @@ namespace StandInPlayer
         private const float FrameSeconds = 1f / 30f;
 
         /// <summary>The scenes the code loads by a fixed name; each is built from Resources/Scenes/&lt;name&gt;.</summary>
-        private static readonly string[] SceneNames = { "Start", "MainMenu", "LoadingScene", "CinemaScene", "NetworkReLogin", "ClientVersionUpScene" };
+        private static readonly string[] SceneNames = { "Start", "MainMenu", "LoadingScene", "CinemaScene", "NetworkReLogin", "ClientVersionUpScene",
+            "SkillViewer", "CombinePuzzle", "ScenarioStage", "HttpPacketTest" };
 
         /// <summary>What every stage map scene holds when the map has no scene file of its own.</summary>
         private const string StageMapScene = "StageMap";
@@ -43,16 +47,20 @@ namespace StandInPlayer
             reader.IsBackground = true;
             reader.Start();
 
-            Engine.LoadScene("Start");
+            string startScene = Array.Find(args, x => x.StartsWith("-") == false) ?? "Start";
+            Engine.LoadScene(startScene);
             Stopwatch clock = Stopwatch.StartNew();
             double last = 0;
             int inputFrames = 0;
+            // A held key is released once the clock passes heldUntil; the next command waits for it.
+            string heldKey = null;
+            double heldUntil = 0;
             while (Engine.QuitRequested == false)
             {
                 string command;
                 bool quit = false;
                 // A tap's press and release take the next two frames; the next command waits for them.
-                while (inputFrames == 0 && commands.TryTake(out command))
+                while (inputFrames == 0 && heldKey == null && commands.TryTake(out command))
                 {
                     string[] words = command.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
                     if (words.Length == 0)
@@ -87,6 +95,26 @@ namespace StandInPlayer
                             Console.Out.WriteLine("no keyboard is open");
                         }
                     }
+                    else if (words[0] == "click")
+                    {
+                        string label = command.Substring(5).Trim();
+                        if (GUI.DrawnButtons.Contains(label) == false)
+                        {
+                            Console.Out.WriteLine("no button " + label + " on the screen");
+                        }
+                        else
+                        {
+                            GUI.Click(label);
+                            inputFrames = 2;
+                        }
+                    }
+                    else if (words[0] == "hold" && words.Length == 3 && Array.IndexOf(new[] { "Left", "Right", "Up", "Down" }, words[1]) >= 0
+                        && double.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds))
+                    {
+                        Input.SetButton(words[1], true);
+                        heldKey = words[1];
+                        heldUntil = clock.Elapsed.TotalSeconds + seconds;
+                    }
                     else if (command == "back")
                     {
                         Phone.PressAndRelease("Cancel");
@@ -94,7 +122,7 @@ namespace StandInPlayer
                     }
                     else
                     {
-                        Console.Out.WriteLine("commands: tap, tap <ButtonId> [<UserExtendId>], screen, type <text>, back, quit");
+                        Console.Out.WriteLine("commands: tap, tap <ButtonId> [<UserExtendId>], click <label>, hold <Left|Right|Up|Down> <seconds>, screen, type <text>, back, quit");
                     }
                 }
                 if (quit)
@@ -108,6 +136,12 @@ namespace StandInPlayer
                 if (inputFrames > 0)
                 {
                     inputFrames--;
+                }
+                if (heldKey != null && now >= heldUntil)
+                {
+                    Input.SetButton(heldKey, false);
+                    heldKey = null;
+                    inputFrames = 1;
                 }
 
                 double wait = last + FrameSeconds - clock.Elapsed.TotalSeconds;

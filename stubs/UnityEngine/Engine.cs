@@ -11,8 +11,8 @@ namespace UnityEngine
     /// The runtime the player stand-in and the tests drive. Scenes holds a builder for each scene
     /// name; LoadScene swaps the scene; RunFrame runs one frame:
     /// time and input advance, pending loads are taken up, then Start (for scripts not yet started),
-    /// Update, coroutines, the engine parts (Component.EngineUpdate), LateUpdate, and at the end the
-    /// destroys and a scene load requested during the frame.
+    /// Update, coroutines, the engine parts (Component.EngineUpdate), LateUpdate, OnGUI, and at the
+    /// end the destroys and a scene load requested during the frame.
     /// </summary>
     public static class Engine
     {
@@ -188,6 +188,14 @@ namespace UnityEngine
                         Call(script, "LateUpdate");
                 }
 
+                GUI.BeginFrame();
+                foreach (GameObject each in SceneObjects())
+                {
+                    foreach (MonoBehaviour script in RunningScripts(each, true))
+                        Call(script, "OnGUI");
+                }
+                GUI.EndFrame();
+
                 while (destroyQueue.Count > 0)
                 {
                     Object target = destroyQueue[0];
@@ -251,6 +259,7 @@ namespace UnityEngine
             CurrentScene = null;
             Time.Reset();
             Input.Reset();
+            GUI.Reset();
             Resources.ClearCache();
         }
 
