@@ -38,6 +38,7 @@ public class CombinePuzzle : MonoBehaviour
 		PuzzleBlockPipeComponent = prefabBlockPipe.gameObject.GetComponent<CombinePuzzleBlockPipe>();
 
 		PuzzleBlockPipeComponent.InitializePuzzleBlockPipe();
+		PuzzleBlockPipeComponent.InitializeBlockDeck(0);
 
 
 	}
