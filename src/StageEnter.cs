@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// Entry of a battle stage scene, on the object named "SceneEnter". Once every object of the scene
-/// is awake it builds the stage's interface boxes and controller, registers the cameras and starts
-/// the GameStage. StageGui lets the player leave the stage only while this entry is present.
+/// is awake it builds the stage's interface boxes (when the scene has a StageGuiRoot) and
+/// controller, registers the cameras and starts the GameStage. StageGui lets the player leave the
+/// stage only while this entry is present.
 /// </summary>
 public class StageEnter : MonoBehaviour
 {
@@ -15,7 +16,11 @@ public class StageEnter : MonoBehaviour
             return;
         }
 
-        StageGuiRoot.StaticAttachUiBoxes();
+        // A stage scene without a GUI root (the developers' scenario stage) gets no interface boxes.
+        if (FindObjectOfType<StageGuiRoot>() != null)
+        {
+            StageGuiRoot.StaticAttachUiBoxes();
+        }
 
         // GameStage.InitUserController and StageGui find the pad under this name.
         PrefabFactory prefabFactory = PrefabFactory.GetFactory();

@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Combine puzzle (jobs.md §5): the block pipe as the stand-alone puzzle scene and the battle drive it
-/// (the pipe's layout is built here: Resources has no puzzle prefab), and the simulated puzzle player.
+/// Combine puzzle (jobs.md §5): the stand-alone puzzle scene, the block pipe as the battle drives it
+/// (that pipe's layout is built here), and the simulated puzzle player.
 /// </summary>
 public class PuzzleTests
 {
@@ -44,40 +44,31 @@ public class PuzzleTests
 		return Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.Select(x => x.GetPuzzleBlockCount()).ToList();
 	}
 
-	/// <summary>J51: the puzzle scene's update fills the pipe (fast for the starting blocks); a tap on the head block breaks it.</summary>
+	/// <summary>J51: the stand-alone puzzle scene (its shipped scene file, as `dotnet run --project stubs/Player -- CombinePuzzle` loads it) fills the pipe; `tap PuzzleButton` breaks the head container (not while breaking is paused) and new blocks come.</summary>
 	[Fact]
 	public void PuzzleSceneFillsThePipeAndATapBreaksTheHeadBlock()
 	{
 		using (new StandInClient())
 		{
 			Random.seed = 1;
-			GameObject cameraObject = new GameObject("GuiCamera");
-			cameraObject.tag = "GuiCamera";
-			Camera guiCamera = cameraObject.AddComponent<Camera>();
-			GameObject scene = new GameObject("CombinePuzzle");
-			CombinePuzzleBlockPipe pipe = Pipe(scene.transform, 8);
-			pipe.InitializeBlockDeck(0);
-			CombinePuzzle puzzle = scene.AddComponent<CombinePuzzle>();
-			Engine.RunFrame(0.01f);
-
+			StandInPlayer.Program.RegisterScenes();
+			Engine.LoadScene("CombinePuzzle");
 			for (int i = 0; i < 10; i++)
 				Engine.RunFrame(0.1f);
-			Assert.Equal(3, Blocks().Sum());
-			for (int i = 0; i < 15; i++)
-				Engine.RunFrame(0.1f);
-			Assert.Equal(4, Blocks().Sum());
+			Assert.Equal(5, Blocks().Sum());
 			Assert.All(Blocks(), x => Assert.InRange(x, 1, Trees.Length));
 
 			List<int> before = Blocks();
-			Vector3 head = guiCamera.WorldToScreenPoint(pipe.transform.Find("BlockPositions/Block0").position);
-			GuiButton button = Menus.Button("PuzzleButton");
-			button.SetEventPosition(head.x, head.y);
+			CombinePuzzleBlockPipe pipe = Object.FindObjectOfType<CombinePuzzleBlockPipe>();
 			pipe.PauseBreakingBlock(true);
-			puzzle.OnButton(button, true, null);
-			Assert.Equal(before.Count, Blocks().Count);
+			Views.Tap("PuzzleButton");
+			Assert.Equal(before, Blocks());
 			pipe.PauseBreakingBlock(false);
-			puzzle.OnButton(button, true, null);
-			Assert.Equal(before.Count - 1, Blocks().Count);
+			Views.Tap("PuzzleButton");
+			Assert.Equal(before.Skip(1), Blocks());
+			for (int i = 0; i < 20; i++)
+				Engine.RunFrame(0.1f);
+			Assert.True(Blocks().Sum() > before.Skip(1).Sum());
 		}
 	}
 
