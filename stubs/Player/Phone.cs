@@ -101,7 +101,7 @@ namespace StandInPlayer
             return true;
         }
 
-        /// <summary>A line for each active root object: its active buttons' ids and its active texts (text meshes, then letter texts).</summary>
+        /// <summary>A line for each active root object: its active buttons' ids and its active texts (text meshes, then letter texts); then the OnGUI buttons drawn.</summary>
         public static string Screen()
         {
             StringBuilder screen = new StringBuilder();
@@ -118,6 +118,10 @@ namespace StandInPlayer
                 {
                     screen.AppendLine(root.name + ": " + string.Join(", ", shown));
                 }
+            }
+            if (GUI.DrawnButtons.Count > 0)
+            {
+                screen.AppendLine("OnGUI: " + string.Join(", ", GUI.DrawnButtons));
             }
             return screen.ToString();
         }

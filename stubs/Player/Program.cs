@@ -1,14 +1,18 @@
 // Stand-in for the Unity player, written for this project: it does the host's part and no more. It
-// installs the stand-in Android activity, holds the scene table, loads scene "Start" and runs the
-// frames at about 30 per second until Application.Quit or a typed "quit". Typed commands (one a
-// line on standard input): "tap" = one Fire1 press and release, "tap <ButtonId> [<UserExtendId>]" =
-// a finger on that button (Phone.Tap), "screen" = what the screen shows, "type <text>" = the text
-// into the touch keyboard, "back" = the back key (Cancel), "quit". Debug.Log lines go to standard
-// output as they come. "--account <email>" signs in as that Google account.
+// installs the stand-in Android activity, holds the scene table, loads scene "Start" (or the scene
+// named by the first argument that is no option) and runs the frames at about 30 per second until
+// Application.Quit or a typed "quit". Typed commands (one a line on standard input): "tap" = one
+// Fire1 press and release, "tap <ButtonId> [<UserExtendId>]" = a finger on that button (Phone.Tap),
+// "drag <RegionId> <dx> <dy>" = a finger moved over that region, "click <label>" = the OnGUI button
+// drawn with that text, "hold <Left|Right|Up|Down> <seconds>" = that key held so long, "screen" =
+// what the screen shows, "type <text>" = the text into the touch keyboard, "back" = the back key
+// (Cancel), "quit". Debug.Log lines go to standard output as they come. "--account <email>" signs
+// in as that Google account.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using GooglePlay;
@@ -21,7 +25,8 @@ namespace StandInPlayer
         private const float FrameSeconds = 1f / 30f;
 
         /// <summary>The scenes the code loads by a fixed name; each is built from Resources/Scenes/&lt;name&gt;.</summary>
-        private static readonly string[] SceneNames = { "Start", "MainMenu", "LoadingScene", "CinemaScene", "NetworkReLogin", "ClientVersionUpScene" };
+        private static readonly string[] SceneNames = { "Start", "MainMenu", "LoadingScene", "CinemaScene", "NetworkReLogin", "ClientVersionUpScene",
+            "SkillViewer", "CombinePuzzle", "ScenarioStage", "HttpPacketTest" };
 
         /// <summary>What every stage map scene holds when the map has no scene file of its own.</summary>
         private const string StageMapScene = "StageMap";
@@ -30,9 +35,11 @@ namespace StandInPlayer
         {
             GooglePlayActivity activity = GooglePlayActivity.Install();
             int account = Array.IndexOf(args, "--account");
+            string accountEmail = null;
             if (account >= 0 && account + 1 < args.Length)
             {
-                activity.AccountEmail = args[account + 1];
+                accountEmail = args[account + 1];
+                activity.AccountEmail = accountEmail;
             }
             RegisterScenes();
 
@@ -48,16 +55,20 @@ namespace StandInPlayer
             reader.IsBackground = true;
             reader.Start();
 
-            Engine.LoadScene("Start");
+            string startScene = Array.Find(args, x => x.StartsWith("-") == false && x != accountEmail) ?? "Start";
+            Engine.LoadScene(startScene);
             Stopwatch clock = Stopwatch.StartNew();
             double last = 0;
             int inputFrames = 0;
+            // A held key is released once the clock passes heldUntil; the next command waits for it.
+            string heldKey = null;
+            double heldUntil = 0;
             while (Engine.QuitRequested == false)
             {
                 string command;
                 bool quit = false;
                 // A tap's press and release take the next two frames; the next command waits for them.
-                while (inputFrames == 0 && commands.TryTake(out command))
+                while (inputFrames == 0 && heldKey == null && commands.TryTake(out command))
                 {
                     string[] words = command.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
                     if (words.Length == 0)
@@ -100,6 +111,26 @@ namespace StandInPlayer
                             Console.Out.WriteLine("no keyboard is open");
                         }
                     }
+                    else if (words[0] == "click")
+                    {
+                        string label = command.Substring(5).Trim();
+                        if (GUI.DrawnButtons.Contains(label) == false)
+                        {
+                            Console.Out.WriteLine("no button " + label + " on the screen");
+                        }
+                        else
+                        {
+                            GUI.Click(label);
+                            inputFrames = 2;
+                        }
+                    }
+                    else if (words[0] == "hold" && words.Length == 3 && Array.IndexOf(new[] { "Left", "Right", "Up", "Down" }, words[1]) >= 0
+                        && double.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds))
+                    {
+                        Input.SetButton(words[1], true);
+                        heldKey = words[1];
+                        heldUntil = clock.Elapsed.TotalSeconds + seconds;
+                    }
                     else if (command == "back")
                     {
                         Phone.PressAndRelease("Cancel");
@@ -107,7 +138,7 @@ namespace StandInPlayer
                     }
                     else
                     {
-                        Console.Out.WriteLine("commands: tap, tap <ButtonId> [<UserExtendId>], screen, type <text>, back, quit");
+                        Console.Out.WriteLine("commands: tap, tap <ButtonId> [<UserExtendId>], click <label>, hold <Left|Right|Up|Down> <seconds>, screen, type <text>, back, quit");
                     }
                 }
                 if (quit)
@@ -121,6 +152,12 @@ namespace StandInPlayer
                 if (inputFrames > 0)
                 {
                     inputFrames--;
+                }
+                if (heldKey != null && now >= heldUntil)
+                {
+                    Input.SetButton(heldKey, false);
+                    heldKey = null;
+                    inputFrames = 1;
                 }
 
                 double wait = last + FrameSeconds - clock.Elapsed.TotalSeconds;

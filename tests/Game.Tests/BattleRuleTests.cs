@@ -18,6 +18,8 @@ internal static class BattleRig
 		GameInfo.RebootGameInfo();
 		GameTimer.SetTimeScale(1.0f);
 		GameTimer.SetPause(false);
+		ApplicationConfig.ApplicationName = string.Empty;
+		CharacterMaker.AttachAllSkillsForEditor = false;
 
 		GameObject ai = new GameObject("CharacterAi");
 		ai.AddComponent<CharacterAi>();

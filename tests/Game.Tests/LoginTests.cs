@@ -28,6 +28,9 @@ internal sealed class StandInClient : IDisposable
 		GameInfo.RebootGameInfo();
 		GameInfo.GameIsLogIn = false;
 		ServerTimer.IsInitialized = false;
+		// What the skill viewer's scene sets for the whole program.
+		ApplicationConfig.ApplicationName = string.Empty;
+		CharacterMaker.AttachAllSkillsForEditor = false;
 		AndroidJavaObject.ActivityHandler = null;
 		Servers = StandInServers.Start(versionCode: VersionCode.GetNewVersionCode());
 		GameServerUrl.GetGameServerUrlObject();
