@@ -354,14 +354,14 @@ public class CinemaDialog : DialogBase
     /// </summary>
     public CinemaFamily AddCinemaObjectIdToFamily(string familyId, string cinemaObjectId)
     {
-        // A new family is returned but not added to CinemaFamilies. FindCinemaFamily sees it only
-        // if the caller adds it.
+        // A new family is added to CinemaFamilies, so later steps find it by its id.
         CinemaFamily cinemaFamily = FindCinemaFamily(familyId);
         if (cinemaFamily == null)
         {
             cinemaFamily = new CinemaFamily();
             cinemaFamily.FamilyId = familyId;
             cinemaFamily.CinemaObjectIds.Add(cinemaObjectId);
+            CinemaFamilies.Add(cinemaFamily);
         }
         else
         {

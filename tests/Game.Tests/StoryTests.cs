@@ -119,15 +119,18 @@ public class StoryTests
 		using (new StandInClient())
 		{
 			StorySchema stories = new GameObject("StorySchema").AddComponent<StorySchema>();
-			stories.LoadFromCinemaFactory(CinemaPrefabInfo.STORAGE_TYPE.CHARACTER_STORY);
-			StorySchema.StoryData shipped = ManualFactory.GetFactory().FindPrefabComponent<StorySchema>("StorySchema").StoryList.Single();
-			StorySchema.StoryData built = stories.StoryList.Single();
-			Assert.Equal(shipped.StoryId, built.StoryId);
-			Assert.Equal(shipped.StoryType, built.StoryType);
-			Assert.True(shipped.GameId.IsEqual(built.GameId));
-
-			stories.LoadFromCinemaFactory(CinemaPrefabInfo.STORAGE_TYPE.OWNERLESS_STORY);
-			Assert.Empty(stories.StoryList);
+			foreach ((CinemaPrefabInfo.STORAGE_TYPE storage, string schema) in new[] { (CinemaPrefabInfo.STORAGE_TYPE.CHARACTER_STORY, "StorySchema"), (CinemaPrefabInfo.STORAGE_TYPE.OWNERLESS_STORY, "OwnerlessStorySchema") })
+			{
+				stories.LoadFromCinemaFactory(storage);
+				List<StorySchema.StoryData> shipped = ManualFactory.GetFactory().FindPrefabComponent<StorySchema>(schema).StoryList;
+				Assert.Equal(shipped.Select(x => x.StoryId).OrderBy(x => x), stories.StoryList.Select(x => x.StoryId).OrderBy(x => x));
+				foreach (StorySchema.StoryData built in stories.StoryList)
+				{
+					StorySchema.StoryData listed = shipped.Single(x => x.StoryId == built.StoryId);
+					Assert.Equal(listed.StoryType, built.StoryType);
+					Assert.True(listed.GameId.IsEqual(built.GameId));
+				}
+			}
 			TutorialSchema tutorials = new GameObject("TutorialSchema").AddComponent<TutorialSchema>();
 			tutorials.LoadFromCinemaFactory();
 			Assert.Equal(ManualFactory.GetFactory().FindPrefabComponent<TutorialSchema>("TutorialSchema").TutorialList, tutorials.TutorialList);
@@ -183,5 +186,104 @@ public class StoryTests
 			ServerStorageForClient.GetServerStorageForClient().OnReportedToServer();
 			Assert.Null(ServerStorageForClient.MakeServerReportingSendData());
 		}
+	}
+	/// <summary>Runs frames until the cinema of that story is playing.</summary>
+	static CinemaDialog Playing(string storyId)
+	{
+		CinemaDialog cinema = null;
+		Assert.True(StandInClient.RunUntil(() => (cinema = Object.FindObjectsOfType<CinemaDialog>().FirstOrDefault(x => x.name == storyId)) != null, 15), Views.Screen());
+		return cinema;
+	}
+
+	/// <summary>The cinema holds: two seconds of frames leave it playing.</summary>
+	static void Holds(CinemaDialog cinema)
+	{
+		for (int i = 0; i < 100; i++)
+			Engine.RunFrame(0.02f);
+		Assert.True(cinema != null);
+	}
+
+	/// <summary>Taps NextButton, which lets the cinema end.</summary>
+	static void TapOn(CinemaDialog cinema)
+	{
+		Views.Tap("NextButton");
+		Assert.True(StandInClient.RunUntil(() => cinema == null || cinema.SequenceIndex > 0));
+	}
+
+	/// <summary>
+	/// J124, J125: the second forest stage, started from the lobby, plays its Enter story (the leader and a
+	/// goblin spawned, the leader walked up, both held until NextButton is tapped, then destroyed), its Boss
+	/// story at the boss part and its After story once cleared, each once; the next visit plays the
+	/// ownerless Boss story instead.
+	/// </summary>
+	[Fact]
+	public void SecondForestStagePlaysItsStoriesOnce()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.LogIn();
+			lock (client.Servers.Store.Sync)
+				Menus.Me(client).ClearedIndex["forest"] = 0;
+			Views.EnterLobby(client);
+			StartSecondStage();
+
+			CinemaDialog enter = Playing("adventure_Normal_forest_2_Enter");
+			Holds(enter);
+			Character leader = enter.FindCinemaSpawnedObjectComponent<Character>("LeaderActor");
+			Character foe = enter.FindCinemaSpawnedObjectComponent<Character>("FoeActor");
+			Assert.Equal(-400, leader.transform.position.x, 0);
+			Assert.Equal(GameInfo.GetMyUserData().FindBattleInLeader("adventure_battle").CharacterInfoName, leader.CharacterGameData.CharacterInfoName);
+			Assert.Equal(2, enter.FindCinemaObjects("Actors").Count);
+			TapOn(enter);
+			Assert.True(leader == null && foe == null);
+			GameStage stage = Fight();
+			Kill(stage);
+			CinemaDialog boss = Playing("adventure_Normal_forest_2_Boss");
+			Holds(boss);
+			TapOn(boss);
+			Fight();
+			Kill(stage);
+			BattleJobTests.WaitFor("StageResultHomeButton");
+			Views.Tap("StageResultHomeButton");
+
+			CinemaDialog after = Playing("adventure_Normal_forest_2_After");
+			Assert.Equal("CinemaScene", Engine.CurrentScene);
+			Holds(after);
+			TapOn(after);
+			Assert.True(StandInClient.RunUntil(() => Object.FindObjectOfType<MainMenu>() != null, 10));
+			Assert.Contains("adventure_Normal_forest_2_After", Stored(client, "story"));
+
+			// The next visit: no Enter story; at the boss the ownerless one, as the stage's Boss story is played.
+			Menus.Settle();
+			StartSecondStage();
+			stage = Fight();
+			Assert.Empty(Object.FindObjectsOfType<CinemaDialog>());
+			Kill(stage);
+			CinemaDialog ownerless = Playing("ownerless_adventure_Normal_forest_2_Boss");
+			Holds(ownerless);
+			TapOn(ownerless);
+			Fight();
+			Assert.True(OwnerlessStoryManager.GetOwnerlessStoryManager().IsClearedStory("ownerless_adventure_Normal_forest_2_Boss"));
+		}
+	}
+
+	static void StartSecondStage()
+	{
+		Views.Tap("AdventureBattleButton");
+		Views.Tap("StageEnterButton", "forest.Normal");
+		Views.Tap("MapSelectionButton", "1");
+		Views.Tap("StageStartButton");
+		Views.Tap("StartButton");
+	}
+
+	static GameStage Fight()
+	{
+		Assert.True(StandInClient.RunUntil(() => BattleJobTests.State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
+		return GameStage.GetGameStage();
+	}
+
+	static void Kill(GameStage stage)
+	{
+		BattleJobTests.Kill(stage, stage.GetMyEnemyTroop().Characters);
 	}
 }
