@@ -51,6 +51,10 @@ public class CharacterStateGrabbed : CharacterStateIdle
     private CharacterStateGrabbedParams ThisStateParams;
 
     private float GrabbedReleaseTime;
+    /// <summary>
+    /// The grabber's id, kept for removing the grab spell once the grabber is cleared.
+    /// </summary>
+    private ulong GrabberCharacterId;
 
 
     public override CharacterStateParams OnEnterState()
@@ -155,6 +159,7 @@ public class CharacterStateGrabbed : CharacterStateIdle
 
         // A speed value of 0 freezes the animation for the whole grab duration.
         animSpeedSpell.InitSpellObject("Grab", ThisStateParams.GrabReleaseTime, ThisStateParams.GrabberCharacter);
+        GrabberCharacterId = animSpeedSpell.GetSpellSender();
         animSpeedSpell.InitSpellCycleContext(null);
         animSpeedSpell.SpeedValue = 0.0f;
 
@@ -168,7 +173,7 @@ public class CharacterStateGrabbed : CharacterStateIdle
             return;
         }
 
-        spellManager.RemoveSpellObject(CHARACTER_SPELL_TYPE.SPELL_ANIM_SPEED, "Grab", ThisStateParams.GrabberCharacter.CharacterGameData.character_id);
+        spellManager.RemoveSpellObject(CHARACTER_SPELL_TYPE.SPELL_ANIM_SPEED, "Grab", GrabberCharacterId);
     }
 
     public override CHARACTER_AI_PATTERN GetClassAiPattern() { return CHARACTER_AI_PATTERN.AI_GRABBED; }

@@ -293,32 +293,26 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J47: a battlefield spell set on the stage reaches the characters once its time has run in the fight.</summary>
+	/// <summary>J47: the stage map's battlefield spell (a defence rally) reaches the characters of both teams once its 3 s have run in the fight.</summary>
 	[Fact]
 	public void BattlefieldSpellReachesTheCharactersOnItsTime()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			Skill_Status guard = null;
-			GameStage stage = Stage(client, () =>
-			{
-				guard = new GameObject("Guard").AddComponent<Skill_Status>();
-				guard.SpellTarget = AttackExtender.SPELL_TARGET.ToMe;
-				guard.SpellTime = 100;
-				guard.Status.Add(new Skill_Status.State { Type = STATUS_SPELL_TYPE.Pd, Value = 200 });
-				BattlefieldSpells spells = new GameObject("BattlefieldSpells").AddComponent<BattlefieldSpells>();
-				spells.transform.parent = GameStage.GetGameStage().transform;
-				spells.Spells.Add(new BattlefieldSpells.BattlefieldSpell { AfterTime = 0.5f, SpellObject = guard.gameObject });
-			});
+			GameStage stage = ViewStage(client);
 			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
+			Character goblin = stage.GetMyEnemyTroop().Characters.First(x => x != null);
+			goblin.ApplyBaseStatus(100000, goblin.GetBaseStatus().Pw, goblin.GetBaseStatus().Speed);
 			float defence = hero.GetCurrentCharacterStatus().Pd;
+			float goblinDefence = goblin.GetCurrentCharacterStatus().Pd;
 
-			for (int i = 0; i < 5; i++)
-				Engine.RunFrame(0.05f);
+			for (int i = 0; i < 130; i++)
+				Engine.RunFrame(0.02f);
 			Assert.Equal(defence, hero.GetCurrentCharacterStatus().Pd);
-			for (int i = 0; i < 10; i++)
-				Engine.RunFrame(0.05f);
-			Assert.Equal(defence + 200, hero.GetCurrentCharacterStatus().Pd);
+			for (int i = 0; i < 30; i++)
+				Engine.RunFrame(0.02f);
+			Assert.Equal(defence + 50, hero.GetCurrentCharacterStatus().Pd);
+			Assert.Equal(goblinDefence + 50, goblin.GetCurrentCharacterStatus().Pd);
 		}
 	}
 
@@ -435,6 +429,54 @@ public class BattleJobTests
 			Engine.RunFrame(0.02f);
 			Assert.True(arrow == null || (arrow.transform.position - target.transform.position).magnitude < distance);
 			Assert.True(StandInClient.RunUntil(() => arrow == null));
+		}
+	}
+
+	/// <summary>
+	/// J41 (add-ons): in the first stage's fight the shipped skills' add-ons take effect: the knight's slash
+	/// pushes its victim and gives the knight aggro and anti-stun, the archer's shot slows its victim and
+	/// adds a puzzle block, the magician's bolt heals her and shrinks, slows and marks its victim, the
+	/// goblins' and the Wolf's hit grabs its victim, puts its striker in branch mode and adds to the Wolf's
+	/// creature skill points.
+	/// </summary>
+	[Fact]
+	public void ShippedSkillsAddOnsTakeEffectInTheFight()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.Servers.Settings.StartCreatureInfoId = 4;
+			GameStage stage = ViewStage(client);
+			List<Character> all = stage.GetMyTroop().Characters.Concat(stage.GetMyEnemyTroop().Characters).Where(x => x != null).ToList();
+			foreach (Character goblin in stage.GetMyEnemyTroop().Characters.Where(x => x != null))
+				goblin.ApplyBaseStatus(100000, goblin.GetBaseStatus().Pw, goblin.GetBaseStatus().Speed);
+			stage.GetPuzzleBlockPipe().PauseGeneratingBlock(true);
+			Func<int> blocks = () => Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.Sum(x => x.GetPuzzleBlockCount());
+			int dealt = blocks();
+			Character wolf = all.Single(x => x.CharacterGameData.PrefabCharacterInfo.DefaultRoleType == ROLE_TYPE.ROLE_CREATURE);
+			Character.CharacterOwnedSkill bite = wolf.FindCharacterOnwedSkill(SKILL_ATTACHED_TYPE.SKILL_ATTACHED_SOCKET);
+			float points = bite.AttackPoint;
+			HashSet<string> seen = new HashSet<string>();
+			for (int i = 0; i < 500; i++)
+			{
+				Engine.RunFrame(0.02f);
+				foreach (Character character in all)
+				{
+					string name = character.CharacterGameData.CharacterInfoName.Substring("Character_".Length);
+					foreach (CHARACTER_SPELL_TYPE spell in Enum.GetValues(typeof(CHARACTER_SPELL_TYPE)))
+						if (character.HasSpell(spell))
+							seen.Add(name + " " + spell);
+					if (character.GetAiPattern() == CHARACTER_AI_PATTERN.AI_GRABBED)
+						seen.Add(name + " grabbed");
+				}
+				if (bite.AttackPoint > points && wolf.GetPlayingOwnedSkill() != null && wolf.GetPlayingOwnedSkill().SkillTreeDataPrefab.SkillTreeName == "SkillTree_Wolf_Basic")
+					seen.Add("Wolf points");
+				points = bite.AttackPoint;
+			}
+
+			foreach (string effect in new[] { "Goblin SPELL_FORCE", "Knight SPELL_AGGRO", "Knight SPELL_ANTI_STUN", "Goblin SPELL_STATUS", "Magician SPELL_HEAL",
+				"Goblin SPELL_SCALE", "Goblin SPELL_ANIM_SPEED", "Goblin SPELL_EFFECT", "Goblin SPELL_BRANCH_SKILL", "Knight grabbed", "Goblin grabbed", "Wolf points" })
+				Assert.Contains(effect, seen);
+			Assert.True(blocks() > dealt);
 		}
 	}
 }
