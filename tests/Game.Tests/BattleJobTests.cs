@@ -437,7 +437,7 @@ public class BattleJobTests
 	/// pushes its victim and gives the knight aggro and anti-stun, the archer's shot slows its victim and
 	/// adds a puzzle block, the magician's bolt heals her and shrinks, slows and marks its victim, the
 	/// goblins' and the Wolf's hit grabs its victim, puts its striker in branch mode and adds to the Wolf's
-	/// creature skill points.
+	/// creature skill points. A grab lets go of its victim after its time.
 	/// </summary>
 	[Fact]
 	public void ShippedSkillsAddOnsTakeEffectInTheFight()
@@ -456,9 +456,12 @@ public class BattleJobTests
 			Character.CharacterOwnedSkill bite = wolf.FindCharacterOnwedSkill(SKILL_ATTACHED_TYPE.SKILL_ATTACHED_SOCKET);
 			float points = bite.AttackPoint;
 			HashSet<string> seen = new HashSet<string>();
+			int held = 0, longestHeld = 0;
 			for (int i = 0; i < 500; i++)
 			{
 				Engine.RunFrame(0.02f);
+				held = all.Any(x => x.GetAiPattern() == CHARACTER_AI_PATTERN.AI_GRABBED) ? held + 1 : 0;
+				longestHeld = Math.Max(held, longestHeld);
 				foreach (Character character in all)
 				{
 					string name = character.CharacterGameData.CharacterInfoName.Substring("Character_".Length);
@@ -477,6 +480,8 @@ public class BattleJobTests
 				"Goblin SPELL_SCALE", "Goblin SPELL_ANIM_SPEED", "Goblin SPELL_EFFECT", "Goblin SPELL_BRANCH_SKILL", "Knight grabbed", "Goblin grabbed", "Wolf points" })
 				Assert.Contains(effect, seen);
 			Assert.True(blocks() > dealt);
+			// A grab of 0.3 s lets go of its victim.
+			Assert.InRange(longestHeld, 1, 30);
 		}
 	}
 }

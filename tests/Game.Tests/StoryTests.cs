@@ -4,7 +4,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Cinema, story and tutorial (jobs.md §13). Stories and cinemas are made here and put in their factories, besides the one story Resources ships.</summary>
+/// <summary>Cinema, story and tutorial (jobs.md §13). Stories and cinemas are made here and put in their factories, besides the stories Resources ships.</summary>
 public class StoryTests
 {
 	internal static readonly GameInfo.GameId Stage = new GameInfo.GameId { BattleId = "adventure_battle", ChapterId = "forest", StageIndexId = 0 };
@@ -262,8 +262,9 @@ public class StoryTests
 			CinemaDialog ownerless = Playing("ownerless_adventure_Normal_forest_2_Boss");
 			Holds(ownerless);
 			TapOn(ownerless);
-			Fight();
-			Assert.True(OwnerlessStoryManager.GetOwnerlessStoryManager().IsClearedStory("ownerless_adventure_Normal_forest_2_Boss"));
+			Kill(Fight());
+			BattleJobTests.WaitFor("StageResultHomeButton");
+			Assert.Contains("ownerless_adventure_Normal_forest_2_Boss", Stored(client, "ownerless_story"));
 		}
 	}
 
