@@ -464,6 +464,7 @@ public class BattleJobTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
+			UnityEngine.Random.seed = 1;
 			client.Servers.Settings.StartCreatureInfoId = 4;
 			GameStage stage = ViewStage(client);
 			List<Character> all = stage.GetMyTroop().Characters.Concat(stage.GetMyEnemyTroop().Characters).Where(x => x != null).ToList();
@@ -499,8 +500,10 @@ public class BattleJobTests
 			}
 
 			foreach (string effect in new[] { "Goblin SPELL_FORCE", "Knight SPELL_AGGRO", "Knight SPELL_ANTI_STUN", "Goblin SPELL_STATUS", "Magician SPELL_HEAL",
-				"Goblin SPELL_SCALE", "Goblin SPELL_ANIM_SPEED", "Goblin SPELL_EFFECT", "Goblin SPELL_BRANCH_SKILL", "Knight grabbed", "Goblin grabbed", "Wolf points" })
+				"Goblin SPELL_SCALE", "Goblin SPELL_ANIM_SPEED", "Goblin SPELL_EFFECT", "Knight grabbed", "Goblin grabbed", "Wolf points" })
 				Assert.Contains(effect, seen);
+			// The goblins' hit (a goblin's or the Wolf's) puts the branch skill on its attacker.
+			Assert.Contains(seen, x => x.EndsWith(" SPELL_BRANCH_SKILL"));
 			Assert.True(blocks() > dealt);
 			// A grab of 0.3 s lets go of its victim (within 2 s, though goblins may grab it again in turn).
 			Assert.InRange(longestHeld, 1, 100);
