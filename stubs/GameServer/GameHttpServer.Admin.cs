@@ -272,17 +272,11 @@ namespace GameServer
         /// <summary>The starting heroes and creature of new users (the rule_characters_defaults export).</summary>
         HttpReply DefaultCharactersSet(HttpRequestData request)
         {
-            JsonArray ids = Json.Arr(request.Body, "default_characters");
-            if (ids == null)
+            if (Json.Arr(request.Body, "default_characters") == null)
             {
                 return HttpReply.ParamError;
             }
-            Settings.StartCharacterInfoIds.Clear();
-            foreach (ulong id in Json.U64List(ids))
-            {
-                Settings.StartCharacterInfoIds.Add((int)id);
-            }
-            Settings.StartCreatureInfoId = Json.I32(request.Body, "default_creature_info_id") ?? 0;
+            store.SetStartCharacters(request.Body);
             return HttpReply.Ok;
         }
 

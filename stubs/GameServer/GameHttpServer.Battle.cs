@@ -181,7 +181,6 @@ namespace GameServer
                 // updated_characters only when some changed: the client reads an empty list as none and fails on it.
                 ["killed_result"] = updatedCharacters.Count > 0 ? new JsonObject { ["updated_characters"] = updatedCharacters, ["is_exp_up"] = false } : new JsonObject { ["is_exp_up"] = false },
                 ["user_exp_result"] = new JsonObject { ["user_level"] = user.UserLevel, ["user_exp"] = user.UserExp },
-                ["updated_items"] = user.ItemsArray(),
             };
 
             JsonObject rewarded = new JsonObject();
@@ -201,7 +200,6 @@ namespace GameServer
                         store.Give(user, grant, won);
                     }
                     won.WriteTo(rewarded, user);
-                    reply["updated_items"] = user.ItemsArray();
                 }
                 else
                 {
@@ -214,6 +212,8 @@ namespace GameServer
                 reply["updated_troop_battles"] = new JsonArray(user.TroopBattleRow());
             }
             reply["rewarded_result"] = rewarded;
+            // After every grant of the battle (the gold, the drops, a troop win's reward).
+            reply["updated_items"] = user.ItemsArray();
 
             JsonObject quests = Json.Obj(request.Body, "quests");
             if (quests != null)

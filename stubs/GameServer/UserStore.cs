@@ -82,19 +82,24 @@ namespace GameServer
             JsonObject quests = Json.Obj(rules, "quests");
             QuestSchema = (JsonObject)Json.Obj(quests, "schema").DeepClone();
             QuestSchemaVersion = Json.Str(quests, "schema_version") ?? string.Empty;
-            JsonObject defaults = Json.Obj(rules, "characters_defaults");
-            Settings.StartCharacterInfoIds.Clear();
-            foreach (ulong id in Json.U64List(Json.Arr(defaults, "default_characters")))
-            {
-                Settings.StartCharacterInfoIds.Add((int)id);
-            }
-            Settings.StartCreatureInfoId = Json.I32(defaults, "default_creature_info_id") ?? 0;
+            SetStartCharacters(Json.Obj(rules, "characters_defaults"));
             Settings.MonthlyAttendanceRewards.Clear();
             foreach (JsonNode reward in Json.Arr(Json.Obj(rules, "events_monthly"), "AttendanceRewardList"))
             {
                 string tableType = (Json.Bool(reward, "IsProduct") ?? false) ? "products" : "items";
                 Settings.MonthlyAttendanceRewards.Add(new Grant { TableType = tableType, ItemNameId = Json.Str(reward, "RewardItem"), ItemCount = Json.I32(reward, "ItemCount") ?? 0 });
             }
+        }
+
+        /// <summary>New users' starting heroes and creature from a rule_characters_defaults export (default_characters, default_creature_info_id).</summary>
+        public void SetStartCharacters(JsonNode defaults)
+        {
+            Settings.StartCharacterInfoIds.Clear();
+            foreach (ulong id in Json.U64List(Json.Arr(defaults, "default_characters")))
+            {
+                Settings.StartCharacterInfoIds.Add((int)id);
+            }
+            Settings.StartCreatureInfoId = Json.I32(defaults, "default_creature_info_id") ?? 0;
         }
 
         public static long NowMs()

@@ -81,6 +81,17 @@ namespace StandInPlayer
             return DragMoveFrames + 2;
         }
 
+        /// <summary>The player's "click &lt;label&gt;": the OnGUI button drawn with that text is pressed in the next frame; false when none is drawn.</summary>
+        public static bool Click(string label)
+        {
+            if (GUI.DrawnButtons.Contains(label) == false)
+            {
+                return false;
+            }
+            GUI.Click(label);
+            return true;
+        }
+
         /// <summary>The press is seen in the next frame and the release in the frame after.</summary>
         public static void PressAndRelease(string button)
         {

@@ -114,14 +114,13 @@ namespace StandInPlayer
                     else if (words[0] == "click")
                     {
                         string label = command.Substring(5).Trim();
-                        if (GUI.DrawnButtons.Contains(label) == false)
+                        if (Phone.Click(label))
                         {
-                            Console.Out.WriteLine("no button " + label + " on the screen");
+                            inputFrames = 2;
                         }
                         else
                         {
-                            GUI.Click(label);
-                            inputFrames = 2;
+                            Console.Out.WriteLine("no button " + label + " on the screen");
                         }
                     }
                     else if (words[0] == "hold" && words.Length == 3 && Array.IndexOf(new[] { "Left", "Right", "Up", "Down" }, words[1]) >= 0

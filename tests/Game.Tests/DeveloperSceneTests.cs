@@ -23,8 +23,7 @@ public class DeveloperSceneTests
 	/// <summary>The player's `click &lt;label&gt;`: the OnGUI button drawn with that text, and the two frames after.</summary>
 	static void Click(string label)
 	{
-		Assert.True(GUI.DrawnButtons.Contains(label), "no button " + label + " on the screen:\n" + Phone.Screen());
-		GUI.Click(label);
+		Assert.True(Phone.Click(label), "no button " + label + " on the screen:\n" + Phone.Screen());
 		Engine.RunFrame(0.02f);
 		Engine.RunFrame(0.02f);
 	}
