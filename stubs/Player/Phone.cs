@@ -5,6 +5,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -112,19 +113,22 @@ namespace StandInPlayer
             return true;
         }
 
-        /// <summary>A line for each active root object: its active buttons' ids and its active texts (text meshes, then letter texts); then the OnGUI buttons drawn.</summary>
+        /// <summary>A line for each active root object: its active buttons' ids and its active texts (text meshes, then letter texts, then damage numbers); then the OnGUI buttons drawn.</summary>
         public static string Screen()
         {
             StringBuilder screen = new StringBuilder();
             GuiButton[] buttons = Object.FindObjectsOfType<GuiButton>();
             TextMesh[] texts = Object.FindObjectsOfType<TextMesh>();
             GuiLetterText[] letterTexts = Object.FindObjectsOfType<GuiLetterText>();
+            DamageNumberText[] numbers = Object.FindObjectsOfType<DamageNumberText>();
+            FieldInfo number = typeof(DamageNumberText).GetField("NumberText", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (GameObject root in Object.FindObjectsOfType<GameObject>().Where(x => x.transform.parent == null))
             {
                 List<string> shown = buttons.Where(x => x.transform.root == root.transform)
                     .Select(x => string.IsNullOrEmpty(x.UserExtendId) ? x.ButtonId : x.ButtonId + " " + x.UserExtendId).ToList();
                 shown.AddRange(texts.Where(x => x.transform.root == root.transform && x.text != string.Empty).Select(x => "\"" + x.text + "\""));
                 shown.AddRange(letterTexts.Where(x => x.transform.root == root.transform && x.CurrentText != string.Empty).Select(x => "\"" + x.CurrentText + "\""));
+                shown.AddRange(numbers.Where(x => x.transform.root == root.transform).Select(x => "\"" + number.GetValue(x) + "\""));
                 if (shown.Count > 0)
                 {
                     screen.AppendLine(root.name + ": " + string.Join(", ", shown));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -375,6 +376,17 @@ public class BattleJobTests
 			Assert.DoesNotContain("ItemButton1", Views.Screen());
 			Assert.False(potion.IsCoolTime());
 			Assert.True(button.GetComponent<GuiButton>().IsButtonEnabled());
+		}
+	}
+
+	/// <summary>J41: the fight's hits show their damage numbers on the screen, under the damage text manager.</summary>
+	[Fact]
+	public void HitsShowTheirDamageNumbers()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			ViewStage(client);
+			Assert.True(StandInClient.RunUntil(() => Regex.IsMatch(Views.Screen(), "DamageTextManager\\(Clone\\): \"[0-9]+\""), 10), Views.Screen());
 		}
 	}
 
