@@ -97,11 +97,12 @@ public class BookFarmTests
 		}
 	}
 
-	/// <summary>The lobby with the shipped story cleared and reported (as its battle does), then the book's story tab.</summary>
-	static void OpenClearedStory(StandInClient client)
+	/// <summary>The lobby with the shipped stories cleared and reported (as their battles do), then the book's story tab.</summary>
+	static void OpenClearedStory(StandInClient client, params string[] stories)
 	{
 		Views.EnterLobby(client);
-		Assert.True(StoryManager.GetStoryManager().ClearStory(Story));
+		foreach (string story in stories)
+			Assert.True(StoryManager.GetStoryManager().ClearStory(story));
 		StoryManager.GetStoryManager().OnReportedToServer();
 		Views.Tap("BookButton");
 		Views.Tap("ScenarioBook");
@@ -112,7 +113,7 @@ public class BookFarmTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			OpenClearedStory(client);
+			OpenClearedStory(client, Story);
 
 			Views.Tap("ScenarioPlayButton", Story);
 
@@ -124,12 +125,33 @@ public class BookFarmTests
 		}
 	}
 
+	/// <summary>J120: the forest chapter lists the second forest stage once its three stories are seen, and replays them in turn.</summary>
+	[Fact]
+	public void ForestChapterReplaysTheSecondForestStagesStories()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			OpenClearedStory(client, "adventure_Normal_forest_2_Enter", "adventure_Normal_forest_2_Boss", "adventure_Normal_forest_2_After");
+			Views.Tap("ChapterButton", "forest");
+
+			Views.Tap("ScenarioPlayButton", "adventure_Normal_forest_2_Enter");
+
+			foreach ((string story, string line) in new[] { ("Enter", "player: 고블린들이 이 숲을 지키고 있다. 몰아내자!"), ("Boss", "고블린: 아무도 내 숲에서 못 나간다!"), ("After", "player: 고블린들이 물러갔다. 숲이 다시 조용해졌다.") })
+			{
+				CinemaDialog cinema = StoryTests.Playing("adventure_Normal_forest_2_" + story);
+				StoryTests.Holds(cinema, line);
+				StoryTests.TapOn(cinema);
+			}
+			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu" && Object.FindObjectOfType<BookMenu>() != null, 10));
+		}
+	}
+
 	[Fact]
 	public void ClearedStoryIsResetAndSavedAsUnplayed()
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			OpenClearedStory(client);
+			OpenClearedStory(client, Story);
 
 			Views.Tap("ScenarioTrashButton", Story);
 

@@ -149,13 +149,13 @@ public class StoryTests
 		using (StandInClient client = new StandInClient())
 		{
 			client.LogIn();
-			Cinema("Tutorial_UpgradeSkill", "Upgrade your skill.");
 			GameInfo.GetMyUserData().DbCharacterInfoList.DbCharacterInfos.First(x => x.character_type == 0).star_level = 2;
 
 			new GameObject("MainMenu").AddComponent<MainMenu>();
 			Menus.Settle();
 
 			Assert.Single(Object.FindObjectsOfType<CinemaDialog>());
+			Assert.True(StandInClient.RunUntil(() => Views.Screen().Contains("\"player님, 영웅의 등급이 올랐습니다. 스킬 메뉴에서 스킬을 강화해 보세요.\"")), Views.Screen());
 			Assert.Equal("{\"Version\":1,\"Contents\":[\"Tutorial_NewUser\",\"Tutorial_UpgradeSkill\"]}", Stored(client, "tutorial"));
 			Assert.Equal(string.Empty, TutorialManager.GetTutorialManager().FindTutorialOnMainMenu());
 		}
@@ -188,23 +188,25 @@ public class StoryTests
 		}
 	}
 	/// <summary>Runs frames until the cinema of that story is playing.</summary>
-	static CinemaDialog Playing(string storyId)
+	internal static CinemaDialog Playing(string storyId)
 	{
 		CinemaDialog cinema = null;
 		Assert.True(StandInClient.RunUntil(() => (cinema = Object.FindObjectsOfType<CinemaDialog>().FirstOrDefault(x => x.name == storyId)) != null, 15), Views.Screen());
 		return cinema;
 	}
 
-	/// <summary>The cinema holds: two seconds of frames leave it playing.</summary>
-	static void Holds(CinemaDialog cinema)
+	/// <summary>The cinema's line shows, and two seconds of frames leave it playing with its line on the screen.</summary>
+	internal static void Holds(CinemaDialog cinema, string line)
 	{
+		Assert.True(StandInClient.RunUntil(() => Views.Screen().Contains("\"" + line + "\"")), Views.Screen());
 		for (int i = 0; i < 100; i++)
 			Engine.RunFrame(0.02f);
 		Assert.True(cinema != null);
+		Assert.Contains("\"" + line + "\"", Views.Screen());
 	}
 
 	/// <summary>Taps NextButton, which lets the cinema end.</summary>
-	static void TapOn(CinemaDialog cinema)
+	internal static void TapOn(CinemaDialog cinema)
 	{
 		Views.Tap("NextButton");
 		Assert.True(StandInClient.RunUntil(() => cinema == null || cinema.SequenceIndex > 0));
@@ -212,7 +214,7 @@ public class StoryTests
 
 	/// <summary>
 	/// J124, J125: the second forest stage, started from the lobby, plays its Enter story (the leader and a
-	/// goblin spawned, the leader walked up, both held until NextButton is tapped, then destroyed), its Boss
+	/// goblin spawned, the leader walked up, its line shown, both held until NextButton is tapped, then destroyed), its Boss
 	/// story at the boss part and its After story once cleared, each once; the next visit plays the
 	/// ownerless Boss story instead.
 	/// </summary>
@@ -228,7 +230,7 @@ public class StoryTests
 			StartSecondStage();
 
 			CinemaDialog enter = Playing("adventure_Normal_forest_2_Enter");
-			Holds(enter);
+			Holds(enter, "player: 고블린들이 이 숲을 지키고 있다. 몰아내자!");
 			Character leader = enter.FindCinemaSpawnedObjectComponent<Character>("LeaderActor");
 			Character foe = enter.FindCinemaSpawnedObjectComponent<Character>("FoeActor");
 			Assert.Equal(-400, leader.transform.position.x, 0);
@@ -239,7 +241,7 @@ public class StoryTests
 			GameStage stage = Fight();
 			Kill(stage);
 			CinemaDialog boss = Playing("adventure_Normal_forest_2_Boss");
-			Holds(boss);
+			Holds(boss, "고블린: 아무도 내 숲에서 못 나간다!");
 			TapOn(boss);
 			Fight();
 			Kill(stage);
@@ -248,7 +250,7 @@ public class StoryTests
 
 			CinemaDialog after = Playing("adventure_Normal_forest_2_After");
 			Assert.Equal("CinemaScene", Engine.CurrentScene);
-			Holds(after);
+			Holds(after, "player: 고블린들이 물러갔다. 숲이 다시 조용해졌다.");
 			TapOn(after);
 			Assert.True(StandInClient.RunUntil(() => Object.FindObjectOfType<MainMenu>() != null, 10));
 			Assert.Contains("adventure_Normal_forest_2_After", Stored(client, "story"));
@@ -260,7 +262,7 @@ public class StoryTests
 			Assert.Empty(Object.FindObjectsOfType<CinemaDialog>());
 			Kill(stage);
 			CinemaDialog ownerless = Playing("ownerless_adventure_Normal_forest_2_Boss");
-			Holds(ownerless);
+			Holds(ownerless, "커다란 고블린이 길을 막아선다!");
 			TapOn(ownerless);
 			Kill(Fight());
 			BattleJobTests.WaitFor("StageResultHomeButton");
