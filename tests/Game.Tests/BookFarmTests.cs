@@ -132,7 +132,7 @@ public class BookFarmTests
 		using (StandInClient client = new StandInClient())
 		{
 			OpenClearedStory(client, "adventure_Normal_forest_2_Enter", "adventure_Normal_forest_2_Boss", "adventure_Normal_forest_2_After");
-			Views.Tap("ChapterButton", "forest");
+			Views.Tap("ChapterButton", "ScenarioId_forest");
 
 			Views.Tap("ScenarioPlayButton", "adventure_Normal_forest_2_Enter");
 
