@@ -34,6 +34,12 @@ public class EquipmentTests
 		return GameObject.Find("SoulstoneGroup").transform.Find("Slots").Cast<Transform>().Select(x => ulong.Parse(x.Find("SoulstoneButton").GetComponent<GuiButton>().UserExtendId)).ToArray();
 	}
 
+	/// <summary>The weapon lines' line of the screen.</summary>
+	static string WeaponLine()
+	{
+		return Views.Screen().Split('\n').Single(x => x.StartsWith("WeaponGroup:")).TrimEnd();
+	}
+
 	static string Text(string path)
 	{
 		return HeroTests.Text("EquipmentMenu(Clone)", "TabMenuBodies/" + path);
@@ -310,6 +316,30 @@ public class EquipmentTests
 
 			Views.Tap("WeaponBasicButton", sword.WeaponId.ToString());
 			Assert.True(GameObject.Find("WeaponGroup").transform.Find("Slots").GetChild(0).Find("State/Expanded").gameObject.activeSelf);
+		}
+	}
+
+	/// <summary>J73: a weapon line shows its attack power, speed and options, expanded and picked for selling; a soulstone class button lists that class's stones only.</summary>
+	[Fact]
+	public void WeaponLineShowsItsStatsAndSoulstonesAreFilteredByClass()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			StoredWeapon sword = null;
+			StoredSoulstone attack = null;
+			HeroTests.EnterLobby(client, (store, user) => { sword = Sword(store, user); attack = Soulstone(store, user, WEAPON_STATE_TYPE.Pw); Soulstone(store, user); });
+			GameInfo.GetGameInfo().Language = "eng"; // the player's device language, the one the option texts are written in
+			Views.Tap("EquipmentButton");
+
+			Views.Tap("WeaponBasicButton", sword.WeaponId.ToString());
+			Assert.EndsWith("\"Sword\", \"10\", \"1\", \"attack\", \"Power +3\", \"attack\", \"Power +10\", \"socket\", \"+0\"", WeaponLine());
+			Views.Tap("DecompositionModeButton");
+			Views.Tap("WeaponSelectionButton", sword.WeaponId.ToString());
+			Assert.Equal("WeaponGroup: WeaponSelectionButton " + sword.WeaponId + ", \"attack\", \"Power +3\", \"attack\", \"Power +10\", \"socket\", \"+0\"", WeaponLine());
+
+			Views.Tap("SoulstoneTabButton");
+			Views.Tap("SoulstoneClassButton", "attack");
+			Assert.Equal(new[] { attack.SoulstoneId }, SoulstoneLines());
 		}
 	}
 }
