@@ -167,6 +167,7 @@ public class EquipmentTests
 			Views.Tap("EquipmentButton");
 
 			Views.Tap("WeaponNumberPlusButton");
+			Assert.Contains("무기 슬롯을 5칸", Views.Screen());
 			Views.Tap("OkButton");
 			Assert.Equal(35, me.MaxWeapons);
 			Assert.Equal("0/35", Text("WeaponTab/WeaponNumberPlusButton/NumberText"));
