@@ -336,7 +336,7 @@ public class EquipmentTests
 			Assert.EndsWith("\"Sword\", \"10\", \"1\", \"attack\", \"Power +3\", \"attack\", \"Power +10\", \"socket\", \"+0\"", WeaponLine());
 			Views.Tap("DecompositionModeButton");
 			Views.Tap("WeaponSelectionButton", sword.WeaponId.ToString());
-			Assert.Equal("WeaponGroup: WeaponSelectionButton " + sword.WeaponId + ", \"attack\", \"Power +3\", \"attack\", \"Power +10\", \"socket\", \"+0\"", WeaponLine());
+			Assert.Equal("WeaponGroup: WeaponSelectionButton " + sword.WeaponId + ", \"1\", \"attack\", \"Power +3\", \"attack\", \"Power +10\", \"socket\", \"+0\"", WeaponLine());
 
 			Views.Tap("SoulstoneTabButton");
 			Views.Tap("SoulstoneClassButton", "attack");
