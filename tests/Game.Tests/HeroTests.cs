@@ -279,6 +279,21 @@ public class HeroTests
 		}
 	}
 
+	/// <summary>The skill menu shows each skill line's name: the hero's main skill and its class's socket skill.</summary>
+	[Fact]
+	public void SkillMenuShowsTheSkillsNames()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			EnterLobby(client);
+			GameInfo.GetGameInfo().Language = "eng"; // the player's device language (StartSceneAnimation), the one the skills are named in
+			Views.Tap("SkillButton");
+			Views.Tap("TabButton.knight");
+			Assert.Contains("\"Slash\"", Views.Screen());
+			Assert.Contains("\"Guard\"", Views.Screen());
+		}
+	}
+
 	/// <summary>J13, J63: the lobby's hero button opens the representative hero's details, with its equipped weapon's power, star and icon.</summary>
 	[Fact]
 	public void LobbyHeroButtonOpensTheRepresentativeHeroWithItsWeapon()

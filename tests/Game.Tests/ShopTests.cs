@@ -197,6 +197,7 @@ public class ShopTests
 
 			Assert.Contains("buyProduct", store.Calls);
 			Assert.True(Menus.Spawned("Dialog_FailedToBuyInAppProduct"));
+			Assert.Contains("\"The purchase failed.\"", Views.Screen());
 			lock (client.Servers.Store.Sync)
 			{
 				Assert.Single(client.Servers.Store.IssuedPayloads);

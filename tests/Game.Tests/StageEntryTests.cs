@@ -62,6 +62,18 @@ public class StageEntryTests
 		}
 	}
 
+	/// <summary>The party menu shows the party's creature, the Wolf of a new user.</summary>
+	[Fact]
+	public void PartyShowsItsCreature()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			OpenParty();
+			Assert.Contains("\"Wolf\"", Views.Screen());
+		}
+	}
+
 	/// <summary>J24: the map opens the stage after the cleared one and focuses it; another open stage can be picked instead.</summary>
 	[Fact]
 	public void MapFocusesTheStageAfterTheClearedOne()
