@@ -163,11 +163,11 @@ namespace GameServer
                 string message = Json.Str(mailEvent, "mail_message") ?? string.Empty;
                 if (Json.Bool(mailEvent, "IsProduct") ?? false)
                 {
-                    store.SendMail(user, 0, string.Empty, itemId, null, message);
+                    store.SendMail(user, Settings.GameMailFromId, Settings.GameMailFromName, itemId, null, message);
                 }
                 else
                 {
-                    store.SendMail(user, 0, string.Empty, "ServerProduct", new List<Grant> { Grant.Item(itemId, Json.I32(mailEvent, "ItemCount") ?? 1) }, message);
+                    store.SendMail(user, Settings.GameMailFromId, Settings.GameMailFromName, "ServerProduct", new List<Grant> { Grant.Item(itemId, Json.I32(mailEvent, "ItemCount") ?? 1) }, message);
                 }
                 sent += 1;
             }

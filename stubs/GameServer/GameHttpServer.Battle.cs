@@ -104,8 +104,8 @@ namespace GameServer
 
         /// <summary>
         /// Settles a battle begun by /battle/start: the caught drops, the gold of the monsters killed,
-        /// the experience of a cleared battle, the troop battle record and win reward, and the quest and storage
-        /// reports sent along.
+        /// the experience of a cleared battle (the heroes' ExpBoostFactor times with an unexpired exp boost),
+        /// the troop battle record and win reward, and the quest and storage reports sent along.
         /// </summary>
         HttpReply BattleEnd(HttpRequestData request)
         {
@@ -142,6 +142,8 @@ namespace GameServer
             int gold = (int)Math.Ceiling(runtime.MonsterGold * killedRatio);
             user.Items[Settings.GoldItem] = user.GetItem(Settings.GoldItem) + gold;
 
+            long expBoostEndMs;
+            bool expUp = user.LifetimeItems.TryGetValue(Settings.ExpBoostItem, out expBoostEndMs) && UserStore.NowMs() < expBoostEndMs;
             JsonArray updatedCharacters = new JsonArray();
             if (cleared)
             {
@@ -167,7 +169,7 @@ namespace GameServer
                         StoredCharacter character = user.FindCharacter(characterId);
                         if (character != null)
                         {
-                            character.CharExp += runtime.MonsterExp;
+                            character.CharExp += expUp ? runtime.MonsterExp * Settings.ExpBoostFactor : runtime.MonsterExp;
                             updatedCharacters.Add(user.CharacterRow(character));
                         }
                     }
@@ -179,7 +181,7 @@ namespace GameServer
                 ["res_result"] = "ok",
                 ["dropped_result"] = dropped.WriteTo(new JsonObject(), user),
                 // updated_characters only when some changed: the client reads an empty list as none and fails on it.
-                ["killed_result"] = updatedCharacters.Count > 0 ? new JsonObject { ["updated_characters"] = updatedCharacters, ["is_exp_up"] = false } : new JsonObject { ["is_exp_up"] = false },
+                ["killed_result"] = updatedCharacters.Count > 0 ? new JsonObject { ["updated_characters"] = updatedCharacters, ["is_exp_up"] = expUp } : new JsonObject { ["is_exp_up"] = expUp },
                 ["user_exp_result"] = new JsonObject { ["user_level"] = user.UserLevel, ["user_exp"] = user.UserExp },
             };
 

@@ -1,6 +1,7 @@
 // Stand-in for the game's servers, written for this project: character growth, skills, selling
 // and weapon equipping.
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -39,7 +40,7 @@ namespace GameServer
 
         /// <summary>
         /// Pays for one try on a part (part_type names the power or the health part): it goes up a
-        /// level with ReinforcementUpChance, else stays.
+        /// level with the Probability that the reinforcements rule gives the next level, else stays.
         /// </summary>
         HttpReply CharactersReinforcementRoll(HttpRequestData request)
         {
@@ -64,8 +65,9 @@ namespace GameServer
             {
                 return HttpReply.Error;
             }
-            bool up = store.Random.NextDouble() < Settings.ReinforcementUpChance;
             int level = power ? character.PartPower : character.PartHealth;
+            JsonObject next = Json.Obj(Json.Obj(Json.Obj(store.Rules, "characters_reinforcements"), "ReinforcementLevels"), (level + 1).ToString(CultureInfo.InvariantCulture));
+            bool up = store.Random.NextDouble() < (Json.F64(next, "Probability") ?? 0);
             if (up)
             {
                 level += 1;

@@ -467,7 +467,7 @@ namespace GameServer
             if (past >= Settings.FacebookShareIntervalMs)
             {
                 user.FacebookShareMs = now;
-                store.SendMail(user, 0, string.Empty, "ServerProduct", Settings.FacebookShareReward, string.Empty);
+                store.SendMail(user, Settings.GameMailFromId, Settings.GameMailFromName, "ServerProduct", Settings.FacebookShareReward, string.Empty);
                 return HttpReply.Json(new JsonObject { ["is_generated"] = true, ["past_time"] = 0 });
             }
             return HttpReply.Json(new JsonObject { ["is_generated"] = false, ["past_time"] = past });

@@ -223,12 +223,12 @@ namespace GameServer
                 {
                     for (int i = 0; i < Math.Max(1, reward.ItemCount); ++i)
                     {
-                        store.SendMail(user, 0, string.Empty, reward.ItemNameId, null, string.Empty);
+                        store.SendMail(user, Settings.GameMailFromId, Settings.GameMailFromName, reward.ItemNameId, null, string.Empty);
                     }
                 }
                 else
                 {
-                    store.SendMail(user, 0, string.Empty, "ServerProduct", new List<Grant> { reward }, string.Empty);
+                    store.SendMail(user, Settings.GameMailFromId, Settings.GameMailFromName, "ServerProduct", new List<Grant> { reward }, string.Empty);
                 }
             }
             return true;
@@ -246,14 +246,14 @@ namespace GameServer
                 user.ReceivedEvents.Add(gameEvent.EventFullId);
                 if (!string.IsNullOrEmpty(gameEvent.RewardItemId) && gameEvent.RewardItemCount > 0)
                 {
-                    store.SendMail(user, 0, string.Empty, "ServerProduct",
+                    store.SendMail(user, Settings.GameMailFromId, Settings.GameMailFromName, "ServerProduct",
                         new List<Grant> { Grant.Item(gameEvent.RewardItemId, gameEvent.RewardItemCount) }, gameEvent.MailMessage);
                 }
                 if (!string.IsNullOrEmpty(gameEvent.RewardProductId))
                 {
                     for (int i = 0; i < Math.Max(1, gameEvent.RewardProductCount); ++i)
                     {
-                        store.SendMail(user, 0, string.Empty, gameEvent.RewardProductId, null, gameEvent.MailMessage);
+                        store.SendMail(user, Settings.GameMailFromId, Settings.GameMailFromName, gameEvent.RewardProductId, null, gameEvent.MailMessage);
                     }
                 }
             }

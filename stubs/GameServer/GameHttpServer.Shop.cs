@@ -157,7 +157,7 @@ namespace GameServer
             }
             if (product.SendToMail)
             {
-                StoredMail mail = store.SendMail(user, 0, string.Empty, productId, null, string.Empty);
+                StoredMail mail = store.SendMail(user, Settings.ShopMailFromId, string.Empty, productId, null, string.Empty);
                 JsonObject mailProduct = new JsonObject
                 {
                     ["mail_id"] = mail.MailId.ToString(CultureInfo.InvariantCulture),

@@ -100,11 +100,12 @@ namespace GameServer
             }
             if (weapon.Options.Count == 0)
             {
-                weapon.Options.Add(store.RandomOption());
+                weapon.Options.Add(store.RandomOption("weapons_params", weapon.StarLevel));
             }
-            foreach (StoredOption option in weapon.Options)
+            // A new type takes a value in its own range.
+            for (int i = 0; i < weapon.Options.Count; ++i)
             {
-                option.Type = store.RandomOption().Type;
+                weapon.Options[i] = store.RandomOption("weapons_params", weapon.StarLevel);
             }
             return RemodeledWeapon(user, weapon);
         }
@@ -132,7 +133,7 @@ namespace GameServer
             {
                 return HttpReply.Error;
             }
-            weapon.Options[index.Value].Value = store.RandomOption().Value;
+            weapon.Options[index.Value].Value = store.RandomOptionValue("weapons_params", weapon.StarLevel, weapon.Options[index.Value].Type);
             return RemodeledWeapon(user, weapon);
         }
 
@@ -228,7 +229,7 @@ namespace GameServer
                 }
                 user.Soulstones.RemoveAll(s => s != composed && stones.Contains(s.SoulstoneId));
                 composed.StarLevel += 1;
-                composed.Options.Add(store.RandomOption());
+                composed.Options.Add(store.RandomOption("soulstones_params", composed.StarLevel));
                 reply["composed_result"] = "level_up";
                 reply["composed_soulstones"] = new JsonArray(user.SoulstoneRow(composed));
             }

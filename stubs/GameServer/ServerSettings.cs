@@ -135,6 +135,9 @@ namespace GameServer
         public int MonsterGoldMin = 50;
         public int MonsterGoldMax = 150;
         public int MonsterExp = 10;
+        /// <summary>The heroes' exp of a battle ended while this lifetime item has not expired is multiplied by ExpBoostFactor (is_exp_up).</summary>
+        public string ExpBoostItem = "Item_Lifetime_Exp";
+        public int ExpBoostFactor = 2;
         /// <summary>
         /// The chapters of the battles that keep their clears (ServerUseClearedIndex), by
         /// "battle_id.chapter_id": a new user starts each scenario at cleared index -1, and a cleared
@@ -151,7 +154,6 @@ namespace GameServer
         // Prices and rewards of the menus.
         public string GoldItem = "Item_Gold";
         public int ReinforcementPrice = 100;
-        public double ReinforcementUpChance = 0.5;
         /// <summary>Honor (HonorItem) per star upgrade, as the client's rule_characters upgrade HonorCost.</summary>
         public int StarUpgradePrice = 10;
         public int MainSkillLevelUpPrice = 100;
@@ -173,6 +175,11 @@ namespace GameServer
         public long FriendRemoveAfterMs = 0;
         public List<Grant> FacebookShareReward = new List<Grant> { Grant.Item("Item_Diamond", 5) };
         public long FacebookShareIntervalMs = 24L * 3600 * 1000;
+        /// <summary>The sender of the shop's mails (from_id 1, which the client's mail list shows as bought in the shop).</summary>
+        public ulong ShopMailFromId = 1;
+        /// <summary>The sender of the game's own mails (attendance, events, the admin tools' mails): a from_id under 5, which the client reads as the game's.</summary>
+        public ulong GameMailFromId = 2;
+        public string GameMailFromName = "the game";
         /// <summary>Day-by-day monthly attendance rewards (index 0 = first day), as ServerRules.json's events_monthly sets them; sent as mail.</summary>
         public List<Grant> MonthlyAttendanceRewards = new List<Grant>();
 

@@ -56,8 +56,10 @@ namespace GameServer
         /// <summary>The quest schema (ServerRules.json's quests, or as /rules/quests/set sets it): category → type → array of quests.</summary>
         public JsonObject QuestSchema;
         public string QuestSchemaVersion = string.Empty;
+        /// <summary>ServerRules.json as read: the weapons' and soulstones' option rules (weapons_params, soulstones_params, weapons_weapon_options) and the reinforcements (characters_reinforcements) are read from it where used.</summary>
+        public JsonObject Rules;
 
-        readonly Random random = new Random();
+        Random random = new Random();
         ulong nextUserId = 1000;
         ulong nextRowId = 1;
         ulong nextMailId = 1;
@@ -74,11 +76,14 @@ namespace GameServer
         /// The rules the admin tools would upload, as the client's rules make them (MakeServerRule):
         /// the quest schema (quests: the "quests" of QuestManager.CommitToDbServer), the new users'
         /// characters (characters_defaults: rule_characters_defaults, as /rules/default_characters/set
-        /// takes it) and the monthly attendance rewards (events_monthly: rule_events_monthly).
+        /// takes it), the monthly attendance rewards (events_monthly: rule_events_monthly), the
+        /// reinforcements (characters_reinforcements) and the weapons' and soulstones' options
+        /// (weapons_params, weapons_weapon_options, soulstones_params).
         /// </summary>
         void LoadServerRules(string path)
         {
             JsonObject rules = (JsonObject)JsonNode.Parse(File.ReadAllText(path));
+            Rules = rules;
             JsonObject quests = Json.Obj(rules, "quests");
             QuestSchema = (JsonObject)Json.Obj(quests, "schema").DeepClone();
             QuestSchemaVersion = Json.Str(quests, "schema_version") ?? string.Empty;
@@ -110,6 +115,7 @@ namespace GameServer
         public Random Random
         {
             get { return random; }
+            set { random = value; }
         }
 
         public ulong NewRowId()
@@ -385,15 +391,25 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A soulstone or weapon option pair with a random type and value.
+        /// A soulstone or weapon option pair with a random type and a value in its range.
         /// </summary>
-        public StoredOption RandomOption()
+        public StoredOption RandomOption(string paramsRule, int starLevel)
         {
-            return new StoredOption
-            {
-                Type = random.Next(1, Math.Max(2, Settings.WeaponOptionTypeCount + 1)),
-                Value = random.Next(1, 11),
-            };
+            int type = random.Next(1, Math.Max(2, Settings.WeaponOptionTypeCount + 1));
+            return new StoredOption { Type = type, Value = RandomOptionValue(paramsRule, starLevel, type) };
+        }
+
+        /// <summary>
+        /// A value within the range that the params rule (weapons_params or soulstones_params: per star
+        /// level, each type's param_range in the type's order) gives the option type at the star level;
+        /// a star level past the rule's takes its last.
+        /// </summary>
+        public double RandomOptionValue(string paramsRule, int starLevel, int type)
+        {
+            JsonArray starLevels = Json.Arr(Rules, paramsRule);
+            JsonObject range = Json.Obj(starLevels[Math.Clamp(starLevel, 1, starLevels.Count) - 1][type], "param_range");
+            double low = Json.F64(range, "base") ?? 0;
+            return low + random.NextDouble() * ((Json.F64(range, "end") ?? 0) - low);
         }
 
         /// <summary>
@@ -414,7 +430,12 @@ namespace GameServer
                 case "weapons":
                 {
                     StoredWeapon weapon = new StoredWeapon { WeaponId = NewRowId(), ItemNameId = grant.ItemNameId, StarLevel = Math.Max(1, grant.StarLevel) };
-                    weapon.Options.Add(RandomOption());
+                    // As many options as the weapon_options rule gives the star level.
+                    int optionCount = Json.I32(Json.Obj(Json.Obj(Rules, "weapons_weapon_options"), weapon.StarLevel.ToString(CultureInfo.InvariantCulture)), "OptionCount") ?? 0;
+                    for (int i = 0; i < optionCount; ++i)
+                    {
+                        weapon.Options.Add(RandomOption("weapons_params", weapon.StarLevel));
+                    }
                     user.Weapons.Add(weapon);
                     result.AddOpened("weapons", grant.ItemNameId, weapon.WeaponId, 1);
                     result.NewWeapons.Add(user.WeaponRow(weapon));
@@ -423,7 +444,7 @@ namespace GameServer
                 case "soulstones":
                 {
                     StoredSoulstone soulstone = new StoredSoulstone { SoulstoneId = NewRowId(), StarLevel = Math.Max(1, grant.StarLevel) };
-                    soulstone.Options.Add(RandomOption());
+                    soulstone.Options.Add(RandomOption("soulstones_params", soulstone.StarLevel));
                     user.Soulstones.Add(soulstone);
                     result.AddOpened("soulstones", grant.ItemNameId, soulstone.SoulstoneId, 1);
                     result.NewSoulstones.Add(user.SoulstoneRow(soulstone));

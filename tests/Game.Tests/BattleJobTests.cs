@@ -509,4 +509,34 @@ public class BattleJobTests
 			Assert.InRange(longestHeld, 1, 100);
 		}
 	}
+
+	/// <summary>J45: with an exp boost bought in the shop, the server gives the heroes ExpBoostFactor times a cleared stage's exp and says so (is_exp_up); the result shows it.</summary>
+	[Fact]
+	public void ExpBoostMultipliesTheHeroesExpOfTheStage()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			Views.Tap("ItemShopButton");
+			Views.Tap("SwordShopButton");
+			Views.Tap("ProductButton", "Product_ExpBoost");
+			Views.Tap("BuyButton");
+			Views.Tap("OkButton");
+			Views.Tap("OkButton");
+			Views.Tap("BackArrowButton");
+			StageEntryTests.OpenParty();
+			Views.Tap("StartButton");
+			Assert.True(StandInClient.RunUntil(() => State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
+
+			Kill(GameStage.GetGameStage(), GameStage.GetGameStage().GetMyEnemyTroop().Characters);
+			WaitFor("StageResultNextButton");
+
+			int boosted = client.Servers.Settings.MonsterExp * client.Servers.Settings.ExpBoostFactor;
+			Transform slot = Object.FindObjectOfType<StageEvent_StageResultUi>().transform.Find("ResultDialog/ResultGroup/Players/Player0/CharacterSlots/Slot0");
+			Assert.True(StandInClient.RunUntil(() => slot.Find("ExpCharacter/ExperienceText")?.GetComponent<TextMesh>().text == "+" + boosted), Views.Screen());
+			Assert.True(slot.Find("ExpCharacter/ExpItemUsed").gameObject.activeSelf);
+			lock (client.Servers.Store.Sync)
+				Assert.All(Menus.Me(client).Characters.Where(x => x.CharacterInfoId != 4), x => Assert.Equal(boosted, x.CharExp));
+		}
+	}
 }

@@ -312,4 +312,26 @@ public class EquipmentTests
 			Assert.True(GameObject.Find("WeaponGroup").transform.Find("Slots").GetChild(0).Find("State/Expanded").gameObject.activeSelf);
 		}
 	}
+
+	/// <summary>J87: a sword bought in the shop has the options the rules give its star level, each value within the params rule's range for its type and star.</summary>
+	[Fact]
+	public void BoughtWeaponsOptionsFollowTheRules()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.Servers.Store.Random = new System.Random(2);
+			HeroTests.EnterLobby(client);
+			Views.Tap("ItemShopButton");
+			Views.Tap("SwordShopButton");
+			Views.Tap("ProductButton", "Product_Sword");
+			Views.Tap("BuyButton");
+			Views.Tap("OkButton");
+
+			DbWeapon sword = GameInfo.GetMyUserData().DbWeaponList.DbWeapons.Single();
+			subrule_weapon_params.StarSoulstoneStatus ranges = RuleFactory.GetFactory().FindPrefab("rule_weapons").transform.Find("params").GetComponent<subrule_weapon_params>().StarLevels.Single(x => x.StarLevel == sword.star_level);
+			Assert.Equal(Rules.GetRules().weapons_weapon_options.GetStarLevelWeapon(sword.star_level).OptionCount, sword.WeaponParams.Count);
+			foreach (WeaponInfo.WeaponState option in sword.WeaponParams)
+				Assert.InRange(option.Value, ranges.GetWeaponStateRange(option.Type).x, ranges.GetWeaponStateRange(option.Type).y);
+		}
+	}
 }

@@ -180,7 +180,6 @@ public class HeroTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.Servers.Settings.ReinforcementUpChance = 1;
 			StoredUser me = EnterLobby(client, (store, user) => user.Items["Item_Gold"] = 150);
 			OpenHero(me);
 
@@ -311,6 +310,47 @@ public class HeroTests
 
 			Assert.Equal("400+0", Text("CharacterInfoMenu(Clone)", "CharacterLevelInfo/HpText"));
 			Assert.Equal("40+6", Text("CharacterInfoMenu(Clone)", "CharacterLevelInfo/PwText"));
+		}
+	}
+
+	/// <summary>Draws of the server's random that are all the same.</summary>
+	sealed class FixedDraws : System.Random
+	{
+		readonly double draw;
+
+		public FixedDraws(double draw)
+		{
+			this.draw = draw;
+		}
+
+		protected override double Sample()
+		{
+			return draw;
+		}
+	}
+
+	/// <summary>J67: a reinforcement succeeds with the probability the dialog shows for the next level (the reinforcements rule's): with every draw at 0.7, the first level's 100% succeeds and the second's 50% fails.</summary>
+	[Fact]
+	public void ReinforcementFollowsTheProbabilityTheDialogShows()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.Servers.Store.Random = new FixedDraws(0.7);
+			StoredUser me = EnterLobby(client);
+			OpenHero(me);
+
+			Views.Tap("PART_POWER");
+			Assert.Contains("\"100%\"", Views.Screen());
+			Views.Tap("OkButton");
+			Views.Tap("OkButton");
+			Assert.Equal(1, Knight(me).PartPower);
+
+			Views.Tap("PART_POWER");
+			Assert.Contains("\"50%\"", Views.Screen());
+			Views.Tap("OkButton");
+			Views.Tap("OkButton");
+			Assert.Equal(1, Knight(me).PartPower);
+			Assert.Equal("1/3", Text("CharacterInfoMenu(Clone)", "ReinforcementInfo/PART_POWER/LevelNumberText"));
 		}
 	}
 }

@@ -211,4 +211,28 @@ public class MailQuestTests
 			Assert.Null(GameObject.Find("Dialog_ItemChoosedResult(Clone)"));
 		}
 	}
+
+	/// <summary>J87, J91: a product the shop sends to the mail (from_id 1) reads as bought in the shop; the day's attendance reward names the game as its sender.</summary>
+	[Fact]
+	public void ShopMailReadsAsBoughtAndTheGamesMailNamesItsSender()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.Servers.Settings.Products["Product_PotionHp"].SendToMail = true;
+			Views.EnterLobby(client);
+			GameInfo.GetGameInfo().Language = "eng";
+			Views.Tap("ItemShopButton");
+			Views.Tap("SwordShopButton");
+			Views.Tap("ProductButton", "Product_PotionHp");
+			Views.Tap("BuyButton");
+			Views.Tap("OkButton");
+			Views.Tap("OkButton");
+			Views.Tap("BackArrowButton");
+
+			Views.Tap("MailButton");
+
+			Assert.Contains("\"5 HP potions bought in the shop\"", Views.Screen());
+			Assert.Contains("\"100 Gold from the game\"", Views.Screen());
+		}
+	}
 }

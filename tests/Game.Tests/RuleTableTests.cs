@@ -113,7 +113,7 @@ public class RuleTableTests
 		Assert.NotNull(rules.battles_troop_battle.MakeServerRule().GetField("LeaguesBonuses").GetField("0"));
 	}
 
-	/// <summary>The stand-in server starts from the rules the admin tools would upload: its ServerRules.json is what the client's quests, default characters and monthly attendance rules make.</summary>
+	/// <summary>The stand-in server starts from the rules the admin tools would upload: its ServerRules.json is what the client's quests, default characters, monthly attendance, reinforcement and weapon and soulstone option rules make.</summary>
 	[Fact]
 	public void ServerRulesFileIsWhatTheClientsRulesMake()
 	{
@@ -122,6 +122,10 @@ public class RuleTableTests
 		rules.AddField("quests", AttackOnQuestManager.GetQuestManager().MakeServerRule());
 		rules.AddField("characters_defaults", factory.FindPrefabComponent<rule_characters>("rule_characters").MakeSubRule("defaults"));
 		rules.AddField("events_monthly", Rules.GetRules().events_monthly.MakeServerRule());
+		rules.AddField("characters_reinforcements", Rules.GetRules().characters_reinforcements.MakeServerRule());
+		rules.AddField("weapons_params", factory.FindPrefabComponent<rule_weapons>("rule_weapons").MakeSubRule("params"));
+		rules.AddField("weapons_weapon_options", Rules.GetRules().weapons_weapon_options.MakeServerRule());
+		rules.AddField("soulstones_params", factory.FindPrefabComponent<rule_soulstones>("rule_soulstones").MakeSubRule("params"));
 
 		System.Text.Json.Nodes.JsonNode made = System.Text.Json.Nodes.JsonNode.Parse(rules.print());
 		System.Text.Json.Nodes.JsonNode shipped = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "ServerRules.json")));
