@@ -188,7 +188,7 @@ namespace GameServer
         {
             { "Product_Character", new ProductRule { Price = 30, Items = { new Grant { TableType = "characters", ItemNameId = "Item_Character_Knight", CharacterInfoId = 1 } } } },
             { "Product_Sword", new ProductRule { PriceItem = "Item_Gold", Price = 500, Items = { new Grant { TableType = "weapons", ItemNameId = "Item_Sword" } } } },
-            { "Product_PotionHp", new ProductRule { PriceItem = "Item_Gold", Price = 100, Items = { Grant.Item("Item_PotionHp", 5) } } },
+            { "Product_PotionHp", new ProductRule { PriceItem = "Item_Gold", Price = 100, SendToMail = true, Items = { Grant.Item("Item_PotionHp", 5) } } },
             { "Product_Gold", new ProductRule { Price = 10, Items = { Grant.Item("Item_Gold", 1000) } } },
             { "Product_ExpBoost", new ProductRule { PriceItem = "Item_Gold", Price = 300, Items = { new Grant { TableType = "lifetime_items", ItemNameId = "Item_Lifetime_Exp", LifetimeHours = 1 } } } },
             // Bought in the store (in-app), so it has no in-game price; the store's purchase sends it to the mail.

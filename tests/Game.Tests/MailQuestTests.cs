@@ -218,7 +218,6 @@ public class MailQuestTests
 	{
 		using (StandInClient client = new StandInClient())
 		{
-			client.Servers.Settings.Products["Product_PotionHp"].SendToMail = true;
 			Views.EnterLobby(client);
 			GameInfo.GetGameInfo().Language = "eng";
 			Views.Tap("ItemShopButton");
