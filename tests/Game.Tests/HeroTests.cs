@@ -124,6 +124,7 @@ public class HeroTests
 			foreach (ulong card in cards.Take(3))
 				Views.Tap("CharacterButton", card.ToString());
 			Assert.True(Menus.Spawned("Dialog_RemainedCharacterLackCount"));
+			Assert.Contains("영웅은 최소 3명", Views.Screen());
 			Views.Tap("OkButton");
 			Assert.Equal("20", Text("TroopMenu(Clone)", "BottomMenu/BottomModes/MODE_SELL_CHARACTERS/PriceHonorsText"));
 			Views.Tap("SellCharacters_SellButton");
@@ -163,6 +164,7 @@ public class HeroTests
 			Views.Tap("TroopManagementButton");
 
 			Views.Tap("HeroNumberPlusButton");
+			Assert.Contains("영웅 슬롯을 5칸", Views.Screen());
 			Views.Tap("OkButton");
 			Assert.Contains("\"3/35\"", Views.Screen());
 			Assert.Equal(35, me.MaxCharacters);

@@ -56,6 +56,7 @@ public class MailQuestTests
 			int gold = Gold();
 
 			Views.Tap("AcceptAllButton");
+			Assert.Contains("모든 우편을 받으시겠습니까?", Views.Screen());
 			Views.Tap("OkButton");
 
 			Assert.Equal(gold + 100 + 30, Gold()); // the day's attendance reward and the two mails
