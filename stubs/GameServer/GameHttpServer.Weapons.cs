@@ -1,5 +1,6 @@
 // Stand-in for the game's servers, written for this project: weapons and soulstones (selling,
 // remodeling, sockets, composing).
+using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
@@ -98,14 +99,12 @@ namespace GameServer
             {
                 return HttpReply.Error;
             }
-            if (weapon.Options.Count == 0)
+            // New types for as many options as the weapon has (one at least), each with a value in its own range.
+            int optionCount = Math.Max(1, weapon.Options.Count);
+            weapon.Options.Clear();
+            for (int i = 0; i < optionCount; ++i)
             {
                 weapon.Options.Add(store.RandomOption("weapons_params", weapon.StarLevel));
-            }
-            // A new type takes a value in its own range.
-            for (int i = 0; i < weapon.Options.Count; ++i)
-            {
-                weapon.Options[i] = store.RandomOption("weapons_params", weapon.StarLevel);
             }
             return RemodeledWeapon(user, weapon);
         }
