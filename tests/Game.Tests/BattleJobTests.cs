@@ -529,11 +529,7 @@ public class BattleJobTests
 		using (StandInClient client = new StandInClient())
 		{
 			Views.EnterLobby(client);
-			Views.Tap("ItemShopButton");
-			Views.Tap("SwordShopButton");
-			Views.Tap("ProductButton", "Product_ExpBoost");
-			Views.Tap("BuyButton");
-			Views.Tap("OkButton");
+			ShopTests.Buy("Product_ExpBoost");
 			Views.Tap("OkButton");
 			Views.Tap("BackArrowButton");
 			StageEntryTests.OpenParty();

@@ -352,11 +352,7 @@ public class EquipmentTests
 		{
 			client.Servers.Store.Random = new System.Random(2);
 			HeroTests.EnterLobby(client);
-			Views.Tap("ItemShopButton");
-			Views.Tap("SwordShopButton");
-			Views.Tap("ProductButton", "Product_Sword");
-			Views.Tap("BuyButton");
-			Views.Tap("OkButton");
+			ShopTests.Buy("Product_Sword");
 
 			DbWeapon sword = GameInfo.GetMyUserData().DbWeaponList.DbWeapons.Single();
 			subrule_weapon_params.StarSoulstoneStatus ranges = RuleFactory.GetFactory().FindPrefab("rule_weapons").transform.Find("params").GetComponent<subrule_weapon_params>().StarLevels.Single(x => x.StarLevel == sword.star_level);

@@ -221,11 +221,7 @@ public class MailQuestTests
 		{
 			Views.EnterLobby(client);
 			GameInfo.GetGameInfo().Language = "eng";
-			Views.Tap("ItemShopButton");
-			Views.Tap("SwordShopButton");
-			Views.Tap("ProductButton", "Product_PotionHp");
-			Views.Tap("BuyButton");
-			Views.Tap("OkButton");
+			ShopTests.Buy("Product_PotionHp");
 			Views.Tap("OkButton");
 			Views.Tap("BackArrowButton");
 

@@ -90,6 +90,16 @@ public class ShopTests
 		return GameInfo.GetMyUserData().DbItemInfoList.GetItemCount(itemName);
 	}
 
+	/// <summary>From the lobby, that product of the item shop's sword tab bought with the buy dialog's OK.</summary>
+	internal static void Buy(string productId)
+	{
+		Views.Tap("ItemShopButton");
+		Views.Tap("SwordShopButton");
+		Views.Tap("ProductButton", productId);
+		Views.Tap("BuyButton");
+		Views.Tap("OkButton");
+	}
+
 	/// <summary>The lobby, then the shop from its item shop button, on the tab of that button id.</summary>
 	static void OpenShop(StandInClient client, string tabButtonId = null)
 	{
