@@ -735,7 +735,7 @@ public class ShopMenu : MainMenuBase
 
 		// The text format is read from the prefab before instantiating it. The confirm line is
 		// appended only when it is non-empty.
-		MultiLanguage.ProperLangText choosedText = MultiLanguage.ToText (prefab, "choosed_text_format");
+		MultiLanguage.ProperLangText choosedText = MultiLanguage.KeyToText (prefab, "choosed_text_format");
 		choosedText.Text = string.Format (choosedText.Text, openedItemsText);
 		if (string.IsNullOrEmpty (confirmText) == false) {
 			choosedText.Text = choosedText.Text + "\n" + confirmText;

@@ -176,6 +176,19 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void BoughtBoxsResultNamesWhatItHeld()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			Views.EnterLobby(client);
+			GameInfo.GetGameInfo().Language = "eng";
+			Buy("Product_Sword");
+
+			Assert.Contains("\"You got Sword.\nIt is yours now.\"", Views.Screen());
+		}
+	}
+
+	[Fact]
 	public void PurchaseNotAffordedShowsItsNotEnoughDialog()
 	{
 		using (StandInClient client = new StandInClient())
