@@ -120,6 +120,7 @@ public class EquipmentTests
 			StoredWeapon held = null, kept = null;
 			StoredUser me = HeroTests.EnterLobby(client, (store, user) => { held = Sword(store, user); kept = Sword(store, user); Hero(user, 1).WeaponId = held.WeaponId; });
 			Views.Tap("EquipmentButton");
+			Assert.Contains("\"Lv 1\", \"1\", \"1\"", Views.Screen()); // the knight's line: its star and its sword's
 
 			Views.Tap("DecompositionModeButton");
 			Views.Tap("WeaponSelectionButton", held.WeaponId.ToString());
@@ -197,6 +198,7 @@ public class EquipmentTests
 			Views.Tap("SoulstoneButton", first.SoulstoneId.ToString());
 			Views.Tap("SoulstoneButton", second.SoulstoneId.ToString());
 			Assert.Equal("100%", Text("SoulstoneTab/Composition/ProbabilityText"));
+			Assert.Equal("0", Text("SoulstoneTab/BottomMenu/Compose/SellHonorText"));
 			Views.Tap("ComposeSoulstoneButton");
 			Views.Tap("OkButton");
 
@@ -232,6 +234,7 @@ public class EquipmentTests
 			StoredWeapon sword = null;
 			HeroTests.EnterLobby(client, (store, user) => sword = Sword(store, user));
 			OpenRemodeling(sword.WeaponId);
+			Assert.Equal("10", HeroTests.Text("WeaponGroup", "WeaponInfo/Diamond/NumberText"));
 
 			Views.Tap("RemodelingTypesButton");
 			Views.Tap("OkButton");
@@ -293,6 +296,7 @@ public class EquipmentTests
 			Views.Tap("CreatureButton", "Character_Wolf");
 			Assert.Equal("Bite", Text("CreatureTab/TitleText"));
 			Views.Tap("EquipCreatureButton");
+			Assert.Contains("\"Lv 1/10\", \"+0\"", Views.Screen()); // the party's cards
 
 			lock (client.Servers.Store.Sync)
 				Assert.Equal(wolf.CharacterId, me.Lineups["adventure_battle"].Creature);
