@@ -57,6 +57,7 @@ public class PuzzleTests
 				Engine.RunFrame(0.1f);
 			Assert.Equal(5, Blocks().Sum());
 			Assert.All(Blocks(), x => Assert.InRange(x, 1, Trees.Length));
+			Assert.Contains("PuzzleBlockContainerPool: \"2\"", Views.Screen());
 
 			List<int> before = Blocks();
 			CombinePuzzleBlockPipe pipe = Object.FindObjectOfType<CombinePuzzleBlockPipe>();

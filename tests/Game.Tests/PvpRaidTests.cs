@@ -148,6 +148,7 @@ public class PvpRaidTests
 			Assert.Equal(PlayTeam.TEAM_PLACE.RIGHT_TEAM, GameInfo.GetPlayerManager().FindPlayTeam(opponent.GetTeamId()).TeamPlace);
 			Views.Tap("StartButton");
 			Assert.True(StandInClient.RunUntil(() => BattleJobTests.State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
+			Assert.Contains("TroopBattleEvent_VsTroop(Clone): \"player\", \"rival\"", Views.Screen());
 			lock (client.Servers.Store.Sync)
 				Assert.Equal("troop_battle", Menus.Me(client).Battles.Values.Single().BattleId);
 
@@ -161,6 +162,7 @@ public class PvpRaidTests
 			Assert.Equal(won, Text(result, "ResultDialog/ResultGroup/Winning_Number_Text"));
 			Assert.StartsWith("1", Text(result, "ResultDialog/ResultGroup/WinNumber_Result_Text"));
 			Assert.StartsWith("0", Text(result, "ResultDialog/ResultGroup/LoseNumber_Result_Text"));
+			Assert.Contains("\"3연승부터 보너스 (최대 5연승)\"", Views.Screen());
 			Views.Tap("StageResultTroopBattleButton");
 			Assert.True(StandInClient.RunUntil(() => Engine.CurrentScene == "MainMenu" && Object.FindObjectOfType<TroopBattleMatchingMenu>() != null, 10));
 			lock (client.Servers.Store.Sync)

@@ -315,6 +315,7 @@ public class SocialTests
 			Views.Tap("RankingButton");
 
 			Assert.Equal(new[] { "1 champion", "2 player" }, RankingLines());
+			Assert.Contains("\"2\", \"player\", \"10\", \"2\"", Views.Screen());
 		}
 	}
 
