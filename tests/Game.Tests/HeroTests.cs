@@ -107,6 +107,7 @@ public class HeroTests
 			Assert.Equal("480+0", Text("CharacterInfoMenu(Clone)", "CharacterLevelInfo/HpText"));
 			Assert.Equal("0/3", Text("CharacterInfoMenu(Clone)", "ReinforcementInfo/PART_POWER/LevelNumberText"));
 			Assert.Equal("100", Text("CharacterInfoMenu(Clone)", "ReinforcementInfo/PART_POWER/PriceText"));
+			Assert.Equal("5+0%", Text("CharacterInfoMenu(Clone)", "CharacterLevelInfo/CriticalText"));
 		}
 	}
 
@@ -214,6 +215,7 @@ public class HeroTests
 				user.Items["Item_Honor"] = 10;
 			});
 			OpenHero(me);
+			Assert.Contains("\"MAX\"", Views.Screen());
 
 			Views.Tap("UpgradeCharacterButton");
 			Views.Tap("OkButton");
@@ -292,6 +294,7 @@ public class HeroTests
 			Views.Tap("TabButton.knight");
 			Assert.Contains("\"Slash\"", Views.Screen());
 			Assert.Contains("\"Guard\"", Views.Screen());
+			Assert.Contains("\"Slash: 100% / 150% / 200%\"", Views.Screen());
 		}
 	}
 
@@ -364,6 +367,7 @@ public class HeroTests
 
 			Views.Tap("PART_POWER");
 			Assert.Contains("\"50%\"", Views.Screen());
+			Assert.Contains("실패해도 강화 레벨은 그대로입니다.", Views.Screen());
 			Views.Tap("OkButton");
 			Views.Tap("OkButton");
 			Assert.Equal(1, Knight(me).PartPower);
