@@ -40,7 +40,8 @@ namespace GameServer
 
         /// <summary>
         /// Pays for one try on a part (part_type names the power or the health part): it goes up a
-        /// level with the Probability that the reinforcements rule gives the next level, else stays.
+        /// level with the Probability that the reinforcements rule gives the next level, else does the
+        /// rule's FailedResultActionType for that level (stays, or goes a level down).
         /// </summary>
         HttpReply CharactersReinforcementRoll(HttpRequestData request)
         {
@@ -68,9 +69,10 @@ namespace GameServer
             int level = power ? character.PartPower : character.PartHealth;
             JsonObject next = Json.Obj(Json.Obj(Json.Obj(store.Rules, "characters_reinforcements"), "ReinforcementLevels"), (level + 1).ToString(CultureInfo.InvariantCulture));
             bool up = store.Random.NextDouble() < (Json.F64(next, "Probability") ?? 0);
-            if (up)
+            string result = up ? "RESULT_LEVEL_UP" : Json.Str(next, "FailedResultActionType") ?? "RESULT_LEVEL_OFF";
+            if (result != "RESULT_LEVEL_OFF")
             {
-                level += 1;
+                level = System.Math.Max(0, level + (up ? 1 : -1));
                 if (power)
                 {
                     character.PartPower = level;
@@ -82,7 +84,7 @@ namespace GameServer
             }
             return HttpReply.Json(new JsonObject
             {
-                ["rolling_result_type"] = up ? "RESULT_LEVEL_UP" : "RESULT_LEVEL_OFF",
+                ["rolling_result_type"] = result,
                 ["rolling_result_level"] = level,
                 ["updated_items"] = user.ItemsArray(),
             });

@@ -369,7 +369,28 @@ public class HeroTests
 			Assert.Contains("\"50%\"", Views.Screen());
 			Assert.Contains("실패해도 강화 레벨은 그대로입니다.", Views.Screen());
 			Views.Tap("OkButton");
+			Assert.Contains("\"강화 실패. 레벨은 그대로입니다.\"", Views.Screen());
 			Views.Tap("OkButton");
+			Assert.Equal(1, Knight(me).PartPower);
+			Assert.Equal("1/3", Text("CharacterInfoMenu(Clone)", "ReinforcementInfo/PART_POWER/LevelNumberText"));
+		}
+	}
+
+	/// <summary>J67: a failed try at a level whose rule says RESULT_LEVEL_DOWN lowers the part a level, as its result dialog says.</summary>
+	[Fact]
+	public void FailedReinforcementLowersThePartWhereTheRuleSays()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			client.Servers.Store.Random = new FixedDraws(0.7);
+			StoredUser me = EnterLobby(client, (store, user) => Knight(user).PartPower = 2);
+			OpenHero(me);
+
+			Views.Tap("PART_POWER");
+			Views.Tap("OkButton");
+			Assert.Contains("\"강화 실패. 레벨이 1 내려갔습니다.\"", Views.Screen());
+			Views.Tap("OkButton");
+
 			Assert.Equal(1, Knight(me).PartPower);
 			Assert.Equal("1/3", Text("CharacterInfoMenu(Clone)", "ReinforcementInfo/PART_POWER/LevelNumberText"));
 		}
