@@ -123,6 +123,7 @@ public class BattleJobTests
 
 			Assert.True(StandInClient.RunUntil(() => State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_BATTLE_RESULT, 20));
 			Assert.Equal(runtime.monster_gold, stage.GetStageEarningGold());
+			Assert.True(StandInClient.RunUntil(() => Views.Screen().Contains("QuitButton, \"" + runtime.monster_gold + "\"")), Views.Screen()); // the coins reached DeathGold
 			Assert.Equal(runtime.drop_item_indices.Count(x => x != -1), runtime.UserCaughtRewardItems.Count);
 			lock (client.Servers.Store.Sync)
 			{
@@ -387,6 +388,10 @@ public class BattleJobTests
 		{
 			ViewStage(client);
 			Assert.True(StandInClient.RunUntil(() => Regex.IsMatch(Views.Screen(), "DamageTextManager\\(Clone\\): \"[0-9]+\""), 10), Views.Screen());
+			Assert.Contains("StageEvent_StageStartUi(Clone): \"숲 1\", \"숲의 입구\"", Views.Screen());
+			Assert.Contains("WaveStartUi(Clone): \"1\"", Views.Screen());
+			Assert.True(StandInClient.RunUntil(() => Views.Screen().Contains("\"고블린\", \"Lv 1\"")), Views.Screen()); // the monster info
+			Assert.Matches("\"1/1\", \"[-0-9:]+\"(, \"1\"){6}", Views.Screen()); // wave, time, the heroes' stars and levels
 		}
 	}
 
