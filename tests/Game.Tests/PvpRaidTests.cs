@@ -149,6 +149,8 @@ public class PvpRaidTests
 			Views.Tap("StartButton");
 			Assert.True(StandInClient.RunUntil(() => BattleJobTests.State() == GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, 10));
 			Assert.Contains("TroopBattleEvent_VsTroop(Clone): \"player\", \"rival\"", Views.Screen());
+			Assert.True(StandInClient.RunUntil(() => !Views.Screen().Contains("TroopBattleEvent_VsTroop"), 10), Views.Screen());
+			Assert.Equal(GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, BattleJobTests.State());
 			lock (client.Servers.Store.Sync)
 				Assert.Equal("troop_battle", Menus.Me(client).Battles.Values.Single().BattleId);
 

@@ -260,6 +260,8 @@ public class StoryTests
 			StartSecondStage();
 			stage = Fight();
 			Assert.Empty(Object.FindObjectsOfType<CinemaDialog>());
+			Assert.Contains("StageEvent_StageBossUi(Clone): \"숲 2\", \"고블린의 숲\"", Views.Screen());
+			Assert.True(StandInClient.RunUntil(() => !Views.Screen().Contains("StageEvent_StageBossUi"), 10), Views.Screen());
 			Kill(stage);
 			CinemaDialog ownerless = Playing("ownerless_adventure_Normal_forest_2_Boss");
 			Holds(ownerless, "커다란 고블린이 길을 막아선다!");
