@@ -391,7 +391,7 @@ public class BattleJobTests
 			Assert.Contains("WaveStartUi(Clone): \"1\"", Views.Screen());
 			Assert.True(StandInClient.RunUntil(() => Regex.IsMatch(Views.Screen(), "DamageTextManager\\(Clone\\): \"[0-9]+\""), 10), Views.Screen());
 			// The banners leave by themselves while the fight goes on.
-			Assert.True(StandInClient.RunUntil(() => !Views.Screen().Contains("StageEvent_StageStartUi") && !Views.Screen().Contains("WaveStartUi"), 10), Views.Screen());
+			Assert.True(StandInClient.RunUntil(() => !Regex.IsMatch(Views.Screen(), "StageEvent_StageStartUi|WaveStartUi"), 10), Views.Screen());
 			Assert.Equal(GameStateContextBattle.STAGE_GAME_STATE.STATE_FIGHT_ENEMY, State());
 			Assert.True(StandInClient.RunUntil(() => Views.Screen().Contains("\"고블린\", \"Lv 1\"")), Views.Screen()); // the monster info
 			Assert.Matches("\"1/1\", \"[-0-9:]+\"(, \"1\"){6}", Views.Screen()); // wave, time, the heroes' stars and levels
