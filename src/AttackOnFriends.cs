@@ -407,14 +407,13 @@ public class AttackOnFriends : MonoBehaviour
         jsonResult.AddField("user_id", friendUserId);
         jsonResult.AddField("visitor_id", GameInfo.GetMyUserId());
         // The request is sent from the root with the friend id as its parameter, so the reply can
-        // be matched to the friend; the returned packet is the caller's last child, not this
-        // request.
+        // be matched to the friend; the returned packet is this request.
         HttpPacket friendVisitCharactersPacket = HttpToGameServer.SendJsonPacketFromRoot("/users/user/visit",
             jsonResult,
             this.on_recv_users_user_visit,
             this.gameObject,
             friendUserId);
-        return httpPacket.GetLastChildPacket();
+        return friendVisitCharactersPacket;
     }
 
     private void on_recv_users_user_visit(HttpPacket httpPacket)
