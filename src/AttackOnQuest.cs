@@ -378,6 +378,9 @@ public class QuestCategory : MonoBehaviour
 	public QuestBase FindQuest( string questTypeName, int index )
 	{
 		QuestTypeGroup group = FindQuestTypeGroup( questTypeName );
+		if( group == null ) {
+			return null;
+		}
 		return group.GetQuest( index );
 	}
 
