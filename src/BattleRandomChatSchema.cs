@@ -42,17 +42,19 @@ public class BattleRandomChatSchema : MonoBehaviour
 			return string.Empty;
 		}
 
-		int nChatChoseRange = sharedSchema.childCount + multiLangText.TextList.Count;
+		MultiLangText sharedText = sharedSchema.gameObject.GetComponent<MultiLangText>() as MultiLangText;
+		int nSharedCount = (null == sharedText) ? 0 : sharedText.TextList.Count;
+		int nChatChoseRange = nSharedCount + multiLangText.TextList.Count;
 		int nChatChose = Random.Range(0, nChatChoseRange);
 
 		string randomText = string.Empty;
-		if( nChatChose < sharedSchema.childCount )
+		if( nChatChose < nSharedCount )
 		{
 			randomText = GetChatText(sharedSchema, nChatChose);
 		}
 		else
 		{
-			randomText = GetChatText(transformCharacter, nChatChose- sharedSchema.childCount);
+			randomText = GetChatText(transformCharacter, nChatChose- nSharedCount);
 		}
 
 		return randomText;
@@ -72,7 +74,7 @@ public class BattleRandomChatSchema : MonoBehaviour
 		}
 
 		// chatIndex must be below TextList.Count, and it counts MultiLangText entries. Shared
-		// picks index by childCount, so the shared node's list must be at least that long.
+		// picks index by the shared node's own TextList.Count.
 		MultiLanguage.TargetMultiText targetMulitiText = multiLangText.TextList[chatIndex];
 
 		GameInfo gameInfo = GameInfo.GetGameInfo();
