@@ -142,6 +142,10 @@ public class BattleStarter
         {
             // 서버에 메시지를 보내고
             postHttpPacket = SendBattleStartToServer( nextGameId );
+            if ( null == postHttpPacket )
+            {
+                return null;
+            }
         }
 
         // Scenes are queued before either branch below, so they are in place whenever LoadScene
@@ -162,8 +166,7 @@ public class BattleStarter
         }
         else
         {
-            // This also runs when SendBattleStartToServer returned null for lack of tickets, and
-            // the battle scene queued above is still loaded.
+            // This runs only when no game id was given, so only a normal scene is loaded.
             LoadScene( null );
         }
 
