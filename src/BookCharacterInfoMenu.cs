@@ -87,6 +87,8 @@ public class BookCharacterInfoMenu : MainMenuBase
             if ( true == HasStarLevel( BookCharacter, BookCharacter.star_level + 1 ) )
             {
                 BookCharacter.star_level++;
+                BookCharacter.char_level = StateCalculator.GetMaxCharacterLevel( BookCharacter.star_level );
+                BookCharacter.sub_state_level = BookCharacter.char_level;
 
                 ClampReinforcementLevel( BookCharacter );
                 RefreshCharacterLevelInfoUi( BookCharacter );
@@ -97,6 +99,8 @@ public class BookCharacterInfoMenu : MainMenuBase
             if ( true == HasStarLevel( BookCharacter, BookCharacter.star_level - 1 ) )
             {
                 BookCharacter.star_level--;
+                BookCharacter.char_level = StateCalculator.GetMaxCharacterLevel( BookCharacter.star_level );
+                BookCharacter.sub_state_level = BookCharacter.char_level;
 
                 ClampReinforcementLevel( BookCharacter );
                 RefreshCharacterLevelInfoUi( BookCharacter );
