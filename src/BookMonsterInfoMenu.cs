@@ -69,12 +69,13 @@ public class BookMonsterInfoMenu : MainMenuBase
             return;
 
         // An empty name leaves the screen without a figure or text.
-        if (CharacterInfoName == string.Empty)
+        if (string.IsNullOrEmpty(CharacterInfoName))
             return;
 
         CharacterFactory characterFactory = CharacterFactory.GetFactory();
         CharacterInfo characterInfo = characterFactory.FindCharacterInfo(CharacterInfoName);
-        SpawnCharacter(characterInfo);
+        if (characterInfo != null)
+            SpawnCharacter(characterInfo);
 
         string descFile = string.Empty;
 
