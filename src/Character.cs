@@ -4023,7 +4023,7 @@ public class Character : MonoBehaviour
             CHARACTER_AI_PATTERN pattern = state.GetAiPattern();
             if( pattern == CHARACTER_AI_PATTERN.AI_GRABBED )
             {
-                return false;
+                return true;
             }
         }
         return false;
