@@ -1306,7 +1306,10 @@ public class CharacterInfoMenu : MainMenuBase
 
         // The scale is set after attaching, so it overrides the local scale kept by
         // AttachKeepingLocal.
-        avartarObject.transform.localScale = Vector3.one * scaling;
+        if (avartarObject != null)
+        {
+            avartarObject.transform.localScale = Vector3.one * scaling;
+        }
         return avartarObject;
     }
 }
