@@ -317,9 +317,9 @@ public class CharacterMovement
         //ピボットの移動を計算する.
         GameObject bodyGameObject = ownerCharacter.FindAvatarGameObject();
         Vector3 pivotPosition = this.MovingPivotObject.transform.position - bodyGameObject.transform.position;
-        // Negated because the offset is pivot minus body: if the pivot moves +2 in x relative to
+        // The offset is pivot minus body: if the pivot moves +2 in x relative to
         // the body, the body gets +2 motion.
-        this.MovingPivotMotion = -(pivotPosition - this.MovingPivotPreviousPosition);
+        this.MovingPivotMotion = (pivotPosition - this.MovingPivotPreviousPosition);
         this.MovingPivotPreviousPosition = pivotPosition;
     }
 
