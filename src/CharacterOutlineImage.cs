@@ -85,7 +85,7 @@ public class CharacterOutlineImage : MonoBehaviour {
     /// </summary>
     private void UpdateCapturedAvatarToSpannedLocation()
     {
-        for (int i = 0; i < SpannedCount; i++) {
+        for (int i = 0; i < SpannedCount && i < CapturedTransforms.Count; i++) {
             // to get original graphic.
             LocalTransformData.CopyLocalToLocal(CapturedTransformSource, CapturedTransforms[i]);
 
