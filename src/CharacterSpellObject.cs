@@ -167,6 +167,7 @@ public class CharacterSpellObject
 		}
 		if (oldSpellObject.SpellRecoverAfterTime == INFINITE_SPELL_TIME)
 		{
+			SpellRecoverAfterTime = INFINITE_SPELL_TIME;
 			return;
 		}
 
