@@ -25,7 +25,7 @@ public class CharacterSpellScale : CharacterSpellObject
 	{
 		// This covers the last second. For example, with ScaleValue 2 and 0.5s left, the ratio is
 		// 0.5 and ScalingValue is 1.5.
-		if ( SpellRecoverAfterTime < ScalingUpTime )
+		if ( 0.0f <= SpellRecoverAfterTime && SpellRecoverAfterTime < ScalingUpTime )
 		{
 			float updatingRatioForScalingUp = 1.0f - (1.0f - SpellRecoverAfterTime) / ScalingUpTime;
 			if (updatingRatioForScalingUp <= 0.0f)
