@@ -4,6 +4,7 @@ using UnityEngine;
 public class CharacterSpellStatus : CharacterSpellObject
 {
 	public List<Skill_Status.State>	Status = new List<Skill_Status.State>();
+	private int						appliedInstantHp = 0;
 
 
 
@@ -93,24 +94,26 @@ public class CharacterSpellStatus : CharacterSpellObject
 
 
 	/// <summary>
-	/// Adds the instant Hp once per cycle tick. RemoveSpell subtracts only a single amount, so a
-	/// count above one leaves extra Hp.
+	/// Adds the instant Hp once per cycle tick. The character caps the held spell Hp at the spells'
+	/// total, so repeated ticks refill it rather than stack.
 	/// </summary>
 	public override void ApplySpellContext(CharacterSpellManager spellManager)
 	{
 		Character ownerCharacter = spellManager.GetOwnerCharacter();
 
-		ownerCharacter.AddInstantSpellHp( (int)ComputeInstantHpState() );
+		int instantHp = (int)ComputeInstantHpState();
+		appliedInstantHp = instantHp;
+		ownerCharacter.AddInstantSpellHp( instantHp );
 	}
 	/// <summary>
-	/// The cast to int truncates in both directions, so the amount removed equals the amount added
-	/// per tick.
+	/// Subtracts one tick's amount, or nothing if the spell never ticked.
 	/// </summary>
 	public override void RemoveSpell (CharacterSpellManager spellManager)
 	{
 		Character ownerCharacter = spellManager.GetOwnerCharacter();
 
-		ownerCharacter.AddInstantSpellHp( -(int)ComputeInstantHpState() );
+		ownerCharacter.AddInstantSpellHp( -appliedInstantHp );
+		appliedInstantHp = 0;
 
 		if (SpawnedEffect != null)
 		{
