@@ -146,6 +146,10 @@ public class CharacterStateSkill : CharacterState
 				this.MovingAnimAsist.PlayMovingAnimation();
 				this.SkillIsPlayingMoving = true;
 			}
+			else
+			{
+				this.SkillIsPlayingMoving = false;
+			}
 		}
 		else
 		{
