@@ -49,9 +49,8 @@ public class CharacterStateStun : CharacterState
 			return	CharacterStateIdle.MakeStateParams();
 		}
 
-		// When the brain returns params they are dropped here, so the state stays until a later
-		// update.
-		return	null;
+		// When the brain returns params, the state it chose is entered next.
+		return	newStateParams;
 	}
 
 
