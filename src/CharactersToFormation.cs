@@ -120,7 +120,7 @@ public class CharactersToFormation : MonoBehaviour {
 	
 	/// <summary>
 	/// Seats the player's battle characters on child transforms named "Seat0", "Seat1" and so on,
-	/// in list order, with the creature appended last.
+	/// in formation order, with the creature appended last.
 	/// </summary>
 	public void SeatChatactersToFormation( BattleBox battleBox, Player player )
 	{
@@ -132,6 +132,7 @@ public class CharactersToFormation : MonoBehaviour {
 		Transform UserCharacterSeatParent = battleBox.GetPrefabBattleBox().GetBattleFormation();
 		
 		List< DbCharacterInfo > BattleInCharacters = player.FindCurrentGameBattleInCharacters();
+		SortCharacterFormation( ref BattleInCharacters );
 		DbCharacterInfo Creature = player.FindBattleInCreature();
 		if( Creature != null )
 		{
@@ -311,11 +312,10 @@ public class CharactersToFormation : MonoBehaviour {
 				}
 				
 				if( Sorts[ i ].SpawnLine != -1
-					&& Sorts[ i ].SpawnLine < BattleLines.Count )
+					&& BattleLines.Contains( Sorts[ i ].SpawnLine ) )
 				{
-					// Removing by index shifts later entries, so two fixed lines remove different
-					// lane numbers than their values.
-					BattleLines.RemoveAt( Sorts[ i ].SpawnLine );
+					// Removing by value, so each fixed line removes its own lane number.
+					BattleLines.Remove( Sorts[ i ].SpawnLine );
 				}
 			}
 			
@@ -369,9 +369,9 @@ public class CharactersToFormation : MonoBehaviour {
 				}
 				
 				if( Sorts[ i ].SpawnLine != -1
-					&& Sorts[ i ].SpawnLine < BattleLines.Count )
+					&& BattleLines.Contains( Sorts[ i ].SpawnLine ) )
 				{
-					BattleLines.RemoveAt( Sorts[ i ].SpawnLine );
+					BattleLines.Remove( Sorts[ i ].SpawnLine );
 				}
 			}
 			
