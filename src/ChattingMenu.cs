@@ -248,8 +248,8 @@ public class ChattingMenu : MainMenuBase
 	// Make message to chatting text.
 	public MultiLanguage.ProperLangText MakeMessageToChattingText(
 			AttackOnChatting.Message message) {
-		// Stays null for an unknown packet id, and the weapon case returns null when the weapon
-		// prefab is not found.
+		// Stays null for an unknown packet id, and the weapon and character cases return null when
+		// a prefab is not found.
 		MultiLanguage.ProperLangText chattingText = null;
 
 		// Make message text.
@@ -275,10 +275,12 @@ public class ChattingMenu : MainMenuBase
 
 				// Find product text.
 				ProductFactory productFactory = ProductFactory.GetFactory();
-				// Product and character lookups are not null-checked, unlike the weapon lookup
-				// below.
+				// Product and character lookups are null-checked, like the weapon lookup below.
 				Product product = productFactory.FindPrefabComponent
 						<Product>(msgGotCharacter.product_id);
+				if (product == null) {
+					return null;
+				}
 				string productTypeText = product.FindProductName().Text;
 
 				// Character text.
@@ -289,6 +291,9 @@ public class ChattingMenu : MainMenuBase
 				// through the rules before lookup.
 				CharacterInfo CharacterObject = factory.FindPrefabComponent
 						<CharacterInfo>(character_info_name);
+				if (CharacterObject == null) {
+					return null;
+				}
 				string characterText = CharacterObject.FindCharacterFullName(
 						msgGotCharacter.star_level).Text;
 

@@ -1050,7 +1050,9 @@ public class MainMenu : MonoBehaviour {
         AttackOnChatting.Message recentMessage = attackOnChatting.GetLastMessage();
         if (null != recentMessage) {
             MultiLanguage.ProperLangText textResource = ChattingMenu.StaticMakeMessageToChattingText(recentMessage);
-            chattingText = textResource.Text;
+            if (null != textResource) {
+                chattingText = textResource.Text;
+            }
         }
 
         TextMeshSetter.SetText(transform, "ChattingButton/ChattingText", chattingText);
