@@ -232,13 +232,18 @@ public class CinemaAction : MonoBehaviour
 		{
 		    ExitCinemaAction(cinemaDialog, cinemaSequence);
 		    cinemaSequence.IncActionIndex();
+		    CinemaAction nextAction = cinemaSequence.GetCurrentAction();
+		    if(nextAction != null)
+		        nextAction.EnterCinemaAction(cinemaDialog, cinemaSequence, null);
 		}
 		else
 		{
+		    ExitCinemaAction(cinemaDialog, cinemaSequence);
 		    CinemaAction parentAction = FindParentAction();
 		    if(parentAction != null)
 		    {
 		        parentAction.IncSubActionIndex();
+		        parentAction.EnterSubAction(cinemaDialog, cinemaSequence);
 	        }
 	    }
     }
