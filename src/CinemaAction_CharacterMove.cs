@@ -38,6 +38,11 @@ public class CinemaAction_CharacterMove : CinemaAction
         base.EnterCinemaAction(cinemaDialog, sequence, parentAction);
         
         TargetCharacter = FindTargetCharacter(cinemaDialog, CharacterId);
+        if (TargetCharacter == null)
+        {
+            IsArrived = true;
+            return;
+        }
 
         // MovingSpeed exactly 0 means teleport.
         if (IsLocatedDirectly())
