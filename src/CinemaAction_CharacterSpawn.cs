@@ -190,7 +190,9 @@ public class CinemaAction_CharacterSpawn : CinemaAction
 
         int outSortingOrder = 0;
         GameObject guiCharacter = GuiCharacterSpawner.SpawnCharacterAvatar(spawningCharacterData.CharacterInfoName, spawningCharacterData.StarLevel, spawningCharacterData.WeaponName, autoSortingOrder, spawningCharacterLayer.LayerName, spawningCharacterLayer.SortingLayerName, out outSortingOrder);
-        // The position is set before the null check, so a failed GUI spawn throws here.
+        // A failed GUI spawn spawns nothing.
+        if (guiCharacter == null)
+            return;
         guiCharacter.transform.position = transform.position;
 
         if (guiCharacter != null)
