@@ -55,7 +55,13 @@ public class CollisionMath
             return true;
         }
 
-        // Reports a hit with t left at 0 when both points fall outside 0..1.
+        // Sphere lies wholly beyond the segment end.
+        if (t0 > 1.0f)
+        {
+            return false;
+        }
+
+        // Reports a hit with t left at 0 when the segment lies wholly inside the sphere.
         return true;    /* hit behind sphere */
     }
 }
