@@ -36,8 +36,8 @@ public class CsvListPorting : MonoBehaviour
 
     private bool IsTerminalType(Type type)
     {
-        // Only primitives and enums count as terminal here; string is a class, so it is not
-        // terminal in this file.
+        // Primitives, enums and string count as terminal here.
+        if (type == typeof(string)) return true;
         if (type.IsClass || IsStruct(type)) return false;
         return true;
     }
@@ -52,18 +52,18 @@ public class CsvListPorting : MonoBehaviour
         foreach (var field in fields)
         {
             object fieldValue = field.GetValue(data);
-            // The type comes from the runtime value, not the declared field type, so a null field
-            // value throws here.
-            Type fieldType = fieldValue.GetType();
+            // The type comes from the runtime value, or from the declared field type when the
+            // value is null.
+            Type fieldType = fieldValue == null ? field.FieldType : fieldValue.GetType();
             string fieldName = field.Name;
             // 현대 경로에 추가하고
             path.Add(fieldName);
 
             if (IsTerminalType(fieldType) )
             {
-                jsonFields.AddField(PathToStriingPath(path), fieldValue.ToString());
+                jsonFields.AddField(PathToStriingPath(path), fieldValue == null ? string.Empty : fieldValue.ToString());
             }
-            else
+            else if (fieldValue != null)
             {
                 GetFiledDataFromObject(fieldValue, jsonFields, path);
             }
@@ -107,7 +107,7 @@ public class CsvListPorting : MonoBehaviour
             // 2.
             lineFields.AddField("[Index]", listIndex);
 
-            if (elementType.IsPrimitive || elementType.IsEnum)
+            if (IsTerminalType(elementType))
             {
                 // Primitive type Exporting-------------------
                 lineFields.AddField(MemberName, list[listIndex].ToString());
@@ -167,19 +167,29 @@ public class CsvListPorting : MonoBehaviour
             else if (IsTerminalType(fieldType))
             {
                 string fieldPath = PathToStriingPath(path);
-                // A path with no matching column gives null here, and the .str access below then
-                // throws.
+                // A path with no matching column gives null here, and the field keeps its value.
                 JSONObject csvField = csvLineObject.GetField(fieldPath);
                 
-                object fieldValue = StringToData(fieldType, csvField.str);
-                field.SetValue(data, fieldValue);
+                if (csvField != null)
+                {
+                    object fieldValue = StringToData(fieldType, csvField.str);
+                    field.SetValue(data, fieldValue);
+                }
             }
             else
             {
-                // Reference-type fields are filled in place on their existing object, so a null
-                // field reaches GetType and throws.
+                // Reference-type fields are filled in place on their existing object; a null
+                // field gets a new instance first when its type has a plain constructor and is no
+                // engine object, and otherwise stays null.
                 object fieldValue = field.GetValue(data);
-                SetFiledDataFromCsvLineObject(ref fieldValue, csvLineObject, path);
+                if (fieldValue == null && fieldType.GetConstructor(Type.EmptyTypes) != null
+                    && typeof(UnityEngine.Object).IsAssignableFrom(fieldType) == false)
+                {
+                    fieldValue = Activator.CreateInstance(fieldType);
+                    field.SetValue(data, fieldValue);
+                }
+                if (fieldValue != null)
+                    SetFiledDataFromCsvLineObject(ref fieldValue, csvLineObject, path);
             }
 
             path.RemoveAt(path.Count - 1);
@@ -213,14 +223,12 @@ public class CsvListPorting : MonoBehaviour
         }
 
         IList list = fieldValue as IList;
-        // The target list is cleared before parsing any line, so a failure partway leaves it
-        // partly filled.
-        list.Clear();
+        // The target list is replaced only after every line has parsed.
         Type listType = list.GetType();
-        // Assumes a generic List<T>; a plain array is an IList but has no generic arguments, so
-        // indexing [0] throws.
-        Type elementType = listType.GetGenericArguments()[0]; // List<T>에서 Generic Argument한 T의 특성 정보를 가져온다.
+        // Arrays give their element type directly; other lists are assumed to be a generic List<T>.
+        Type elementType = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0]; // List<T>에서 Generic Argument한 T의 특성 정보를 가져온다.
 
+        List<object> parsedElements = new List<object>();
         List<string> path = new List<string>();
         for (int listIndex = 0; listIndex < csvLinesJsonObj.list.Count; ++listIndex)
         {
@@ -231,16 +239,27 @@ public class CsvListPorting : MonoBehaviour
                 // export writes for primitives.
                 JSONObject jsonElement = csvLine.GetField(MemberName);
                 object element = StringToData(elementType, jsonElement.str);
-                list.Add(element);
+                parsedElements.Add(element);
             }
             else
             {
                 object element = Activator.CreateInstance(elementType);
                 path.Clear();
                 SetFiledDataFromCsvLineObject(ref element, csvLine, path);
-                list.Add(element);
+                parsedElements.Add(element);
             }
            
+        }
+        if (listType.IsArray)
+        {
+            Array array = Array.CreateInstance(elementType, parsedElements.Count);
+            for (int i = 0; i < parsedElements.Count; ++i) array.SetValue(parsedElements[i], i);
+            fieldInfos[index].SetValue(data, array);
+        }
+        else
+        {
+            list.Clear();
+            foreach (object element in parsedElements) list.Add(element);
         }
         return true;
     }
