@@ -136,8 +136,11 @@ public class CsvMemberPorting : MonoBehaviour
                 string fieldPath = PathToStringPath(path);
                 JSONObject csvField = csvLineObject.GetField(fieldPath);
 
-                object fieldValue = StringToData(fieldType, csvField.str);
-                field.SetValue(data, fieldValue);
+                if (csvField != null)
+                {
+                    object fieldValue = StringToData(fieldType, csvField.str);
+                    field.SetValue(data, fieldValue);
+                }
             }
             else
             {
@@ -309,7 +312,7 @@ public class CsvMemberPorting : MonoBehaviour
                     }
                     else
                     {
-                        firstRecord.AddField(split[0], split[1]);
+                        firstRecord.AddField(split[0], string.Join(spChar.ToString(), split, 1, split.Length - 1));
                     }
                 }
             }
@@ -368,13 +371,14 @@ public class CsvMemberPorting : MonoBehaviour
             {
                 // HorizontalMembers is accepted here but never produced by import or export.
                 WriteToList(ref rootObject, Lines);
+                if (rootObject is Array) SetArrayToOwner(component, rootObject);
             }
             return true;
         }
 
         private bool WriteToObject(ref object data, JSONObject fieldsData)
         {
-            List<string> path = new List<string>();
+            List<string> path = MemberPath == string.Empty ? new List<string>() : StringPathToPath(MemberPath);
 
             SetFiledDataFromCsvLineObject(ref data, fieldsData, path);
 
@@ -387,7 +391,8 @@ public class CsvMemberPorting : MonoBehaviour
             if (data is IList == false) return false;
             IList list = data as IList;
             Type listType = list.GetType();
-            Type elementType = listType.GetGenericArguments()[0]; // List<T>에서 Generic Argument한 T의 특성 정보를 가져온다.
+            Type elementType = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0]; // List<T>에서 Generic Argument한 T의 특성 정보를 가져온다.
+            if (listType.IsArray) list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
             list.Clear();
 
             List<string> path = new List<string>();
@@ -412,7 +417,24 @@ public class CsvMemberPorting : MonoBehaviour
                 }
             }
 
+            if (listType.IsArray)
+            {
+                Array array = Array.CreateInstance(elementType, list.Count);
+                list.CopyTo(array, 0);
+                data = array;
+            }
+
             return true;
+        }
+
+        private void SetArrayToOwner(Component component, object array)
+        {
+            List<string> path = StringPathToPath(MemberPath);
+            string fieldName = path[path.Count - 1];
+            path.RemoveAt(path.Count - 1);
+            object owner = FindMemberPathData((object)component, PathToStringPath(path));
+            FieldInfo field = owner.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Public);
+            field.SetValue(owner, array);
         }
     }
 
@@ -538,6 +560,7 @@ public class CsvMemberPorting : MonoBehaviour
                 // paragraph.MemberPath was already fixed above.
                 path.Add(listIndex.ToString());
                 object element = list[listIndex];
+                if (element == null) element = list is IList<string> ? (object)string.Empty : Activator.CreateInstance(list.GetType().IsArray ? list.GetType().GetElementType() : list.GetType().GetGenericArguments()[0]);
                 Type elementType = element.GetType();
 
                 JSONObject csvLineObject = new JSONObject();
@@ -547,7 +570,7 @@ public class CsvMemberPorting : MonoBehaviour
 
                 if (IsTerminalType(elementType))
                 {
-                    csvLineObject.AddField("Element", list[listIndex].ToString());
+                    csvLineObject.AddField("Element", element.ToString());
                 }
                 else
                 {
@@ -570,6 +593,8 @@ public class CsvMemberPorting : MonoBehaviour
             foreach (var field in fields)
             {
                 object fieldValue = field.GetValue(data);
+                if (fieldValue == null && IsString(field.FieldType)) fieldValue = string.Empty;
+                if (fieldValue == null) continue;
                 Type fieldType = fieldValue.GetType();
                 string fieldName = field.Name;
                 // 현대 경로에 추가하고
