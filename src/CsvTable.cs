@@ -76,18 +76,18 @@ public class CsvTable {
             }
 
             // make header's path
-            for( int lidx = fieldStartIdx; lidx < csvHeadLines.Count ; ++lidx ) {
+            for( int lidx = 0; lidx < csvHeadLines.Count ; ++lidx ) {
                 CsvLine line = csvHeadLines[lidx];
 
-                for( int fidx = 0; fidx < line.Fields.Count ; ++fidx ) {
-                    if ( Heads.Count <= fidx ) {
+                for( int fidx = fieldStartIdx; fidx < line.Fields.Count ; ++fidx ) {
+                    if ( Heads.Count <= fidx - fieldStartIdx ) {
                         Debug.Log( "Exceeded head index: " + fidx );
                         return false;
                     }
                     // An empty field means this column's path is shorter than the others, so no
                     // segment is added.
                     if ( line.Fields[fidx] != string.Empty ) {
-                        Heads[fidx].Path.Add( line.Fields[fidx] );
+                        Heads[fidx - fieldStartIdx].Path.Add( line.Fields[fidx] );
                     }
                 }
             }
@@ -340,14 +340,16 @@ public class CsvTable {
                 continue;
             }
 
-            // The "<Data>" line itself is not skipped: it is stored as the first data line, with
-            // "<Data>" in the GameObject column.
+            // The "<Data>" line itself only switches to the data segment and is not stored.
             if ( line == "<Data>" ) {
                 dataSegment = true;
+                continue;
             }
 
-            // The empty string after the final "\n" also becomes a data line, with one empty
-            // field.
+            // The empty string after the final "\n" is skipped.
+            if ( line == string.Empty ) {
+                continue;
+            }
             CsvLine csvLine = new CsvLine();
             csvLine.ImportFromCsvLineText( line );
 
