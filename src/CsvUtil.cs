@@ -128,8 +128,8 @@ public class CsvUtil {
 
     /// <summary>
     /// Adds one segment to path while the fields are walked and removes it at the end, so the
-    /// caller's path is left as it was. Throws on a null public field value, because
-    /// IsSingleDataType reads its type.
+    /// caller's path is left as it was. A null public field value is passed on to
+    /// TraverseObject, which returns at once.
     /// </summary>
     public static void TraverseObject( GameObject game_object, object data, string scope, string name, List<string> path, TraverseCallback traverseCallback, ref bool targetObjectIsChanged, TraverseDataList traverseDataList ) {
 
@@ -151,7 +151,7 @@ public class CsvUtil {
             // value
             object value = fieldInfo.GetValue( data );
 
-            if ( IsSingleDataType( value ) ) {
+            if ( value != null && IsSingleDataType( value ) ) {
                 path.Add( "." + fieldInfo.Name );
                 string ip = PathToString( path );
                 PrintData( ip, value );
