@@ -152,10 +152,13 @@ public class DeathMoney : AnimationControlNotifier
 				// it's beyond destination, so just set and finish
 				gameObject.transform.position = TargetLocation;
 				StageGameInfoUi stageGameInfoUi = StageGameInfoUi.StaticGetComponent();
-				stageGameInfoUi.PlayDeathGoldAnimation();
+				if (stageGameInfoUi != null)
+				{
+					stageGameInfoUi.PlayDeathGoldAnimation();
 
-				// Gold is added only on arrival; a coin destroyed in flight adds nothing.
-				stageGameInfoUi.AddDeathGold(DestroyGold);
+					// Gold is added only on arrival; a coin destroyed in flight adds nothing.
+					stageGameInfoUi.AddDeathGold(DestroyGold);
+				}
 				Destroy(gameObject);
 			}
 			else
