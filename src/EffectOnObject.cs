@@ -54,7 +54,7 @@ public class EffectOnObject : MonoBehaviour
                 CharacterState state = ownerCharacter.StateManager.GetCurrentState();
                 if ( state != null )
                 {
-                    CharacterStateSkill skillState = (CharacterStateSkill)state;
+                    CharacterStateSkill skillState = state as CharacterStateSkill;
                     if ( skillState != null )
                     {
                         skillState.AddOnLifetimeObject(spawnedObject);
