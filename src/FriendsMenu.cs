@@ -359,10 +359,12 @@ public class FriendsMenu : MainMenuBase
         string wwwString = www.text;
 
         JSONObject jsonObject = new JSONObject(wwwString);
-        // A plain "none" body means no player matched. SearchedFriendInfo is left as it was, and
+        // A plain "none" body means no player matched. SearchedFriendInfo is cleared, and
         // no line is spawned for this search.
         if (wwwString =="none")
         {
+            if (httpPacket.OwnerObject != null)
+                httpPacket.OwnerObject.GetComponent<FriendsMenu>().SearchedFriendInfo = null;
             return;
         }
 

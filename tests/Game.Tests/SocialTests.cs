@@ -138,6 +138,12 @@ public class SocialTests
 			Views.Type("rival");
 			Assert.Contains("\"rival\"", Views.Screen());
 			Assert.DoesNotContain("\"other\"", Views.Screen());
+			// A name that matches no one shows no line, not the last search's.
+			Views.Tap("FriendSearchButton");
+			Views.Type("nobody");
+			Assert.DoesNotContain("\"rival\"", Views.Screen());
+			Views.Tap("FriendSearchButton");
+			Views.Type("rival");
 			Views.Tap("FriendRequestSendButton", Id(rival));
 
 			FriendshipRequest request = Requests(client).Single();
