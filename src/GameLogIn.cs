@@ -173,8 +173,12 @@ public class GameLogIn : MonoBehaviour
         userData.DbLoginUserInfo = dbLoginUserInfo;
         
         // A user_id of 0 means no account was matched. No game-user request is sent then and
-        // OnCompleted is never called, so LogInState stays at LOGGING.
-        if (userData.DbLoginUserInfo.user_id != 0)
+        // the login is marked as failed.
+        if (userData.DbLoginUserInfo.user_id == 0)
+        {
+            gameLogIn.OnCompleted(false);
+        }
+        else
         {
             JSONObject jsonFromServer = new JSONObject();
             // Sent after DbLoginUserInfo is assigned, so GetMyUserId can pick up the id that was
@@ -498,11 +502,11 @@ public class GameLogIn : MonoBehaviour
         JSONObject jsonLifetimes     = JsonQueryParser.ArrayToSingleObject(jsonLifetimeItems);
         JSONObject jsonStorages      = JsonQueryParser.ArrayToSingleObject(jsonServerStorage);
 
-        // Each of these sections must reduce to a single object. facebook, troop_battles,
-        // socket_skills and lifetime_items are not checked here, so a null result from them
-        // reaches the Receive methods below.
+        // Each of these sections must reduce to a single object. lifetime_items is not checked
+        // here, so a null result from it reaches ReceiveDbLifetimeItems, which accepts null.
         if (jsonUserInfo == null || jsonRevision == null || jsonItem == null || jsonEquipment == null ||
-            jsonSetting == null || jsonStorages == null)
+            jsonSetting == null || jsonStorages == null || jsonFaceBook == null || jsonTroopBattle == null ||
+            jsonSkills == null)
         {
             gameLogIn.OnCompleted(false);
             return;
