@@ -85,9 +85,9 @@ public class GameScenePreLoader : MonoBehaviour
         foreach (Player player in players)
         {
             UserData userData = player.ClientUserData;
-            // A player without user data stops the whole scan, so later players are not added.
+            // A player without user data is skipped, so later players are still added.
             if (userData == null)
-                return;
+                continue;
 
             List<DbCharacterInfo> battleInTeamCharacters = userData.FindCurrentGameBattleInCharacters();
             foreach(DbCharacterInfo characterData in battleInTeamCharacters)
