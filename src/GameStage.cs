@@ -307,6 +307,7 @@ public class GameStage : MonoBehaviour
         if ( userControllerObject != null )
         {
             UserController userController = userControllerObject.GetComponent<UserController>();
+            GameUserController = userController;
 
             Transform uiBoxes = UiBoxes.GetUiBoxes();
             if ( uiBoxes == null )
