@@ -14,7 +14,10 @@ public class GameTimer
 		// The requested scale is stored separately so that unpausing can restore it instead of
 		// resetting to 1.
 		GameTimeScale = timeScale;
-		Time.timeScale = timeScale;
+		if( PauseTimeScale != 0 )
+		{
+			Time.timeScale = timeScale;
+		}
 	}
 
 	// 현재 TimeScale에 영향을 받지 않는 DeltaTime을 반환한다.
@@ -35,8 +38,8 @@ public class GameTimer
 		else
 		{
 			PauseTimeScale = 1;
-			// Restores the last value passed to SetTimeScale; a scale set while paused takes
-			// effect right away, because it writes Time.timeScale directly.
+			// Restores the last value passed to SetTimeScale; a scale set while paused is held
+			// until this point.
 			Time.timeScale = GameTimeScale;
 		}
 	}
