@@ -271,7 +271,10 @@ public class rule_items_classes : SubRuleBase
 
             foreach (PrefabInfo info in allItemPrefabs)
             {
-                // Unlike the item export, this path does not skip null entries or missing prefabs.
+                // Like the item export, this path skips null entries and missing prefabs.
+                if (info == null || info.Prefab == null)
+                    continue;
+
                 Item item = info.Prefab.GetComponent<Item>();
                 if (item == null)
                     continue;
@@ -347,9 +350,14 @@ public class rule_items_classes : SubRuleBase
         List<string> subClasses = new List<string>();
         foreach (PrefabInfo itemInfo in allItemPrefabs)
         {
-            // There is no null check here, so a prefab without an Item component throws instead of
-            // being skipped.
+            // Null entries, missing prefabs and prefabs without an Item component are skipped.
+            if (itemInfo == null || itemInfo.Prefab == null)
+                continue;
+
             var item = itemInfo.Prefab.GetComponent<Item>();
+            if (item == null)
+                continue;
+
             if (item.GetItemClassType() == itemClassType)
             {
                 string subClass = item.GetItemSubClassType();
