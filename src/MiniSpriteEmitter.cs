@@ -205,9 +205,8 @@ public class MiniSpriteEmitter : MonoBehaviour
 			Vector3 startPosition = transform.rotation * particlePosition + transform.position;
 			Vector3 emitterVelocity = transform.rotation * velocity;
 
-			// The next distance-triggered spawn is measured from this point, not from the emitter
-			// origin.
-			LastSpawnPosition = startPosition;
+			// The next distance-triggered spawn is measured from the emitter origin at this spawn.
+			LastSpawnPosition = transform.position;
 			particle.SetParticle(startPosition, emitterVelocity, ParticleLifetime, ParticleLifeDistance, FadeInAlphaTime, FadeOutAlphaTime, Gravity, ParticleSpriteSize);
 
 			//-- 파티클 회전 정책을 설정한다
@@ -375,7 +374,7 @@ public class MiniSpriteEmitter : MonoBehaviour
 		Quaternion facingQuaternion = GetTowVectorRotation(emitterFacingVector, toDirection);
 
 		//-- 엣미터에 영향을 받는 회전값을 적용한다
-		Quaternion resultRotation = transform.rotation * facingQuaternion;
+		Quaternion resultRotation = facingQuaternion * transform.rotation;
 
 		return resultRotation;
 	}
