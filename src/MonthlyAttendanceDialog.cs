@@ -27,8 +27,9 @@ public class MonthlyAttendanceDialog : DialogBase
 
         rule_events_monthly monthlyRule = Rules.GetRules().events_monthly;
         // Takes the last list entry as the final day, so the reward list is expected in ascending
-        // Day order; an empty list would throw here, unlike SpawnAttendanceList which checks for
-        // it.
+        // Day order; an empty list is skipped, as in SpawnAttendanceList.
+        if (monthlyRule.AttendanceRewardList.Count == 0)
+            return;
         int maxDay = monthlyRule.AttendanceRewardList[monthlyRule.AttendanceRewardList.Count - 1].Day;
         UserData userData = GameInfo.GetMyUserData();
         // Once the final day is rewarded the countdown bar is hidden for good.
