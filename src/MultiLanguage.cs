@@ -908,9 +908,9 @@ public class MultiLanguage : MonoBehaviour
 			if (importingObject == null)
 				continue;
 
-			// Imported entries are matched by Path only, so the Key of an existing entry is kept
-			// and only its texts are merged.
-			int originalIndex = TextList.FindIndex(x => x != null && x.Path == importingObject.Path);
+			// Imported entries are matched by Path and Key together, and only their texts are
+			// merged.
+			int originalIndex = TextList.FindIndex(x => x != null && x.Path == importingObject.Path && x.Key == importingObject.Key);
 			if (originalIndex == -1)
 			{
 				TextList.Add(importingObject);
@@ -1070,8 +1070,8 @@ public class MultiLanguage : MonoBehaviour
 			{
 				langText = targetPathMultiText.MultiCountyText[langTextIndex].Text;
 				// Color tags are rewritten to the "(s_color=...)" form so that exported texts
-				// carry no angle brackets. The values are written into the XML unescaped, so other
-				// markup characters are written out as they are.
+				// carry no angle brackets. Other markup characters are escaped when the XML is
+				// written.
 				langText = ReplaceXmlColorToUglyXmlColor(langText);
 			}
 
@@ -1288,14 +1288,14 @@ public class MultiLanguage : MonoBehaviour
 		string savedText = string.Empty;
 		savedText += prologe;
 		savedText += headString;
-		// The pair key becomes the name attribute and the value becomes the element text; nothing
-		// is escaped.
+		// The pair key becomes the name attribute and the value becomes the element text; both
+		// are escaped for XML.
 		foreach (KeyValuePair<string, string> pair in dic)	/// important!!!
 		{
 			savedText += startString;
-			savedText += pair.Key;
+			savedText += System.Security.SecurityElement.Escape(pair.Key);
 			savedText += middleString;
-			savedText += pair.Value;
+			savedText += System.Security.SecurityElement.Escape(pair.Value);
 			savedText += endString;
 		}
 		savedText += tailString;
