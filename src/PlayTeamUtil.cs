@@ -8,6 +8,7 @@ public class PlayTeamUtil
     {
         public int       ComputedTick; 
         public Character ComputedCharacter;
+        public Character ComputedExceptCharacter;
         public Vector3   ComputedHead = Vector3.zero;
     }
 
@@ -21,10 +22,11 @@ public class PlayTeamUtil
 	private List<LocatedCharacterInfo> AggroCharacterInfos = new List<LocatedCharacterInfo>();
 
     /// <summary>
-    /// Tick at which AggroCharacterInfos was last rebuilt; the list is reused for every call within
-    /// the same tick.
+    /// Tick at which AggroCharacterInfos was last rebuilt; the list is reused within the same tick
+    /// for the same excluded character.
     /// </summary>
     public int AggroCharacterComputedTick;
+	private Character AggroExceptCharacter;
 	public PlayTeamUtil()
 	{
 	}
@@ -107,10 +109,11 @@ public class PlayTeamUtil
 
         LocatedCharacterInfo locatedCharacterInfo = LocatedCharacterInfos[(int)locatedType];
 
-        // The cache is per located type only, so within one tick a later call with a different
-        // exceptCharacter gets the earlier result. A null cached character is always recomputed.
+        // The cache is per located type and exceptCharacter, so within one tick a later call with the
+        // same exceptCharacter gets the earlier result. A null cached character is always recomputed.
         if (GameUpdatingTicker.GetTick() != locatedCharacterInfo.ComputedTick ||
-            locatedCharacterInfo.ComputedCharacter == null)
+            locatedCharacterInfo.ComputedCharacter == null ||
+            locatedCharacterInfo.ComputedExceptCharacter != exceptCharacter)
         {
             float characterHeadX;
             locatedCharacterInfo.ComputedCharacter = ComputeLocatedCharacter(locatedType, exceptCharacter, out characterHeadX);
@@ -124,6 +127,7 @@ public class PlayTeamUtil
             }
 
             locatedCharacterInfo.ComputedTick = GameUpdatingTicker.GetTick();
+            locatedCharacterInfo.ComputedExceptCharacter = exceptCharacter;
         }
 
         characterHead = locatedCharacterInfo.ComputedHead;
@@ -435,14 +439,15 @@ public class PlayTeamUtil
     }
 
 	/// <summary>
-	/// The candidate list is rebuilt at most once per tick; each call then picks a random entry, so
+	/// The candidate list is rebuilt once per tick, or again for another excluded character; each call then picks a random entry, so
 	/// repeated calls in one tick can return different characters.
 	/// </summary>
 	public Character FindRandomAggroCharacter(Character exceptCharacter, out Vector3 aggroCharacterHead)
 	{
         int currentTick = GameUpdatingTicker.GetTick();
 
-        if (currentTick != AggroCharacterComputedTick)
+        if (currentTick != AggroCharacterComputedTick ||
+            AggroExceptCharacter != exceptCharacter)
         {
             AggroCharacterInfos.Clear();
 
@@ -502,6 +507,7 @@ public class PlayTeamUtil
             }
 
             AggroCharacterComputedTick = currentTick;
+            AggroExceptCharacter = exceptCharacter;
         }
 
         
