@@ -579,6 +579,14 @@ public class Projectile : MonoBehaviour
         if (SinAmount < 0.0001f && Angle < 0.1f)
             return;
 
+        if (SinAmount < 0.0001f)
+        {
+            rightAxis = Vector3.Cross(HeadingVec, Vector3.up);
+            if (rightAxis.sqrMagnitude < 0.0001f)
+                rightAxis = Vector3.Cross(HeadingVec, Vector3.right);
+            SinAmount = rightAxis.magnitude;
+        }
+
         rightAxis /= SinAmount;
 
         Quaternion addRotation = Quaternion.AngleAxis(Angle, rightAxis);
@@ -616,6 +624,14 @@ public class Projectile : MonoBehaviour
 
         if (SinOfAngle < 0.0001f && angle < 0.1f)
             return;
+
+        if (SinOfAngle < 0.0001f)
+        {
+            rightAxis = Vector3.Cross(HeadingVec, Vector3.up);
+            if (rightAxis.sqrMagnitude < 0.0001f)
+                rightAxis = Vector3.Cross(HeadingVec, Vector3.right);
+            SinOfAngle = rightAxis.magnitude;
+        }
 
         rightAxis /= SinOfAngle;
 
