@@ -138,6 +138,7 @@ public class QuestManager : QuestSchema
 	{
 		QuestCategory.QUEST_TYPE questType
 			= QuestCategory.QUEST_TYPE.StageClear;
+		bool stageCleared = false;
 		List<QuestTypeGroup> questTypeGroupList
 			= FindQuestTypeGroupList(questType.ToString());
 
@@ -171,7 +172,12 @@ public class QuestManager : QuestSchema
 					1);
 			}
 
-			// 최종 스테이지 클리어 퀘스트는 별도 처리한다.
+			stageCleared = true;
+		}
+
+		// 최종 스테이지 클리어 퀘스트는 별도 처리한다.
+		if (stageCleared)
+		{
 			OnFollowedQuest_TotalChapterClear(gameId);
 		}
 
