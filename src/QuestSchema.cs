@@ -90,8 +90,10 @@ public class QuestSchema : MonoBehaviour
 			foreach(Transform subController2 in subController)
 			{
 				QuestTypeGroup questTypeGroup = subController2.gameObject.GetComponent<QuestTypeGroup>();
+				if(questTypeGroup == null) continue;
 				
 				List<QuestCategory.QuestBase> subQuestList = questTypeGroup.GetQuestBaseList();
+				if(subQuestList == null) continue;
 				questList.AddRange(subQuestList);
 			}
 		}
@@ -237,7 +239,12 @@ public class QuestSchema : MonoBehaviour
 			Transform childTransform = categoriesTransform.Find(jsonCategoryController.keys[i]);
 			
 			// A category key in the file that has no matching child gives a null transform, and
-			// this line throws.
+			// that category is skipped.
+			if(childTransform == null)
+			{
+				Debug.LogError("has no child: " + jsonCategoryController.keys[i]);
+				continue;
+			}
 			ImportCategory(childTransform.gameObject, jsonCategoryController.list[i]);
 		}
 		

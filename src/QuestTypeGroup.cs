@@ -84,6 +84,7 @@ public class QuestTypeGroup : MonoBehaviour		// gameObject of QuestTypeGroup
 	{
 		List<JSONObject> jsonObjectArray = new List<JSONObject>();
 		List<QuestCategory.QuestBase> questBaseArray = GetQuestBaseList();
+		if(questBaseArray == null) return null;
 		for(int i = 0; i < questBaseArray.Count; ++i)
 		{
 			// Each quest's QuestIndexId is expected to equal its list position, since FindQuest
