@@ -641,9 +641,6 @@ public class RaidBattleMatchingMenu : MainMenuBase
 		// GetMultiplayGame is not null-checked here, unlike the other callers. Partner data is
 		// cleared before the room check, so it is dropped even when there is no room.
 		MultiplayGame.PlayRoomInfo room = multiplay.GetRoom();
-		if(room == null) {
-			return;
-		}
 		if(room != null) {
 			// Our ready flag is cleared so the Start button is enabled again for the next partner.
 			room.SetUserIsReadyInRoom(GameInfo.GetMyUserId(), false);
@@ -862,6 +859,10 @@ public class RaidBattleMatchingMenu : MainMenuBase
 		// connection is made.
 		if (rawresult != "ok") {
 			CDebug.Log("error on joining room:" + rawresult);
+			if (WaitingUserMessageObject != null) {
+				Destroy (WaitingUserMessageObject);
+				WaitingUserMessageObject = null;
+			}
 			return;
 		}
 
