@@ -105,8 +105,8 @@ public class MainMenuBattleInCharacterPoints : MonoBehaviour
             if (avatarObject != null)
             {
                 GuiCharacterSpawner.PlayAvatarAnimation(avatarObject, "Idle", WrapMode.Loop);
+                avatarObject.name = "Avatar";
             }
-            avatarObject.name = "Avatar";
 
             // Each spawn continues from the layer the previous one ended on, so avatars stack in
             // draw order.

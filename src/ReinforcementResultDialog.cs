@@ -187,7 +187,8 @@ public class ReinforcementResultDialog : DialogBase {
 
         // Scale is applied after attaching, so it overrides the scale kept from the spawned
         // object.
-        AvatarObject.transform.localScale = (Vector3.one * AvatarScale);
+        if (AvatarObject != null)
+            AvatarObject.transform.localScale = (Vector3.one * AvatarScale);
 
         return AvatarObject;
     }
