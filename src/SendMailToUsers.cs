@@ -50,8 +50,11 @@ public class SendMailToUsers : MonoBehaviour
 	{
 		List< JSONObject > json_events = new List<JSONObject>(); 
 		foreach( MailEvent e in MailEvents ) {
-			// A null result from MakeJsonData is added to the list as it is, not filtered out.
-			json_events.Add( e.MakeJsonData() );
+			// A null result from MakeJsonData is skipped, not added to the list.
+			JSONObject json_event = e.MakeJsonData();
+			if( json_event != null ) {
+				json_events.Add( json_event );
+			}
 		}
 		
 		JSONObject json_send = new JSONObject();
