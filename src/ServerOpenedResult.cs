@@ -135,9 +135,11 @@ public class ServerOpenedResult
             switch (openedItem.table_type)
             {
                 case "characters":
-                    // Find returns null when no new character has this row_id, and the next line
-                    // would then throw.
+                    // Find returns null when no new character has this row_id; the item then keeps
+                    // its defaults.
                     DbCharacterInfo newCharacter = this.NewCharacters.Find(x => x.character_id == openedItem.row_id);
+                    if (newCharacter == null)
+                        break;
                     openedItem.StarLevel = newCharacter.star_level;
                     openedItem.DbObject = newCharacter;
                     openedItem.OpenedItemFullName = newCharacter.FindCharacterFullName().Text;
@@ -147,6 +149,8 @@ public class ServerOpenedResult
                 case "weapons":
                     // The weapon name stays the item name; only characters get a full name.
                     DbWeapon newWeapon = this.NewWeapons.Find(x => x.weapon_id == openedItem.row_id);
+                    if (newWeapon == null)
+                        break;
                     openedItem.StarLevel = newWeapon.star_level;
                     openedItem.DbObject = newWeapon;
 
@@ -154,6 +158,8 @@ public class ServerOpenedResult
 
                 case "soulstones":
                     DbSoulstone newSoulstone = this.NewSoulstones.Find(x => x.soulstone_id == openedItem.row_id);
+                    if (newSoulstone == null)
+                        break;
                     openedItem.StarLevel = newSoulstone.star_level;
                     openedItem.DbObject = newSoulstone;
 
