@@ -816,7 +816,7 @@ public class Skill :
 			return;
 
 		CharacterState state = character.StateManager.GetCurrentState();
-		CharacterStateSkill SkillState = (CharacterStateSkill)state;
+		CharacterStateSkill SkillState = state as CharacterStateSkill;
 		if (SkillState == null)
 			return;
 
