@@ -275,8 +275,8 @@ public class StageEvent_StageResultUi : MonoBehaviour
             return;
             }
         DbCharacterInfoList dbInfos = GameInfo.GetLocalUserDataOnEnter().DbCharacterInfoList;
-        // CharacterExps holds one updater per non-null entry of ResultCharacters, so index i
-        // matches ResultCharacters[i] only while no null entry precedes it.
+        // CharacterExps holds one updater per entry of ResultCharacters, null entries included, so
+        // index i matches ResultCharacters[i].
         for(int i=0; i < resultPlayer.CharacterExps.Count; i++)
             {
             if(resultPlayer.ResultCharacters[i] == null)
@@ -644,6 +644,7 @@ public class StageEvent_StageResultUi : MonoBehaviour
                 {
                 if(dbInfo == null)
                     {
+                    resultPlayer.CharacterExps.Add(ExpNumberUpdater.Duplicate());
                     continue;
                     }
                 // Each character gets its own copy of the ExpNumberUpdater template, so all
