@@ -99,7 +99,7 @@ public class TouchScroller : MonoBehaviour {
 
 	//スワイプ終了後の慣性付きスクロール
 	void AddScrollingPosition(Vector2 scrollingPosition) { 
-		float positionTime = Time.time;
+		float positionTime = Time.unscaledTime;
 		bool  addPosition  = false;
 		if(0 < ScrollingPositions.Count) {
 			// Samples closer than 0.02 seconds are skipped, so a burst of frames does not crowd
@@ -458,10 +458,10 @@ public class TouchScroller : MonoBehaviour {
 
 	public void SetScrollingSize(Vector2 scrollingSize) {
 		if((ScrollingType == SCROLLING_TYPE.VERTICAL) || (ScrollingType == SCROLLING_TYPE.FREE)) {
-			SetScrollingSize (scrollingSize.y);
+			ScrollingBoundMax.y = ScrollingBoundMin.y + scrollingSize.y;
 		}
 		if((ScrollingType == SCROLLING_TYPE.HORIZONTAL) || (ScrollingType == SCROLLING_TYPE.FREE)) {
-			SetScrollingSize (scrollingSize.x);
+			ScrollingBoundMin.x = ScrollingBoundMax.x - scrollingSize.x;
 		}
 	}
 
