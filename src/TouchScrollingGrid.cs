@@ -19,7 +19,7 @@ public class TouchScrollingGrid : MonoBehaviour {
 
 	float ItemDiretionBoundSize = 0.0f;
 	/// <summary>
-	/// Reads as zero on every call to AddItem, so the cross-axis slot is always the first.
+	/// Number of counted items placed so far; selects the cross-axis slot within the current line.
 	/// </summary>
 	int   CurrentItemCount = 0;   //置く予定の数は考慮されない
 
@@ -39,6 +39,9 @@ public class TouchScrollingGrid : MonoBehaviour {
 	}
 	//アイテム全部削除
 	public void ClearItems(){
+		ItemDiretionBoundSize = 0.0f;
+		CurrentItemCount = 0;
+		SyncScrollerScrollingBound();
 		Transform groupTransform = transform.Find(ItemGroupName);
 		if(groupTransform == null){
 			return;
@@ -77,20 +80,31 @@ public class TouchScrollingGrid : MonoBehaviour {
 			maxPerLine = 1;
 		}
 
+		bool startsLine = (CurrentItemCount % maxPerLine) == 0;
+		float lineOffset = ItemDiretionBoundSize;
+		if(!startsLine) {
+			lineOffset -= itemSize;
+		}
+
 		Vector3 localPosition = Vector3.zero;
 		if(DirectionType == DIRECTION_TYPE.HORIZONTAL) {
-			localPosition.x = ItemDiretionBoundSize;
+			localPosition.x = lineOffset;
 			localPosition.y = (CurrentItemCount % maxPerLine)*GridSize.y;
 		}
 		else if(DirectionType == DIRECTION_TYPE.VERTICAL) {
 			localPosition.x = (CurrentItemCount % maxPerLine) * GridSize.x;
-			localPosition.y = ItemDiretionBoundSize;
+			localPosition.y = lineOffset;
 		}
 
 		PivotUi.AttachPivotTo(itemTransform.gameObject, groupTransform, localPosition);
 
-		// The next item starts at the sum of all earlier item sizes along the direction.
-		ItemDiretionBoundSize += itemSize;
+		// A new line starts at the sum of all earlier line sizes along the direction.
+		if(startsLine) {
+			ItemDiretionBoundSize += itemSize;
+		}
+		if(incItemCount) {
+			CurrentItemCount++;
+		}
 		
 		SyncScrollerScrollingBound();
 	}
