@@ -63,7 +63,8 @@ public class TroopBattleMatchingMenu : MainMenuBase
 		LevelDesign.BattleData battleData = AttackOnLevels.FindBattleData(MenuBattleId);
 
 		// chapter id
-		int term = userData.DbTroopBattleInfo.battle_tier_index;
+		// A tier index past the last chapter uses the last chapter.
+		int term = Mathf.Min(userData.DbTroopBattleInfo.battle_tier_index, battleData.Chapters.Count - 1);
 
 		BattleGameId = new GameInfo.GameId();
 		BattleGameId.BattleId = MenuBattleId;
