@@ -337,7 +337,8 @@ public class TroopMenu : MainMenuBase
 					DbCharacterInfo selectedCharacter = this.DisplayUserData.DbCharacterInfoList.FindCharacter(userCharacterId);
 					// Picking the current representative again just returns to normal mode with
 					// nothing sent. Otherwise the change is made locally first and the send below
-					// compares it against the data captured when the menu opened.
+					// compares it against the data captured when the menu opened, as updated by
+					// each send.
 					if (selectedCharacter.character_id == this.DisplayUserData.DbUserInfo.user_character_id)
 					{
 						this.SetButtonMenuFocus(BOTTOM_MENU_MODE.MODE_NORMAL);
@@ -372,7 +373,8 @@ public class TroopMenu : MainMenuBase
 		// With 10 heroes and 7 selected, 10 - 7 = 3 and the next selection is refused, so a sale
 		// can never leave fewer than 3 heroes. The count comes from the local user's data, not the
 		// displayed one.
-		if (characters != null && heroCounts - characters.Count <= 3) {
+		int selectedCount = (characters != null) ? characters.Count : 0;
+		if (heroCounts - selectedCount <= 3) {
 			return true;
 		}
 		return false;
@@ -516,7 +518,7 @@ public class TroopMenu : MainMenuBase
 				continue;
 			}
 
-			if (characterData.PrefabCharacterInfo.DefaultRoleType == ROLE_TYPE.ROLE_CREATURE) {
+			if (characterData.PrefabCharacterInfo == null || characterData.PrefabCharacterInfo.DefaultRoleType == ROLE_TYPE.ROLE_CREATURE) {
 				continue;
 			}
 
@@ -886,7 +888,7 @@ public class TroopMenu : MainMenuBase
 			return;
 		}
 
-		// オンメニュー開始時に取得した時のユーザデータの代表キャラクターIDが今入れ替えたキャラクターと違っていたらサーバーに送る.
+		// オンメニュー開始時に取得し送信ごとに更新するユーザデータの代表キャラクターIDが今入れ替えたキャラクターと違っていたらサーバーに送る.
 		if (GameInfo.GetLocalUserDataOnEnter().DbUserInfo.user_character_id != this.DisplayUserData.DbUserInfo.user_character_id)
 		{
 			// 送り先のサーバーのメソッドのJSONオブジェクトの作成.
@@ -898,9 +900,11 @@ public class TroopMenu : MainMenuBase
 			HttpEventDialog httpEventDialog = HttpEventDialog.CreateHttpEventDialog();
 			httpEventDialog.AddPostingObject(postedPacket.gameObject);
 
-			// 下メニューを通常に戻す.
-			this.SetButtonMenuFocus(BOTTOM_MENU_MODE.MODE_NORMAL);
+			GameInfo.GetLocalUserDataOnEnter().DbUserInfo.user_character_id = this.DisplayUserData.DbUserInfo.user_character_id;
 		}
+
+		// 下メニューを通常に戻す.
+		this.SetButtonMenuFocus(BOTTOM_MENU_MODE.MODE_NORMAL);
 	}
 
 	private void on_recv_users_user_user_character_id_set(HttpPacket httpPacket)

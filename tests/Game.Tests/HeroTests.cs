@@ -147,11 +147,17 @@ public class HeroTests
 			StoredUser me = EnterLobby(client);
 			Views.Tap("TroopManagementButton");
 
+			var first = me.UserCharacterId;
 			Views.Tap("Normal_UserCharacterButton");
 			Views.Tap("CharacterButton", Archer(me).ToString());
 
 			Assert.Equal(Archer(me), me.UserCharacterId);
 			Assert.Equal(Archer(me), GameInfo.GetMyUserData().DbUserInfo.user_character_id);
+
+			// Picking the first representative again in the same visit is sent too.
+			Views.Tap("Normal_UserCharacterButton");
+			Views.Tap("CharacterButton", first.ToString());
+			Assert.Equal(first, me.UserCharacterId);
 		}
 	}
 
