@@ -72,6 +72,7 @@ public class WaitingServer : MonoBehaviour
 		}
 
 		WaitingServerDialogObject = (GameObject ) Instantiate(WaitingServerDialogPrefab);
+		GameObject.DontDestroyOnLoad(WaitingServerDialogObject);
 
 		GuiRegionManager.ActiveRegion("WaitingServerButton", true);
 	}
