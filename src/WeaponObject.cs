@@ -43,8 +43,8 @@ public class WeaponObject : MonoBehaviour
 
 		/// <summary>
 		/// Shallow copy, then a separate target list and random state so a follow-up weapon does
-		/// not share them with its parent; both are copied only when MultiTargetActors is non-null,
-		/// otherwise the clone shares the parent's WeaponRandom.
+		/// not share them with its parent; the target list is copied only when MultiTargetActors is
+		/// non-null.
 		/// </summary>
 		public WeaponParams Duplicate()
 		{
@@ -53,8 +53,8 @@ public class WeaponObject : MonoBehaviour
 			if (null != MultiTargetActors)
 			{
 				copiedParam.MultiTargetActors = new List<GameObject>(MultiTargetActors);
-				copiedParam.WeaponRandom = WeaponRandom.Duplicate();
 			}
+			copiedParam.WeaponRandom = WeaponRandom.Duplicate();
 			return copiedParam;
 		}
 
@@ -308,7 +308,7 @@ public class WeaponObject : MonoBehaviour
 				bool isVictimEnemy = false;
 				// The enemy test only runs on a dodge, so a dodging enemy or an unbeatable victim
 				// skips every add-on except those aimed at friends.
-				if (WeaponParamData.WeaponRandomResult.IsDodge)
+				if (WeaponParamData.WeaponRandomResult.IsDodge && null != victimCharacter)
 				{
 					isVictimEnemy = victimCharacter.IsEnemy(WeaponParamData.AttackerTeamId);
 				}
@@ -555,7 +555,8 @@ public class WeaponObject : MonoBehaviour
 			if (!otherCharacter.IsEnemy(WeaponParamData.AttackerTeamId))
 				return false;
 		}
-		else if (SKILL_TARGET_SIDE_TYPE.TARGET_FRIEND == targetSide)
+		else if (SKILL_TARGET_SIDE_TYPE.TARGET_FRIEND == targetSide ||
+		         SKILL_TARGET_SIDE_TYPE.TARGET_FRIEND_INCLUDE_ME == targetSide)
 		{
 			if (otherCharacter.IsEnemy(WeaponParamData.AttackerTeamId))
 				return false;
