@@ -70,7 +70,7 @@ public class rule_characters_ids : SubRuleBase
 			}
 			
 			CharacterInfo characterInfo = ids.character_info_object.GetComponent<CharacterInfo>();			
-			if (character_info_name == characterInfo.name)
+			if (characterInfo != null && character_info_name == characterInfo.name)
 			{
 				return ids.character_info_id;
 			}
@@ -85,10 +85,11 @@ public class rule_characters_ids : SubRuleBase
 	{
 		foreach (DbCharacterInfoId ids in CharacterInfoIds)
 		{
-			if (ids.character_info_id == character_info_id)
+			if (ids.character_info_id == character_info_id && ids.character_info_object != null)
 			{
 				CharacterInfo characterInfo = ids.character_info_object.GetComponent<CharacterInfo>();
-				return characterInfo.name;
+				if (characterInfo != null)
+					return characterInfo.name;
 			}
 		}
 		return string.Empty;
