@@ -508,12 +508,12 @@ public class MainMenu : MonoBehaviour {
             return;
         }
 
-        bool isFull = false;
-        // isFull comes back from the regen system. The countdown text is shown only when it is
-        // true, and otherwise the text is cleared.
-        int remainedTimeSec = regenItems.GetSwordRegenRemainedTime(TicketItemId, out isFull);
+        bool isRegenerating = false;
+        // The countdown text is shown only while the ticket is regenerating, and otherwise the
+        // text is cleared.
+        int remainedTimeSec = regenItems.GetSwordRegenRemainedTime(TicketItemId, out isRegenerating);
         string remainedText = string.Empty;
-        if (true == isFull) {
+        if (true == isRegenerating) {
             remainedText = regenItems.ConvertRegenTimeToString(remainedTimeSec);
         }
         // Writes only on change, because this runs every frame.

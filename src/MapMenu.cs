@@ -534,7 +534,7 @@ public class MapMenu : MainMenuBase {
 				scrollingPoint.y = selectedMapLineIndex * MapLineInterval;
 				TouchScrollerComponent.SetScrollingPoint(scrollingPoint);
 				// After jumping to the selected line, the position is snapped to the tail bounds
-				// only while it is still within bounds.
+				// only when it has reached or passed the tail.
 				if(TouchScrollerComponent.IsOutOfScrollerBounds() == false) {
 					TouchScrollerComponent.SetScrollingPointAsFittingToTailBounds();
 				}

@@ -474,8 +474,8 @@ public class TouchScroller : MonoBehaviour {
 		float scrollerSize = GetScrollerLocalBounds().size.y;
 		float boundSize = GetScrollingLocalBounds().size.y;
 		float min = (-scrollerSize);
-		// True when the scroll point has gone past the tail of the content by more than the
-		// scroller height.
+		// True while content remains below the scroller window, that is, before the scroll
+		// point reaches the tail.
 		float max = ScrollingPoint.y - boundSize;
 		if(max < min){
 			return true;
