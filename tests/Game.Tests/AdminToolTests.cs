@@ -4,7 +4,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Admin and operations tools (jobs.md §16), as their inspector buttons call them, against the stand-in servers.</summary>
+/// <summary>Admin and operations tools, as their inspector buttons call them, against the stand-in servers.</summary>
 public class AdminToolTests
 {
 	const string Id = "admin";
@@ -112,7 +112,7 @@ public class AdminToolTests
 		}
 	}
 
-	/// <summary>J151-J153: the data migrations are sent to paths the server knows (an unknown one ends in re-login).</summary>
+	/// <summary>The data migrations are sent to paths the server knows (an unknown one ends in re-login).</summary>
 	[Fact]
 	public void MigrationsAreAccepted()
 	{
@@ -165,7 +165,7 @@ public class AdminToolTests
 		}
 	}
 
-	/// <summary>J154: each user's exported quest steps are logged keyed by the old schema's quest ids.</summary>
+	/// <summary>Each user's exported quest steps are logged keyed by the old schema's quest ids.</summary>
 	[Fact]
 	public void ExportedQuestsAreReKeyedByQuestId()
 	{

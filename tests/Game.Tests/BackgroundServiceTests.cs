@@ -4,7 +4,7 @@ using GooglePlay;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Background services, the singletons the lobby scene starts (jobs.md §14).</summary>
+/// <summary>Background services, the singletons the lobby scene starts.</summary>
 public class BackgroundServiceTests
 {
 	static void SetServerTickets(StandInClient client, int count)
@@ -165,7 +165,7 @@ public class BackgroundServiceTests
 		}
 	}
 
-	/// <summary>J135: one waiting dialog while the requests run; the next work starts only after the queued requests were handled.</summary>
+	/// <summary>One waiting dialog while the requests run; the next work starts only after the queued requests were handled.</summary>
 	[Fact]
 	public void WaitingDialogStaysUntilQueuedRequestsAreDone()
 	{

@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Battle in a stage (jobs.md §4): a single-player stage started as the party menu starts it
+/// Battle in a stage: a single-player stage started as the party menu starts it
 /// (BattleStarter, the loading scene, the stage map scene whose StageEnter starts the GameStage and
 /// its GameStateContextBattle), on the level design, characters, skills and stage prefabs of
 /// Resources/. The jobs are reached from the lobby through the shipped views (ViewStage) and the stage's
@@ -98,7 +98,7 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// J29-J32, J44-J46, J96: the party and the wave are set up, the party beats the wave on its own and
+	/// The party and the wave are set up, the party beats the wave on its own and
 	/// catches its drops (the server's soulstone drop), and the server settles the gold, the drops, the clear
 	/// and the quests the kills advanced; the result screen counts up the gold and the exp and opens the drops
 	/// in its reward slots; Next starts the next stage.
@@ -156,7 +156,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J29 (defeat), J46: a party wiped out loses the stage, reported as failed; Home returns to the lobby.</summary>
+	/// <summary>A party wiped out loses the stage, reported as failed; Home returns to the lobby.</summary>
 	[Fact]
 	public void LostStageIsReportedAndHomeReturnsToTheLobby()
 	{
@@ -178,7 +178,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J33-J35, J37-J39, J12: the stage's buttons as the player taps them: a hero's skill, the creature's skill, a puzzle block, auto play, speed, pause and continue, quit.</summary>
+	/// <summary>The stage's buttons as the player taps them: a hero's skill, the creature's skill, a puzzle block, auto play, speed, pause and continue, quit.</summary>
 	[Fact]
 	public void StageButtonsDriveTheBattle()
 	{
@@ -221,7 +221,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J40: Exit in the pause dialog ends the battle on the server and returns to the lobby.</summary>
+	/// <summary>Exit in the pause dialog ends the battle on the server and returns to the lobby.</summary>
 	[Fact]
 	public void ExitFromThePauseDialogReturnsToTheLobby()
 	{
@@ -237,7 +237,7 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// J36: a held pad key (the system default keys the pad reads through GameInput) moves the hero
+	/// A held pad key (the system default keys the pad reads through GameInput) moves the hero
 	/// handed to the pad, who leaves user control when it is let go; the stage's pad option buttons
 	/// switch the pad's centre, direction and display modes.
 	/// </summary>
@@ -270,7 +270,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J52: when the leader falls, the next hero becomes leader and takes the leader's share of the block deck.</summary>
+	/// <summary>When the leader falls, the next hero becomes leader and takes the leader's share of the block deck.</summary>
 	[Fact]
 	public void FallenLeaderHandsTheDeckShareToTheNewLeader()
 	{
@@ -289,7 +289,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J53: a player whose puzzle is played for him (as after leaving a multiplayer battle) fires his heroes' chained skills untouched.</summary>
+	/// <summary>A player whose puzzle is played for him (as after leaving a multiplayer battle) fires his heroes' chained skills untouched.</summary>
 	[Fact]
 	public void SimulatedPuzzleFiresTheHeroesSkills()
 	{
@@ -305,7 +305,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J47: the stage map's battlefield spell (a defence rally) reaches the characters of both teams once its 3 s have run in the fight.</summary>
+	/// <summary>The stage map's battlefield spell (a defence rally) reaches the characters of both teams once its 3 s have run in the fight.</summary>
 	[Fact]
 	public void BattlefieldSpellReachesTheCharactersOnItsTime()
 	{
@@ -328,7 +328,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J48: during the fight a character with lines in the chat schema speaks within the chat cycle; the line shows in his talk bubble.</summary>
+	/// <summary>During the fight a character with lines in the chat schema speaks within the chat cycle; the line shows in his talk bubble.</summary>
 	[Fact]
 	public void CharactersSpeakRandomLinesDuringTheFight()
 	{
@@ -353,7 +353,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J49: an equipped active potion is set out in the stage with the count held and its cool time: its button shows the count, ready to use.</summary>
+	/// <summary>An equipped active potion is set out in the stage with the count held and its cool time: its button shows the count, ready to use.</summary>
 	[Fact]
 	public void EquippedPotionIsSetOutWithItsCountAndCoolTime()
 	{
@@ -380,7 +380,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J41: the fight's hits show their damage numbers on the screen, under the damage text manager.</summary>
+	/// <summary>The fight's hits show their damage numbers on the screen, under the damage text manager.</summary>
 	[Fact]
 	public void HitsShowTheirDamageNumbers()
 	{
@@ -398,7 +398,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J50: a relay connection that fails ends the battle as an error and returns to the lobby with the error dialog.</summary>
+	/// <summary>A relay connection that fails ends the battle as an error and returns to the lobby with the error dialog.</summary>
 	[Fact]
 	public void FailedRelayEndsTheBattleWithTheErrorDialog()
 	{
@@ -414,7 +414,7 @@ public class BattleJobTests
 			Assert.Null(MultiplayGame.GetMultiplayGame());
 		}
 	}
-	/// <summary>J43, J41: the magician's bolt (a moving weapon) flies to its target and deals its hit on touching it, then is removed.</summary>
+	/// <summary>The magician's bolt (a moving weapon) flies to its target and deals its hit on touching it, then is removed.</summary>
 	[Fact]
 	public void MagicianBoltHitsItsTargetOnTouchingIt()
 	{
@@ -444,7 +444,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J43: the archer's shot fires its arrow, which flies to the hit enemy and is removed on reaching it.</summary>
+	/// <summary>The archer's shot fires its arrow, which flies to the hit enemy and is removed on reaching it.</summary>
 	[Fact]
 	public void ArcherShotFliesAnArrowToItsTarget()
 	{
@@ -473,7 +473,7 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// J41 (add-ons): in the first stage's fight the shipped skills' add-ons take effect: the knight's slash
+	/// In the first stage's fight the shipped skills' add-ons take effect: the knight's slash
 	/// pushes its victim and gives the knight aggro and anti-stun, the archer's shot slows its victim and
 	/// adds a puzzle block, the magician's bolt heals her and shrinks, slows and marks its victim, the
 	/// goblins' and the Wolf's hit grabs its victim, puts its striker in branch mode and adds to the Wolf's
@@ -530,7 +530,7 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>J45: with an exp boost bought in the shop, the server gives the heroes ExpBoostFactor times a cleared stage's exp and says so (is_exp_up); the result shows it.</summary>
+	/// <summary>With an exp boost bought in the shop, the server gives the heroes ExpBoostFactor times a cleared stage's exp and says so (is_exp_up); the result shows it.</summary>
 	[Fact]
 	public void ExpBoostMultipliesTheHeroesExpOfTheStage()
 	{

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Book (collection) and farm (jobs.md §12), through the shipped views from the lobby.</summary>
+/// <summary>Book (collection) and farm, through the shipped views from the lobby.</summary>
 public class BookFarmTests
 {
 	const string Story = "infinite_Normal_tower_1_Before"; // the story and cinema shipped in Resources
@@ -125,7 +125,7 @@ public class BookFarmTests
 		}
 	}
 
-	/// <summary>J120: the forest chapter lists the second forest stage once its three stories are seen, and replays them in turn.</summary>
+	/// <summary>The forest chapter lists the second forest stage once its three stories are seen, and replays them in turn.</summary>
 	[Fact]
 	public void ForestChapterReplaysTheSecondForestStagesStories()
 	{
@@ -178,7 +178,7 @@ public class BookFarmTests
 		}
 	}
 
-	/// <summary>J116, J119: the book's class buttons list the heroes and the weapons of that class only.</summary>
+	/// <summary>The book's class buttons list the heroes and the weapons of that class only.</summary>
 	[Fact]
 	public void BookListsHeroesAndWeaponsOfThePickedClass()
 	{
@@ -202,7 +202,7 @@ public class BookFarmTests
 		return Object.FindObjectsOfType<GuiButton>().Where(x => x.ButtonId == buttonId).Select(x => x.UserExtendId).ToArray();
 	}
 
-	/// <summary>J117: the hero's detail dialog shows its class, origin and description texts.</summary>
+	/// <summary>The hero's detail dialog shows its class, origin and description texts.</summary>
 	[Fact]
 	public void HeroDetailDialogShowsTheHerosTexts()
 	{

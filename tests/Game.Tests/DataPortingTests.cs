@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Data export/import tools [dev] (jobs.md J141–J145), run in a temporary working directory holding the folders they write to.</summary>
+/// <summary>Data export/import tools [dev], run in a temporary working directory holding the folders they write to.</summary>
 public class DataPortingTests : IDisposable
 {
 	readonly string previousDirectory = Environment.CurrentDirectory;
@@ -56,7 +56,7 @@ public class DataPortingTests : IDisposable
 		Assert.Equal("Title", languages.TextList[0].MultiCountyText.Find(x => x.Code == "eng").Text);
 	}
 
-	/// <summary>J141's first and last steps: the texts of a prefab family read into the list, printed, changed there, written back.</summary>
+	/// <summary>The texts of a prefab family read into the list, printed, changed there, written back.</summary>
 	[Fact]
 	public void LocalisationTextsAreReadFromPrefabsAndWrittenBack()
 	{

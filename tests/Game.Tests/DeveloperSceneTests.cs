@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The developers' test scenes (jobs.md, developer tools): the skill viewer, the scenario stage and
+/// The developers' test scenes: the skill viewer, the scenario stage and
 /// the packet test, each loaded from its shipped scene file as the player starts it by name, then
 /// driven by the player's clicks and holds (the stand-alone puzzle is in PuzzleTests).
 /// </summary>

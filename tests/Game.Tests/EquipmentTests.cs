@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Equipment: weapons, soulstones, creatures (jobs.md §8), through the shipped views against the in-process stand-in servers.</summary>
+/// <summary>Equipment: weapons, soulstones, creatures, through the shipped views against the in-process stand-in servers.</summary>
 public class EquipmentTests
 {
 	static StoredWeapon Sword(UserStore store, StoredUser user, int starLevel = 1)
@@ -55,7 +55,7 @@ public class EquipmentTests
 		return GameInfo.GetMyUserData().DbItemInfoList.GetItemCount(item);
 	}
 
-	/// <summary>J73: the weapon tab lists the weapons of the picked hero's class; the soulstone tab lists the stones not set in a weapon.</summary>
+	/// <summary>The weapon tab lists the weapons of the picked hero's class; the soulstone tab lists the stones not set in a weapon.</summary>
 	[Fact]
 	public void TabsListWeaponsOfTheHerosClassAndFreeSoulstones()
 	{
@@ -82,7 +82,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J74, J75: the hero in focus takes the weapon from the hero holding it; detaching leaves it unheld.</summary>
+	/// <summary>The hero in focus takes the weapon from the hero holding it; detaching leaves it unheld.</summary>
 	[Fact]
 	public void WeaponIsEquippedOnTheHeroThenDetached()
 	{
@@ -111,7 +111,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J76: weapons picked in the decomposition mode are priced, sold after the dialog's OK and taken off their hero.</summary>
+	/// <summary>Weapons picked in the decomposition mode are priced, sold after the dialog's OK and taken off their hero.</summary>
 	[Fact]
 	public void PickedWeaponsAreSoldAndTakenOffTheirHero()
 	{
@@ -135,7 +135,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J78: soulstones picked in the selling mode are priced, sold after the dialog's OK and leave the list.</summary>
+	/// <summary>Soulstones picked in the selling mode are priced, sold after the dialog's OK and leave the list.</summary>
 	[Fact]
 	public void PickedSoulstonesAreSold()
 	{
@@ -158,7 +158,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J80, J81: weapon and soulstone slots are expanded for diamonds after each dialog's OK; without the diamonds only a dialog says so.</summary>
+	/// <summary>Weapon and soulstone slots are expanded for diamonds after each dialog's OK; without the diamonds only a dialog says so.</summary>
 	[Fact]
 	public void WeaponAndSoulstoneSlotsExpandForDiamonds()
 	{
@@ -184,7 +184,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J77: two picked stones show their odds and, after the dialog's OK, the first takes in the other a star higher; the cost is paid.</summary>
+	/// <summary>Two picked stones show their odds and, after the dialog's OK, the first takes in the other a star higher; the cost is paid.</summary>
 	[Fact]
 	public void PickedSoulstonesAreComposed()
 	{
@@ -225,7 +225,7 @@ public class EquipmentTests
 		Assert.Equal(weapon.Options.Select(x => ((WEAPON_STATE_TYPE)x.Type, (float)x.Value)), local.WeaponParams.Select(x => (x.Type, x.Value)));
 	}
 
-	/// <summary>J82, J83: the option types and then one option's value are drawn again by the server after each dialog's OK, paid and shown.</summary>
+	/// <summary>The option types and then one option's value are drawn again by the server after each dialog's OK, paid and shown.</summary>
 	[Fact]
 	public void WeaponOptionsAreDrawnAgain()
 	{
@@ -251,7 +251,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J85, J84: a stone picked in the socket menu is set into the empty socket; breaking it empties the socket and the stone is gone.</summary>
+	/// <summary>A stone picked in the socket menu is set into the empty socket; breaking it empties the socket and the stone is gone.</summary>
 	[Fact]
 	public void SoulstoneIsSocketedThenBroken()
 	{
@@ -280,7 +280,7 @@ public class EquipmentTests
 	}
 
 	/// <summary>
-	/// J79: a new user's creature (the Wolf), picked on the creature tab, becomes the battle's creature after the equip button. The equipment
+	/// A new user's creature (the Wolf), picked on the creature tab, becomes the battle's creature after the equip button. The equipment
 	/// menu is opened in its creature mode as the party menu's creature button opens it (the lobby gone).
 	/// </summary>
 	[Fact]
@@ -304,7 +304,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J73: a class button lists that class's weapons only; a weapon line's basic button opens the line.</summary>
+	/// <summary>A class button lists that class's weapons only; a weapon line's basic button opens the line.</summary>
 	[Fact]
 	public void ClassButtonFiltersTheWeaponsAndTheirLinesOpen()
 	{
@@ -324,7 +324,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J73: a weapon line shows its attack power, speed and options, expanded and picked for selling; a soulstone class button lists that class's stones only.</summary>
+	/// <summary>A weapon line shows its attack power, speed and options, expanded and picked for selling; a soulstone class button lists that class's stones only.</summary>
 	[Fact]
 	public void WeaponLineShowsItsStatsAndSoulstonesAreFilteredByClass()
 	{
@@ -348,7 +348,7 @@ public class EquipmentTests
 		}
 	}
 
-	/// <summary>J87: a sword bought in the shop has the options the rules give its star level, each value within the params rule's range for its type and star.</summary>
+	/// <summary>A sword bought in the shop has the options the rules give its star level, each value within the params rule's range for its type and star.</summary>
 	[Fact]
 	public void BoughtWeaponsOptionsFollowTheRules()
 	{

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Heroes: roster, growth and skills (jobs.md §7), through the shipped views against the in-process stand-in servers.</summary>
+/// <summary>Heroes: roster, growth and skills, through the shipped views against the in-process stand-in servers.</summary>
 public class HeroTests
 {
 	/// <summary>The account the client logs in to (made first so a test can shape it), then the Android login.</summary>
@@ -69,7 +69,7 @@ public class HeroTests
 		return GameInfo.GetMyUserData().DbItemInfoList.GetItemCount(item);
 	}
 
-	/// <summary>J62: the roster shows every hero, a class tab only that class's.</summary>
+	/// <summary>The roster shows every hero, a class tab only that class's.</summary>
 	[Fact]
 	public void RosterTabShowsTheHeroesOfItsClass()
 	{
@@ -93,7 +93,7 @@ public class HeroTests
 		Views.Tap("CharacterButton", Knight(me).CharacterId.ToString());
 	}
 
-	/// <summary>J63: a card opens the hero's details: level of the star's maximum, stats, reinforcement level of the star's maximum.</summary>
+	/// <summary>A card opens the hero's details: level of the star's maximum, stats, reinforcement level of the star's maximum.</summary>
 	[Fact]
 	public void CardOpensTheHerosDetails()
 	{
@@ -111,7 +111,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J64: picked cards are priced in honor and sold; a pick that would leave three heroes or fewer is refused.</summary>
+	/// <summary>Picked cards are priced in honor and sold; a pick that would leave three heroes or fewer is refused.</summary>
 	[Fact]
 	public void SellingPickedHeroesPaysHonorAndKeepsThreeHeroes()
 	{
@@ -138,7 +138,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J65: a card picked in the representative mode becomes the representative hero on the server.</summary>
+	/// <summary>A card picked in the representative mode becomes the representative hero on the server.</summary>
 	[Fact]
 	public void PickedCardBecomesTheRepresentativeHero()
 	{
@@ -161,7 +161,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J66: the hero slots are expanded for diamonds after the dialog's OK; with too few diamonds only a dialog says so.</summary>
+	/// <summary>The hero slots are expanded for diamonds after the dialog's OK; with too few diamonds only a dialog says so.</summary>
 	[Fact]
 	public void HeroSlotsExpandForDiamonds()
 	{
@@ -183,7 +183,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J67: a confirmed reinforcement pays gold and raises the part; the result dialog and the level row show it. Without the gold only a dialog shows.</summary>
+	/// <summary>A confirmed reinforcement pays gold and raises the part; the result dialog and the level row show it. Without the gold only a dialog shows.</summary>
 	[Fact]
 	public void ReinforcementRaisesThePartForGold()
 	{
@@ -208,7 +208,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J68: new heroes at their star's top level (the server's --start-char-level 10): one with full parts is upgraded a star for honor after the dialog's OK; one without them only gets a dialog saying it cannot.</summary>
+	/// <summary>New heroes at their star's top level (the server's --start-char-level 10): one with full parts is upgraded a star for honor after the dialog's OK; one without them only gets a dialog saying it cannot.</summary>
 	[Fact]
 	public void HeroAtTheTopIsUpgradedAStar()
 	{
@@ -246,7 +246,7 @@ public class HeroTests
 			.Find("SkillInfo/SkillLevelText").GetComponent<TextMesh>().text;
 	}
 
-	/// <summary>J72, J69: the detail menu's skill button opens the skill menu on that hero; a hero of enough stars levels its main skill up for gold after the dialog's OK.</summary>
+	/// <summary>The detail menu's skill button opens the skill menu on that hero; a hero of enough stars levels its main skill up for gold after the dialog's OK.</summary>
 	[Fact]
 	public void MainSkillLevelsUpForGold()
 	{
@@ -266,7 +266,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J70, J71: a socket skill is learnt on account of a hero of its class, then equipped on the hero after the dialog's OK.</summary>
+	/// <summary>A socket skill is learnt on account of a hero of its class, then equipped on the hero after the dialog's OK.</summary>
 	[Fact]
 	public void SocketSkillIsLearntThenEquipped()
 	{
@@ -304,7 +304,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J13, J63: the lobby's hero button opens the representative hero's details, with its equipped weapon's power, star and icon.</summary>
+	/// <summary>The lobby's hero button opens the representative hero's details, with its equipped weapon's power, star and icon.</summary>
 	[Fact]
 	public void LobbyHeroButtonOpensTheRepresentativeHeroWithItsWeapon()
 	{
@@ -355,7 +355,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J67: a reinforcement succeeds with the probability the dialog shows for the next level (the reinforcements rule's): with every draw at 0.7, the first level's 100% succeeds and the second's 50% fails.</summary>
+	/// <summary>A reinforcement succeeds with the probability the dialog shows for the next level (the reinforcements rule's): with every draw at 0.7, the first level's 100% succeeds and the second's 50% fails.</summary>
 	[Fact]
 	public void ReinforcementFollowsTheProbabilityTheDialogShows()
 	{
@@ -382,7 +382,7 @@ public class HeroTests
 		}
 	}
 
-	/// <summary>J67: a failed try at a level whose rule says RESULT_LEVEL_DOWN lowers the part a level, as its result dialog says.</summary>
+	/// <summary>A failed try at a level whose rule says RESULT_LEVEL_DOWN lowers the part a level, as its result dialog says.</summary>
 	[Fact]
 	public void FailedReinforcementLowersThePartWhereTheRuleSays()
 	{

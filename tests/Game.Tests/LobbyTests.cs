@@ -6,7 +6,7 @@ using GooglePlay;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Lobby and account settings (jobs.md §2): the shipped lobby and its dialogs, reached by taps.</summary>
+/// <summary>Lobby and account settings: the shipped lobby and its dialogs, reached by taps.</summary>
 public class LobbyTests
 {
 	/// <summary>A prefab (an asset outside the scene: a blank one from Resources) holding T.</summary>
@@ -102,7 +102,7 @@ public class LobbyTests
 		}
 	}
 
-	/// <summary>J17, J18: the first lobby of a session opens the attendance, then the notice, which pages to its second banner, opens the cafe's page and closes.</summary>
+	/// <summary>The first lobby of a session opens the attendance, then the notice, which pages to its second banner, opens the cafe's page and closes.</summary>
 	[Fact]
 	public void AttendanceAndNoticeOpenOnTheFirstLobbyAndClose()
 	{
@@ -144,7 +144,7 @@ public class LobbyTests
 		}
 	}
 
-	/// <summary>J12: `back` opens the exit dialog (Cancel closes it), whose OK quits; the quit button quits at once.</summary>
+	/// <summary>`back` opens the exit dialog (Cancel closes it), whose OK quits; the quit button quits at once.</summary>
 	[Fact]
 	public void BackOpensTheExitDialogWhoseOkQuits()
 	{
@@ -236,7 +236,7 @@ public class LobbyTests
 		}
 	}
 
-	/// <summary>J127: a developer button replays its tutorial and saves it as cleared.</summary>
+	/// <summary>A developer button replays its tutorial and saves it as cleared.</summary>
 	[Fact]
 	public void TutorialButtonReplaysTheTutorialAndSavesIt()
 	{
@@ -253,7 +253,7 @@ public class LobbyTests
 		}
 	}
 
-	/// <summary>J128: the developer story button clears the saved stories and rebuilds them unplayed.</summary>
+	/// <summary>The developer story button clears the saved stories and rebuilds them unplayed.</summary>
 	[Fact]
 	public void StoryClearButtonResetsStoryProgress()
 	{
@@ -274,7 +274,7 @@ public class LobbyTests
 		}
 	}
 
-	/// <summary>J17: the first login of the day brings the day's attendance reward of the calendar's table (day 1: 100 gold) to the mailbox.</summary>
+	/// <summary>The first login of the day brings the day's attendance reward of the calendar's table (day 1: 100 gold) to the mailbox.</summary>
 	[Fact]
 	public void FirstLoginOfTheDayMailsTheAttendanceReward()
 	{
@@ -292,7 +292,7 @@ public class LobbyTests
 		}
 	}
 
-	/// <summary>J22: the lobby stands the week's troop battle leaders on their pedestals and the adventure party on its points.</summary>
+	/// <summary>The lobby stands the week's troop battle leaders on their pedestals and the adventure party on its points.</summary>
 	[Fact]
 	public void LobbyShowsTheTopRankersAndTheParty()
 	{

@@ -5,12 +5,12 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Local data (jobs.md §15): server replies parsed into the local user data, and texts localised at
+/// Local data: server replies parsed into the local user data, and texts localised at
 /// runtime. The rule tables and level look-ups are in RuleTableTests and DataLookupTests.
 /// </summary>
 public class LocalDataTests
 {
-	/// <summary>J139: another player as the battle replies carry them becomes a user whose troop lineup, weapon, sockets, stones and record the menus read.</summary>
+	/// <summary>Another player as the battle replies carry them becomes a user whose troop lineup, weapon, sockets, stones and record the menus read.</summary>
 	[Fact]
 	public void BattleUserReplyBecomesAFullUserData()
 	{
@@ -54,7 +54,7 @@ public class LocalDataTests
 		return texts;
 	}
 
-	/// <summary>J140: a text shows the user's language, else Korean; switching the language redraws every text; keyed UI texts and the dictionaries resolve.</summary>
+	/// <summary>A text shows the user's language, else Korean; switching the language redraws every text; keyed UI texts and the dictionaries resolve.</summary>
 	[Fact]
 	public void TextsShowTheUsersLanguageElseKorean()
 	{

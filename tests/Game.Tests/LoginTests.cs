@@ -95,7 +95,7 @@ internal sealed class StandInClient : IDisposable
 	}
 }
 
-/// <summary>Start-up, login and session (jobs.md §1).</summary>
+/// <summary>Start-up, login and session.</summary>
 public class LoginTests
 {
 	[Fact]
@@ -119,7 +119,7 @@ public class LoginTests
 		}
 	}
 
-	/// <summary>J1-J3, J8: title, maintenance check, Google sign-in, login, leftover purchase sent and refused (unpaid), tap to the lobby.</summary>
+	/// <summary>Title, maintenance check, Google sign-in, login, leftover purchase sent and refused (unpaid), tap to the lobby.</summary>
 	[Fact]
 	public void StartSceneSignsInAndATapEntersTheLobby()
 	{
@@ -180,7 +180,7 @@ public class LoginTests
 		}
 	}
 
-	/// <summary>J2 → J10: a newer version on the server sends the client to the update scene, whose OK opens the store and quits.</summary>
+	/// <summary>A newer version on the server sends the client to the update scene, whose OK opens the store and quits.</summary>
 	[Fact]
 	public void NewerServerVersionForcesTheUpdate()
 	{
@@ -202,7 +202,7 @@ public class LoginTests
 		}
 	}
 
-	/// <summary>J3 error path and J12: a sign-in without an account fails the login; the next tap quits.</summary>
+	/// <summary>A sign-in without an account fails the login; the next tap quits.</summary>
 	[Fact]
 	public void SignInWithoutAccountFailsAndATapQuits()
 	{
@@ -223,7 +223,7 @@ public class LoginTests
 		}
 	}
 
-	/// <summary>J9: the lobby scene starts the background services, opens the pending pre-menu (once) instead of the lobby and refreshes the tickets.</summary>
+	/// <summary>The lobby scene starts the background services, opens the pending pre-menu (once) instead of the lobby and refreshes the tickets.</summary>
 	[Fact]
 	public void LobbySceneStartsServicesAndOpensThePendingMenu()
 	{
@@ -245,7 +245,7 @@ public class LoginTests
 		}
 	}
 
-	/// <summary>J7: the language saved with the account is used; an unsupported one falls back to Korean.</summary>
+	/// <summary>The language saved with the account is used; an unsupported one falls back to Korean.</summary>
 	[Fact]
 	public void SavedLanguageIsUsedElseKorean()
 	{
@@ -265,7 +265,7 @@ public class LoginTests
 		}
 	}
 
-	/// <summary>J4: the iOS auto-login (unreachable from the start scene, which is fixed to Android) signs in by the Game Center token.</summary>
+	/// <summary>The iOS auto-login (unreachable from the start scene, which is fixed to Android) signs in by the Game Center token.</summary>
 	[Fact]
 	public void IosLoginSignsInByTheGameCenterToken()
 	{
@@ -293,7 +293,7 @@ public class LoginTests
 		}
 	}
 
-	/// <summary>J5, J6 [dev]: the custom account made by LoginAsCustomNew refuses another password.</summary>
+	/// <summary>[dev] The custom account made by LoginAsCustomNew refuses another password.</summary>
 	[Fact]
 	public void CustomAccountRefusesAnotherPassword()
 	{
@@ -311,7 +311,7 @@ public class LoginTests
 		}
 	}
 
-	/// <summary>J11: an unreachable server is tried three times, 2 s apart, then the re-login scene's OK restarts.</summary>
+	/// <summary>An unreachable server is tried three times, 2 s apart, then the re-login scene's OK restarts.</summary>
 	[Fact]
 	public void UnreachableServerIsRetriedThenReLogsIn()
 	{

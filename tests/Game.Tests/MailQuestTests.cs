@@ -5,7 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Mail, quests and achievements (jobs.md §10), against the in-process stand-in servers.</summary>
+/// <summary>Mail, quests and achievements, against the in-process stand-in servers.</summary>
 public class MailQuestTests
 {
 	/// <summary>The lobby, gold mails put in the store for the user, the regular check (every two minutes) that announces them, then the lobby's mail button.</summary>
@@ -92,7 +92,7 @@ public class MailQuestTests
 		Menus.Child(root, "Categories/" + category + "/MonsterKillNoname").AddComponent<QuestTypeGroup_MonsterKillNoname>().QuestList.Add(quest);
 	}
 
-	/// <summary>J94: a new user's quests (the stand-in server starts with the shipped quest schema) show by tab, their texts filled in.</summary>
+	/// <summary>A new user's quests (the stand-in server starts with the shipped quest schema) show by tab, their texts filled in.</summary>
 	[Fact]
 	public void QuestsShowByTab()
 	{
@@ -213,7 +213,7 @@ public class MailQuestTests
 		}
 	}
 
-	/// <summary>J87, J91: a product the shop sends to the mail (from_id 1) reads as bought in the shop; the day's attendance reward names the game as its sender.</summary>
+	/// <summary>A product the shop sends to the mail (from_id 1) reads as bought in the shop; the day's attendance reward names the game as its sender.</summary>
 	[Fact]
 	public void ShopMailReadsAsBoughtAndTheGamesMailNamesItsSender()
 	{

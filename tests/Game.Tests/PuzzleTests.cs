@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Combine puzzle (jobs.md §5): the stand-alone puzzle scene, the block pipe as the battle drives it
+/// Combine puzzle: the stand-alone puzzle scene, the block pipe as the battle drives it
 /// (that pipe's layout is built here), and the simulated puzzle player.
 /// </summary>
 public class PuzzleTests
@@ -44,7 +44,7 @@ public class PuzzleTests
 		return Object.FindObjectOfType<CombinePuzzleBlockContainerPool>().ActiveContainers.Select(x => x.GetPuzzleBlockCount()).ToList();
 	}
 
-	/// <summary>J51: the stand-alone puzzle scene (its shipped scene file, as `dotnet run --project stubs/Player -- CombinePuzzle` loads it) fills the pipe; `tap PuzzleButton` breaks the head container (not while breaking is paused) and new blocks come.</summary>
+	/// <summary>The stand-alone puzzle scene (its shipped scene file, as `dotnet run --project stubs/Player -- CombinePuzzle` loads it) fills the pipe; `tap PuzzleButton` breaks the head container (not while breaking is paused) and new blocks come.</summary>
 	[Fact]
 	public void PuzzleSceneFillsThePipeAndATapBreaksTheHeadBlock()
 	{
@@ -73,7 +73,7 @@ public class PuzzleTests
 		}
 	}
 
-	/// <summary>J52: the leader holds twice a member's share of the deck; a new leader takes it over.</summary>
+	/// <summary>The leader holds twice a member's share of the deck; a new leader takes it over.</summary>
 	[Fact]
 	public void LeaderWeightsTheDeckAndANewLeaderTakesItOver()
 	{
@@ -88,7 +88,7 @@ public class PuzzleTests
 		}
 	}
 
-	/// <summary>J52 (Skill_Block): extra blocks fill only the free slots, then merge into runs no longer than the team.</summary>
+	/// <summary>Skill_Block: extra blocks fill only the free slots, then merge into runs no longer than the team.</summary>
 	[Fact]
 	public void DirectBlocksFillFreeSlotsAndMergeUpToTheTeamSize()
 	{
@@ -108,7 +108,7 @@ public class PuzzleTests
 		}
 	}
 
-	/// <summary>J53: the simulated player fires a chain once its goal of blocks is collected, and surplus blocks count toward the next goal.</summary>
+	/// <summary>The simulated player fires a chain once its goal of blocks is collected, and surplus blocks count toward the next goal.</summary>
 	[Fact]
 	public void SimulatedPlayerChainsAtItsGoalAndCarriesTheSurplus()
 	{

@@ -82,7 +82,7 @@ internal sealed class RelayPeer : System.IDisposable
 	}
 }
 
-/// <summary>PvP troop battle and multiplayer raid (jobs.md §6) through the shipped views: matching through the in-process game server, the raid room through its TCP relay.</summary>
+/// <summary>PvP troop battle and multiplayer raid through the shipped views: matching through the in-process game server, the raid room through its TCP relay.</summary>
 public class PvpRaidTests
 {
 	static StoredUser Player(StandInClient client, string name)
@@ -133,7 +133,7 @@ public class PvpRaidTests
 		return Object.FindObjectOfType<TroopBattleMatchingMenu>();
 	}
 
-	/// <summary>J54, J55, J46, J63: a match shows the opponent; Ready puts him on the right-hand team of the party menu, the fight is won (its reward, 100 gold, given), the result shows the BP won and the record, and returns to the troop battle menu.</summary>
+	/// <summary>A match shows the opponent; Ready puts him on the right-hand team of the party menu, the fight is won (its reward, 100 gold, given), the result shows the BP won and the record, and returns to the troop battle menu.</summary>
 	[Fact]
 	public void TroopBattleMatchesFightsAndReturnsToItsMenu()
 	{
@@ -172,7 +172,7 @@ public class PvpRaidTests
 		}
 	}
 
-	/// <summary>J56: Visit shows the opponent's heroes in a troop menu that cannot sell or expand.</summary>
+	/// <summary>Visit shows the opponent's heroes in a troop menu that cannot sell or expand.</summary>
 	[Fact]
 	public void VisitShowsTheOpponentsHeroesReadOnly()
 	{
@@ -188,7 +188,7 @@ public class PvpRaidTests
 		}
 	}
 
-	/// <summary>J57, J59, J60: alone in a random room, the relay gives a made-up partner, who is shown and always ready; my ready starts the raid.</summary>
+	/// <summary>Alone in a random room, the relay gives a made-up partner, who is shown and always ready; my ready starts the raid.</summary>
 	[Fact]
 	public void RandomRaidRoomGetsAStandInPartnerAndStarts()
 	{
@@ -225,7 +225,7 @@ public class PvpRaidTests
 		return peer;
 	}
 
-	/// <summary>J58, J60: a typed channel room shows the player who enters; his ready is shown, and the battle starts (ticket paid, both players in one team) once I am ready too.</summary>
+	/// <summary>A typed channel room shows the player who enters; his ready is shown, and the battle starts (ticket paid, both players in one team) once I am ready too.</summary>
 	[Fact]
 	public void ChannelRaidRoomStartsWhenBothAreReady()
 	{
@@ -251,7 +251,7 @@ public class PvpRaidTests
 		}
 	}
 
-	/// <summary>J61: in the play room the score goes both ways through the relay; the partner leaving hands its player to me, the remaining master.</summary>
+	/// <summary>In the play room the score goes both ways through the relay; the partner leaving hands its player to me, the remaining master.</summary>
 	[Fact]
 	public void PlayRoomRelaysScoresAndHandsTheLeaverToTheMaster()
 	{

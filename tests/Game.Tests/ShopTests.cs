@@ -5,7 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>What the menu tests of §9-§13 share: buttons and dialogs as the menus receive them, and waiting for the requests.</summary>
+/// <summary>What the menu tests share: buttons and dialogs as the menus receive them, and waiting for the requests.</summary>
 internal static class Menus
 {
 	/// <summary>A button as a menu's OnButtonUp receives it.</summary>
@@ -82,7 +82,7 @@ internal static class Menus
 	}
 }
 
-/// <summary>Shop and purchases (jobs.md §9), through the shipped shop view and the products in Resources/Product.</summary>
+/// <summary>Shop and purchases, through the shipped shop view and the products in Resources/Product.</summary>
 public class ShopTests
 {
 	static int Items(string itemName)
@@ -205,7 +205,7 @@ public class ShopTests
 		}
 	}
 
-	/// <summary>J88: the store answers the in-app purchase unpaid, and the shop says it failed.</summary>
+	/// <summary>The store answers the in-app purchase unpaid, and the shop says it failed.</summary>
 	[Fact]
 	public void InAppProductGoesToTheStoreWhichRefusesItUnpaid()
 	{
@@ -298,7 +298,7 @@ public class ShopTests
 		}
 	}
 
-	/// <summary>J87, J22: an exp boost bought for gold lasts its hour, and the lobby shows the time left.</summary>
+	/// <summary>An exp boost bought for gold lasts its hour, and the lobby shows the time left.</summary>
 	[Fact]
 	public void BoughtExpBoostShowsItsTimerInTheLobby()
 	{

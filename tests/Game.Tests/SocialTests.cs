@@ -5,7 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Social: friends, Facebook, ranking and chat (jobs.md §11), through the shipped views against the in-process stand-in servers.</summary>
+/// <summary>Social: friends, Facebook, ranking and chat, through the shipped views against the in-process stand-in servers.</summary>
 public class SocialTests
 {
 	/// <summary>Another player in the stand-in's store.</summary>

@@ -5,7 +5,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Stage map and battle entry (jobs.md §3) through the shipped views: the lobby's adventure button,
+/// Stage map and battle entry through the shipped views: the lobby's adventure button,
 /// the scenario card, the chapter map, the party menu and the loading scene, as the player taps them.
 /// </summary>
 public class StageEntryTests
@@ -25,7 +25,7 @@ public class StageEntryTests
 		Views.Tap("StageStartButton");
 	}
 
-	/// <summary>J23-J28: the adventure path; a reordered party and a new leader are saved, the start pays a ticket and the loading scene's tip leads to the stage map.</summary>
+	/// <summary>The adventure path; a reordered party and a new leader are saved, the start pays a ticket and the loading scene's tip leads to the stage map.</summary>
 	[Fact]
 	public void AdventurePathStartsTheStageThroughTheViews()
 	{
@@ -74,7 +74,7 @@ public class StageEntryTests
 		}
 	}
 
-	/// <summary>J24: the map opens the stage after the cleared one and focuses it; another open stage can be picked instead.</summary>
+	/// <summary>The map opens the stage after the cleared one and focuses it; another open stage can be picked instead.</summary>
 	[Fact]
 	public void MapFocusesTheStageAfterTheClearedOne()
 	{
@@ -94,7 +94,7 @@ public class StageEntryTests
 		}
 	}
 
-	/// <summary>J25: a stage start is stopped by a dialog while tickets are short, then while weapon slots are full; OK closes it.</summary>
+	/// <summary>A stage start is stopped by a dialog while tickets are short, then while weapon slots are full; OK closes it.</summary>
 	[Fact]
 	public void StageStartWaitsForTicketsAndAFreeWeaponSlot()
 	{
@@ -121,7 +121,7 @@ public class StageEntryTests
 		}
 	}
 
-	/// <summary>J123: the infinite tower plays its Before cinema on the first entry only, then the stage.</summary>
+	/// <summary>The infinite tower plays its Before cinema on the first entry only, then the stage.</summary>
 	[Fact]
 	public void InfiniteTowerPlaysItsCinemaOnceThenTheStage()
 	{

@@ -4,7 +4,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Cinema, story and tutorial (jobs.md §13). Stories and cinemas are made here and put in their factories, besides the stories Resources ships.</summary>
+/// <summary>Cinema, story and tutorial. Stories and cinemas are made here and put in their factories, besides the stories Resources ships.</summary>
 public class StoryTests
 {
 	internal static readonly GameInfo.GameId Stage = new GameInfo.GameId { BattleId = "adventure_battle", ChapterId = "forest", StageIndexId = 0 };
@@ -109,7 +109,7 @@ public class StoryTests
 	}
 
 	/// <summary>
-	/// J146 [dev]: the schemas built from the cinema prefabs (CinemaPrefabInfo and the
+	/// [dev] The schemas built from the cinema prefabs (CinemaPrefabInfo and the
 	/// battle_difficulty_chapter_stage_type name) give back the story schema Resources ships; each
 	/// storage type keeps to its own list.
 	/// </summary>
@@ -213,7 +213,7 @@ public class StoryTests
 	}
 
 	/// <summary>
-	/// J124, J125: the second forest stage, started from the lobby, plays its Enter story (the leader and a
+	/// The second forest stage, started from the lobby, plays its Enter story (the leader and a
 	/// goblin spawned, the leader walked up, its line shown, both held until NextButton is tapped, then destroyed), its Boss
 	/// story at the boss part and its After story once cleared, each once; the next visit plays the
 	/// ownerless Boss story instead.
