@@ -31,7 +31,7 @@ public class BattleRandomChatSchema : MonoBehaviour
 		// A character with no child node here has a null transform, so GetComponent throws. The
 		// manager's name filter is what prevents this.
 		Transform transformCharacter = transform.Find(SchemaNameCharacters + "/" + characterInfo.name);
-		MultiLangText multiLangText = transformCharacter.gameObject.GetComponent<MultiLangText>() as MultiLangText;
+		MultiLangText multiLangText = transformCharacter.gameObject.GetComponent<MultiLangText>();
 		if(null == multiLangText)
 		{
 			return string.Empty;
@@ -42,7 +42,7 @@ public class BattleRandomChatSchema : MonoBehaviour
 			return string.Empty;
 		}
 
-		MultiLangText sharedText = sharedSchema.gameObject.GetComponent<MultiLangText>() as MultiLangText;
+		MultiLangText sharedText = sharedSchema.gameObject.GetComponent<MultiLangText>();
 		int nSharedCount = (null == sharedText) ? 0 : sharedText.TextList.Count;
 		int nChatChoseRange = nSharedCount + multiLangText.TextList.Count;
 		int nChatChose = Random.Range(0, nChatChoseRange);
@@ -62,7 +62,7 @@ public class BattleRandomChatSchema : MonoBehaviour
 
 	public string GetChatText(Transform transformCharacter, int chatIndex)
 	{
-		MultiLangText multiLangText = transformCharacter.gameObject.GetComponent<MultiLangText>() as MultiLangText;
+		MultiLangText multiLangText = transformCharacter.gameObject.GetComponent<MultiLangText>();
 		if(null == multiLangText)
 		{
 			return string.Empty;

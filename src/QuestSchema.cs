@@ -35,7 +35,7 @@ public class QuestSchema : MonoBehaviour
 		Transform categoriesTransform = transform.Find("Categories/"+questCategoryName);
 		if(categoriesTransform == null) return null;
 		
-		QuestCategory questCategory = categoriesTransform.gameObject.GetComponent<QuestCategory>() as QuestCategory;
+		QuestCategory questCategory = categoriesTransform.gameObject.GetComponent<QuestCategory>();
 		return questCategory;
 	}
 	

@@ -19,7 +19,7 @@ public class UnitAi : MonoBehaviour
     
     private void Think()
     {
-        UnitInfo unitInfo = this.gameObject.GetComponent<UnitInfo>() as UnitInfo;
+        UnitInfo unitInfo = this.gameObject.GetComponent<UnitInfo>();
         
         if(unitInfo != null)
             Think(unitInfo);
