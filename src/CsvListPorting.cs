@@ -226,7 +226,7 @@ public class CsvListPorting : MonoBehaviour
         // The target list is replaced only after every line has parsed.
         Type listType = list.GetType();
         // Arrays give their element type directly; other lists are assumed to be a generic List<T>.
-        Type elementType = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0]; // List<T>에서 Generic Argument한 T의 특성 정보를 가져온다.
+        Type elementType = CsvMemberPorting.GetListElementType(listType); // List<T>에서 Generic Argument한 T의 특성 정보를 가져온다.
 
         List<object> parsedElements = new List<object>();
         List<string> path = new List<string>();

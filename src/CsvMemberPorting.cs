@@ -73,9 +73,17 @@ public class CsvMemberPorting : MonoBehaviour
 
     public static bool IsTerminalType(Type type)
     {
-        // Unlike CsvListPorting, string counts as terminal here.
+        // String counts as terminal here, as in CsvListPorting.
         if ( IsString(type) || type.IsPrimitive || type.IsEnum ) return true;
         return false;
+    }
+
+    /// <summary>
+    /// The element type of an array, or the T of a generic List&lt;T&gt;.
+    /// </summary>
+    public static Type GetListElementType(Type listType)
+    {
+        return listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
     }
 
     public static object StringToData(Type type, string valueString)
@@ -391,7 +399,7 @@ public class CsvMemberPorting : MonoBehaviour
             if (data is IList == false) return false;
             IList list = data as IList;
             Type listType = list.GetType();
-            Type elementType = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0]; // List<T>에서 Generic Argument한 T의 특성 정보를 가져온다.
+            Type elementType = GetListElementType(listType); // List<T>에서 Generic Argument한 T의 특성 정보를 가져온다.
             if (listType.IsArray) list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
             list.Clear();
 
@@ -560,7 +568,7 @@ public class CsvMemberPorting : MonoBehaviour
                 // paragraph.MemberPath was already fixed above.
                 path.Add(listIndex.ToString());
                 object element = list[listIndex];
-                if (element == null) element = list is IList<string> ? (object)string.Empty : Activator.CreateInstance(list.GetType().IsArray ? list.GetType().GetElementType() : list.GetType().GetGenericArguments()[0]);
+                if (element == null) element = list is IList<string> ? (object)string.Empty : Activator.CreateInstance(GetListElementType(list.GetType()));
                 Type elementType = element.GetType();
 
                 JSONObject csvLineObject = new JSONObject();

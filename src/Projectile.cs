@@ -562,6 +562,18 @@ public class Projectile : MonoBehaviour
         return inRotation;
     }
 
+    /// <summary>
+    /// An axis at right angles to heading, for turning it half round, where the cross product of
+    /// two opposite directions gives none.
+    /// </summary>
+    private static Vector3 ComputeAxisAcross(Vector3 heading)
+    {
+        Vector3 axis = Vector3.Cross(heading, Vector3.up);
+        if (axis.sqrMagnitude < 0.0001f)
+            axis = Vector3.Cross(heading, Vector3.right);
+        return axis;
+    }
+
     private void ComputeVelocityRotation()
     {
         // The magnitude is never negative, so this never returns early.
@@ -581,9 +593,7 @@ public class Projectile : MonoBehaviour
 
         if (SinAmount < 0.0001f)
         {
-            rightAxis = Vector3.Cross(HeadingVec, Vector3.up);
-            if (rightAxis.sqrMagnitude < 0.0001f)
-                rightAxis = Vector3.Cross(HeadingVec, Vector3.right);
+            rightAxis = ComputeAxisAcross(HeadingVec);
             SinAmount = rightAxis.magnitude;
         }
 
@@ -627,9 +637,7 @@ public class Projectile : MonoBehaviour
 
         if (SinOfAngle < 0.0001f)
         {
-            rightAxis = Vector3.Cross(HeadingVec, Vector3.up);
-            if (rightAxis.sqrMagnitude < 0.0001f)
-                rightAxis = Vector3.Cross(HeadingVec, Vector3.right);
+            rightAxis = ComputeAxisAcross(HeadingVec);
             SinOfAngle = rightAxis.magnitude;
         }
 
