@@ -50,12 +50,34 @@ public class TcpParser
 		{
 			BinaryFormatter binaryFormatter = new BinaryFormatter();
 			UnitySpecificSurrogate.SetSurrogate(binaryFormatter);
+			binaryFormatter.Binder = new RelayPacketBinder();
 			TcpParserBinaryFormatter = binaryFormatter;
 			return TcpParserBinaryFormatter;
 		}
 		else
 		{
 			return TcpParserBinaryFormatter;
+		}
+	}
+
+	/// <summary>
+	/// Packets come from the network, so only the game's own classes and the engine's vectors
+	/// (the relay packets and what they hold) are made from them; any other type fails the read.
+	/// </summary>
+	private class RelayPacketBinder : SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			string name = new System.Reflection.AssemblyName(assemblyName).Name;
+			Type type = null;
+			if (name == typeof(TcpParser).Assembly.GetName().Name)
+				type = typeof(TcpParser).Assembly.GetType(typeName);
+			else if (name == typeof(Vector3).Assembly.GetName().Name && (typeName == typeof(Vector3).FullName || typeName == typeof(Quaternion).FullName))
+				type = typeof(Vector3).Assembly.GetType(typeName);
+
+			if (type == null)
+				throw new SerializationException("not a relay packet type: " + typeName);
+			return type;
 		}
 	}
 

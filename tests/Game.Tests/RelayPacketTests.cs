@@ -70,6 +70,10 @@ public class RelayPacketTests
 		Assert.Equal(sent.transform_data.t, read.transform_data.t);
 		Assert.Equal(sent.transform_data.r, read.transform_data.r);
 		Assert.Equal(sent.transform_data.s, read.transform_data.s);
+
+		// A body of any type that is not the game's own is not made.
+		byte[] list = TcpParser.Serialize((ushort)RelayPacketIds.CharacterTransform, new System.Collections.Generic.List<string> { "x" });
+		Assert.Null(TcpParser.Deserialize<object>(list));
 	}
 
 	/// <summary>
