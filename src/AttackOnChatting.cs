@@ -273,10 +273,13 @@ public class AttackOnChatting : MonoBehaviour
 	/// </summary>
 	void AddMessage(Message recvMsg)
 	{
-		Messages.Add(recvMsg);
-		if (MAX_MESSAGE_COUNT < Messages.Count)
+		lock (Messages)
 		{
-			Messages.RemoveAt(0);
+			Messages.Add(recvMsg);
+			if (MAX_MESSAGE_COUNT < Messages.Count)
+			{
+				Messages.RemoveAt(0);
+			}
 		}
 		// The revision goes up once the message is in the list, so a screen that polls it from
 		// the main thread never takes the new revision without the message.
@@ -366,11 +369,14 @@ public class AttackOnChatting : MonoBehaviour
 	}	
 	
 	/// <summary>
-	/// Returns the live list; the socket thread may change it while a caller reads it.
+	/// Returns a copy, as the socket thread adds to the list while the screens read it.
 	/// </summary>
 	public List<Message> GetMessageList()
 	{
-		return Messages;
+		lock (Messages)
+		{
+			return new List<Message>(Messages);
+		}
 	}
 	
 	public int GetChatInternalRevision()
@@ -380,11 +386,14 @@ public class AttackOnChatting : MonoBehaviour
 	
 	public Message GetLastMessage()
 	{
-		if (Messages.Count <= 0)
+		lock (Messages)
 		{
-			return null;
+			if (Messages.Count <= 0)
+			{
+				return null;
+			}
+			
+			return Messages[Messages.Count-1];
 		}
-		
-		return Messages[Messages.Count-1];
 	}
 }
