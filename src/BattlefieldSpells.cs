@@ -102,6 +102,12 @@ public class BattlefieldSpells : MonoBehaviour
 				{
 					continue;
 				}
+				// A left or right spell reaches only the team on that side.
+				if (BattlefieldSpell.TargetTeam != TARGET_TEAM.TARGET_TEAM_ALL &&
+					PlayTeamUtil.IsTeamDirectionFlipped(character.TeamId) != (BattlefieldSpell.TargetTeam == TARGET_TEAM.TARGET_TEAM_RIGHT))
+				{
+					continue;
+				}
 				// Only ToMe spells are applied, each character acting as both attacker and target;
 				// anything else is logged once per character and skipped.
 				if (attackExtenderSpell.SpellTarget != AttackExtender.SPELL_TARGET.ToMe)

@@ -80,8 +80,7 @@ public class CharacterStateSkill : CharacterState
 
 			jsonData.GetField(ref this.DirectingMode, "DirectingMode", false);
 			jsonData.GetField(ref this.SlowOnStarting, "SlowOnStarting", false);
-			// A null skill here is only logged, but OnEnterState and OnExitState go on to
-			// dereference it.
+			// A null skill here is logged; OnEnterState then sends the character back to idle.
 			this.AiOwnedSkill = CharacterOwnedSkillFromJSONObject(ownerCharacter, jsonData.GetField("AiOwnedSkill"));
 			this.AiTargetCharacter = CharacterFromJSONObject(jsonData.GetField("AiTargetCharacter"));
 			this.AiTargetLocation = Vector3FromJSONObject(jsonData.GetField("AiTargetLocation"));
@@ -115,6 +114,12 @@ public class CharacterStateSkill : CharacterState
 		}
 
         this.SkillAnimationIsEnd = false;
+
+		// A skill this peer could not resolve is not played.
+		if (this.ThisStateParams.AiOwnedSkill == null)
+		{
+			return	CharacterStateIdle.MakeStateParams();
+		}
 
 		// Unlike the user-control move state, this reads the controller as a local-user check.
 		this.IsUserControl = character.GetUserController() != false;
@@ -298,6 +303,14 @@ public class CharacterStateSkill : CharacterState
 	public override void	OnExitState()
 	{
 		this.DestroyOnLifetimeObjects();
+
+		// Nothing was started for an unresolved skill (see OnEnterState).
+		if (this.ThisStateParams.AiOwnedSkill == null)
+		{
+			this.ThisStateParams = null;
+			this.StateParams = null;
+			return;
+		}
 
 		var ownedSkill = this.ThisStateParams.AiOwnedSkill.AttachedSkill;
 

@@ -305,13 +305,16 @@ public class BattleJobTests
 		}
 	}
 
-	/// <summary>The stage map's battlefield spell (a defence rally) reaches the characters of both teams once its 3 s have run in the fight.</summary>
-	[Fact]
-	public void BattlefieldSpellReachesTheCharactersOnItsTime()
+	/// <summary>The stage map's battlefield spell (a defence rally) reaches the characters of its target team (both, or the enemies' right side only) once its 3 s have run in the fight.</summary>
+	[Theory]
+	[InlineData(BattlefieldSpells.TARGET_TEAM.TARGET_TEAM_ALL, 50)]
+	[InlineData(BattlefieldSpells.TARGET_TEAM.TARGET_TEAM_RIGHT, 0)]
+	public void BattlefieldSpellReachesTheCharactersOnItsTime(BattlefieldSpells.TARGET_TEAM targetTeam, int heroGain)
 	{
 		using (StandInClient client = new StandInClient())
 		{
 			GameStage stage = ViewStage(client);
+			stage.GetBattlefieldSpells().Spells[0].TargetTeam = targetTeam;
 			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
 			Character goblin = stage.GetMyEnemyTroop().Characters.First(x => x != null);
 			goblin.ApplyBaseStatus(100000, goblin.GetBaseStatus().Pw, goblin.GetBaseStatus().Speed);
@@ -323,8 +326,27 @@ public class BattleJobTests
 			Assert.Equal(defence, hero.GetCurrentCharacterStatus().Pd);
 			for (int i = 0; i < 30; i++)
 				Engine.RunFrame(0.02f);
-			Assert.Equal(defence + 50, hero.GetCurrentCharacterStatus().Pd);
+			Assert.Equal(defence + heroGain, hero.GetCurrentCharacterStatus().Pd);
 			Assert.Equal(goblinDefence + 50, goblin.GetCurrentCharacterStatus().Pd);
+		}
+	}
+
+	/// <summary>A relayed skill state, read as MultiplayGame reads it, whose skill this peer cannot find leaves the hero idle.</summary>
+	[Fact]
+	public void RelayedSkillStateWithAnUnknownSkillLeavesTheHeroIdle()
+	{
+		using (StandInClient client = new StandInClient())
+		{
+			GameStage stage = ViewStage(client);
+			Character hero = stage.GetMyTroop().Characters.First(x => x != null);
+			Character.CharacterOwnedSkill slash = hero.FindCharacterOnwedSkill(SKILL_ATTACHED_TYPE.SKILL_ATTACHED_MAIN);
+			JSONObject sent = CharacterStateSkill.MakeStateParams(null, Vector3.zero, slash, false, false, 1).ExportToJsonObject(hero);
+			sent.GetField("AiOwnedSkill").SetField("SkillTree", "SkillTree_Unknown");
+
+			CharacterState.CharacterStateParams stateParams = CharacterStateManager.CreateStateParams(CHARACTER_AI_PATTERN.AI_ATTACK_TARGET);
+			stateParams.ImportFromJsonObject(hero, sent);
+			hero.StateManager.ChangeStateByRemoteUser(stateParams);
+			Assert.Equal(CHARACTER_AI_PATTERN.AI_IDLE, hero.GetAiPattern());
 		}
 	}
 
