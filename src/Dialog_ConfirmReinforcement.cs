@@ -81,9 +81,8 @@ public class Dialog_ConfirmReinforcement : DialogBase {
 		switch (partType) {
 		case REINFORCEMENT_PART_TYPE.PART_POWER:
 		{
-			// The power part shows the HP ratio and the health part the power ratio.
-			string presentStr = FloatToPercentString(currentHpIncreseRatio);
-			string nextStr = FloatToPercentString(nextHpIncreseRatio);
+			string presentStr = FloatToPercentString(currentPwIncreseRatio);
+			string nextStr = FloatToPercentString(nextPwIncreseRatio);
 			TextMeshSetter.SetText(transform, "Parts/PART_POWER/Pw/AText", presentStr);
 			TextMeshSetter.SetText(transform, "Parts/PART_POWER/Pw/BText", nextStr);
 			break;
@@ -91,8 +90,8 @@ public class Dialog_ConfirmReinforcement : DialogBase {
 
 		case REINFORCEMENT_PART_TYPE.PART_HEALTH:
 		{
-			string presentStr = FloatToPercentString(currentPwIncreseRatio);
-			string nextStr = FloatToPercentString(nextPwIncreseRatio);
+			string presentStr = FloatToPercentString(currentHpIncreseRatio);
+			string nextStr = FloatToPercentString(nextHpIncreseRatio);
 			TextMeshSetter.SetText(transform, "Parts/PART_HEALTH/Hp/AText", presentStr);
 			TextMeshSetter.SetText(transform, "Parts/PART_HEALTH/Hp/BText", nextStr);
 			break;

@@ -192,8 +192,19 @@ public class HeroTests
 			StoredUser me = EnterLobby(client, (store, user) => user.Items["Item_Gold"] = 150);
 			OpenHero(me);
 
-			Views.Tap("PART_POWER");
-			Assert.True(Menus.Spawned("Dialog_ConfirmReinforcement"));
+			rule_characters_reinforcements rule = Rules.GetRules().characters_reinforcements;
+			float hpRatio = rule.HpIncRatioToReinforcement;
+			rule.HpIncRatioToReinforcement = 0.2f;
+			try
+			{
+				Views.Tap("PART_POWER");
+				Assert.True(Menus.Spawned("Dialog_ConfirmReinforcement"));
+				Assert.Equal("+5%", Text("Dialog_ConfirmReinforcement(Clone)", "Parts/PART_POWER/Pw/BText"));
+			}
+			finally
+			{
+				rule.HpIncRatioToReinforcement = hpRatio;
+			}
 			Views.Tap("OkButton");
 			Assert.True(Menus.Spawned("ReinforcementResultDialog"));
 			Views.Tap("OkButton");
