@@ -1035,7 +1035,8 @@ public class BattleSettingMenu : MainMenuBase
 			// Icons are ordered by StageIconIndex ascending, so that index decides which monster
 			// slot each one takes.
 			spawnedStageIconList.Sort( (x, y) => (x.StageIconIndex - y.StageIconIndex) );
-			int difficulty = (int)EntryGameId.Difficulty;
+			// SpawnLevels follow the chapter's level list; a missing difficulty falls back to the first entry.
+			int difficulty = Mathf.Max(0, AttackOnLevels.FindChapterData(EntryGameId.BattleId, EntryGameId.ChapterId).ChapterLevels.FindIndex(x => x.Difficulty == EntryGameId.Difficulty));
 
 			for( int objectId=0; objectId<firstObjectType; objectId++ )
 			{

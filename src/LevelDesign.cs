@@ -435,17 +435,16 @@ public class LevelDesign
 		/// <summary>
 		/// Assigns CharacterLevel, HpRefactor and PwRefactor in SpawnedList for one difficulty.
 		/// SpawnedList must already hold one entry per SpawnList entry, at the same index, each
-		/// with a SpawnLevels entry at (int)chapterLevelData.Difficulty. FillSpawnLevels sets this
+		/// with a SpawnLevels entry for chapterLevelData.Difficulty. FillSpawnLevels sets this
 		/// up.
 		/// </summary>
 		public void FillSpawnList(float stagePartAbility, ChapterLevelData chapterLevelData, MonsterStatusData monsterStatusData, int stageIndexId, bool isBoss, bool isBossStage)
 		{
 			float	totalBaseAbility = 0.0f;
 			float	partAbility = stagePartAbility;
-			// The difficulty enum value is used directly as the index into SpawnLevels. This only
-			// lines up when ChapterLevels are listed in enum order starting at Normal with no
-			// gaps.
-			int		levelIndex = (int)chapterLevelData.Difficulty;
+			// SpawnLevels follow the chapter's level list, so the index is where this difficulty
+			// stands in it.
+			int		levelIndex = SpawnedList[0].SpawnLevels.FindIndex(x => x.Difficulty == chapterLevelData.Difficulty);
 
 			// sum base ability of all matching monsters
 			for (int i = 0; i < SpawnList.Count; i++)
@@ -767,7 +766,7 @@ public class LevelDesign
 
 			foreach (RewardItemSlot slot in RewardItemSlots)
 			{
-				clone.RewardItemSlots.Add(slot);
+				clone.RewardItemSlots.Add(slot.Duplicate());
 			}
 
 			return clone;
@@ -961,14 +960,13 @@ public class LevelDesign
 
 			if (isBoss)
 			{
-				// Boss monsters read the NormalMonsterHpFactor fields, and normal monsters read
-				// the BossMonsterHpFactor fields. Factor = base + inc × stage index + boss-stage
-				// bonus. With base 1, inc 0.1, stage 5 and no boss stage, this gives 1.5.
-				hpFactor = BaseStatus.NormalMonsterHpFactor + IncStatus.NormalMonsterHpFactor * (float)stageIndexId + isBossStageToInt * BossStatusPlusRatio.NormalMonsterHpFactor;
+				// Factor = base + inc × stage index + boss-stage bonus. With base 1, inc 0.1,
+				// stage 5 and no boss stage, this gives 1.5.
+				hpFactor = BaseStatus.BossMonsterHpFactor + IncStatus.BossMonsterHpFactor * (float)stageIndexId + isBossStageToInt * BossStatusPlusRatio.BossMonsterHpFactor;
 			}
 			else
 			{
-				hpFactor = BaseStatus.BossMonsterHpFactor + IncStatus.BossMonsterHpFactor * (float)stageIndexId + isBossStageToInt * BossStatusPlusRatio.BossMonsterHpFactor;
+				hpFactor = BaseStatus.NormalMonsterHpFactor + IncStatus.NormalMonsterHpFactor * (float)stageIndexId + isBossStageToInt * BossStatusPlusRatio.NormalMonsterHpFactor;
 			}
 
 			return hpFactor;

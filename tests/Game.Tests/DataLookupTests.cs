@@ -50,6 +50,18 @@ public class DataLookupTests
 		Assert.True(normal.GetCharacterLevel(0) < boss.GetCharacterLevel(0));
 		Assert.Equal(1, boss.GetStarLevel(0));
 		Assert.Equal("forest", AttackOnLevels.FindScenarioData("forest").ChapterList[0]);
+		// The boss stage's extra HP goes to its boss alone.
+		float bossHp, normalHp, pw;
+		boss.GetHpPwRefactor(0, out bossHp, out pw);
+		normal.GetHpPwRefactor(0, out normalHp, out pw);
+		Assert.Equal((2f, 1f), (bossHp, normalHp));
+
+		// A chapter whose only level is Hard fills that level.
+		Transform forest = RuleFactory.GetFactory().FindPrefab("rule_levels").transform.Find("LevelDesign_Game/adventure_battle/forest");
+		forest.GetComponent<LevelDesign_Chapter>().Levels[0].Difficulty = LevelDesign.GAME_DIFFICULTY_TYPE.Hard;
+		LevelDesign.StagePartData hardPart = LevelDesign_Game.MakeLevelDesign_Chapter(forest).GetStages()[1].StageParts[1];
+		Assert.Equal(boss.GetCharacterLevel(0), hardPart.SpawnedList.Find(x => x.IsBoss).GetCharacterLevel(0));
+		ResourceFactories.RemoveOldResources();
 	}
 
 	[Fact]
