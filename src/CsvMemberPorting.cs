@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.IO;
+using System.Text;
 
 /// <summary>
 /// Ports a component, or a member reached by a dotted path, to and from separator-delimited text
@@ -253,7 +254,7 @@ public class CsvMemberPorting : MonoBehaviour
                     for (int recordIndex = 0; recordIndex < csvRecord.list.Count; ++recordIndex)
                     {
                         if (recordIndex != 0) csvText += spChar;
-                        csvText += csvRecord.list[recordIndex].str;
+                        csvText += ToCsvCell(csvRecord.list[recordIndex].str, spChar);
                     }
 
                     csvText += "\n";
@@ -261,6 +262,32 @@ public class CsvMemberPorting : MonoBehaviour
             }
 
             return csvText;
+        }
+
+        // A list cell holding the separator, or starting with a quote, is written in quotes with
+        // its quotes doubled, so it reads back as one cell.
+        private static string ToCsvCell(string text, char spChar)
+        {
+            if (text == null || (text.IndexOf(spChar) < 0 && !text.StartsWith("\""))) return text;
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
+        }
+
+        // Splits a list row on the separators outside quotes; a quoted cell loses its quotes.
+        private static string[] SplitCsvCells(string line, char spChar)
+        {
+            List<string> cells = new List<string>();
+            StringBuilder cell = new StringBuilder();
+            bool quoted = false;
+            for (int i = 0; i < line.Length; ++i)
+            {
+                char c = line[i];
+                if (quoted && c == '"' && i + 1 < line.Length && line[i + 1] == '"') { cell.Append(c); ++i; }
+                else if (c == '"' && (quoted || cell.Length == 0)) quoted = !quoted;
+                else if (c == spChar && !quoted) { cells.Add(cell.ToString()); cell.Length = 0; }
+                else cell.Append(c);
+            }
+            cells.Add(cell.ToString());
+            return cells.ToArray();
         }
 
         public bool ImportFromCsvText(string csvText, char spChar)
@@ -346,7 +373,7 @@ public class CsvMemberPorting : MonoBehaviour
                     // A blank line ends the list, so no empty rows may sit between records.
                     if (line == string.Empty) break;
 
-                    string[] records = line.Split(new char[] { spChar });
+                    string[] records = SplitCsvCells(line, spChar);
                     if (records.Length == 0) break;
                     if (records[0] == string.Empty ) break;
 

@@ -103,6 +103,17 @@ public class DataPortingTests : IDisposable
 		memberPorting.ImportFromCsvFormat();
 		Assert.Equal(new List<int> { 10, 25, 60 }, info.Experiences);
 		Assert.Equal(new List<float> { 1.5f, 2f }, info.ExperienceCounts);
+
+		// List cells holding the separator or a quote read back whole.
+		TextList texts = info.gameObject.AddComponent<TextList>();
+		texts.Texts = new List<string> { "Hello, world", "\"quoted\"", "plain" };
+		CsvMemberPorting textPorting = info.gameObject.AddComponent<CsvMemberPorting>();
+		textPorting.ComponentTypeName = "TextList";
+		textPorting.PortingFileName = "texts";
+		textPorting.ExportToCsvFormat();
+		texts.Texts = new List<string>();
+		textPorting.ImportFromCsvFormat();
+		Assert.Equal(new List<string> { "Hello, world", "\"quoted\"", "plain" }, texts.Texts);
 	}
 
 	[Fact]
